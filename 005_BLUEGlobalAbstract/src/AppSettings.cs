@@ -11,6 +11,13 @@ namespace BLUE.Global.Abstract
 	/// </summary>
 	public static class AppSettings
 	{
+        public static string ApplicationName = ConstantsGlobal.ApplicationName;
+
+        /// <summary>
+        /// Set on a reception install, which takes no patient status messages from the hub.
+        /// </summary>
+        public static bool HasVersionReception = false;
+
         public static StringBuilder DiagnosticsSB = new StringBuilder();
         public static bool DiagnosticRecordOn = false;
 

@@ -55,7 +55,7 @@ namespace BLUE.Global.Abstract
         /// An empty string leaves the defaults in place, and parse errors are logged rather than
         /// thrown. The node constructor below does not catch errors.
         /// </summary>
-        public Chair(string iXmlString, XmlStringTypes iType)
+        public Chair(string iXmlString, XmlStringTypes iType = XmlStringTypes.General)
         {
             XmlDocument ioDoc;
             try
@@ -73,7 +73,7 @@ namespace BLUE.Global.Abstract
             }
         }
 
-        public Chair(XmlNode iXmlNode, XmlStringTypes iType)
+        public Chair(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.General)
         {
             this.parseXMLNode(iXmlNode, iType);
         }
@@ -96,11 +96,8 @@ namespace BLUE.Global.Abstract
                         Int32.TryParse(v[0], out this.Id);
                         Int32.TryParse(v[1], out this.OfficeId);
                         Int32.TryParse(v[2], out this.OfficeRoomId);
-                        // Reads the type from position 3 and the status from position 4, but
-                        // ToXmlString writes the status at 3 and the type at 4, so a round trip
-                        // swaps the two values.
-                        Int16.TryParse(v[3], out typ);
-                        Int16.TryParse(v[4], out stat);
+                        Int16.TryParse(v[3], out stat);
+                        Int16.TryParse(v[4], out typ);
                         this.Status = (StatusType)stat;
                         this.ChairType = (ChairTypes)typ;
                         this.Name = iNode["n"].InnerText;

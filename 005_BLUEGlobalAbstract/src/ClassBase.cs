@@ -15,8 +15,13 @@ namespace BLUE.Global.Abstract
         /// <summary>
         /// Base for objects sent over the network. Id is -1 until it is set or parsed.
         /// </summary>
+        /// <summary>
+        /// The Id of an object that is not saved yet.
+        /// </summary>
+        public const int NEW_ID = -1;
+
         [JsonProperty("_b1")]
-        public int Id = -1;
+        public int Id = NEW_ID;
         [JsonProperty("_b2")]
         public StatusType Status;
         [JsonProperty("_b3")]

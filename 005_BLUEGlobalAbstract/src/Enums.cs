@@ -12,6 +12,10 @@ namespace BLUE.Global.Abstract
         None,
         Tx,
         Rx,
+        Up = Tx,
+        Upload = Tx,
+        Down = Rx,
+        Download = Rx,
     }
 
     /// <summary>
@@ -30,6 +34,9 @@ namespace BLUE.Global.Abstract
         Weekly,
         [Description("Semi-Monthly")]
         Semi_Monthly,
+        [Description("Daily")]
+        Daily,
+        SemiMonthly = Semi_Monthly,
     }
     /// <summary>
     /// None is 0 and is what a default-initialised field of this type holds.
@@ -226,6 +233,172 @@ namespace BLUE.Global.Abstract
         Finnish,
         [Description("cantonese=Cantonese")]
         Cantonese,
+        [Description("af-ZA=Afrikaans (South Africa)")]
+        AF_ZA,
+        [Description("am-ET=Amharic (Ethiopia)")]
+        AM_ET,
+        [Description("ar-AE=Arabic (United Arab Emirates)")]
+        AR_AE,
+        [Description("ar-BH=Arabic (Bahrain)")]
+        AR_BH,
+        [Description("ar-DZ=Arabic (Algeria)")]
+        AR_DZ,
+        [Description("ar-EG=Arabic (Egypt)")]
+        AR_EG,
+        [Description("ar-IQ=Arabic (Iraq)")]
+        AR_IQ,
+        [Description("ar-JO=Arabic (Jordan)")]
+        AR_JO,
+        [Description("ar-KW=Arabic (Kuwait)")]
+        AR_KW,
+        [Description("ar-SA=Arabic (Saudi Arabia)")]
+        AR_SA,
+        [Description("az-AZ=Azerbaijani (Azerbaijan)")]
+        AZ_AZ,
+        [Description("bg-BG=Bulgarian (Bulgaria)")]
+        BG_BG,
+        [Description("bn-BD=Bangla (Bangladesh)")]
+        BN_BD,
+        [Description("bn-IN=Bangla (India)")]
+        BN_IN,
+        [Description("ca-ES=Catalan (Spain)")]
+        CA_ES,
+        [Description("cmn-Hans-CN=Chinese, Mandarin (Simplified, China)")]
+        CMN_HANS_CN,
+        [Description("cmn-Hant-TW=Chinese, Mandarin (Traditional, Taiwan)")]
+        CMN_HANT_TW,
+        [Description("cs-CZ=Czech (Czech Republic)")]
+        CS_CZ,
+        [Description("da-DK=Danish (Denmark)")]
+        DA_DK,
+        [Description("de-AT=German (Austria)")]
+        DE_AT,
+        [Description("de-DE=German (Germany)")]
+        DE_DE,
+        [Description("el-GR=Greek (Greece)")]
+        EL_GR,
+        [Description("en-AU=English (Australia)")]
+        EN_AU,
+        [Description("en-CA=English (Canada)")]
+        EN_CA,
+        [Description("en-GB=English (United Kingdom)")]
+        EN_GB,
+        [Description("en-GH=English (Ghana)")]
+        EN_GH,
+        [Description("en-IE=English (Ireland)")]
+        EN_IE,
+        [Description("en-IN=English (India)")]
+        EN_IN,
+        [Description("en-KE=English (Kenya)")]
+        EN_KE,
+        [Description("en-NG=English (Nigeria)")]
+        EN_NG,
+        [Description("en-NZ=English (New Zealand)")]
+        EN_NZ,
+        [Description("en-PH=English (Philippines)")]
+        EN_PH,
+        [Description("en-SG=English (Singapore)")]
+        EN_SG,
+        [Description("en-TZ=English (Tanzania)")]
+        EN_TZ,
+        [Description("en-US=English (United States)")]
+        EN_US,
+        [Description("en-ZA=English (South Africa)")]
+        EN_ZA,
+        [Description("es-AR=Spanish (Argentina)")]
+        ES_AR,
+        [Description("es-CL=Spanish (Chile)")]
+        ES_CL,
+        [Description("es-CO=Spanish (Colombia)")]
+        ES_CO,
+        [Description("es-ES=Spanish (Spain)")]
+        ES_ES,
+        [Description("es-MX=Spanish (Mexico)")]
+        ES_MX,
+        [Description("es-US=Spanish (United States)")]
+        ES_US,
+        [Description("et-EE=Estonian (Estonia)")]
+        ET_EE,
+        [Description("eu-ES=Basque (Spain)")]
+        EU_ES,
+        [Description("en=English")]
+        English,
+        [Description("fa-IR=Persian (Iran)")]
+        FA_IR,
+        [Description("fil-PH=Filipino (Philippines)")]
+        FIL_PH,
+        [Description("fi-FI=Finnish (Finland)")]
+        FI_FI,
+        [Description("fr-CA=French (Canada)")]
+        FR_CA,
+        [Description("fr-FR=French (France)")]
+        FR_FR,
+        [Description("gl-ES=Galician (Spain)")]
+        GL_ES,
+        [Description("gu-IN=Gujarati (India)")]
+        GU_IN,
+        [Description("he-IL=Hebrew (Israel)")]
+        HE_IL,
+        [Description("hi-IN=Hindi (India)")]
+        HI_IN,
+        [Description("hr-HR=Croatian (Croatia)")]
+        HR_HR,
+        [Description("hu-HU=Hungarian (Hungary)")]
+        HU_HU,
+        [Description("hy-AM=Armenian (Armenia)")]
+        HY_AM,
+        [Description("id-ID=Indonesian (Indonesia)")]
+        ID_ID,
+        [Description("is-IS=Icelandic (Iceland)")]
+        IS_IS,
+        [Description("it-IT=Italian (Italy)")]
+        IT_IT,
+        [Description("ja-JP=Japanese (Japan)")]
+        JA_JP,
+        [Description("ka-GE=Georgian (Georgia)")]
+        KA_GE,
+        [Description("kn-IN=Kannada (India)")]
+        KN_IN,
+        [Description("ko-KR=Korean (South Korea)")]
+        KO_KR,
+        [Description("lt-LT=Lithuanian (Lithuania)")]
+        LT_LT,
+        [Description("lv-LV=Latvian (Latvia)")]
+        LV_LV,
+        [Description("ms-MY=Malay (Malaysia)")]
+        MS_MY,
+        [Description("nb-NO=Norwegian Bokmål (Norway)")]
+        NB_NO,
+        [Description("nl-BE=Dutch (Belgium)")]
+        NL_BE,
+        [Description("nl-NL=Dutch (Netherlands)")]
+        NL_NL,
+        [Description("pl-PL=Polish (Poland)")]
+        PL_PL,
+        [Description("pt-BR=Portuguese (Brazil)")]
+        PT_BR,
+        [Description("pt-PT=Portuguese (Portugal)")]
+        PT_PT,
+        [Description("ro-RO=Romanian (Romania)")]
+        RO_RO,
+        [Description("ru-RU=Russian (Russia)")]
+        RU_RU,
+        [Description("sk-SK=Slovak (Slovakia)")]
+        SK_SK,
+        [Description("sv-SE=Swedish (Sweden)")]
+        SV_SE,
+        [Description("th-TH=Thai (Thailand)")]
+        TH_TH,
+        [Description("tr-TR=Turkish (Turkey)")]
+        TR_TR,
+        [Description("yue-Hant-HK=Chinese, Cantonese (Traditional, Hong Kong)")]
+        YUE_HANT_HK,
+        [Description("zh=Chinese")]
+        ZH,
+        [Description("zh-Hans=Chinese (Simplified)")]
+        ZH_HANS,
+        [Description("zh-Hant=Chinese (Traditional)")]
+        ZH_HANT,
         //reference: http://code.google.com/intl/en/apis/maps/faq.html#languagesupport
     }
 
@@ -288,6 +461,23 @@ namespace BLUE.Global.Abstract
         Croatian,
         [Description("ca")]
         Catalan,
+        [Description("ar")]
+        ar,
+        [Description("da")]
+        da,
+        en = English,
+        ru = Russian,
+        it = Italian,
+        es = Spanish,
+        de = German,
+        pt = Portuguese,
+        pl = Polish,
+        fi = Finnish,
+        nl = Dutch,
+        fr = French,
+        sv = Swedish,
+        tr = Turkish,
+        zh_cn = ChineseSimplified,
     }
 
     /// <summary>
@@ -346,11 +536,16 @@ namespace BLUE.Global.Abstract
         Network = 2,
         [Description("Enterprise")]
         Enterprise = 3,
+        Direct = 4,
+        IndependentPractice = 5,
+        SqlMachine = 6,
     }
     public enum KilidTypes
     {
         Symm = 0,
-        ASymm = 1
+        ASymm = 1,
+        Symmetric = Symm,
+        Asymmetric = ASymm,
     }
     /// <summary>
     /// The values are explicit, so reordering the members keeps stored numbers.
@@ -364,7 +559,8 @@ namespace BLUE.Global.Abstract
     {
         None = 0x0,
         Full = 0x1,
-        Lite = 0x2
+        Lite = 0x2,
+        Basic = 0x4,
     }
 
     /// <summary>
@@ -506,6 +702,15 @@ namespace BLUE.Global.Abstract
         CourseDocument = 43,
         Announcement = 44,
         UserSubmission = 45,
+        EmailAttachment = 46,
+        Image = 47,
+        ImageSingle = 48,
+        Media = 49,
+        PatientForm = 50,
+        PatientFormPendingSignature = 51,
+        Upgrade = 52,
+        XmlFile1 = 53,
+        ePortfolio = 54,
     }
 
     /// <summary>
@@ -525,7 +730,17 @@ namespace BLUE.Global.Abstract
         Post,
         Get,
         Put,
-        Delete
+        Delete,
+        Insert,
+        Read,
+        GetListBySelect,
+        SaveNewRecord,
+        SEND,
+        SENDRECEIVE,
+        POST = Post,
+        post = Post,
+        GET = Get,
+        get = Get,
     }
 
     /// <summary>
@@ -552,6 +767,7 @@ namespace BLUE.Global.Abstract
         Not_Set,
         Error,
         Information,
+        Transaction = Information,
     }
 
     public enum MessageType
@@ -571,6 +787,9 @@ namespace BLUE.Global.Abstract
         NotSet,
         User,
         Chair,
+        None = NotSet,
+        Provider = User,
+        Doctor = User,
     }
 
     public enum ReportType
@@ -582,4 +801,245 @@ namespace BLUE.Global.Abstract
         Referral,
     }
 
+    /// <summary>
+    /// How much of an object ToXmlString writes. Sent as a number, so members keep their order;
+    /// the upper-case names stand for the same values as their mixed-case ones.
+    /// </summary>
+    public enum CompactType
+    {
+        None,
+        Full,
+        Compact,
+        Off,
+        Medium,
+        Small,
+        Min,
+        Minimum,
+        Short,
+        Long,
+        CompactWithoutChildrenHistory,
+        Completely_Compact,
+        Complete,
+        SingleNode,
+        Literal,
+        Type1,
+        Type2,
+        User,
+        User2,
+        User2Outpost,
+        Super,
+        Standard,
+        SqlSmall,
+        Slim,
+        Partial,
+        Mid,
+        Lite,
+        FullPopup,
+        FullCompact,
+        Enhanced,
+        Custom,
+        Compact1,
+        Compact2,
+        BasicAttributes,
+        All,
+        Tiny,
+        Simple,
+        Normal,
+        Maximum,
+        Lazy,
+        Generic,
+        Base,
+        COMPACT = Compact,
+        FULL = Full,
+        SIMPLE = Simple,
+    }
+
+    /// <summary>
+    /// The program or module; stored and sent as a number.
+    /// </summary>
+    public enum AppType
+    {
+        BLUE,
+        TelnoNor,
+        AppTelnoNor,
+        SchedulePro,
+        ScheduleProII,
+        TVPlayer,
+        CCAPI,
+        PrefsFontPreferences,
+    }
+
+    /// <summary>
+    /// The application's edition.
+    /// </summary>
+    public enum AppEdition
+    {
+        Premium,
+    }
+
+    /// <summary>
+    /// How the application runs; None until a connection sets it.
+    /// </summary>
+    public enum AppMode
+    {
+        None,
+        Enterprise,
+    }
+
+    /// <summary>
+    /// Sent as a number in the auth and socket packets.
+    /// </summary>
+    public enum ConnectionType
+    {
+        Single,
+        Continuous,
+        Enterprise,
+        FromServer,
+        Local,
+        HttpFormPost,
+    }
+
+    /// <summary>
+    /// The module that opens a connection; sent as a number.
+    /// </summary>
+    public enum ConnectingModule
+    {
+        EnterpriseService,
+        RequestMail,
+    }
+
+    /// <summary>
+    /// The kind of device; stored and sent as a number.
+    /// </summary>
+    public enum DeviceType
+    {
+        PC,
+    }
+
+    /// <summary>
+    /// Stored as a number; 0 is what a missing value reads as.
+    /// </summary>
+    public enum Gender
+    {
+        Undefined,
+        Male,
+        Female,
+    }
+
+    /// <summary>
+    /// Fingers numbered as the reader does: right hand 1 to 5 and left hand 6 to 10, thumb first
+    /// (FingerPrintBase.IsLeft relies on it).
+    /// </summary>
+    public enum FingerTypes
+    {
+        Unknown,
+        Right_Thumb,
+        Right_Index,
+        Right_Middle,
+        Right_Ring,
+        Right_Pinky,
+        Left_Thumb,
+        Left_Index,
+        Left_Middle,
+        Left_Ring,
+        Left_Pinky,
+    }
+
+    /// <summary>
+    /// The kind of calendar; stored as a number.
+    /// </summary>
+    public enum CalendarTypes
+    {
+        Public,
+        Appointment,
+    }
+
+    /// <summary>
+    /// The kind of chair; stored as a number. No member is named in the code.
+    /// </summary>
+    public enum ChairTypes
+    {
+    }
+
+    /// <summary>
+    /// The currency of a bill or tax; stored as a number. No member is named in the code.
+    /// </summary>
+    public enum CurrencyTypes
+    {
+    }
+
+    /// <summary>
+    /// Result codes of the hardware key library.
+    /// </summary>
+    public enum ErrorCode
+    {
+        NoError,
+        CannotLoadTheLibrary,
+        FailedToInitializeLibrary,
+        FailedToInitializeLibrary1,
+        CannotFindDevice,
+        ErrorLookingForDevice,
+        CannotConnetToDevice,
+        FailedToReadFromDevice,
+    }
+
+    /// <summary>
+    /// The state of an object against the database.
+    /// </summary>
+    public enum ObjectStatusType
+    {
+        Read,
+    }
+
+    /// <summary>
+    /// Language text indexes named by their number, for LanguageText.GetLangText.
+    /// </summary>
+    public enum LangKey
+    {
+        VAR1337 = 1337,
+        VAR1352 = 1352,
+        VAR1363 = 1363,
+    }
+
+    /// <summary>
+    /// Language text indexes of the messages that the hardware key check shows.
+    /// </summary>
+    public enum TextClass
+    {
+        Warning,
+        DBErrorMsgId,
+        MehdaHar,
+        KilidSazehKharidariSthNistKH,
+        ShomarehSazehKharidiSthNistKH,
+        ShomarehSazehSalah,
+    }
+
+    /// <summary>
+    /// Index of a node in the server text file, in the file's order.
+    /// </summary>
+    public enum ServerTextIndex
+    {
+        AdminNotificationTexts,
+        InvitationTexts,
+    }
+
+    /// <summary>
+    /// Index of a subject or content in the AdminNotificationTexts node, in the file's order.
+    /// </summary>
+    public enum ServerTextIndexAdminNotificationTexts
+    {
+        NewPatientSubject,
+        NewAccInvitationBody,
+        RegenerateCodeSubject,
+        RegenerateCodeBody,
+    }
+
+    /// <summary>
+    /// Index of a content in the InvitationTexts node, in the file's order.
+    /// </summary>
+    public enum ServerTextIndexInvitationTexts
+    {
+        NewPatientBody,
+        SendCodeAgainBody,
+    }
 }

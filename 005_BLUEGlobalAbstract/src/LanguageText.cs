@@ -74,6 +74,11 @@ namespace BLUE.Global.Abstract
         }
 
 
+        public static string GetLangText(LangKey iKey)
+        {
+            return GetLangText((int)iKey);
+        }
+
         public static Dictionary<int, Tuple<DateTime, string[]>> AllLangs = new Dictionary<int, Tuple<DateTime, string[]>>();
 
         public static string G25 = "Error trying to connect to data source, please contact support.";

@@ -110,7 +110,7 @@ namespace BLUE.Global.Abstract {
             }
         }
 
-        public Location(XmlNode iXmlNode, XmlStringTypes iType) : this(iXmlNode, iType, null) { }
+        public Location(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.OnlyC) : this(iXmlNode, iType, null) { }
 
         public Location(XmlNode iXmlNode, XmlStringTypes iType, RSAKilid iCrypt) {
             parseXMLNode(iXmlNode, iType, iCrypt);

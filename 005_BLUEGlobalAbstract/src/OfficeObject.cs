@@ -4,7 +4,6 @@ using System.Xml;
 using System.Web;
 using System.Data.SqlClient;
 using System.Diagnostics;
-using BLUE.Global.Data;
 using Newtonsoft.Json;
 
 namespace BLUE.Global.Abstract
@@ -77,7 +76,7 @@ namespace BLUE.Global.Abstract
 		/// </summary>
 		/// <param name="iXmlString">office object xml</param>
 		/// <param name="iType">xml string type</param>
-		public OfficeObject(string iXmlString, XmlStringTypes iType)
+		public OfficeObject(string iXmlString, XmlStringTypes iType = XmlStringTypes.FullCompact)
 		{
 			try
 			{

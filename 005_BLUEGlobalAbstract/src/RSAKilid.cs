@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using System.Xml;
 using System.Data.SqlClient;
 using System.Diagnostics;
-using BLUE.Global.Data;
 using Newtonsoft.Json;
 
 namespace BLUE.Global.Abstract

@@ -53,6 +53,12 @@ namespace BLUE.Global.Abstract
         public ResourceRequest(ResourceType iResourceType, string iFilename, bool iSaveReturn, int iInitBuffSize) :
             this(iResourceType, 0, 0, 0, iFilename, false, false, iSaveReturn, iInitBuffSize) { }
 
+        /// <summary>
+        /// Neither a thumbnail nor a forced name; the file is saved on return.
+        /// </summary>
+        public ResourceRequest(ResourceType iResourceType, int iOrgId, int iOffId, int iProfileId, string iFilename)
+            : this(iResourceType, iOrgId, iOffId, iProfileId, iFilename, false, false, true) { }
+
         public ResourceRequest(ResourceType iResourceType, int iOrgId, int iOffId, int iProfileId, string iFilename,
             bool iThumbnail, bool iForceName, bool iSaveReturn)
             : this(iResourceType, iOrgId, iOffId, iProfileId, iFilename, iThumbnail, iForceName, iSaveReturn, 10000) { }

@@ -11,6 +11,10 @@ namespace BLUE.Global.Abstract
         Mrs,
         Miss,
         Dr,
-        None
+        None,
+        NotSet = None,
+        Empty = None,
+        Default = None,
+        Unknown = None,
     }
 }

@@ -12,6 +12,7 @@ namespace BLUE.Global.Abstract
         None = 0,
         Scheduler = 1,
         eConsult = 2,
+        Basic = 4,
            
     }
 }

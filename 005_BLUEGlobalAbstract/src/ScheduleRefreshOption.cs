@@ -7,7 +7,8 @@ namespace BLUE.Global.Abstract
     { 
         Manual,
         Broadcast,
-        Timed
+        Timed,
+        TimeSpan = Timed,
     }
 
 }

@@ -4,7 +4,6 @@ using System.Xml;
 using System.Web;
 using System.Diagnostics;
 using System.Data.SqlClient;
-using BLUE.Global.Data;
 using Newtonsoft.Json;
 
 namespace BLUE.Global.Abstract
@@ -73,7 +72,7 @@ namespace BLUE.Global.Abstract
 		/// </summary>
 		/// <param name="iXmlString"></param>
 		/// <param name="iType">Type of Xml String (document, element, etc)</param>
-		public Server(string iXmlString, XmlStringTypes iType)
+		public Server(string iXmlString, XmlStringTypes iType = XmlStringTypes.FullCompact)
 		{
 			try
 			{
@@ -96,7 +95,7 @@ namespace BLUE.Global.Abstract
 		/// </summary>
 		/// <param name="iXmlNode">the xml node</param>
 		/// <param name="iType">type of xml (document, element, etc)</param>
-		public Server(XmlNode iXmlNode, XmlStringTypes iType)
+		public Server(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.FullCompact)
 		{ parseXMLNode(iXmlNode, iType); }
 
 		/// <summary>

@@ -6,6 +6,9 @@ namespace BLUE.Global.Abstract
     public enum SignatureTypes
     {
         Patient,
-        User
+        User,
+        Initial,
+        CLIENT = Patient,
+        USER = User,
     }
 }

@@ -9,6 +9,8 @@ namespace BLUE.Global.Abstract
         Day = 1,
         Week  = 2,
         Month = 3, 
-        Year = 4
+        Year = 4,
+        ASAP = 5,
+        Months = Month,
     }
 }

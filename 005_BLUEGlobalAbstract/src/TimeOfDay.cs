@@ -12,6 +12,8 @@ namespace BLUE.Global.Abstract
         Morning = 1, 
         Afternoon = 2,
         Evening = 3, 
-        BetweenTime = 4
+        BetweenTime = 4,
+        Around = 5,
+        Anytime = None,
     }
 }

@@ -445,7 +445,7 @@ namespace BLUE.Global.Abstract
                     (iLastname.Length > 0 ? iLastname.Trim() : ""));
         }
 
-        public static string GetFullName(Gender iGender, Salutation iTitle, string iFirstname, string iMiddlename, string iLastname, string iNickname, Boolean iShowMiddle)
+        public static string GetFullName(Gender iGender, Salutation iTitle, string iFirstname, string iMiddlename, string iLastname, string iNickname, Boolean iShowMiddle = true)
         {
             iTitle = Tools.UpdateTitle(iGender, iTitle);
             if (iShowMiddle)

@@ -12,6 +12,7 @@ namespace BLUE.Global.Abstract
      Charting = 1,
      TreatmentPlan = 2, 
      Treatment = 4,
-     Unknown = 8
+     Unknown = 8,
+     Basic = 16,
     }
 }

@@ -18,5 +18,6 @@ namespace BLUE.Global.Abstract
         CpWeb_Document = 10,
         CpWeb_SPTV = 11, 
         CpWeb_Report = 12,
+        OrgApp = 13,
     }
 }

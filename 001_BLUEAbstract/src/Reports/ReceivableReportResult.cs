@@ -127,7 +127,7 @@ namespace BLUE.Abstract.Reports
                     this.InsPayment = (iReader["insPayment"] == DBNull.Value ? 0 : (double)Convert.ChangeType(iReader["insPayment"], typeof(double), CultureInfo.InvariantCulture));
 
                 if (iReader.GetSchemaTable().Select("ColumnName='user_name'").Length > 0)
-                    this.UserFullName = (iReader["user_name"] == DBNull.Value ? "" : iReader["user_name"].ToString().GetFullName());
+                    this.UserFullName = (iReader["user_name"] == DBNull.Value ? "" : Tools.GetFullName(iReader["user_name"].ToString()));
 
                 // The name is split by the shared name helpers, so the full, first and last names
                 // and salutation always come from the same source text.
@@ -149,10 +149,10 @@ namespace BLUE.Abstract.Reports
 
         void PopulateClientName(string iClientName)
         {
-            this.ClientFirstName = iClientName.GetFirstName();
-            this.ClientLastName = iClientName.GetLastName();
-            this.ClientSalutation = iClientName.GetSalutation();
-            this.ClientFullName = iClientName.GetFullName();
+            this.ClientFirstName = Tools.GetFirstName(iClientName);
+            this.ClientLastName = Tools.GetLastName(iClientName);
+            this.ClientSalutation = Tools.GetSalutation(iClientName);
+            this.ClientFullName = Tools.GetFullName(iClientName);
         }
 
         /// <summary>

@@ -183,7 +183,7 @@ namespace BLUE.Abstract.Reports
                     this.Lab = (iReader["lab"] == DBNull.Value ? 0 : (double)Convert.ChangeType(iReader["lab"],typeof(double), CultureInfo.InvariantCulture));
 
                 if (iReader.GetSchemaTable().Select("ColumnName='user_name'").Length > 0)
-                    this.UserFullName = (iReader["user_name"] == DBNull.Value ? "" : iReader["user_name"].ToString().GetFullName());
+                    this.UserFullName = (iReader["user_name"] == DBNull.Value ? "" : Tools.GetFullName(iReader["user_name"].ToString()));
 
                 if (iReader.GetSchemaTable().Select("ColumnName='gender'").Length > 0)
                     this.Gender = (Gender)(iReader["gender"] == DBNull.Value ? 0 : Convert.ToInt32(iReader["gender"]));

@@ -1203,7 +1203,7 @@ namespace BLUE.Global.Abstract.Mail
         /// </summary>
         public Exception Append(string iFolderName, MailMessage iMessage)
         {
-            ModifiedUtf7Encoding.Encode(iFolderName);
+            iFolderName = ModifiedUtf7Encoding.Encode(iFolderName);
 
             StringBuilder emailMessage = new StringBuilder();
             using (StringWriter str = new StringWriter(emailMessage))
@@ -1357,7 +1357,7 @@ namespace BLUE.Global.Abstract.Mail
                             }
                             else
                             {
-                                iHeader.AppendLine(str2);
+                                iHeader.Append(str2).Append("\r\n");
                             }
                         }
 

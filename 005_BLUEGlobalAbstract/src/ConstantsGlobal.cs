@@ -1,0 +1,10 @@
+namespace BLUE.Global.Abstract
+{
+    public static class ConstantsGlobal
+    {
+        /// <summary>
+        /// The source name the log entries carry.
+        /// </summary>
+        public const string ApplicationName = "BLUE";
+    }
+}
