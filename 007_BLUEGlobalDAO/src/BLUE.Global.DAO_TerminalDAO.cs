@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using BLUE.Global.Abstract;
 using System.Windows.Forms;
 using System.Xml;
-using VSocket;
+using static BLUE.Global.DAO.VSocket;
 using System.Net.Sockets;
 using Newtonsoft.Json;
 using System.Management;
@@ -168,7 +168,7 @@ namespace BLUE.Global.DAO
 			return hasUpdate;
 		}
 
-        public static bool UpdateModRights(int iTerminalId, string iModRights, out System.Exception iErr)
+        public static bool UpdateModRights(int iTerminalId, string iModRights, ref System.Exception iErr)
         {
             // The array order, id first and rights second, is the positional contract that the
             // object[] overload and the web API call both rely on.
@@ -736,7 +736,7 @@ namespace BLUE.Global.DAO
             return term;
         }
 
-        public static List<Terminal> GetByOrgId(int iOrgId, out Exception err)
+        public static List<Terminal> GetByOrgId(int iOrgId, ref Exception err)
         {
             // Passing a null socket makes the network path use the shared VSocketRef connection.
             return GetByOrgId(null, iOrgId, out err);

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using System.Net.Sockets;
-using VSocket;
+using static BLUE.Global.DAO.VSocket;
 
 namespace BLUE.Global.DAO
 {
@@ -159,7 +159,7 @@ namespace BLUE.Global.DAO
 
                 resultString = GenericWebApi.SendWebApiRequest(iOnComplete, "DAO",
                     GenericWebApi.GetCaller(nameof(RequiresUpdate)), resultString,
-                    MethodType.Post, out iErr);
+                    MethodType.Post, ref iErr);
 
                 if (iErr == null && !string.IsNullOrWhiteSpace(resultString))
                 {

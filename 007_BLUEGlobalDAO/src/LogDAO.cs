@@ -7,7 +7,7 @@ using System.Xml;
 using BLUE.Global.Abstract;
 using Newtonsoft.Json;
 using BLUE.Global.DAO;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 using System.Net.Sockets;
 using System.Text;
 using System.Linq;
@@ -419,7 +419,7 @@ namespace BLUE.Global.DAO
             return false;
         }
       
-        public static void Write(string iSource, string iLogName, Exception e, EventLogEntryType EntryType, bool isFatal = true, IEnumerable<Claim> iClaims = null)
+        public static void Write(string iSource, string iLogName, Exception e, EventLogEntryType EntryType = EventLogEntryType.Error, bool isFatal = true, IEnumerable<Claim> iClaims = null)
         {
             Write(iSource, iLogName, e, EntryType, null, isFatal, iClaims);
         }

@@ -513,7 +513,7 @@ namespace BLUE.Global.DAO
                     {
                         byte[] lBytes = null;
                         FileDAO.GetFile(ResourceType.EmailAttachment, lMailMessage.OrgId, -1, -1, lAtt.FilenameDb,false, ref lBytes);
-                        lAtt.SetBody(lBytes.ToString());
+                        lAtt.SetBody(Convert.ToBase64String(lBytes));
                     }
                 }
             }

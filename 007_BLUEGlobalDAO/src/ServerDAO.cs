@@ -4,7 +4,7 @@ using BLUE.Global.Abstract;
 using System.Data.SqlClient;
 using System.Xml;
 using System.Net.Sockets;
-using VSocket;
+using static BLUE.Global.DAO.VSocket;
 
 namespace BLUE.Global.DAO
 {

@@ -1,6 +1,8 @@
 using System;
 using System.Net.Mime;
 using System.Text;
+using System.Web;
+using System.Xml;
 
 namespace BLUE.Global.Abstract.Mail
 {
@@ -13,8 +15,53 @@ namespace BLUE.Global.Abstract.Mail
         public HeaderDictionary Headers = new HeaderDictionary();
         public string Filename = string.Empty;
         public string Body = string.Empty;
+
+        /// <summary>
+        /// The name of the file that keeps the part's bytes, for a part not kept in the XML.
+        /// </summary>
+        public string FilenameDb = string.Empty;
         private string _rawHeaders = string.Empty;
         private bool _bodyIsBase64;
+
+        public Attachment()
+        {
+        }
+
+        /// <summary>
+        /// Parses the string of ToXmlString.
+        /// </summary>
+        public Attachment(string iXmlString)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(iXmlString);
+            ParseXmlNode(doc.DocumentElement);
+        }
+
+        internal void ParseXmlNode(XmlNode iNode)
+        {
+            Int32.TryParse(iNode.Attributes["o"].Value, out Id);
+            RawHeaders = HttpUtility.HtmlDecode(iNode["h"].InnerText);
+            FilenameDb = HttpUtility.HtmlDecode(iNode["fd"].InnerText);
+            Body = HttpUtility.HtmlDecode(iNode["b"].InnerText);
+            _bodyIsBase64 = Utilities.Is(ContentTransferEncoding, "base64") && !ContentType.MediaType.StartsWith("text/", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// The id, headers and file name, and the body where ShouldSaveBodyInXml says so.
+        /// </summary>
+        public override string ToXmlString()
+        {
+            return "<at o='" + Id + "'><h>" + HttpUtility.HtmlEncode(RawHeaders) + "</h><fd>" + HttpUtility.HtmlEncode(FilenameDb) +
+                "</fd><b>" + (ShouldSaveBodyInXml() ? HttpUtility.HtmlEncode(Body) : string.Empty) + "</b></at>";
+        }
+
+        /// <summary>
+        /// Text parts travel inside the message's XML; any other part gets a file of its own.
+        /// </summary>
+        public bool ShouldSaveBodyInXml()
+        {
+            return ContentType.MediaType.StartsWith("text/", StringComparison.OrdinalIgnoreCase);
+        }
 
         /// <summary>
         /// The part's header lines; setting them fills Headers and Filename.

@@ -6,7 +6,7 @@ using System.Text;
 using System.Xml;
 using BLUE.Global.Abstract;
 using BLUE.Global.Abstract.Generic;
-using VSocket;
+using static BLUE.Global.DAO.VSocket;
 
 namespace BLUE.Global.DAO.Generic
 {
