@@ -51,7 +51,7 @@ namespace BLUE.Global.Controls
             TabStop = true;
             // A stored value can only turn the tablet off: the tablet is used only if the device
             // is present and the value is 1.
-            var regVal = Tools.GetFromRegistryRoot("topazEnabled");
+            var regVal = Abstract.Tools.GetFromRegistryRoot("topazEnabled");
             if (regVal != null)
             {
                 if (vTopazSignature1.IsDevicePresent)

@@ -38,9 +38,8 @@ namespace BLUE.Global.Tools
         }
 
         /// <summary>
-        /// Null or empty text clears the control's entry; any other text adds it again, even if it
-        /// is already listed. Count therefore counts entries, not distinct controls. ErrorsChanged
-        /// fires on every call.
+        /// Null or empty text clears the control's entry; any other text lists the control once.
+        /// ErrorsChanged fires on every call.
         /// </summary>
         public void SetError(Control ctl, string text)
         {
@@ -48,7 +47,7 @@ namespace BLUE.Global.Tools
             {
                 this.errors.Remove(ctl);
             }
-            else
+            else if (!this.errors.Contains(ctl))
             {
                 this.errors.Add(ctl);
             }

@@ -1,5 +1,4 @@
 using System;
-using Google.Cloud.Speech.V1;
 using NAudio.Wave;
 using BLUE.Global.DAO;
 using System.Net.Http;

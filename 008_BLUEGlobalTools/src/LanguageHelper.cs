@@ -142,9 +142,9 @@ namespace BLUE.Global.Tools
 
         /// <summary>
         /// Picks a culture by matching words of the language description against English culture
-        /// names. The culture is chosen by three passes, and each later pass that finds something
-        /// replaces the earlier result, so the third pass has the final say. If no pass matches,
-        /// the current thread culture is returned.
+        /// names: a culture whose name holds every word, else one whose name holds any word. A
+        /// culture whose name holds the interface language's text has the final say. If no pass
+        /// matches, the current thread culture is returned.
         /// </summary>
         public static CultureInfo GetCultureInfo(GoogleLanguage iLanguage)
         {
@@ -169,12 +169,9 @@ namespace BLUE.Global.Tools
                 // from GetCultures.
                 newCulture = new CultureInfo(list.FirstOrDefault().Key.Name);
             }
-            // This pass accepts a culture whose English name contains any one keyword. Any culture
-            // that passed the All check also passes this one whenever there is at least one
-            // keyword. So a hit in the first pass is always replaced here, usually by whichever
-            // culture comes first in Formats.
-            list = Formats.Where(x => xKeywords.Any(x.Key.EnglishName.ToUpperInvariant().Contains)).ToList();
-            if (!Utils.ListIsEmptyOrNull(list))
+            // Only when no culture holds every keyword: a culture whose English name contains any
+            // one keyword, whichever comes first in Formats.
+            else if (!Utils.ListIsEmptyOrNull(list = Formats.Where(x => xKeywords.Any(x.Key.EnglishName.ToUpperInvariant().Contains)).ToList()))
             {
                 newCulture = new CultureInfo(list.FirstOrDefault().Key.Name);
             }
