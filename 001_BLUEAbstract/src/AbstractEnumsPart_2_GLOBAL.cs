@@ -107,8 +107,8 @@ namespace BLUE.Abstract {
         IV_SC = 86,
         INTRADERMAL = 87,
         CARDIAC = 88,
-        BILIARY = 89
-
+        BILIARY = 89,
+        None = 90,
     }; //RouteTypes
 
 
@@ -150,7 +150,8 @@ namespace BLUE.Abstract {
         /// date gives the next block.
         /// </summary>
         [System.ComponentModel.Description("Every 4 Weeks")]
-        Monthly
+        Monthly,
+        Standard,
     } //ScheduleTypes
 
     /// <summary>
@@ -236,7 +237,8 @@ namespace BLUE.Abstract {
         UnAllocate = 3,
         Reverse = 4,
         Refund = 5,
-        NSF = 6
+        NSF = 6,
+        Unidentified = 7,
     };
 
     /// <summary>
@@ -272,7 +274,8 @@ namespace BLUE.Abstract {
         StudentPicker,
         DatagridView,
         StudentImagePicker,
-        RadioButton
+        RadioButton,
+        Locked,
     }; //SmartFormItemTypes
 
     public enum SmartFormType
@@ -350,8 +353,8 @@ namespace BLUE.Abstract {
         [System.ComponentModel.Description("Oral & Maxillofacial Radiology")]
         Oral_Maxillofacial_Radiology,
         [System.ComponentModel.Description("Oral & Maxillofacial Surgery")]
-        Oral_Maxillofacial_Surgery
-
+        Oral_Maxillofacial_Surgery,
+        Undefined,
     } // SpecialtyUS
 
 
@@ -482,7 +485,8 @@ namespace BLUE.Abstract {
         /// V = 7 has the same number as F = 7 in ToothSurfaceADA. A cast between the two enums
         /// turns V into F.
         /// </summary>
-        V = 7
+        V = 7,
+        None = 8,
     } //ToothSurface
 
     public enum ToothSurfaceADA
@@ -493,7 +497,8 @@ namespace BLUE.Abstract {
         D = 4,//Distal (toward the mesial or distal tooth): 
         B = 5,//Buccal (toward the cheek or outer side of the mouth):
         L = 6,//Lingual (toward the tongue or inner side of the mouth): 
-        F = 7//Facial (“F” is used when its too difficult to determine whether a tooth is Buccal or Labial) 
+        F = 7, //Facial (“F” is used when its too difficult to determine whether a tooth is Buccal or Labial)
+        None = 8,
     }//ToothSurfaceADA
 
     public enum ToothSystem
@@ -1083,7 +1088,8 @@ namespace BLUE.Abstract {
         Associate,
         Regular,
         Senior
-        ,Executive
+        ,Executive,
+        Provider,
     } // UserLevels
 
     /// <summary>
@@ -1110,7 +1116,8 @@ namespace BLUE.Abstract {
         Vacation,
         Maternity_Leave,
         Ready,
-        Lunch
+        Lunch,
+        Active = 10,
     } //UserStatusTypes
     
     /// <summary>
@@ -1130,7 +1137,8 @@ namespace BLUE.Abstract {
         System,
         TreatmentCoordinator,
         Instructor,
-        Owner
+        Owner,
+        Admin = 12,
     } //UserTypes
 
     /// <summary>
@@ -1270,7 +1278,8 @@ namespace BLUE.Abstract {
         Before_Bed = 6,
         Before_Cleansing = 7,
         During_Cleansing = 8,
-        After_Cleansing = 9
+        After_Cleansing = 9,
+        None = 10,
     }
     /// <summary>
     /// Values are fixed from 0 to 3 and can be stored.
@@ -1380,4 +1389,19 @@ namespace BLUE.Abstract {
         Bottom = 3
     } //YAlignment
 
+    /// <summary>
+    /// What a column of the schedule shows.
+    /// </summary>
+    public enum ScheduleColumnTypes
+    {
+        Provider,
+    }
+
+    /// <summary>
+    /// The kind of thing a record is about.
+    /// </summary>
+    public enum ThingTypes
+    {
+        APPLICATION,
+    }
 }

@@ -87,7 +87,7 @@ namespace BLUE.Abstract
         Every_30_Days,
         As_Needed,
         One_Time,
-
+        None,
     }
     public enum FurcationTypes
     {
@@ -117,6 +117,10 @@ namespace BLUE.Abstract
         ServiceCodes = 2,
         [System.ComponentModel.Description("Reconciliation")]
         Reconciliation = 3,
+        FEE_AND_PAYMENT = FeeAndPayment,
+        RECONCILIATION = Reconciliation,
+        SERVICE_CODES_DETAILED = 4,
+        USERS_RECONCILIATION = 5,
     }
 
     /// <summary>
@@ -130,6 +134,8 @@ namespace BLUE.Abstract
         UnallocatedPayment = 0,
         [System.ComponentModel.Description("AllocatedDeposit")]
         AllocatedDeposit = 1,
+        ALLOCATED_DEPOSIT = AllocatedDeposit,
+        UNALLOCATED_PAYMENT = UnallocatedPayment,
     }
 
     /// <summary>
@@ -161,6 +167,10 @@ namespace BLUE.Abstract
         FeeAndPayment = 2,
         [System.ComponentModel.Description("ServiceCodes")]
         ServiceCode = 3,
+        APPOINTMENT = Appointment,
+        FEE_AND_PAYMENT = FeeAndPayment,
+        SERVICE_CODES_DETAILED = 4,
+        SERVICE_CODE_GROUP = ServiceCodeGroup,
     }
     /// <summary>
     /// Both is its own value (3), not Bleed|Sup combined. Bleed|Sup happens to equal 3 only because
@@ -179,7 +189,11 @@ namespace BLUE.Abstract
         Crossed_Out,
         Uncrossed_Out,
         Note_Type_Changed,
-        Time_Changed
+        Time_Changed,
+        Cancel,
+        DELETED,
+        Restore,
+        Update,
     }
     public enum ImageProFileType
     {
@@ -200,7 +214,20 @@ namespace BLUE.Abstract
         Has_MessagePro,
         Term_Has_FormPro,
         Has_Chairside,
-        Has_Weblink
+        Has_Weblink,
+        ChairsidePro,
+        ChartPro,
+        DocumentPro,
+        FormPro,
+        ImagePro,
+        MessagePro,
+        NotePro,
+        ProFormAndDocumentAndImageAndNotePro,
+        ProFormForThisTerminal,
+        PunchClock,
+        SchedulePro,
+        TreatmentPro,
+        WebLink,
     }
     /// <summary>
     /// All is -1, so Not_Set falls to 0 and is the default. The remaining members count up from 1.
@@ -217,6 +244,7 @@ namespace BLUE.Abstract
         NotGeneralAdmin,
         MakePurchase,
         ClickDisabledModule,
+        UserExitSelection_Click = 9,
     }
     /// <summary>
     /// All is -1, so NotSet is 0 and is the default.
@@ -228,7 +256,8 @@ namespace BLUE.Abstract
         WorkPadPendingItems,
         WorkPadCurrentNote,
         FillingSettings,
-        AnestheticsSettings
+        AnestheticsSettings,
+        Clients = 5,
     }
     public enum InsCodeClassTypes
     {
@@ -381,6 +410,12 @@ namespace BLUE.Abstract
         TreatmentSmartForm,
         SmartForm,
         TreatmentTool,
+        Client,
+        FormEntry,
+        GeneralDoc,
+        MeadProduct,
+        Note,
+        PPresentaion,
     }
     public enum LanguageLUT
     {
@@ -416,7 +451,21 @@ namespace BLUE.Abstract
         Physician,
         Consultant,
         EPortfolio,
-        UserFile
+        UserFile,
+        ALL = All,
+        AUTHORIZEDFOR = 11,
+        CHARGETOCASE = 12,
+        COVEREDBYPOLICY = 13,
+        ClientWithCaseMgr = 14,
+        DOCTOR = 15,
+        EXTERNALLYREFENCED = 16,
+        E_PORTFOLIO = EPortfolio,
+        FAMILY = 17,
+        HasPortfolio = 18,
+        HasUserFile = 19,
+        INSURED = 20,
+        MANAGEDBY = 21,
+        USER = 22,
     }
     public enum ListBaseTypes
     {
@@ -429,6 +478,8 @@ namespace BLUE.Abstract
         UserDocument,
         TreatmentType,
         OrgReminderSetting,
+        ColorCodings = 8,
+        Not_Set = NotSet,
     }
     public enum ListerSortType
     {
@@ -538,7 +589,8 @@ namespace BLUE.Abstract
         CrownAndBridge,
         Medication,
         RX,
-        OTC
+        OTC,
+        DynamicProperty = 14,
     }
     public enum MediaItemType
     {
@@ -557,7 +609,9 @@ namespace BLUE.Abstract
         Annotation,
         FMSTemplateItem,
         FMSTemplateSubmitResult,
-        FMSTemplateBlueprint
+        FMSTemplateBlueprint,
+        Chalk,
+        Movie,
     }
     public enum MessageDistributionTypes
     {
@@ -685,7 +739,13 @@ namespace BLUE.Abstract
     public enum NoteTypes
     {
         Other, Personal, Medical_General, Medical_History, Drug_History, Drug_Alergy, Other_Alergy, Procedural_Comment, NoteText,
-        Insurance, Referred_To, Referred_By, Staff_Note, FeeGuidePricing
+        Insurance, Referred_To, Referred_By, Staff_Note, FeeGuidePricing,
+        EOBNote,
+        IPCheckOut,
+        IPPreOp,
+        IPSurgical,
+        Normal,
+        Payment,
     }
     public enum NotificationType
     {
@@ -730,6 +790,15 @@ namespace BLUE.Abstract
         ServiceCode,
         CriticallyAppraisedTopics,
         MedProductProperty,
+        ClientImage = 17,
+        ClientIntraoralImage = 18,
+        DiagSetupPresentation = 19,
+        ExampleImage = 20,
+        Patient = 21,
+        Person = 22,
+        SimulationPresentation = 23,
+        TreatmentPresentation = 24,
+        ViewPresentation = 25,
     }
     /// <summary>
     /// Each label ends with the code that OralCavityCode gives for the same number. The two must be
@@ -796,6 +865,9 @@ namespace BLUE.Abstract
         SeenPatient = 1,
         [System.ComponentModel.Description("Patient By History")]
         HistoryPatient = 2,
+        EXAMINED_BY_USER = 3,
+        HISTORY_IN_TIME = 4,
+        PATIENT_INFO = 5,
     }
     /// <summary>
     /// Numbered by position from Provider=0. Append only, so existing numbers keep their meaning.
@@ -878,6 +950,13 @@ namespace BLUE.Abstract
         Prosthodontist = 108,
         [System.ComponentModel.Description("Other")]
         OtherOut = 109,
+        CLIENT = Client,
+        ClientMale = 110,
+        OFFICE = Office,
+        ORG = 111,
+        ORGANISATION = 112,
+        STUDENT = Student,
+        USER = 113,
     }
 
     /// <summary>
@@ -990,6 +1069,7 @@ namespace BLUE.Abstract
         S,
         [System.ComponentModel.Description("None of the others are applicable.")]
         X,
+        None = 8,
     }
     public enum ProsthesisMaterial
     {
@@ -1034,7 +1114,9 @@ namespace BLUE.Abstract
         [System.ComponentModel.Description("Saskatchewan")]
         SK = 11,
         [System.ComponentModel.Description("Yukon")]
-        YT = 12
+        YT = 12,
+        Add = 13,
+        Count = 14,
     }
     public enum PunchInSourceTypes
     {
@@ -1057,6 +1139,7 @@ namespace BLUE.Abstract
         On_Break = 4,
         On_Emergency_Leave = 5,
         adjustment =6,
+        Unknown = 7,
     }
     /// <summary>
     /// Implicit members run 0-20, ending at EduPro=20. CPTV is set to 23, so 21 and 22 are not
@@ -1108,6 +1191,10 @@ namespace BLUE.Abstract
         EduPro,
         [System.ComponentModel.Description("SPTV")]
         CPTV =  23,
+        ChairsidePRO = 24,
+        MessagePRO = MessagePro,
+        PRO = 25,
+        WebLinkPRO = 26,
     }
     public enum PurchaseType
     {
@@ -1148,7 +1235,10 @@ namespace BLUE.Abstract
         Document,
         NoteTemplate,
         Image,
-        TemplateForm
+        TemplateForm,
+        NOTE,
+        PatientForm,
+        PatientFormEmailed_PendingSignature,
     }
     public enum ReferralReason
     {
@@ -1240,5 +1330,11 @@ namespace BLUE.Abstract
         Backwards,
         Other,
         Under_or_Overexposed
+    }
+
+    public enum OnOrOff
+    {
+        Off,
+        On,
     }
 }

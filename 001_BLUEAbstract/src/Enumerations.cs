@@ -88,8 +88,10 @@ namespace BLUE.Abstract
         Anesthetics = 4,
         Filling = 5,
         NextAppointment = 6,
-        NeedsMoreWork = 7
-
+        NeedsMoreWork = 7,
+        Appointment = 8,
+        ClientIdQuestionnaire = 9,
+        ClientMotivation = 10,
     }
 
     public enum DrawInputMode
@@ -252,7 +254,9 @@ namespace BLUE.Abstract
         PreOp = 3,
         Promotional = 4,
         Form = 5,
-        Image = 6
+        Image = 6,
+        PatientForm = 7,
+        SingleImage = 8,
     }
 
     public enum EmailReplyBackTypes
@@ -296,7 +300,8 @@ namespace BLUE.Abstract
         All = -1,
         None = 0,
         Simple = 1,
-        Complex = 2
+        Complex = 2,
+        FillingDetailTypeUnknown = 3,
     }
 
     /// <summary>
@@ -366,7 +371,15 @@ namespace BLUE.Abstract
         Fax = 5,
         Pager = 6,
         SecondaryMobile = 7,
-        SecondaryEmail = 8
+        SecondaryEmail = 8,
+        CELL = 9,
+        CellPhone = 10,
+        ClientPhone = 11,
+        CoParentCellPhone = 12,
+        CoParentHomePhone = 13,
+        EmailAddress = 14,
+        Phone = 15,
+        Sms = 16,
     }
 
     public enum Ethnicity
@@ -638,7 +651,11 @@ namespace BLUE.Abstract
     {
         Invite = 0,
         ResendPassword = 1,
-        ShareInviteCombo = 2
+        ShareInviteCombo = 2,
+        Connect = 3,
+        Initial = 4,
+        Reimburse = 5,
+        ResendInvitationSameDay = 6,
     }
 
     /// <summary>
@@ -881,7 +898,8 @@ namespace BLUE.Abstract
         [Description("At Reception")]
         Reception,
         [Description("Seated For Another Appointment")]
-        SeatedForAnotherAppointment
+        SeatedForAnotherAppointment,
+        GoingOut,
     }
 
     public enum ClientListerSortType
@@ -962,7 +980,32 @@ namespace BLUE.Abstract
         UpdateeConsult = 13,
         [Description("Delete eConsult")]
         DeleteeConsult = 14,
-        EhfileInvitation = 15
+        EhfileInvitation = 15,
+        Collab = 16,
+        CollabDelete = 17,
+        CollabShare = 18,
+        CollabShareDelete = 19,
+        CollabShareUpdate = 20,
+        Document = 21,
+        Image = 22,
+        Message = 23,
+        MessageNotify = 24,
+        PPt = 25,
+        Referral = 26,
+        ReferralUpdate = 27,
+        Scheduling = 28,
+        SchedulingCancel = 29,
+        SchedulingModify = 30,
+        Share = 31,
+        ShareDelete = 32,
+        ShareUpdate = 33,
+        TxnReviewCreate = 34,
+        TxnReviewResult = 35,
+        TxnReviewUpdate = 36,
+        Undefined = 37,
+        VideoConsult = 38,
+        VideoConsultCancelled = 39,
+        VideoConsultUpdate = 40,
     }
 
     /// <summary>
@@ -1009,7 +1052,19 @@ namespace BLUE.Abstract
         StickyNote = 35,
         HtmlPage = 36,
         TreatmentTypeMessage = 37,
-        PartTimeStudent=38
+        PartTimeStudent=38,
+        BReferor = 39,
+        BReview = 40,
+        Card_Video_Report_PhotoBook_Url = 41,
+        Class = 42,
+        ClientAppWrite = 43,
+        Connect = 44,
+        Credentials = 45,
+        GoToMeeting = 46,
+        Meeting = 47,
+        Milestone = 48,
+        PPt = 49,
+        Parking = 50,
     }
 
     /// <summary>
@@ -1021,7 +1076,12 @@ namespace BLUE.Abstract
         None = 0,
         Mobile = 1,
         Email = 2,
-        Both = 3
+        Both = 3,
+        EmailAndSms = 4,
+        Sms = 5,
+        SmsEmail = 6,
+        SmsOnly = 7,
+        Undefined = 8,
     }
 
     public enum ComponentItemButtontype
@@ -1094,5 +1154,21 @@ namespace BLUE.Abstract
         MassPerVolPercentage = 1,
         MassPerVol_mg_mL = 2,
         PartsPer = 3
+    }
+
+    /// <summary>
+    /// The kind of a document sent to the patient portal.
+    /// </summary>
+    public enum DocTypes
+    {
+        Document,
+    }
+
+    /// <summary>
+    /// Whether the doctor has completed the notes of an appointment; stored as a number. No
+    /// member is named in the code.
+    /// </summary>
+    public enum DrHasCompletedNotes
+    {
     }
 }

@@ -984,11 +984,12 @@ namespace BLUE.Global.Abstract
     }
 
     /// <summary>
-    /// The state of an object against the database.
+    /// The state of an object against the database; Read is an object loaded and not changed,
+    /// which needs no save. The default (0) is not Read.
     /// </summary>
     public enum ObjectStatusType
     {
-        Read,
+        Read = 1,
     }
 
     /// <summary>

@@ -61,7 +61,7 @@ namespace BLUE.Abstract.Briefcase
         /// <summary>
         /// An empty string leaves every default in place; malformed XML is logged, not thrown.
         /// </summary>
-        public Anesthetics(string iXmlString, XmlStringTypes iType)
+        public Anesthetics(string iXmlString, XmlStringTypes iType = XmlStringTypes.Compact)
         {
             try
             {
@@ -81,7 +81,7 @@ namespace BLUE.Abstract.Briefcase
         /// <summary>
         /// Unlike the string constructor, parse errors from this path reach the caller.
         /// </summary>
-        public Anesthetics(XmlNode iXmlNode, XmlStringTypes iType)
+        public Anesthetics(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Compact)
         {
             parseXMLNode(iXmlNode, iType);
         }

@@ -96,7 +96,7 @@ namespace BLUE.Abstract.Briefcase
             }
         }
 
-        public CategoryBase(string iXmlString, XmlStringTypes iType)
+        public CategoryBase(string iXmlString, XmlStringTypes iType = XmlStringTypes.Compact)
         {
             try
             {
@@ -113,7 +113,7 @@ namespace BLUE.Abstract.Briefcase
             }
         }
 
-        public CategoryBase(XmlNode iXmlNode, XmlStringTypes iType)
+        public CategoryBase(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Compact)
         {
             this.parseXMLNode(iXmlNode, iType);
         }

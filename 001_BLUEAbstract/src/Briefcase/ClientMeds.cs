@@ -71,7 +71,7 @@ namespace BLUE.Abstract.Briefcase
     /// An empty string leaves a default object; malformed XML is logged and swallowed rather than
     /// thrown.
     /// </summary>
-    public ClientMeds(string iXmlString, XmlStringTypes iType)
+    public ClientMeds(string iXmlString, XmlStringTypes iType = XmlStringTypes.Compact)
       : this()
     {
       try
@@ -93,7 +93,7 @@ namespace BLUE.Abstract.Briefcase
     /// Unlike the string constructor this does not chain to the default one, so Status is not set
     /// to Enabled first, and parse errors are not caught here.
     /// </summary>
-    public ClientMeds(XmlNode iXmlNode, XmlStringTypes iType)
+    public ClientMeds(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Compact)
     {
       parseXMLNode(iXmlNode, iType);
     }

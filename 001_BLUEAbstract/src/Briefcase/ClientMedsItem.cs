@@ -78,7 +78,7 @@ namespace BLUE.Abstract.Briefcase
       }
     }
 
-    public ClientMedsItem(string iXmlString, XmlStringTypes iType)
+    public ClientMedsItem(string iXmlString, XmlStringTypes iType = XmlStringTypes.Compact)
       : this()
     {
       try
@@ -99,7 +99,7 @@ namespace BLUE.Abstract.Briefcase
     /// <summary>
     /// Does not chain to the default constructor and does not catch parse errors.
     /// </summary>
-    public ClientMedsItem(XmlNode iXmlNode, XmlStringTypes iType)
+    public ClientMedsItem(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Compact)
     {
       parseXMLNode(iXmlNode, iType);
     }

@@ -56,7 +56,7 @@ namespace BLUE.Abstract.Briefcase
             }
         }
 
-        public ClientMedsItemHist(string iXmlString, XmlStringTypes iType)
+        public ClientMedsItemHist(string iXmlString, XmlStringTypes iType = XmlStringTypes.Compact)
         {
             try
             {
@@ -73,7 +73,7 @@ namespace BLUE.Abstract.Briefcase
             }
         }
 
-        public ClientMedsItemHist(XmlNode iXmlNode, XmlStringTypes iType)
+        public ClientMedsItemHist(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Compact)
         {
             parseXMLNode(iXmlNode, iType);
         }

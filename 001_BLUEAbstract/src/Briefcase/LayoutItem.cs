@@ -58,7 +58,7 @@ namespace BLUE.Abstract.Briefcase
         /// Exceptions are not caught here, unlike the string overload. A malformed node goes
         /// straight to the caller.
         /// </summary>
-        public LayoutItem(XmlNode iNode, XmlStringTypes iType)
+        public LayoutItem(XmlNode iNode, XmlStringTypes iType = XmlStringTypes.Compact)
         {
             this.parseXml(iNode, iType);
         }
@@ -67,7 +67,7 @@ namespace BLUE.Abstract.Briefcase
         /// An empty string leaves an unfilled item. A parse failure is logged and the partial
         /// result is kept.
         /// </summary>
-        public LayoutItem(string iXmlString, XmlStringTypes iType)
+        public LayoutItem(string iXmlString, XmlStringTypes iType = XmlStringTypes.Compact)
         {
             try
             {
@@ -352,7 +352,7 @@ namespace BLUE.Abstract.Briefcase
         /// An empty string yields a layout with only field defaults. Status stays unset here,
         /// unlike in the parameterless constructor.
         /// </summary>
-        public Layout(string iXmlString, XmlStringTypes iType)
+        public Layout(string iXmlString, XmlStringTypes iType = XmlStringTypes.Compact)
         {
             try
             {
@@ -369,7 +369,7 @@ namespace BLUE.Abstract.Briefcase
             }
         }
 
-        public Layout(XmlNode iXmlNode, XmlStringTypes iType)
+        public Layout(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Compact)
         {
             this.parseXMLNode(iXmlNode, iType);
         }

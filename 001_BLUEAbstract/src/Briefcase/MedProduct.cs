@@ -121,7 +121,7 @@ namespace BLUE.Abstract.Briefcase {
         /// An empty string gives default values. Malformed XML or missing elements are logged, not
         /// thrown.
         /// </summary>
-        public MedProduct(string iXmlString, XmlStringTypes iType){
+        public MedProduct(string iXmlString, XmlStringTypes iType = XmlStringTypes.Compact){
             try{
                 if (iXmlString != ""){
                     XmlDocument _doc = new XmlDocument();
@@ -136,7 +136,7 @@ namespace BLUE.Abstract.Briefcase {
         /// <summary>
         /// Parse errors from this constructor reach the caller.
         /// </summary>
-        public MedProduct(XmlNode iXmlNode, XmlStringTypes iType){
+        public MedProduct(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Compact){
             parseXMLNode(iXmlNode, iType);
         }
         protected void parseXMLNode(XmlNode iNode, XmlStringTypes iType){

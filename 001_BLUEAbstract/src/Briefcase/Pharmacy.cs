@@ -67,7 +67,7 @@ namespace BLUE.Abstract.Briefcase {
         /// An empty string leaves all defaults. Malformed XML or missing elements are logged, not
         /// thrown.
         /// </summary>
-        public Pharmacy(string iXmlString, XmlStringTypes iType){
+        public Pharmacy(string iXmlString, XmlStringTypes iType = XmlStringTypes.Compact){
             try{
                 if (iXmlString != ""){
                     XmlDocument _doc = new XmlDocument();
@@ -79,7 +79,7 @@ namespace BLUE.Abstract.Briefcase {
                 LogDAO.Write("Pharmacy", "BLUE", _e, EventLogEntryType.Error, true, null);
             }
         }
-        public Pharmacy(XmlNode iXmlNode, XmlStringTypes iType){
+        public Pharmacy(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Compact){
             parseXMLNode(iXmlNode, iType);
         }
         /// <summary>

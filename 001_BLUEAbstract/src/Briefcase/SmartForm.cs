@@ -81,7 +81,7 @@ namespace BLUE.Abstract.Briefcase
 
         }
 
-        public SmartForm(string iXmlString, XmlStringTypes iType)
+        public SmartForm(string iXmlString, XmlStringTypes iType = XmlStringTypes.Default)
         {
             try
             {
@@ -98,7 +98,7 @@ namespace BLUE.Abstract.Briefcase
             }
         }
 
-        public SmartForm(System.Xml.XmlNode iXmlNode, XmlStringTypes iType)
+        public SmartForm(System.Xml.XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Default)
         {
             this.parseXMLNode(iXmlNode, iType);
         }

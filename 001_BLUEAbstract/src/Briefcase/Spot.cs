@@ -61,7 +61,7 @@ namespace BLUE.Abstract.Briefcase
         /// An empty string yields a default spot with no teeth. Parse errors, including those
         /// raised inside Tooth, are logged here.
         /// </summary>
-        public Spot(string iXmlString, XmlStringTypes iType)
+        public Spot(string iXmlString, XmlStringTypes iType = XmlStringTypes.Compact)
         {
             try
             {
@@ -77,7 +77,7 @@ namespace BLUE.Abstract.Briefcase
                 BLUE.Global.DAO.LogDAO.Write("Spot", "BLUE", lException, EventLogEntryType.Error, true);
             }
         }
-        public Spot(XmlNode iXmlNode, XmlStringTypes iType)
+        public Spot(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Compact)
         {
             parseXMLNode(iXmlNode, iType);
         }

@@ -83,7 +83,7 @@ namespace BLUE.Abstract.Briefcase
         /// An empty string leaves every field at its default. Malformed XML is logged rather than
         /// thrown.
         /// </summary>
-        public Tooth(string iXmlString, XmlStringTypes iType)
+        public Tooth(string iXmlString, XmlStringTypes iType = XmlStringTypes.Compact)
         {
             try
             {
@@ -103,7 +103,7 @@ namespace BLUE.Abstract.Briefcase
         /// Has no try/catch, so parse errors reach the caller. This is the path Spot uses for each
         /// child node.
         /// </summary>
-        public Tooth(XmlNode iXmlNode, XmlStringTypes iType)
+        public Tooth(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Compact)
         {
             parseXMLNode(iXmlNode, iType);
         }

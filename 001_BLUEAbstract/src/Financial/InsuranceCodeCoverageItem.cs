@@ -32,7 +32,7 @@ namespace BLUE.Abstract.Financial
             Status = StatusType.ACTIVE;
         }
         
-        public InsuranceCodeCoverageItem(string iXmlString, XmlStringTypes iType)
+        public InsuranceCodeCoverageItem(string iXmlString, XmlStringTypes iType = XmlStringTypes.STANDARD)
         {
             try
             {
@@ -51,7 +51,7 @@ namespace BLUE.Abstract.Financial
             }
         }
         
-        public InsuranceCodeCoverageItem(XmlNode iXmlNode, XmlStringTypes iType)
+        public InsuranceCodeCoverageItem(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.STANDARD)
         {
             parseXMLNode(iXmlNode, iType);
         }

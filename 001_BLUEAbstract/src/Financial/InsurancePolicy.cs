@@ -127,7 +127,7 @@ namespace BLUE.Abstract.Financial
             Status = StatusType.Active;
         }
 
-        public InsurancePolicy(string iXmlString, XmlStringTypes iType)
+        public InsurancePolicy(string iXmlString, XmlStringTypes iType = XmlStringTypes.XmlNode)
         {
             try
             {
@@ -146,7 +146,7 @@ namespace BLUE.Abstract.Financial
             }
         }
 
-        public InsurancePolicy(XmlNode iXmlNode, XmlStringTypes iType)
+        public InsurancePolicy(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.XmlNode)
         {
             // Unlike the string constructor, exceptions from here are only caught inside
             // parseXMLNode when iType is XmlNode; any other iType leaves all fields at defaults.

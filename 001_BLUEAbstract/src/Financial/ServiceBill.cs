@@ -7,7 +7,6 @@ using System.Xml;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
 using BLUE.Abstract.Generic;
-using BLUE.Global.Abstract.Services;
 using Newtonsoft.Json;
 using System.Web;
 using System.Security.Claims;
@@ -352,7 +351,7 @@ namespace BLUE.Abstract.Financial
         /// An empty string yields a default bill. Parse errors are logged, not thrown. Status is
         /// not set to Active here as it is in the parameterless constructor.
         /// </summary>
-        public ServiceBill(string iXmlString, XmlStringTypes iType)
+        public ServiceBill(string iXmlString, XmlStringTypes iType = XmlStringTypes.ServiceBill)
         {
             try
             {
@@ -369,7 +368,7 @@ namespace BLUE.Abstract.Financial
             }
         }
 
-        public ServiceBill(XmlNode iXmlNode, XmlStringTypes iType)
+        public ServiceBill(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.ServiceBill)
         {
             parseXMLNode(iXmlNode, iType);
         }

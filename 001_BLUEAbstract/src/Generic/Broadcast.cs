@@ -55,7 +55,7 @@ namespace BLUE.Abstract.Generic
         /// An empty string leaves the defaults in place. Malformed XML is logged rather than
         /// thrown.
         /// </summary>
-        public Broadcast(string iXmlString, XmlStringTypes iType)
+        public Broadcast(string iXmlString, XmlStringTypes iType = XmlStringTypes.Minimal)
         {
             try
             {
@@ -73,7 +73,7 @@ namespace BLUE.Abstract.Generic
         /// Unlike the string constructor, this one has no catch, so a missing attribute or child
         /// element throws to the caller.
         /// </summary>
-        public Broadcast(XmlNode iXmlNode, XmlStringTypes iType)
+        public Broadcast(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Minimal)
         {
             parseXMLNode(iXmlNode, iType);
         }

@@ -164,6 +164,11 @@ namespace BLUE.Abstract.Generic
 		public DateTime DateLastModified = DateTime.MinValue;
 		[JsonIgnore]
 		public string NameLastModifiedBy = String.Empty;
+		/// <summary>
+		/// The user making the change being saved.
+		/// </summary>
+		[JsonIgnore]
+		public int ChangedById = -1;
 		[JsonProperty("_c28")]
 		public CommunicationStatusTypes CommunicationStatus;
 		[JsonProperty("_c29")]
@@ -446,7 +451,7 @@ namespace BLUE.Abstract.Generic
 			}
 		}
 
-		public Client(string iXmlString, XmlStringTypes iType)
+		public Client(string iXmlString, XmlStringTypes iType = XmlStringTypes.None)
 			: this(iXmlString, iType, null)
 		{
 		}
@@ -470,7 +475,7 @@ namespace BLUE.Abstract.Generic
 			}
 		}
 
-		public Client(XmlNode iXmlNode, XmlStringTypes iType)
+		public Client(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.None)
 			: this(iXmlNode, iType, null)
 		{
 		}

@@ -148,7 +148,7 @@ namespace BLUE.Abstract.Generic
 			}
         }
 
-		public ClientAlert(string iXmlString, BLUE.Global.Abstract.XmlStringTypes iType)
+		public ClientAlert(string iXmlString, BLUE.Global.Abstract.XmlStringTypes iType = BLUE.Global.Abstract.XmlStringTypes.Generic)
 		{
 			try
 			{
@@ -172,7 +172,7 @@ namespace BLUE.Abstract.Generic
 		/// <summary>
 		/// Will parse xmlString with D (decrypted) format ONLY...
 		/// </summary>
-		public ClientAlert(System.Xml.XmlNode iXmlNode, BLUE.Global.Abstract.XmlStringTypes iType)
+		public ClientAlert(System.Xml.XmlNode iXmlNode, BLUE.Global.Abstract.XmlStringTypes iType = BLUE.Global.Abstract.XmlStringTypes.Generic)
 		{
 			this.parseXMLNode(iXmlNode, iType);
 		}

@@ -36,7 +36,7 @@ namespace BLUE.Abstract.Generic
             catch (Exception e) { LogDAO.Write("ClientBodyRecord.Parse", "BLUE", e, System.Diagnostics.EventLogEntryType.Error, true); }
         }
 
-        public ClientBodyRecord(string iXmlString, XmlStringTypes iType) : this(iXmlString, iType, null)
+        public ClientBodyRecord(string iXmlString, XmlStringTypes iType = XmlStringTypes.Minimal) : this(iXmlString, iType, null)
         {
         }
 
@@ -58,7 +58,7 @@ namespace BLUE.Abstract.Generic
             catch (Exception e) { LogDAO.Write("ClientBodyRecord.FromXML", "BLUE", e, System.Diagnostics.EventLogEntryType.Error, true); }
         }
 
-        public ClientBodyRecord(XmlNode iXmlNode, XmlStringTypes iType) : this(iXmlNode, iType, null)
+        public ClientBodyRecord(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Minimal) : this(iXmlNode, iType, null)
         {
         }
 

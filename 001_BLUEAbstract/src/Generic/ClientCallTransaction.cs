@@ -47,7 +47,7 @@ namespace BLUE.Abstract.Generic
         /// <summary>
         /// An empty string leaves defaults. Errors are logged, not thrown.
         /// </summary>
-        public ClientCallTransaction(string iXmlString, XmlStringTypes iType)
+        public ClientCallTransaction(string iXmlString, XmlStringTypes iType = XmlStringTypes.Minimal)
         {
             try
             {
@@ -61,7 +61,7 @@ namespace BLUE.Abstract.Generic
             catch (Exception e) { LogDAO.Write("ClientCallTransaction", "BLUE", e, System.Diagnostics.EventLogEntryType.Error, true); }
         }
 
-        public ClientCallTransaction(XmlNode iXmlNode, XmlStringTypes iType)
+        public ClientCallTransaction(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Minimal)
         {
             parseXMLNode(iXmlNode, iType);
         }

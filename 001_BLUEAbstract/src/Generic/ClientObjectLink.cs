@@ -54,7 +54,7 @@ namespace BLUE.Abstract.Generic
             }
         }
 
-        public ClientObjectLink(string iXmlString, XmlStringTypes iType)
+        public ClientObjectLink(string iXmlString, XmlStringTypes iType = XmlStringTypes.SearchResult)
         {
             try
             {
@@ -71,7 +71,7 @@ namespace BLUE.Abstract.Generic
             }
         }
 
-        public ClientObjectLink(XmlNode iXmlNode, XmlStringTypes iType)
+        public ClientObjectLink(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.SearchResult)
         {
             parseXMLNode(iXmlNode, iType);
         }

@@ -44,7 +44,7 @@ namespace BLUE.Abstract.Generic
         /// <summary>
         /// An empty string leaves defaults. Errors are logged, not thrown.
         /// </summary>
-        public ClientSession(string iXmlString, XmlStringTypes iType)
+        public ClientSession(string iXmlString, XmlStringTypes iType = XmlStringTypes.Minimal)
         {
             try
             {
@@ -58,7 +58,7 @@ namespace BLUE.Abstract.Generic
             catch (Exception e) { LogDAO.Write("ClientSession", "BLUE", e, System.Diagnostics.EventLogEntryType.Error, true); }
         }
 
-        public ClientSession(XmlNode iXmlNode, XmlStringTypes iType)
+        public ClientSession(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Minimal)
         {
             parseXMLNode(iXmlNode, iType);
         }

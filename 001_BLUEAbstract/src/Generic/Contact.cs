@@ -73,7 +73,7 @@ namespace BLUE.Abstract.Generic
 			}
 		}
 
-		public Contact(string iXmlString, BLUE.Global.Abstract.XmlStringTypes iType) : this(iXmlString, iType, null) {}
+		public Contact(string iXmlString, BLUE.Global.Abstract.XmlStringTypes iType = BLUE.Global.Abstract.XmlStringTypes.Generic) : this(iXmlString, iType, null) {}
 
 		public Contact(string iXmlString, BLUE.Global.Abstract.XmlStringTypes iType, BLUE.Global.Abstract.RSAKilid iCrypt)
 		{
@@ -96,7 +96,7 @@ namespace BLUE.Abstract.Generic
 		/// <summary>
 		/// Will parse xmlString with D (decrypted) format ONLY...
 		/// </summary>
-		public Contact(System.Xml.XmlNode iXmlNode, BLUE.Global.Abstract.XmlStringTypes iType) : this(iXmlNode, iType, null) {}
+		public Contact(System.Xml.XmlNode iXmlNode, BLUE.Global.Abstract.XmlStringTypes iType = BLUE.Global.Abstract.XmlStringTypes.Generic) : this(iXmlNode, iType, null) {}
 
 		public Contact(System.Xml.XmlNode iXmlNode, BLUE.Global.Abstract.XmlStringTypes iType, BLUE.Global.Abstract.RSAKilid iCrypt)
 		{

@@ -44,7 +44,7 @@ namespace BLUE.Abstract.Generic
             }
         }
 
-        public HistoryReport(String iXmlString, XmlStringTypes iType)
+        public HistoryReport(String iXmlString, XmlStringTypes iType = XmlStringTypes.XmlNode)
         {
             try
             {
@@ -61,7 +61,7 @@ namespace BLUE.Abstract.Generic
             }
         }
 
-        public HistoryReport(XmlNode iXmlNode, XmlStringTypes iType)
+        public HistoryReport(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.XmlNode)
         {
             parseXMLNode(iXmlNode, iType);
         }

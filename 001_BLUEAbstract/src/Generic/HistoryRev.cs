@@ -60,7 +60,7 @@ namespace BLUE.Abstract.Generic
         /// An empty string leaves every field at its default; malformed XML is logged and
         /// swallowed, not thrown.
         /// </summary>
-        public HistoryRev(string iXmlString, XmlStringTypes iType)
+        public HistoryRev(string iXmlString, XmlStringTypes iType = XmlStringTypes.Literal)
         {
             try
             {
@@ -80,7 +80,7 @@ namespace BLUE.Abstract.Generic
         /// Unlike the string overload this one has no try block, so a missing attribute or element
         /// throws to the caller.
         /// </summary>
-        public HistoryRev(XmlNode iXmlNode, XmlStringTypes iType)
+        public HistoryRev(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Literal)
         {
             parseXMLNode(iXmlNode, iType);
         }

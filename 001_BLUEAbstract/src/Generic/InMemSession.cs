@@ -146,7 +146,7 @@ namespace BLUE.Abstract.Generic
         /// <summary>
         /// An empty string gives default fields; failures are logged, not thrown.
         /// </summary>
-        public InMemSession(string iXmlString, XmlStringTypes iType)
+        public InMemSession(string iXmlString, XmlStringTypes iType = XmlStringTypes.Literal)
         {
             try
             {
@@ -162,7 +162,7 @@ namespace BLUE.Abstract.Generic
                 LogDAO.Write("InMemSession.FromXML", "BLUE", ex);
             }
         }
-        public InMemSession(XmlNode iXmlNode, XmlStringTypes iType)
+        public InMemSession(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Literal)
         {
             parseXMLNode(iXmlNode, iType);
         }

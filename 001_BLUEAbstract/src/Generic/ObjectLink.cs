@@ -69,7 +69,7 @@ namespace BLUE.Abstract.Generic
             }
         }
 
-        public ObjectLink(string iXmlString, XmlStringTypes iType)
+        public ObjectLink(string iXmlString, XmlStringTypes iType = XmlStringTypes.Internal)
         {
             try
             {
@@ -86,7 +86,7 @@ namespace BLUE.Abstract.Generic
             }
         }
 
-        public ObjectLink(XmlNode iXmlNode, XmlStringTypes iType)
+        public ObjectLink(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Internal)
         {
             parseXMLNode(iXmlNode, iType);
         }

@@ -131,7 +131,7 @@ namespace BLUE.Abstract.Generic
         /// <summary>
         /// An empty string gives a default link; parse errors are logged and swallowed.
         /// </summary>
-        public PeopleLink(string iXmlString, XmlStringTypes iType)
+        public PeopleLink(string iXmlString, XmlStringTypes iType = XmlStringTypes.Literal)
         {
             try
             {
@@ -147,7 +147,7 @@ namespace BLUE.Abstract.Generic
                 LogDAO.Write("PeopleLink", "BLUE", ex);
             }
         }
-        public PeopleLink(XmlNode iXmlNode, XmlStringTypes iType)
+        public PeopleLink(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Literal)
         {
             parseXMLNode(iXmlNode, iType);
         }

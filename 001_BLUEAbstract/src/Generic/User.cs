@@ -240,12 +240,12 @@ namespace BLUE.Abstract.Generic
 			}
 		}
 
-		public User(XmlNode iXmlNode, XmlStringTypes iType)
+		public User(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.UserCompact)
 		{
 			parseXMLNode(iXmlNode, iType);
 		}
 
-		public User(string iXmlString, XmlStringTypes iType)
+		public User(string iXmlString, XmlStringTypes iType = XmlStringTypes.UserCompact)
 		{
 			try
 			{

@@ -18,6 +18,7 @@ namespace BLUE.Abstract.Generic
     public class UserFingerPrint : FingerPrintBase
     {
         [JsonProperty("_ufp1")]       public int OrgId = -1;
+        [JsonIgnore]                  public ObjectStatusType ObjState;
         [JsonProperty("_ufp2")]       public int UserId = -1;
         [JsonProperty("_ufp3")]       public int Quality;
         [JsonProperty("_ufp4")]       public int Size;
@@ -159,7 +160,7 @@ namespace BLUE.Abstract.Generic
             }
         }
 
-        public UserFingerPrint(String iXmlString, XmlStringTypes iType)
+        public UserFingerPrint(String iXmlString, XmlStringTypes iType = XmlStringTypes.XmlNode)
         {
             try
             {
@@ -182,7 +183,7 @@ namespace BLUE.Abstract.Generic
         /// Unlike the string constructor, this one has no catch, so a missing attribute or element
         /// throws to the caller.
         /// </summary>
-        public UserFingerPrint(XmlNode iXmlNode, XmlStringTypes iType)
+        public UserFingerPrint(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.XmlNode)
         {
             parseXMLNode(iXmlNode, iType);
         }

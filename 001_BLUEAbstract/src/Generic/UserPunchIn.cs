@@ -75,7 +75,7 @@ namespace BLUE.Abstract.Generic
             }
         }
 
-        public UserPunchIn(String iXmlString, XmlStringTypes iType)
+        public UserPunchIn(String iXmlString, XmlStringTypes iType = XmlStringTypes.XmlNode)
         {
             try
             {
@@ -92,7 +92,7 @@ namespace BLUE.Abstract.Generic
             }
         }
 
-        public UserPunchIn(XmlNode iXmlNode, XmlStringTypes iType)
+        public UserPunchIn(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.XmlNode)
         {
             parseXMLNode(iXmlNode, iType);
         }

@@ -77,7 +77,7 @@ namespace BLUE.Abstract.Generic
         /// An empty string leaves every field at its default; malformed XML is logged and not
         /// rethrown.
         /// </summary>
-        public UserRating(string iXmlString, XmlStringTypes iType)
+        public UserRating(string iXmlString, XmlStringTypes iType = XmlStringTypes.SearchResult)
         {
             try
             {
@@ -94,7 +94,7 @@ namespace BLUE.Abstract.Generic
             }
         }
 
-        public UserRating(XmlNode iXmlNode, XmlStringTypes iType)
+        public UserRating(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.SearchResult)
         {
             parseXMLNode(iXmlNode, iType);
         }

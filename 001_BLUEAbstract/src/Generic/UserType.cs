@@ -57,7 +57,7 @@ namespace BLUE.Abstract.Generic
         /// </summary>
         /// <param name="iXmlString"></param>
         /// <param name="iType"></param>
-        public UserType(string iXmlString, XmlStringTypes iType)
+        public UserType(string iXmlString, XmlStringTypes iType = XmlStringTypes.Full)
         {
             
             try
@@ -80,7 +80,7 @@ namespace BLUE.Abstract.Generic
         /// </summary>
         /// <param name="iXmlNode"></param>
         /// <param name="iType"></param>
-        public UserType(XmlNode iXmlNode, XmlStringTypes iType)
+        public UserType(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Full)
         {
             parseXMLNode(iXmlNode, iType);
         }

@@ -70,11 +70,11 @@ namespace BLUE.Abstract.Generic
                 LogDAO.Write("WhatsNew.Parse", AppType.BLUE.ToString(), ex);
             }
         }
-        public WhatsNew(XmlNode iXmlNode, XmlStringTypes iType)
+        public WhatsNew(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Full)
         {
             parseXMLNode(iXmlNode, iType);
         }
-        public WhatsNew(string iXmlString, XmlStringTypes iType)
+        public WhatsNew(string iXmlString, XmlStringTypes iType = XmlStringTypes.Full)
         {
             try
             {
@@ -209,11 +209,11 @@ namespace BLUE.Abstract.Generic
                 LogDAO.Write("WhatsNewImage.Parse", AppType.BLUE.ToString(), ex);
             }
         }
-        public WhatsNewImage(XmlNode iXmlNode, XmlStringTypes iType)
+        public WhatsNewImage(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Full)
         {
             parseXMLNode(iXmlNode, iType);
         }
-        public WhatsNewImage(string iXmlString, XmlStringTypes iType)
+        public WhatsNewImage(string iXmlString, XmlStringTypes iType = XmlStringTypes.Full)
         {
             try
             {

@@ -302,7 +302,7 @@ namespace BLUE.Abstract.Schedule
 			}
 		}
 
-		public Appointment(string iXmlString, XmlStringTypes iType)
+		public Appointment(string iXmlString, XmlStringTypes iType = XmlStringTypes.Compact)
 		{
 			try
 			{
@@ -319,7 +319,7 @@ namespace BLUE.Abstract.Schedule
 			}
 		}
 
-		public Appointment(XmlNode iXmlNode, XmlStringTypes iType)
+		public Appointment(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.Compact)
 		{
 			parseXMLNode(iXmlNode, iType);
 		}

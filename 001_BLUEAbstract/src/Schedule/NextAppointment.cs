@@ -189,7 +189,7 @@ namespace BLUE.Abstract.Schedule
 			}catch(Exception ex){ LogDAO.Write("NextAppointment.Parse", "BLUE", ex, EventLogEntryType.Error, true,null);}
 		}
 		//constructor from XmlString
-		public NextAppointment(string iXmlString, XmlStringTypes iType)
+		public NextAppointment(string iXmlString, XmlStringTypes iType = XmlStringTypes.CompactString)
 		{
 			try{
 				//check if the xml string is not empty
@@ -202,7 +202,7 @@ namespace BLUE.Abstract.Schedule
 			}catch(Exception ex){ LogDAO.Write("NextAppointment", "BLUE", ex, EventLogEntryType.Error, true,null);}
 		}
 		//constructor from XmlNode
-		public NextAppointment(XmlNode iXmlNode, XmlStringTypes iType)
+		public NextAppointment(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.CompactString)
 		{
 				parseXMLNode(iXmlNode, iType);
 		}

@@ -119,7 +119,7 @@ namespace BLUE.Abstract.Schedule
 				LogDAO.Write("UserSchedule.Parse", "BLUE", ex);
 			}
 		}
-		public UserSchedule(string iXmlString, XmlStringTypes iType)
+		public UserSchedule(string iXmlString, XmlStringTypes iType = XmlStringTypes.full)
 		{
 			try
 			{
@@ -135,7 +135,7 @@ namespace BLUE.Abstract.Schedule
 				LogDAO.Write("UserSchedule", "BLUE", ex);
 			}
 		}
-		public UserSchedule(XmlNode iXmlNode, XmlStringTypes iType)
+		public UserSchedule(XmlNode iXmlNode, XmlStringTypes iType = XmlStringTypes.full)
 		{
 			this.parseXMLNode(iXmlNode, iType);
 		}
