@@ -12,7 +12,7 @@ namespace BLUE.Abstract
     {
         public static Organization Org;
 
-        public static Office CurrentOffice;
+        public static Office CurrentOffice = new Office();
 
         /// <summary>
         /// The loaded organisation's id, else the one this terminal is registered to.

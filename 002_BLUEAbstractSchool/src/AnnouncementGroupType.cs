@@ -12,6 +12,7 @@ namespace BLUE.Abstract.School
         Student = 0,
         Instructor = 1,
         Admin = 2,
-        Course = 3
+        Course = 3,
+        Not_Set = 4,
     }
 }

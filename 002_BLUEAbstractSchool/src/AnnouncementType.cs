@@ -13,6 +13,7 @@ namespace BLUE.Abstract.School
         Course = 1,
         Instructor = 2,
         Admin = 3,
-        School = 4
+        School = 4,
+        Not_Set = 5,
     }
 }

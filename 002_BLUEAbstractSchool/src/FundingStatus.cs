@@ -35,5 +35,6 @@ namespace BLUE.Abstract.School
         ThirdParty_Funded = 7,
         [Description("Other")]
         Other = 8,
+        Nothing = Not_Set,
     }
 }

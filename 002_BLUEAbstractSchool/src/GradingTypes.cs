@@ -13,6 +13,7 @@ namespace BLUE.Abstract.School
         Multiple_Choice = 0,
         YesNo = 1,
         Text = 2,
-        Range = 3
+        Range = 3,
+        MultipleChoice = Multiple_Choice,
     }
 }

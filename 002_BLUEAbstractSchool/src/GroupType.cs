@@ -10,6 +10,7 @@ namespace BLUE.Abstract.School
         /// </summary>
         All = -1,
         Class = 0,
-        Group = 1
+        Group = 1,
+        Not_Set = 2,
     }
 }

@@ -11,6 +11,7 @@ namespace BLUE.Abstract.School
         All = -1,
         Class = 0,
         Course = 1,
-        CourseTemplate = 2
+        CourseTemplate = 2,
+        Not_Set = 3,
     }
 }

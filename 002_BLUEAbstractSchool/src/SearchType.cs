@@ -10,6 +10,7 @@ namespace BLUE.Abstract.School
         /// </summary>
         All = -1,
         PreEnroll = 0,
-        Groups = 1
+        Groups = 1,
+        Not_Set = 2,
     }
 }

@@ -3,7 +3,6 @@ using System.Net;
 using BLUE.Global.Abstract;
 using BLUE.Global.Tools;
 using ZenleVio.GoToCoreLib.Api;
-using ZenleVio.GoToCoreLib.Client;
 using ZenleVio.GoToCoreLib.Api.Model;
 using ZenleVio.GoToMeeting.Api;
 using ZenleVio.GoToMeeting.Api.Model;
@@ -11,7 +10,6 @@ using BLUE.Abstract;
 using BLUE.Abstract.Generic;
 using BLUE.Abstract.Schedule;
 using Newtonsoft.Json;
-using BLUE.Global.Abstract.DataObj;
 using System.Linq;
 
 
@@ -146,7 +144,7 @@ namespace BLUE.Global.Tools
             }
         }
 
-        public static void DeleteMeeting(MeetingInformation iMeetingInformation, out Exception err)
+        public static void DeleteMeeting(MeetingInformation iMeetingInformation, ref Exception err)
         {
             err = null;
             try
@@ -163,7 +161,7 @@ namespace BLUE.Global.Tools
             }
         }
 
-        public static MeetingInformation UpdateMeeting(MeetingInformation iMeetingInformation, DateTime iStartTime, DateTime iEndTime, out Exception err)
+        public static MeetingInformation UpdateMeeting(MeetingInformation iMeetingInformation, DateTime iStartTime, DateTime iEndTime, ref Exception err)
         {
             err = null;
             try
@@ -197,7 +195,7 @@ namespace BLUE.Global.Tools
             return iMeetingInformation;
         }
 
-        public static MeetingInformation CreateGoToMeeting(Appointment iAppointment, out Exception iErr)
+        public static MeetingInformation CreateGoToMeeting(Appointment iAppointment, ref Exception iErr)
         {
             try
         {
@@ -265,6 +263,14 @@ namespace BLUE.Global.Tools
             
         }
 
+    }
+
+    /// <summary>
+    /// The kind of telephone conference a meeting offers.
+    /// </summary>
+    public enum Conferencecallinfo
+    {
+        none,
     }
 
     /// <summary>

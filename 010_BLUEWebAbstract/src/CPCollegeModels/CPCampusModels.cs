@@ -102,4 +102,11 @@ namespace BLUE.Web.Abstract.CPCollegeModels
         }
         #endregion // Properties
     }
+
+    /// <summary>
+    /// Where a student's admission stands; sent as a number. No member is named in the code.
+    /// </summary>
+    public enum AdmissionStatus
+    {
+    }
 }
