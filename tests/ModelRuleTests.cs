@@ -8,19 +8,18 @@ namespace Enterprise.Tests
     public class ModelRuleTests
     {
         [Fact]
-        public void TreatmentFlattensItsItemsWithEveryParentBeforeItsChildren()
+        public void TreatmentFlattensItsItemTreeWithEveryParentBeforeItsChildren()
         {
-            var child = new TreatmentItem { InternalId = 2, InternalParentId = 1 };
-            var grandChild = new TreatmentItem { InternalId = 3, InternalParentId = 2 };
-            var root = new TreatmentItem { InternalId = 1 };
-            var savedChild = new TreatmentItem { Id = 11, TreatmentItemParentId = 10 };
-            var savedRoot = new TreatmentItem { Id = 10 };
+            var grandChild = new TreatmentItem { Id = 3 };
+            var child = new TreatmentItem { Id = 2 };
+            child.TreatmentItems.Add(grandChild);
+            var root = new TreatmentItem { Id = 1 };
+            root.TreatmentItems.Add(child);
+            var secondRoot = new TreatmentItem { Id = 4 };
             var treatment = new Treatment();
-            treatment.TreatmentItems.AddRange(new[] { grandChild, savedChild, child, root, savedRoot });
+            treatment.TreatmentItems.AddRange(new[] { root, secondRoot });
 
-            var flat = treatment.GetFlattenChildList();
-
-            Assert.Equal(new[] { root, child, grandChild, savedRoot, savedChild }, flat.ToArray());
+            Assert.Equal(new[] { root, child, grandChild, secondRoot }, treatment.GetFlattenChildList().ToArray());
         }
 
         [Fact]

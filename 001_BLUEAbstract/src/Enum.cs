@@ -1337,12 +1337,4 @@ namespace BLUE.Abstract
         Off,
         On,
     }
-
-    /// <summary>
-    /// Which fee guide a cost override applies to; stored as a number. No member is named in the
-    /// code.
-    /// </summary>
-    public enum FeeGuideType
-    {
-    }
 }

@@ -662,33 +662,17 @@ namespace BLUE.Abstract
     }
 
     /// <summary>
-    /// Whose client record is asked for.
+    /// Who asks for a client record, given where a user id is taken: PUBLIC is no user.
     /// </summary>
     public enum CallingForGet
     {
-        PUBLIC,
+        PUBLIC = -1,
     }
 
     /// <summary>
     /// Why an appointment was cancelled; stored as a number. No member is named in the code.
     /// </summary>
     public enum CancellationReason
-    {
-    }
-
-    /// <summary>
-    /// The kind of an image or document category; stored as a number. No member is named in the
-    /// code.
-    /// </summary>
-    public enum CategoryTypes
-    {
-    }
-
-    /// <summary>
-    /// The state of a treatment's action item; stored as a number. No member is named in the
-    /// code.
-    /// </summary>
-    public enum ActionStatus
     {
     }
 }

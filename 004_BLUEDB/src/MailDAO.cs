@@ -13,6 +13,7 @@ using System.Net.Mail;
 using BLUE.Global.Abstract.Mail;
 using System.Threading;
 
+using MailMessage = System.Net.Mail.MailMessage;
 namespace BLUE.DB { public class MailDAO {
 
 	public static string EmailToSendTo = "support@clinicmail.example";

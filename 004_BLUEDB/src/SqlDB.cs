@@ -1,6 +1,6 @@
 using System.Data.SqlClient;
 
-using BLUE.Tools;
+using BLUE.Global.Tools;
 using BLUE.Abstract;
 using BLUE.Abstract.School;
 using BLUE.Abstract.Generic;

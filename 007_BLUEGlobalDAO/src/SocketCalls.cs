@@ -19,6 +19,11 @@ namespace BLUE.Global.DAO
             return iSocket.SocketSend(iCommand, out ioErr);
         }
 
+        public static string SocketSend(this VSocket iSocket, string iCommand, ref SocketException ioSocEx)
+        {
+            return iSocket.SocketSend(iCommand, out ioSocEx);
+        }
+
         public static string SendRecieveString(this SocketBase iSocket, string iCommand, ref Exception ioErr)
         {
             return iSocket.SendRecieveString(iCommand, out ioErr);

@@ -111,4 +111,13 @@ namespace BLUE.Abstract.Briefcase
             if (iNode["gi"] != null) foreach (XmlNode item in iNode["gi"].ChildNodes) CatGrpItms.Add(new CategoryGroupItem(item));
         }
     }
+
+
+    /// <summary>
+    /// The kind of an image or document category; stored as a number. No member is named in the
+    /// code.
+    /// </summary>
+    public enum CategoryTypes
+    {
+    }
 }

@@ -12,8 +12,8 @@ using Newtonsoft.Json;
 namespace BLUE.Abstract.Briefcase
 {
     /// <summary>
-    /// A treatment charted for a patient: its items (TreatmentItems, which form a tree through
-    /// their parent ids) and the views it changed.
+    /// A treatment charted for a patient: its items, each with its child items (a tree), and
+    /// the views it changed.
     /// </summary>
     public class Treatment : ClassBase
     {
@@ -136,44 +136,22 @@ namespace BLUE.Abstract.Briefcase
         }
 
         /// <summary>
-        /// The items with every parent before its children: the roots in list order, each followed
-        /// by its subtree. A parent is found by the unsaved InternalId, else by the saved Id.
+        /// The items of the tree with every parent before its children: each item followed by its
+        /// subtree, in list order.
         /// </summary>
         public List<TreatmentItem> GetFlattenChildList()
         {
             List<TreatmentItem> flat = new List<TreatmentItem>();
-            foreach (TreatmentItem item in TreatmentItems)
-            {
-                if (ParentOf(item) == null)
-                {
-                    AddWithChildren(item, flat);
-                }
-            }
+            AddWithChildren(TreatmentItems, flat);
             return flat;
         }
 
-        private TreatmentItem ParentOf(TreatmentItem iItem)
+        private static void AddWithChildren(List<TreatmentItem> iItems, List<TreatmentItem> ioFlat)
         {
-            if (iItem.InternalParentId != -1)
+            foreach (TreatmentItem item in iItems)
             {
-                return TreatmentItems.Find(x => x != iItem && x.InternalId == iItem.InternalParentId);
-            }
-            return iItem.TreatmentItemParentId > 0 ? TreatmentItems.Find(x => x != iItem && x.Id == iItem.TreatmentItemParentId) : null;
-        }
-
-        private void AddWithChildren(TreatmentItem iItem, List<TreatmentItem> ioFlat)
-        {
-            if (ioFlat.Contains(iItem))
-            {
-                return;
-            }
-            ioFlat.Add(iItem);
-            foreach (TreatmentItem child in TreatmentItems)
-            {
-                if (ParentOf(child) == iItem)
-                {
-                    AddWithChildren(child, ioFlat);
-                }
+                ioFlat.Add(item);
+                AddWithChildren(item.TreatmentItems, ioFlat);
             }
         }
     }

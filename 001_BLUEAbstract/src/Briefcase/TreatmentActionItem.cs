@@ -142,4 +142,13 @@ namespace BLUE.Abstract.Briefcase
             Int32.TryParse(iNode["sc"].InnerText, out ServiceCode.ServiceCodeId);
         }
     }
+
+
+    /// <summary>
+    /// The state of a treatment's action item; stored as a number. No member is named in the
+    /// code.
+    /// </summary>
+    public enum ActionStatus
+    {
+    }
 }

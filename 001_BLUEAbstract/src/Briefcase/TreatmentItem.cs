@@ -13,7 +13,7 @@ namespace BLUE.Abstract.Briefcase
 {
     /// <summary>
     /// One item of a Treatment: the product applied, where (VisualData), its action items (the
-    /// procedures to do) and its parent item. Items not saved yet point at their parent through
+    /// procedures to do) and its child items. Items not saved yet point at their parent through
     /// InternalId and InternalParentId.
     /// </summary>
     public class TreatmentItem : ClassBase
@@ -29,6 +29,7 @@ namespace BLUE.Abstract.Briefcase
         [JsonProperty("_tri9")] public TreatmentMedProduct TreatmentMedProduct = new TreatmentMedProduct();
         [JsonProperty("_tri10")] public List<TreatmentActionItem> TreatmentActionItems = new List<TreatmentActionItem>();
         [JsonProperty("_tri11")] public List<MedProductProperty> MedProductProperties = new List<MedProductProperty>();
+        [JsonProperty("_tri12")] public List<TreatmentItem> TreatmentItems = new List<TreatmentItem>();
 
         public TreatmentItem()
         {
@@ -98,7 +99,9 @@ namespace BLUE.Abstract.Briefcase
             xml.Append("<s2>" + HttpUtility.HtmlEncode(PerioVisualData) + "</s2>");
             xml.Append("<p>" + TreatmentMedProduct.Id + "</p><a>");
             foreach (TreatmentActionItem item in TreatmentActionItems) xml.Append(item.ToXmlString());
-            xml.Append("</a>");
+            xml.Append("</a><c>");
+            foreach (TreatmentItem child in TreatmentItems) xml.Append(child.ToXmlString());
+            xml.Append("</c>");
             xml.Append("</tri>");
             return xml.ToString();
         }
@@ -125,6 +128,7 @@ namespace BLUE.Abstract.Briefcase
             PerioVisualData = HttpUtility.HtmlDecode(iNode["s2"].InnerText);
             Int32.TryParse(iNode["p"].InnerText, out lInt); TreatmentMedProduct.Id = lInt;
             foreach (XmlNode item in iNode["a"].ChildNodes) TreatmentActionItems.Add(new TreatmentActionItem(item));
+            foreach (XmlNode child in iNode["c"].ChildNodes) TreatmentItems.Add(new TreatmentItem(child));
         }
     }
 }

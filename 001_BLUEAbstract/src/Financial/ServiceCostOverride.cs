@@ -133,4 +133,13 @@ namespace BLUE.Abstract.Financial
             Int32.TryParse(o[15], out LabCorrectionType);
         }
     }
+
+
+    /// <summary>
+    /// Which fee guide a cost override applies to; stored as a number. No member is named in the
+    /// code.
+    /// </summary>
+    public enum FeeGuideType
+    {
+    }
 }

@@ -6,7 +6,6 @@ using System.Data;
 using BLUE.Global.DAO;
 using System.Net.Sockets;
 using BLUE.Global.Abstract;
-using BLUE.DB.Office;
 
 namespace BLUE.DB.Briefcase
 {

@@ -1169,7 +1169,7 @@ namespace BLUE.DB.Briefcase
                     TerminalId = AppSettings.Terminal.Id,
                     Filename = output.FirstFile,
                     RefId = output.Id
-                }, ref err);
+                }, out err);
 
                 // A queue entry without a valid id counts as a failed copy.
                 if (mediaQueue.Id < 1)

@@ -2,7 +2,7 @@ using BLUE.Abstract;
 using BLUE.Abstract.Briefcase;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@ using BLUE.Abstract.Briefcase;
 using BLUE.DB.Generic;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
-using BLUE.Tools;
+using BLUE.Global.Tools;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

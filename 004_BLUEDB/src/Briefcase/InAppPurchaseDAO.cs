@@ -7,9 +7,9 @@ using BLUE.Abstract.Generic;
 using BLUE.Global.Abstract;
 using BLUE.Global.Abstract.Mail;
 using BLUE.Global.DAO;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 using BLUE.Global.Tools;
-using BLUE.Tools;
+using BLUE.Global.Tools;
 using System;
 using System.Linq;
 using System.Net;
@@ -22,15 +22,6 @@ using System.Threading;
 using System.Web;
 using System.Diagnostics;
 using BLUE.DB.Generic;
-using BLUE.Global.Abstract.Education;
-using BLUE.Global.Abstract.Patient;
-using BLUE.Global.DAO.Builder;
-using BLUE.Global.Tools._Conversion;
-using BLUE.Global.Tools.Models;
-using BLUE.Global.Tools.Models.EULA;
-using BLUE.Global.Tools.Models.Renewals;
-using BLUE.Global.Tools.Models.Renewals.Moods;
-using BLUE.Global.Tools.Models.Renewals.Skins;
 using MailMessage = System.Net.Mail.MailMessage;
 
 namespace BLUE.DB.Briefcase

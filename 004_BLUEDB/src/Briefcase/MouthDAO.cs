@@ -1,7 +1,7 @@
 using BLUE.Abstract.Briefcase;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -10,7 +10,7 @@ using BLUE.Abstract;
 using BLUE.Abstract.Briefcase;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 
 namespace BLUE.DB.Briefcase
 {

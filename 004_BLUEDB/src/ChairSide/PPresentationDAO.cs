@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Text;
 using System.Xml;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 using BLUE.Abstract;
 using BLUE.Abstract.Generic;
 using BLUE.Abstract.ChairSide;

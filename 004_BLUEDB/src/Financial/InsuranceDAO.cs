@@ -2,7 +2,7 @@ using BLUE.Abstract;
 using BLUE.Abstract.Financial;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -1,7 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using BLUE.Global.Abstract;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 using BLUE.Global.DAO;
 using System.Net.Sockets;
 using BLUE.Global.Tools;
@@ -9,7 +9,7 @@ using BLUE.Abstract.Financial;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Xml;
-using BLUE.Tools;
+using BLUE.Global.Tools;
 
 namespace BLUE.DB.Financial
 {

@@ -14,7 +14,7 @@ using BLUE.Abstract.Generic;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
 using BLUE.Global.Tools;
-using BLUE.Tools;
+using BLUE.Global.Tools;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using ZenleVio.GoToMeeting.Api.Model;
@@ -592,8 +592,8 @@ namespace BLUE.DB.Generic
                     string xConnectAddress = AppProperties.GetConnectUrl(ret.OrgId);
                     // need to build extension - it will vary depending on the reason
                     string xUrlExtension = iConnectItem == null ? "" :
-                        "?type=" + BLUE.Tools.Generic.Encrypt(((short) iConnectItem.ConnectItemType).ToString()) + "&rID=" +
-                        BLUE.Tools.Generic.Encrypt(iConnectItem.Id.ToString());
+                        "?type=" + GenericAbstract.EncryptUrlSafe(((short) iConnectItem.ConnectItemType).ToString()) + "&rID=" +
+                        GenericAbstract.EncryptUrlSafe(iConnectItem.Id.ToString());
 
                     Client xClient = null;
                     // Contacts are loaded here for the patient notices. Later uses of xClient
@@ -668,7 +668,7 @@ namespace BLUE.DB.Generic
                                 xOfficeName = OrganizationDAO.OrganizationGetById(iConnectItem.OrgId, false, out iErr, true).Name;
                             // The referral link carries only the encrypted connect item id. It
                             // replaces the type/rID extension built above.
-                            xUrlExtension = "?id=" + BLUE.Tools.Generic.Encrypt(iConnectItem.Id.ToString());
+                            xUrlExtension = "?id=" + GenericAbstract.EncryptUrlSafe(iConnectItem.Id.ToString());
                             
                             string strSendMessage = string.Empty;
                             if (xReferral.Message.Trim().Length > 0)
@@ -810,7 +810,7 @@ namespace BLUE.DB.Generic
                                             // "contactType&clientId&orgId". For an SMS contact of
                                             // client 12 in org 3, that is the contact type number
                                             // followed by "&12&3".
-                                            xUrlExtension += "&sharedjoin=" + BLUE.Tools.Generic.Encrypt((Convert.ToInt32(ContactType.Sms).ToString() + "&"
+                                            xUrlExtension += "&sharedjoin=" + GenericAbstract.EncryptUrlSafe((Convert.ToInt32(ContactType.Sms).ToString() + "&"
                                                                            + xClient.Id.ToString() + "&" + xClient.Org.Id.ToString()));
                                         }
                                     }
@@ -847,7 +847,7 @@ namespace BLUE.DB.Generic
                                                 ? xUrlExtension + "&c=" + xCode
                                                 : "?c=" + xCode;
 
-                                            xUrlExtension += "&sharedjoin=" + BLUE.Tools.Generic.Encrypt((Convert.ToInt32(ContactType.Email).ToString() + "&"
+                                            xUrlExtension += "&sharedjoin=" + GenericAbstract.EncryptUrlSafe((Convert.ToInt32(ContactType.Email).ToString() + "&"
                                                                            + xClient.Id.ToString() + "&" + xClient.Org.Id.ToString()));
                                         }
                                     }
@@ -1003,7 +1003,7 @@ namespace BLUE.DB.Generic
                         xProviderName, "", xOfficeName);
                     break;
                 case ConnectNotifyReason.ReferralUpdate:
-                    xUrlExtension = "?id=" + BLUE.Tools.Generic.Encrypt(xClient.Id.ToString());
+                    xUrlExtension = "?id=" + GenericAbstract.EncryptUrlSafe(xClient.Id.ToString());
                     strSMS = ServerText.EvaluateTokens(xNode.GetContent(8), xContentToInclude, Utils.ShortenURL(string.Format("{0}/Login.aspx", xConnectAddress)),
                         string.Format("{0} ({1})", xProviderName, xOfficeName), "", xOfficeName);
                     break;
@@ -1136,7 +1136,7 @@ namespace BLUE.DB.Generic
                     xSubject = ServerText.EvaluateTokens(xNode.GetSubject(7), xContentToInclude, "", xProviderName, "", xOfficeName);
                     break;
                 case ConnectNotifyReason.ReferralUpdate:
-                    xUrlExtension = "?id=" + BLUE.Tools.Generic.Encrypt(xClient.Id.ToString());
+                    xUrlExtension = "?id=" + GenericAbstract.EncryptUrlSafe(xClient.Id.ToString());
                     xMessage = ServerText.EvaluateTokens(xNode.GetContent(8), xContentToInclude, string.Format("{0}/Login.aspx", xConnectAddress), xProviderName, "",
                         xOfficeName);
                     xSubject = ServerText.EvaluateTokens(xNode.GetSubject(8), xContentToInclude, "", xProviderName, "", xOfficeName);

@@ -1,9 +1,9 @@
 using BLUE.Abstract;
 using BLUE.Abstract.Generic;
-using BLUE.Abstract.LangEnums;
+using static BLUE.Abstract.LangEnums;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 using Newtonsoft.Json;
 using System;
 using System.Data;

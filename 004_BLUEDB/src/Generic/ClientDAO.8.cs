@@ -7,7 +7,7 @@ using BLUE.Abstract.Generic;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using System.Security.Claims;
-using BLUE.Tools;
+using BLUE.Global.Tools;
 using System.Data;
 
 namespace BLUE.DB.Generic

@@ -178,6 +178,11 @@ namespace BLUE.DB.Generic
         {
             return GetClient(new object[] { iClientId, iOrgId, iGetContacts, iGetLocations, iGetAlerts, RecordHistory,UserId }, out iErr);
         }
+        public static Client GetClient(int iClientId, int iOrgId, bool iGetContacts, bool iGetLocations, bool iGetAlerts, bool RecordHistory, CallingForGet iCallingFor, out Exception iErr)
+        {
+            return GetClient(iClientId, iOrgId, iGetContacts, iGetLocations, iGetAlerts, RecordHistory, (int)iCallingFor, out iErr);
+        }
+
         public static Client GetClient(object[] iArgs, out Exception iErr)
         {
             iErr = null;

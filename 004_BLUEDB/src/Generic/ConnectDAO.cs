@@ -5,7 +5,7 @@ using BLUE.Abstract.Generic;
 using BLUE.Abstract.School;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -6,9 +6,8 @@ using BLUE.Abstract.Generic;
 using BLUE.Abstract.School;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 using BLUE.Global.Tools;
-using BLUE.Tools.GenericException;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json; 
 using System; 
@@ -132,7 +131,7 @@ namespace BLUE.DB.Generic
                             // Only favourites whose item loaded with Id > 0 are returned. Rows
                             // whose item no longer loads, and item types without a case (ItemObj
                             // null), are dropped without an error.
-                            if (_obj.ItemObj != null && _obj.ItemObj.Id > 0)
+                            if (_obj.ItemObj != null && ((ClassBase)_obj.ItemObj).Id > 0)
                             {
                                 _owner.Add(_obj);
                             }

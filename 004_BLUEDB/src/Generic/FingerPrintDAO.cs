@@ -8,10 +8,8 @@ using System.Diagnostics;
 
 using BLUE.Global.Abstract;
 using BLUE.Abstract.Generic;
-using BLUE.Abstract.Fax;
 using BLUE.Global.DAO;
-using BLUE.Global.DAO.VSocket;
-using BLUE.Abstract.Client;
+using static BLUE.Global.DAO.VSocket;
 
 namespace BLUE.DB.Generic {
     /// <summary>

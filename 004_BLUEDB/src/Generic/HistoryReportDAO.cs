@@ -8,7 +8,7 @@ using System.Xml;
 using BLUE.Global.Abstract;
 using BLUE.Abstract.Generic;
 using BLUE.Global.DAO;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 using BLUE.Abstract;
 
 namespace BLUE.DB.Generic {
@@ -43,11 +43,11 @@ namespace BLUE.DB.Generic {
                 // culture. The SQL path below formats them as text instead.
                 string s = string.Concat("<r C='ht.g' o='", iOrgId.ToString(), ",", iOffId.ToString(), ",", iUserId.ToString(), ",", iFrom.Ticks.ToString(), ",", iTo.Ticks.ToString(), ",", ((short)iAction).ToString(), "' />");
 
-                string result = VSocketRef.SocketSend(s, out err, out err1);
+                string reply = VSocketRef.SocketSend(s, out err, out err1);
 
                 if (err1 == null && err == null) {
                     XmlDocument xd = new XmlDocument();
-                    xd.LoadXml(result);
+                    xd.LoadXml(reply);
 
                     foreach (XmlNode xn in xd.DocumentElement.ChildNodes)
                         objResult.Add(new HistoryReport(xn, XmlStringTypes.XmlInnerText));

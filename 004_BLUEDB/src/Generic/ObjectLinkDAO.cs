@@ -8,7 +8,7 @@ using System.Xml;
 using BLUE.DB.ChairSide;
 using BLUE.Abstract;
 using BLUE.Global.DAO;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 using BLUE.Global.Abstract;
 using BLUE.Abstract.Generic;
 using BLUE.Abstract.Briefcase;

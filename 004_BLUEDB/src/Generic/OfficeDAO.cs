@@ -8,7 +8,7 @@ using System.Xml;
 using Newtonsoft.Json;
 using BLUE.Global.Abstract;
 using System.Net.Sockets;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 using BLUE.Global.DAO;
 using AppProperties = BLUE.Abstract.AppProperties;
 using OrgProperties = BLUE.Abstract.OrgProperties;

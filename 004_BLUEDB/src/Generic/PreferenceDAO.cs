@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using System.Reflection;
 using System.Diagnostics;
 
-using BLUE.Tools;
+using BLUE.Global.Tools;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
 using BLUE.Abstract.Briefcase;

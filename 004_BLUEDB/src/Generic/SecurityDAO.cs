@@ -8,9 +8,9 @@ using BLUE.Abstract;
 using BLUE.Abstract.Generic;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
-using BLUE.Global.DAO.VSocket;
-using BLUE.Tools;
-using SUtils = BLUE.Tools.Utils;
+using static BLUE.Global.DAO.VSocket;
+using BLUE.Global.Tools;
+using SUtils = BLUE.Global.Tools.Utils;
 
 using Newtonsoft.Json;
 using System.Web;

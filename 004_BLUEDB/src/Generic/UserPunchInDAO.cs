@@ -6,7 +6,7 @@ using BLUE.Global.DAO;
 using BLUE.Global.Tools;
 using System.Collections.Generic;
 using BLUE.Abstract;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 
 using BLUE.Abstract.Generic;
 

@@ -7,7 +7,7 @@ using System.Xml;
 
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
-using BLUE.Global.DAO.VSocket;
+using static BLUE.Global.DAO.VSocket;
 
 using BLUE.Abstract.Generic;
 
