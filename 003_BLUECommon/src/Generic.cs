@@ -44,7 +44,7 @@ namespace BLUE.Common
                 };
                 // The item is saved once without notifying so that it gets an Id; the form link is
                 // built from that Id, and the second save below then sends the text by SMS.
-                broadcastItem = BroadcastDAO.BroadcastItemSave(broadcastItem, null, Abstract.ConnectNotifyPreference.None, iConnectNotifyReason, -1, true, ref ex);
+                broadcastItem = BroadcastDAO.BroadcastItemSave(broadcastItem, null, Abstract.ConnectNotifyPreference.None, iConnectNotifyReason, -1, true, out ex);
                 if (ex == null)
                 {
                     var linkandFormName = 
@@ -52,7 +52,7 @@ namespace BLUE.Common
                     // The link goes after the caller's text, separated by one space.
                     broadcastItem.Content = iSmsText + " " + linkandFormName.Item1;
                     broadcastItem.FileNames = iFormId.ToString() + "|" + linkandFormName.Item2;
-                    BroadcastDAO.BroadcastItemSave(broadcastItem, null, Abstract.ConnectNotifyPreference.SmsOnly, iConnectNotifyReason, -1, true, ref ex);
+                    BroadcastDAO.BroadcastItemSave(broadcastItem, null, Abstract.ConnectNotifyPreference.SmsOnly, iConnectNotifyReason, -1, true, out ex);
                     if (ex == null)
                     {
                         return SendEmail.SendSmartForm(iOrgId, iOffId, iUserId, linkandFormName.Item1,iClientId,null, iFormId);
@@ -93,7 +93,7 @@ namespace BLUE.Common
                 // it is sent again. A lookup error is shown but does not stop the send.
                 if (iCheckExist)
                 {
-                    var listBc = BroadcastDAO.GetItemByType(iOrgId, iOffId, iClientId, Abstract.MessageStatus.All, iBroadcastItemType, ref ex);
+                    var listBc = BroadcastDAO.GetItemByType(iOrgId, iOffId, iClientId, Abstract.MessageStatus.All, iBroadcastItemType, out ex);
                     if (ex == null && listBc.Count > 0)
                     {
                         if (VMessageBoxWPF.Show("The Link has already been sent to the patient. Do you want to send it again?", "Send Link", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
@@ -122,7 +122,7 @@ namespace BLUE.Common
                 {
                     // The item is saved first without notifying, because the form link needs the
                     // saved item's Id. The second save carries the link and sends the SMS.
-                    broadcastItem = BroadcastDAO.BroadcastItemSave(broadcastItem, null, Abstract.ConnectNotifyPreference.None, iConnectNotifyReason, -1, true, ref ex);
+                    broadcastItem = BroadcastDAO.BroadcastItemSave(broadcastItem, null, Abstract.ConnectNotifyPreference.None, iConnectNotifyReason, -1, true, out ex);
                     if (ex == null)
                     {
                         var linkandFormName = Tools.Generic.GetLinkForFormForNewClient(broadcastItem.Id, iFormId, iUserId, null, true, broadcastItem.OrgId);
@@ -130,7 +130,7 @@ namespace BLUE.Common
                         // FileNames holds the form id and the form name separated by "|", for
                         // example "12|Intake".
                         broadcastItem.FileNames = iFormId.ToString() +"|"+ linkandFormName.Item2;
-                        BroadcastDAO.BroadcastItemSave(broadcastItem, null, Abstract.ConnectNotifyPreference.SmsOnly, iConnectNotifyReason, -1, true, ref ex);
+                        BroadcastDAO.BroadcastItemSave(broadcastItem, null, Abstract.ConnectNotifyPreference.SmsOnly, iConnectNotifyReason, -1, true, out ex);
                         if (ex == null)
                         {
                             VMessageBoxWPF.Show(iBroadcastItemType == Abstract.BroadcastItemTypes.Survey ? "Survey was sent" : "Questionnaire was sent", iBroadcastItemType.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -149,7 +149,7 @@ namespace BLUE.Common
                 }
                 else
                 {
-                    BroadcastDAO.BroadcastItemSave(broadcastItem, null, Abstract.ConnectNotifyPreference.SmsOnly, iConnectNotifyReason, -1, true, ref ex);
+                    BroadcastDAO.BroadcastItemSave(broadcastItem, null, Abstract.ConnectNotifyPreference.SmsOnly, iConnectNotifyReason, -1, true, out ex);
                     if (ex == null)
                     {
                         VMessageBoxWPF.Show(iBroadcastItemType == Abstract.BroadcastItemTypes.Survey ? "Survey was sent" : "Questionnaire was sent", iBroadcastItemType == Abstract.BroadcastItemTypes.Survey ? "Survey" : "Questionnaire", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -180,7 +180,7 @@ namespace BLUE.Common
         private static List<Contact> GetContact(int iClientId, List<Contact> iContact, ref System.Exception err)
         {
             if (iContact == null || iContact.Count <= 0)
-                return ClientDAO.ClientGetContacts(iClientId, ((short)Abstract.ContactType.Phone).ToString(), ref err);
+                return ClientDAO.ClientGetContacts(iClientId, ((short)Abstract.ContactType.Phone).ToString(), out err);
             return iContact;
         }
 
@@ -205,7 +205,7 @@ namespace BLUE.Common
                         {
                             var historyItem = new HistoryItem(connect.ClientId, Abstract.AppSession.CurrentUser.Id, Abstract.ActionTypes.StartGoToMeeting);
                             historyItem.RefPrimaryObject = new ConnectItem() { Id = connect.Id };
-                            ClientDAO.HistoryItemAdd(historyItem, ref ex);
+                            ClientDAO.HistoryItemAdd(historyItem, out ex);
                         }
                     }
                 }
@@ -290,7 +290,7 @@ namespace BLUE.Common
             // still returned.
             if (err == null)
             {
-                newConnect = ConnectDAO.ConnectItemSave(newConnect, false, Abstract.ConnectNotifyPreference.SmsEmail, ref err, iConnectNotifyReason);
+                newConnect = ConnectDAO.ConnectItemSave(newConnect, false, Abstract.ConnectNotifyPreference.SmsEmail, out err, iConnectNotifyReason);
             }
             if (err == null)
             {
@@ -377,7 +377,7 @@ namespace BLUE.Common
                     var connectItem = connectItems.FirstOrDefault();
                     GoToMeeting.Credentials = JsonConvert.DeserializeObject<Credentials>(connectItem.Val);
                     //assigned to Org
-                    ConnectDAO.ConnectItemUpdateOrgTer(connectItem.Id, Abstract.AppProperties.OrgId, ref err2);
+                    ConnectDAO.ConnectItemUpdateOrgTer(connectItem.Id, Abstract.AppProperties.OrgId, out err2);
                     return true;
                 }
                 VMessageBoxWPF.Show("Please contact support about eConsult user", "eConsult user error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -443,7 +443,7 @@ namespace BLUE.Common
                 userSchedule.To = date.AddDays(i).Date + new TimeSpan(19, 0, 0);
                 userSchedule.Changed = true;
                 cal.Schedules.Add(userSchedule);
-                ScheduleDAO.UserScheduleSave(userSchedule, ref err);
+                ScheduleDAO.UserScheduleSave(userSchedule, out err);
             }
         }
     }
