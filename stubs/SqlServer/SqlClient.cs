@@ -1,0 +1,338 @@
+// Stand-in for System.Data.SqlClient (SQL Server's client): the classes and members the DAOs call,
+// compiled into BLUE.Library in place of System.Data's. The work goes to PostgreSQL through Npgsql;
+// the server is the one ENTERPRISE_DB names (an Npgsql connection string), never the Data Source of
+// the code's connection string. T-SQL that PostgreSQL lacks is bridged by helpers.sql and by the
+// rewrite of SELECT TOP n below.
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Npgsql;
+using NpgsqlTypes;
+
+namespace System.Data.SqlClient
+{
+    public sealed class SqlConnection : IDisposable
+    {
+        public const string SettingName = "ENTERPRISE_DB";
+        public const string DefaultServer = "Host=localhost;Username=enterprise;Password=enterprise;Database=enterprise";
+
+        internal NpgsqlConnection Inner = new NpgsqlConnection(Environment.GetEnvironmentVariable(SettingName) ?? DefaultServer);
+
+        /// <summary>Kept as the code sets it; the server comes from ENTERPRISE_DB.</summary>
+        public string ConnectionString { get; set; }
+
+        public void Open() { Inner.Open(); }
+
+        public void Close() { Inner.Close(); }
+
+        public void Dispose() { Inner.Dispose(); }
+
+        public SqlTransaction BeginTransaction() { return new SqlTransaction(Inner.BeginTransaction()); }
+    }
+
+    public sealed class SqlTransaction : IDisposable
+    {
+        internal readonly NpgsqlTransaction Inner;
+
+        internal SqlTransaction(NpgsqlTransaction iInner) { Inner = iInner; }
+
+        public void Commit() { Inner.Commit(); }
+
+        public void Rollback() { Inner.Rollback(); }
+
+        public void Dispose() { Inner.Dispose(); }
+    }
+
+    public sealed class SqlException : DbException
+    {
+        /// <summary>SQL Server's error number: 2627 for a duplicate key, 50000 for an error the procedure raises.</summary>
+        public int Number { get; }
+
+        internal SqlException(PostgresException iInner)
+            : base(iInner.Message, iInner)
+        {
+            Number = iInner.SqlState == PostgresErrorCodes.UniqueViolation ? 2627
+                : iInner.SqlState == PostgresErrorCodes.RaiseException ? 50000 : 0;
+        }
+    }
+
+    public sealed class SqlParameter
+    {
+        public SqlParameter(string iName, object iValue)
+        {
+            ParameterName = iName;
+            Value = iValue;
+        }
+
+        internal SqlParameter(string iName, SqlDbType iType)
+        {
+            ParameterName = iName;
+            Type = iType;
+        }
+
+        public string ParameterName { get; set; }
+        public int Size { get; set; }
+        public object Value { get; set; }
+        public ParameterDirection Direction { get; set; } = ParameterDirection.Input;
+
+        internal readonly SqlDbType? Type;
+
+        internal string Name { get { return ParameterName.TrimStart('@'); } }
+
+        internal NpgsqlParameter ToNpgsql()
+        {
+            var lResult = new NpgsqlParameter(Name, ConvertValue());
+            if (Type != null)
+            {
+                lResult.NpgsqlDbType = ToNpgsqlType(Type.Value);
+            }
+            return lResult;
+        }
+
+        // SQL Server converts a value to the parameter's declared type; Npgsql wants the exact type.
+        private object ConvertValue()
+        {
+            if (Value == null || Value is DBNull)
+                return DBNull.Value;
+            if (Type == null)
+                return Value is Enum ? Convert.ToInt32(Value) : Value;
+            switch (Type.Value)
+            {
+                case SqlDbType.Int: return Convert.ToInt32(Value);
+                case SqlDbType.SmallInt:
+                case SqlDbType.TinyInt: return Convert.ToInt16(Value);
+                case SqlDbType.BigInt: return Convert.ToInt64(Value);
+                case SqlDbType.Bit: return Convert.ToBoolean(Value);
+                case SqlDbType.Float: return Convert.ToDouble(Value);
+                case SqlDbType.Money:
+                case SqlDbType.Decimal: return Convert.ToDecimal(Value);
+                case SqlDbType.DateTime: return Convert.ToDateTime(Value);
+                case SqlDbType.NVarChar:
+                case SqlDbType.VarChar:
+                case SqlDbType.NText:
+                case SqlDbType.Text: return Convert.ToString(Value);
+                default: return Value;
+            }
+        }
+
+        private static NpgsqlDbType ToNpgsqlType(SqlDbType iType)
+        {
+            switch (iType)
+            {
+                case SqlDbType.Int: return NpgsqlDbType.Integer;
+                case SqlDbType.SmallInt:
+                case SqlDbType.TinyInt: return NpgsqlDbType.Smallint;
+                case SqlDbType.BigInt: return NpgsqlDbType.Bigint;
+                case SqlDbType.Bit: return NpgsqlDbType.Boolean;
+                case SqlDbType.Float: return NpgsqlDbType.Double;
+                case SqlDbType.Money:
+                case SqlDbType.Decimal: return NpgsqlDbType.Numeric;
+                case SqlDbType.DateTime: return NpgsqlDbType.Timestamp;
+                case SqlDbType.VarBinary:
+                case SqlDbType.Image: return NpgsqlDbType.Bytea;
+                default: return NpgsqlDbType.Text;
+            }
+        }
+    }
+
+    public sealed class SqlParameterCollection
+    {
+        internal readonly List<SqlParameter> Items = new List<SqlParameter>();
+
+        public SqlParameter this[string iName]
+        {
+            get { return Items.First(p => string.Equals(p.Name, iName.TrimStart('@'), StringComparison.OrdinalIgnoreCase)); }
+        }
+
+        public SqlParameter Add(SqlParameter iParameter)
+        {
+            Items.Add(iParameter);
+            return iParameter;
+        }
+
+        public SqlParameter Add(string iName, SqlDbType iType)
+        {
+            return Add(new SqlParameter(iName, iType));
+        }
+
+        public SqlParameter Add(string iName, SqlDbType iType, int iSize)
+        {
+            return Add(new SqlParameter(iName, iType) { Size = iSize });
+        }
+
+        public SqlParameter AddWithValue(string iName, object iValue)
+        {
+            return Add(new SqlParameter(iName, iValue));
+        }
+    }
+
+    public sealed class SqlCommand : IDisposable
+    {
+        private static readonly Regex TopPattern = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*\(?\s*(\d+)\s*\)?", RegexOptions.IgnoreCase);
+
+        public SqlCommand() { }
+
+        public SqlCommand(string iText, SqlConnection iConnection)
+        {
+            CommandText = iText;
+            Connection = iConnection;
+        }
+
+        public SqlCommand(string iText, SqlConnection iConnection, SqlTransaction iTransaction)
+            : this(iText, iConnection)
+        {
+            Transaction = iTransaction;
+        }
+
+        public string CommandText { get; set; }
+        public SqlConnection Connection { get; set; }
+        public SqlTransaction Transaction { get; set; }
+        public CommandType CommandType { get; set; } = CommandType.Text;
+        public SqlParameterCollection Parameters { get; } = new SqlParameterCollection();
+
+        public SqlDataReader ExecuteReader()
+        {
+            return Run(c => new SqlDataReader(c.ExecuteReader()));
+        }
+
+        public int ExecuteNonQuery()
+        {
+            if (CommandType != CommandType.StoredProcedure)
+                return Run(c => c.ExecuteNonQuery());
+            // A procedure's Output and InputOutput parameters take the columns of its first row.
+            return Run(c =>
+            {
+                using (var lReader = c.ExecuteReader())
+                {
+                    SetOutputs(lReader, lReader.Read());
+                    while (lReader.NextResult()) { }
+                    return lReader.RecordsAffected;
+                }
+            });
+        }
+
+        public object ExecuteScalar()
+        {
+            return Run(c =>
+            {
+                using (var lReader = c.ExecuteReader())
+                {
+                    object lResult = lReader.Read() && lReader.FieldCount > 0 ? lReader.GetValue(0) : null;
+                    if (CommandType == CommandType.StoredProcedure)
+                        SetOutputs(lReader, lResult != null);
+                    return lResult;
+                }
+            });
+        }
+
+        public void Dispose() { }
+
+        private void SetOutputs(NpgsqlDataReader iReader, bool iHasRow)
+        {
+            if (!iHasRow)
+                return;
+            for (int i = 0; i < iReader.FieldCount; i++)
+            {
+                var lParameter = Parameters.Items.FirstOrDefault(p => p.Direction != ParameterDirection.Input
+                    && string.Equals(p.Name, iReader.GetName(i), StringComparison.OrdinalIgnoreCase));
+                if (lParameter != null)
+                    lParameter.Value = iReader.GetValue(i);
+            }
+        }
+
+        private T Run<T>(Func<NpgsqlCommand, T> iAction)
+        {
+            using (var lCommand = new NpgsqlCommand(ToPostgreSql(), Connection.Inner))
+            {
+                foreach (var lParameter in Parameters.Items)
+                {
+                    if (CommandType != CommandType.StoredProcedure || lParameter.Direction == ParameterDirection.Input || lParameter.Direction == ParameterDirection.InputOutput)
+                        lCommand.Parameters.Add(lParameter.ToNpgsql());
+                }
+                try
+                {
+                    return iAction(lCommand);
+                }
+                catch (PostgresException lErr)
+                {
+                    throw new SqlException(lErr);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A procedure becomes a call of the function of that name with its arguments by name; inline
+        /// SQL keeps its @name parameters, with each SELECT TOP n turned into a LIMIT n at the end of
+        /// its own query.
+        /// </summary>
+        internal string ToPostgreSql()
+        {
+            if (CommandType == CommandType.StoredProcedure)
+            {
+                var lArguments = Parameters.Items
+                    .Where(p => p.Direction == ParameterDirection.Input || p.Direction == ParameterDirection.InputOutput)
+                    .Select(p => p.Name + " => @" + p.Name);
+                return "SELECT * FROM " + CommandText + "(" + string.Join(", ", lArguments) + ")";
+            }
+            var lText = new StringBuilder(CommandText);
+            var lMatches = TopPattern.Matches(CommandText).Cast<Match>().Reverse().ToList();
+            foreach (var lMatch in lMatches)
+            {
+                int lEnd = EndOfQuery(lText.ToString(), lMatch.Index + lMatch.Length);
+                lText.Insert(lEnd, " LIMIT " + lMatch.Groups[2].Value + " ");
+                lText.Remove(lMatch.Index, lMatch.Length);
+                lText.Insert(lMatch.Index, "SELECT" + lMatch.Groups[1].Value);
+            }
+            return lText.ToString();
+        }
+
+        // The query ends at the bracket that closes the one it stands in, at a semicolon, or at the end.
+        private static int EndOfQuery(string iText, int iStart)
+        {
+            int lDepth = 0;
+            bool lInString = false;
+            for (int i = iStart; i < iText.Length; i++)
+            {
+                char c = iText[i];
+                if (c == '\'')
+                    lInString = !lInString;
+                else if (lInString)
+                    continue;
+                else if (c == '(')
+                    lDepth++;
+                else if (c == ')' && lDepth-- == 0)
+                    return i;
+                else if (c == ';' && lDepth == 0)
+                    return i;
+            }
+            return iText.Length;
+        }
+    }
+
+    public sealed class SqlDataReader : IDisposable
+    {
+        private readonly NpgsqlDataReader _inner;
+
+        internal SqlDataReader(NpgsqlDataReader iInner) { _inner = iInner; }
+
+        public object this[string iName] { get { return _inner[iName]; } }
+
+        public bool HasRows { get { return _inner.HasRows; } }
+
+        public int FieldCount { get { return _inner.FieldCount; } }
+
+        public string GetName(int iOrdinal) { return _inner.GetName(iOrdinal); }
+
+        public DataTable GetSchemaTable() { return _inner.GetSchemaTable(); }
+
+        public bool Read() { return _inner.Read(); }
+
+        public bool NextResult() { return _inner.NextResult(); }
+
+        public void Close() { _inner.Close(); }
+
+        public void Dispose() { _inner.Dispose(); }
+    }
+}
