@@ -15,8 +15,8 @@ namespace System.Data.SqlClient
 {
     public sealed class SqlConnection : IDisposable
     {
-        public const string SettingName = "ENTERPRISE_DB";
-        public const string DefaultServer = "Host=localhost;Username=enterprise;Password=enterprise;Database=enterprise";
+        private const string SettingName = "ENTERPRISE_DB";
+        private const string DefaultServer = "Host=localhost;Username=enterprise;Password=enterprise;Database=enterprise";
 
         internal NpgsqlConnection Inner = new NpgsqlConnection(Environment.GetEnvironmentVariable(SettingName) ?? DefaultServer);
 
@@ -73,7 +73,6 @@ namespace System.Data.SqlClient
         }
 
         public string ParameterName { get; set; }
-        public int Size { get; set; }
         public object Value { get; set; }
         public ParameterDirection Direction { get; set; } = ParameterDirection.Input;
 
@@ -159,7 +158,8 @@ namespace System.Data.SqlClient
 
         public SqlParameter Add(string iName, SqlDbType iType, int iSize)
         {
-            return Add(new SqlParameter(iName, iType) { Size = iSize });
+            // The size only bounds the value on SQL Server; PostgreSQL's text has none.
+            return Add(iName, iType);
         }
 
         public SqlParameter AddWithValue(string iName, object iValue)
@@ -219,10 +219,10 @@ namespace System.Data.SqlClient
             {
                 using (var lReader = c.ExecuteReader())
                 {
-                    object lResult = lReader.Read() && lReader.FieldCount > 0 ? lReader.GetValue(0) : null;
+                    bool lHasRow = lReader.Read();
                     if (CommandType == CommandType.StoredProcedure)
-                        SetOutputs(lReader, lResult != null);
-                    return lResult;
+                        SetOutputs(lReader, lHasRow);
+                    return lHasRow && lReader.FieldCount > 0 ? lReader.GetValue(0) : null;
                 }
             });
         }
@@ -242,14 +242,23 @@ namespace System.Data.SqlClient
             }
         }
 
+        // A procedure's Output parameters are columns of its result, not arguments.
+        private IEnumerable<SqlParameter> SentParameters
+        {
+            get
+            {
+                return CommandType != CommandType.StoredProcedure ? Parameters.Items
+                    : Parameters.Items.Where(p => p.Direction == ParameterDirection.Input || p.Direction == ParameterDirection.InputOutput);
+            }
+        }
+
         private T Run<T>(Func<NpgsqlCommand, T> iAction)
         {
             using (var lCommand = new NpgsqlCommand(ToPostgreSql(), Connection.Inner))
             {
-                foreach (var lParameter in Parameters.Items)
+                foreach (var lParameter in SentParameters)
                 {
-                    if (CommandType != CommandType.StoredProcedure || lParameter.Direction == ParameterDirection.Input || lParameter.Direction == ParameterDirection.InputOutput)
-                        lCommand.Parameters.Add(lParameter.ToNpgsql());
+                    lCommand.Parameters.Add(lParameter.ToNpgsql());
                 }
                 try
                 {
@@ -271,9 +280,7 @@ namespace System.Data.SqlClient
         {
             if (CommandType == CommandType.StoredProcedure)
             {
-                var lArguments = Parameters.Items
-                    .Where(p => p.Direction == ParameterDirection.Input || p.Direction == ParameterDirection.InputOutput)
-                    .Select(p => p.Name + " => @" + p.Name);
+                var lArguments = SentParameters.Select(p => p.Name + " => @" + p.Name);
                 return "SELECT * FROM " + CommandText + "(" + string.Join(", ", lArguments) + ")";
             }
             var lText = new StringBuilder(CommandText);
