@@ -81,6 +81,18 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void ACountryIsFoundByItsNameWrittenInAnotherCase()
+        {
+            var country = new Country { Name = "Chile " + _orgId, Code = "CL" };
+            CountryDAO.CountrySave(country, out Exception err);
+
+            var found = CountryDAO.CountryGetByName("cHILE " + _orgId, true, out err);
+
+            Assert.Null(err);
+            Assert.Equal(new[] { country.Id }, found.Select(c => c.Id));
+        }
+
+        [Fact]
         public void LogEntriesAreSavedListedByDateAndChangeStatus()
         {
             string info = "backup finished " + _orgId;

@@ -44,8 +44,8 @@ BEGIN
       AND (off_id = -1 OR l.off_id = off_id)
       AND (ter_id = -1 OR l.ter_id = ter_id)
       AND (srvr_id = -1 OR l.srvr_id = srvr_id)
-      AND (coalesce(fheader, '') = '' OR l.info ILIKE '%' || fheader || '%')
-      AND (coalesce(fcontent, '') = '' OR l.val ILIKE '%' || fcontent || '%')
+      AND (coalesce(fheader, '') = '' OR l.info LIKE '%' || fheader || '%')
+      AND (coalesce(fcontent, '') = '' OR l.val LIKE '%' || fcontent || '%')
       AND (status = -1 OR l.status = status)
       AND (logtype = -1 OR l.typ = logtype)
     ORDER BY l.id;

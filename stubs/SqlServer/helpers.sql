@@ -13,3 +13,18 @@ BEGIN
     CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_concat);
 EXCEPTION WHEN duplicate_function THEN NULL;
 END $$;
+
+-- Text compares without regard to case, as under SQL Server's default collation: '=', '<>', LIKE and
+-- NOT LIKE on text are defined again here, ahead of PostgreSQL's own (setup puts pg_catalog after
+-- public in the database's search_path), so the inline SQL and the functions of 004_BLUEDB/sql/ alike
+-- take them.
+CREATE OR REPLACE FUNCTION tsql_texteq(text, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.texteq(lower($1), lower($2))';
+CREATE OR REPLACE FUNCTION tsql_textne(text, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.textne(lower($1), lower($2))';
+DO $$
+BEGIN
+    CREATE OPERATOR public.= (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_texteq, COMMUTATOR = OPERATOR(public.=), NEGATOR = OPERATOR(public.<>), RESTRICT = eqsel, JOIN = eqjoinsel);
+    CREATE OPERATOR public.<> (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_textne, COMMUTATOR = OPERATOR(public.<>), NEGATOR = OPERATOR(public.=), RESTRICT = neqsel, JOIN = neqjoinsel);
+    CREATE OPERATOR public.~~ (LEFTARG = text, RIGHTARG = text, FUNCTION = texticlike, NEGATOR = OPERATOR(public.!~~), RESTRICT = iclikesel, JOIN = iclikejoinsel);
+    CREATE OPERATOR public.!~~ (LEFTARG = text, RIGHTARG = text, FUNCTION = texticnlike, NEGATOR = OPERATOR(public.~~), RESTRICT = icnlikesel, JOIN = icnlikejoinsel);
+EXCEPTION WHEN duplicate_function THEN NULL;
+END $$;
