@@ -2,7 +2,7 @@
 // compiled into BLUE.Library in place of System.Data's. The work goes to PostgreSQL through Npgsql;
 // the server is the one ENTERPRISE_DB names (an Npgsql connection string), never the Data Source of
 // the code's connection string. T-SQL that PostgreSQL lacks is bridged by helpers.sql and by the
-// rewrite of SELECT TOP n below.
+// rewrites of ToPostgreSql below.
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
@@ -172,6 +172,15 @@ namespace System.Data.SqlClient
     {
         private static readonly Regex TopPattern = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*\(?\s*(\d+)\s*\)?", RegexOptions.IgnoreCase);
 
+        // CONVERT(type, x) becomes a call of helpers.sql's tsql_text or tsql_datetime on x.
+        private static readonly Regex ConvertPattern = new Regex(@"\bCONVERT\s*\(\s*(N?VARCHAR|DATETIME)\s*(\(\s*(MAX|\d+)\s*\))?\s*,", RegexOptions.IgnoreCase);
+
+        // The date part of DATEADD and DATEDIFF (day, yy) is a bare word in T-SQL; helpers.sql's functions take it as text.
+        private static readonly Regex DatePartPattern = new Regex(@"\b(DATEADD|DATEDIFF)\s*\(\s*(\w+)\s*,", RegexOptions.IgnoreCase);
+
+        // A common table expression may refer to itself without the RECURSIVE that PostgreSQL asks for.
+        private static readonly Regex WithPattern = new Regex(@"^\s*WITH\s+(?!RECURSIVE\b)", RegexOptions.IgnoreCase);
+
         public SqlCommand() { }
 
         public SqlCommand(string iText, SqlConnection iConnection)
@@ -274,17 +283,21 @@ namespace System.Data.SqlClient
         /// <summary>
         /// A procedure becomes a call of the function of that name with its arguments by name; inline
         /// SQL keeps its @name parameters, with each SELECT TOP n turned into a LIMIT n at the end of
-        /// its own query.
+        /// its own query, and CONVERT, DATEADD, DATEDIFF and WITH put into PostgreSQL's forms.
         /// </summary>
         internal string ToPostgreSql()
         {
             if (CommandType == CommandType.StoredProcedure)
             {
-                var lArguments = SentParameters.Select(p => p.Name + " => @" + p.Name);
+                // Quoted, so that a parameter named as a keyword (from, to, user) stays a name.
+                var lArguments = SentParameters.Select(p => "\"" + p.Name.ToLowerInvariant() + "\" => @" + p.Name);
                 return "SELECT * FROM " + CommandText + "(" + string.Join(", ", lArguments) + ")";
             }
-            var lText = new StringBuilder(CommandText);
-            var lMatches = TopPattern.Matches(CommandText).Cast<Match>().Reverse().ToList();
+            string lSql = ConvertPattern.Replace(CommandText, m => m.Groups[1].Value.ToUpperInvariant() == "DATETIME" ? "tsql_datetime(" : "tsql_text(");
+            lSql = DatePartPattern.Replace(lSql, "$1('$2',");
+            lSql = WithPattern.Replace(lSql, "WITH RECURSIVE ");
+            var lText = new StringBuilder(lSql);
+            var lMatches = TopPattern.Matches(lSql).Cast<Match>().Reverse().ToList();
             foreach (var lMatch in lMatches)
             {
                 int lEnd = EndOfQuery(lText.ToString(), lMatch.Index + lMatch.Length);

@@ -28,3 +28,35 @@ BEGIN
     CREATE OPERATOR public.!~~ (LEFTARG = text, RIGHTARG = text, FUNCTION = texticnlike, NEGATOR = OPERATOR(public.~~), RESTRICT = icnlikesel, JOIN = icnlikejoinsel);
 EXCEPTION WHEN duplicate_function THEN NULL;
 END $$;
+
+-- CONVERT(VARCHAR/NVARCHAR[(n)], x) and CONVERT(DATETIME, x), as SqlClient.cs rewrites them.
+CREATE OR REPLACE FUNCTION tsql_text(text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1';
+CREATE OR REPLACE FUNCTION tsql_text(anynonarray) RETURNS text LANGUAGE sql STABLE AS 'SELECT $1::text';
+CREATE OR REPLACE FUNCTION tsql_datetime(text) RETURNS timestamp LANGUAGE sql STABLE AS 'SELECT $1::timestamp';
+
+-- DATEADD and DATEDIFF by day or year (yy); SqlClient.cs quotes the date part. A number stands for that
+-- many days after 1900-01-01, as a datetime does in T-SQL; DATEDIFF counts the boundaries crossed.
+CREATE OR REPLACE FUNCTION datediff(text, timestamp, timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
+SELECT CASE WHEN lower($1) IN ('yy', 'year') THEN (extract(year FROM $3) - extract(year FROM $2))::integer ELSE $3::date - $2::date END $$;
+CREATE OR REPLACE FUNCTION datediff(text, integer, timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
+SELECT datediff($1, timestamp '1900-01-01' + $2 * interval '1 day', $3) $$;
+CREATE OR REPLACE FUNCTION dateadd(text, integer, timestamp) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$
+SELECT $3 + $2 * CASE WHEN lower($1) IN ('yy', 'year') THEN interval '1 year' ELSE interval '1 day' END $$;
+CREATE OR REPLACE FUNCTION dateadd(text, integer, integer) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$
+SELECT dateadd($1, $2, timestamp '1900-01-01' + $3 * interval '1 day') $$;
+
+-- A datetime less a number of days (GETDATE() - 0.99), and a bit column compared with 1 or 0.
+CREATE OR REPLACE FUNCTION tsql_minusdays(timestamp, numeric) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$SELECT $1 - $2 * interval '1 day'$$;
+CREATE OR REPLACE FUNCTION tsql_booleq(boolean, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = ($2 <> 0)';
+DO $$
+BEGIN
+    CREATE OPERATOR - (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = tsql_minusdays);
+    CREATE OPERATOR public.= (LEFTARG = boolean, RIGHTARG = integer, FUNCTION = tsql_booleq);
+EXCEPTION WHEN duplicate_function THEN NULL;
+END $$;
+
+-- Column encryption (EncryptByPassPhrase, DecryptByPassPhrase) with pgcrypto, under the pass-phrase
+-- the code passes. The encrypted columns are bytea.
+CREATE EXTENSION IF NOT EXISTS pgcrypto;
+CREATE OR REPLACE FUNCTION encryptbypassphrase(text, text) RETURNS bytea LANGUAGE sql VOLATILE AS 'SELECT pgp_sym_encrypt($2, $1)';
+CREATE OR REPLACE FUNCTION decryptbypassphrase(text, bytea) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT pgp_sym_decrypt($2, $1)';
