@@ -482,9 +482,7 @@ namespace BLUE.DB.Briefcase
                     // back the row id, which is new for an insert or unchanged for an update.
                     iClientMeds.Id = (int)sqlCommand.Parameters["@id"].Value;
 
-                    // Commit and Rollback run only inside this branch. When iSaveItems is false,
-                    // the transaction is neither committed nor rolled back before the connection
-                    // is closed.
+                    // When iSaveItems is false, only the header row is committed.
                     if (iSaveItems)
                     {
                         for (int i = 0; i < iClientMeds.Items.Count; i++)
@@ -511,6 +509,8 @@ namespace BLUE.DB.Briefcase
                             sqlTransaction.Rollback();
                         }
                     }
+                    else
+                        sqlTransaction.Commit();
                 }
                 catch (Exception ex)
                 {

@@ -1003,8 +1003,6 @@ namespace BLUE.DB.Briefcase
                     {
                         dr.Read();
                         lTreatmentActionItem = new TreatmentActionItem(dr);
-                        // Here the service code id comes from ServiceCodeId, while the list
-                        // loaders below use ServiceCode.Id.
                         lTreatmentActionItem.ServiceCode = Financial.ServiceCodeDAO.ServiceCodeGetById(lTreatmentActionItem.ServiceCode.ServiceCodeId, -1, -1, out iErr);
                     }
                 }
@@ -1059,7 +1057,7 @@ namespace BLUE.DB.Briefcase
                         while (dr.Read())
                         {
                             lTreatmentActionItem = new TreatmentActionItem(dr);
-                            lTreatmentActionItem.ServiceCode = Financial.ServiceCodeDAO.ServiceCodeGetById(lTreatmentActionItem.ServiceCode.Id, -1, -1, out iErr);
+                            lTreatmentActionItem.ServiceCode = Financial.ServiceCodeDAO.ServiceCodeGetById(lTreatmentActionItem.ServiceCode.ServiceCodeId, -1, -1, out iErr);
                             lTreatmentActionItemList.Add(lTreatmentActionItem);
                         }
                     }
@@ -1120,7 +1118,7 @@ namespace BLUE.DB.Briefcase
                         while (dr.Read())
                         {
                             lTreatmentActionItem = new TreatmentActionItem(dr);
-                            lTreatmentActionItem.ServiceCode = Financial.ServiceCodeDAO.ServiceCodeGetById(lTreatmentActionItem.ServiceCode.Id, -1, -1, out iErr);
+                            lTreatmentActionItem.ServiceCode = Financial.ServiceCodeDAO.ServiceCodeGetById(lTreatmentActionItem.ServiceCode.ServiceCodeId, -1, -1, out iErr);
                             lTreatmentActionItemList.Add(lTreatmentActionItem);
                         }
                     }

@@ -550,9 +550,9 @@ namespace BLUE.DB.Generic
                     while (dr.Read())
                     {
                         ProcedureTemplateItem pti = new ProcedureTemplateItem(dr);
-                        // Only NOTE references get their object loaded. Other types keep RefObject
-                        // unset. err reflects the last note loaded.
-                        if (pti.RefType == ReferenceTypes.NOTE)
+                        // Only note template references get their object loaded. Other types keep
+                        // RefObject unset. err reflects the last note loaded.
+                        if (pti.RefType == ReferenceTypes.NoteTemplate)
                             pti.RefObject = NoteDAO.GetById(pti.RefId, iOrgId, out err);
                         procedureTemplateItems.Add(pti);
                     }
