@@ -50,3 +50,30 @@ BEGIN
       AND (logtype = -1 OR l.typ = logtype)
     ORDER BY l.id;
 END $$;
+
+-- The web activity log (LogDAO.WebActivitySave): the source, the caller's address and three free
+-- fields, stamped with the time.
+CREATE TABLE IF NOT EXISTS webactivity (
+    id serial PRIMARY KEY,
+    src_id integer NOT NULL,
+    ip text,
+    field_1 text,
+    field_2 text,
+    field_3 text,
+    tcreated timestamp NOT NULL DEFAULT localtimestamp
+);
+
+-- An id below 1 adds an entry and returns its id; any other id updates that entry.
+CREATE OR REPLACE FUNCTION webactivitysave(src_id integer, ip text, field_1 text, field_2 text, field_3 text, INOUT id integer)
+LANGUAGE plpgsql AS $$
+#variable_conflict use_variable
+BEGIN
+    IF id IS NULL OR id < 1 THEN
+        INSERT INTO webactivity (src_id, ip, field_1, field_2, field_3)
+        VALUES (src_id, ip, field_1, field_2, field_3)
+        RETURNING webactivity.id INTO id;
+    ELSE
+        UPDATE webactivity w SET src_id = src_id, ip = ip, field_1 = field_1, field_2 = field_2, field_3 = field_3
+        WHERE w.id = id;
+    END IF;
+END $$;

@@ -210,14 +210,18 @@ namespace System.Data.SqlClient
         {
             if (CommandType != CommandType.StoredProcedure)
                 return Run(c => c.ExecuteNonQuery());
-            // A procedure's Output and InputOutput parameters take the columns of its first row.
+            // A procedure's Output and InputOutput parameters take the columns of its first row; the
+            // rows it affected, which SQL Server counts, are the rows its function returns.
             return Run(c =>
             {
                 using (var lReader = c.ExecuteReader())
                 {
-                    SetOutputs(lReader, lReader.Read());
-                    while (lReader.NextResult()) { }
-                    return lReader.RecordsAffected;
+                    bool lHasRow = lReader.Read();
+                    SetOutputs(lReader, lHasRow);
+                    int lRows = lHasRow ? 1 : 0;
+                    while (lReader.Read())
+                        lRows++;
+                    return lRows;
                 }
             });
         }
