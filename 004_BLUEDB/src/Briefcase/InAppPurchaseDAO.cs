@@ -488,7 +488,7 @@ namespace BLUE.DB.Briefcase
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
                         case InAppDecisionPoints.NotePro:
-                            xCount = xTers.Where(x => x.ModRights.ChartPRO).Count();
+                            xCount = xTers.Where(x => x.ModRights.NotePRO).Count();
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
                         case InAppDecisionPoints.SchedulePro:

@@ -88,6 +88,7 @@ namespace BLUE.DB.Generic
                         // Each image is saved on the same connection and transaction as the note,
                         // so the note and its images are committed or rolled back together. The
                         // loop stops at the first image that fails.
+                        whatsNewImage.WhatsNewId = iWhatsNew.Id;
                         WhatsNewImageSave(whatsNewImage, conn, trx, out ioErr);
                         if (ioErr != null)
                         {
