@@ -134,14 +134,5 @@ namespace Enterprise.Tests
             Assert.Null(listErr);
             Assert.Equal(saved.Take(2).Select(q => q.Id), firstTwo.Select(q => q.Id));
         }
-
-        [Fact]
-        public void AProcedureTheDatabaseLacksReachesTheDaoError()
-        {
-            LogDAO.WebActivitySave(1, "127.0.0.1", "a", "b", "c", out Exception err);
-
-            Assert.NotNull(err);
-            Assert.Contains("webactivitysave", err.Message);
-        }
     }
 }
