@@ -210,14 +210,19 @@ namespace System.Data.SqlClient
         {
             if (CommandType != CommandType.StoredProcedure)
                 return Run(c => c.ExecuteNonQuery());
-            // A procedure's Output and InputOutput parameters take the columns of its first row.
+            // A procedure's Output and InputOutput parameters take the columns of its first row; the
+            // rows it returns stand for the rows it changed, which SQL Server counts.
             return Run(c =>
             {
                 using (var lReader = c.ExecuteReader())
                 {
-                    SetOutputs(lReader, lReader.Read());
+                    bool lHasRow = lReader.Read();
+                    SetOutputs(lReader, lHasRow);
+                    int lRows = 0;
+                    for (; lHasRow; lHasRow = lReader.Read())
+                        lRows++;
                     while (lReader.NextResult()) { }
-                    return lReader.RecordsAffected;
+                    return lRows;
                 }
             });
         }
