@@ -1786,8 +1786,7 @@ namespace BLUE.DB.Schedule
 				else
 					{
 					CalendarNameDict.Add(iCalId, new Calendar() { Name = "error loading calendar" });
-					CalendarNameDict[iCalId] = cal;
-					return cal.Name;
+					return CalendarNameDict[iCalId].Name;
 					}
 				}
 			}
