@@ -38,3 +38,18 @@ CREATE TABLE IF NOT EXISTS cclient (
     extractteeth text NOT NULL DEFAULT '',
     user_ids text
 );
+
+-- The patients' history: what a user did for a patient (tAction_id; 1 is a presentation shown) and on
+-- which record (_table1_id, _table2_id).
+CREATE TABLE IF NOT EXISTS cclienthistory (
+    id bigserial PRIMARY KEY,
+    parent_id bigint,
+    client_id integer NOT NULL,
+    user_id integer NOT NULL,
+    taction_id integer NOT NULL,
+    _table1_id integer NOT NULL DEFAULT 0,
+    _table2_id integer,
+    timestamp timestamp NOT NULL DEFAULT localtimestamp,
+    off_id integer,
+    org_id integer NOT NULL DEFAULT 0
+);
