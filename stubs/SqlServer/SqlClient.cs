@@ -181,6 +181,9 @@ namespace System.Data.SqlClient
         // A common table expression may refer to itself without the RECURSIVE that PostgreSQL asks for.
         private static readonly Regex WithPattern = new Regex(@"^\s*WITH\s+(?!RECURSIVE\b)", RegexOptions.IgnoreCase);
 
+        // T-SQL reads a number run into AND ("bill_id = 5AND org_id = 3") as two words; PostgreSQL does not.
+        private static readonly Regex NumberAndPattern = new Regex(@"\b(\d+)(AND)\b", RegexOptions.IgnoreCase);
+
         public SqlCommand() { }
 
         public SqlCommand(string iText, SqlConnection iConnection)
@@ -210,14 +213,19 @@ namespace System.Data.SqlClient
         {
             if (CommandType != CommandType.StoredProcedure)
                 return Run(c => c.ExecuteNonQuery());
-            // A procedure's Output and InputOutput parameters take the columns of its first row.
+            // A procedure's Output and InputOutput parameters take the columns of its first row; the
+            // rows its function returns stand for the rows it affected.
             return Run(c =>
             {
                 using (var lReader = c.ExecuteReader())
                 {
-                    SetOutputs(lReader, lReader.Read());
+                    bool lHasRow = lReader.Read();
+                    SetOutputs(lReader, lHasRow);
+                    int lRows = 0;
+                    for (; lHasRow; lHasRow = lReader.Read())
+                        lRows++;
                     while (lReader.NextResult()) { }
-                    return lReader.RecordsAffected;
+                    return lRows;
                 }
             });
         }
@@ -283,7 +291,8 @@ namespace System.Data.SqlClient
         /// <summary>
         /// A procedure becomes a call of the function of that name with its arguments by name; inline
         /// SQL keeps its @name parameters, with each SELECT TOP n turned into a LIMIT n at the end of
-        /// its own query, and CONVERT, DATEADD, DATEDIFF and WITH put into PostgreSQL's forms.
+        /// its own query, CONVERT, DATEADD, DATEDIFF and WITH put into PostgreSQL's forms, and a number
+        /// run into AND parted from it.
         /// </summary>
         internal string ToPostgreSql()
         {
@@ -296,6 +305,7 @@ namespace System.Data.SqlClient
             string lSql = ConvertPattern.Replace(CommandText, m => m.Groups[1].Value.ToUpperInvariant() == "DATETIME" ? "tsql_datetime(" : "tsql_text(");
             lSql = DatePartPattern.Replace(lSql, "$1('$2',");
             lSql = WithPattern.Replace(lSql, "WITH RECURSIVE ");
+            lSql = NumberAndPattern.Replace(lSql, "$1 $2");
             var lText = new StringBuilder(lSql);
             var lMatches = TopPattern.Matches(lSql).Cast<Match>().Reverse().ToList();
             foreach (var lMatch in lMatches)
