@@ -1427,9 +1427,9 @@ namespace BLUE.DB.Financial
                     xComm.ExecuteNonQuery();
                     if (xUpdateSnapshot)
                     {
-                        // StatusType.None is passed so the reload is not limited to a particular
+                        // StatusType.All is passed so the reload is not limited to a particular
                         // status, because the status was just changed above.
-                        ServiceBillItem xBillItem = ItemGetById(xServiceBillItemId, xOrgId, StatusType.None, out iErr);
+                        ServiceBillItem xBillItem = ItemGetById(xServiceBillItemId, xOrgId, StatusType.All, out iErr);
                         CalculateSnapshot(xOrgId, xBillItem.OffId, xBillItem.ClientGroupId, xBillItem.ClientId, out iErr);
                     }
                     xOk = true;
@@ -2564,7 +2564,7 @@ namespace BLUE.DB.Financial
                 SqlConnection xConn = ConnectionManager.SqlConnect();
                 SqlCommand xComm = new SqlCommand("ServicePaymentRollBack", xConn) { CommandType = CommandType.StoredProcedure };
                 xComm.Parameters.Add("@payment_id", SqlDbType.Int).Value = iPaymentId;
-                xComm.Parameters.Add("@amount", SqlDbType.Int).Value = iAmount;
+                xComm.Parameters.Add("@amount", SqlDbType.Money).Value = iAmount;
                 xComm.Parameters.Add("@org_id", SqlDbType.Int).Value = iOrgId;
                 
                 try
@@ -2747,9 +2747,9 @@ namespace BLUE.DB.Financial
                     xComm.ExecuteNonQuery();
                     if (xUpdateSnapshot)
                     {
-                        // The reload uses StatusType.None and a filter of "-1", so the payment is
+                        // The reload uses StatusType.All and a filter of "-1", so the payment is
                         // found whatever its new status and type are.
-                        ServicePayment xServicePayment = PaymentGetById(xServicePaymentId, xOrgId, StatusType.None, "-1", out iErr);
+                        ServicePayment xServicePayment = PaymentGetById(xServicePaymentId, xOrgId, StatusType.All, "-1", out iErr);
                         CalculateSnapshot(xOrgId, xServicePayment.OffId, xServicePayment.ClientGroupId, xServicePayment.ForClientId, out iErr);
                     }
                     xOk = true;
