@@ -53,3 +53,45 @@ CREATE TABLE IF NOT EXISTS cclienthistory (
     off_id integer,
     org_id integer NOT NULL DEFAULT 0
 );
+
+-- Messaging and dental school jobs (J60–J68):
+-- A patient's phone numbers and e-mail addresses (tContact_id is the code's ContactType: 15 phone,
+-- 16 text messages, 4 e-mail); ev holds the value in the code's own encryption, value the plain form.
+CREATE TABLE IF NOT EXISTS cclientcontact (
+    id serial PRIMARY KEY,
+    cclient_id integer NOT NULL,
+    tcontact_id smallint NOT NULL DEFAULT 0,
+    value text NOT NULL DEFAULT '',
+    ev text,
+    val_refined text NOT NULL DEFAULT '',
+    bpreferred boolean NOT NULL DEFAULT false,
+    isverified boolean NOT NULL DEFAULT false,
+    tverified timestamp,
+    code text
+);
+
+-- A patient's addresses; the e* columns hold them in the code's own encryption.
+CREATE TABLE IF NOT EXISTS cclientlocation (
+    id serial PRIMARY KEY,
+    cclient_id integer NOT NULL,
+    address1 text NOT NULL DEFAULT '',
+    address2 text NOT NULL DEFAULT '',
+    unit text NOT NULL DEFAULT '',
+    city text NOT NULL DEFAULT '',
+    state_province text NOT NULL DEFAULT '',
+    country text NOT NULL DEFAULT '',
+    zip_postal text NOT NULL DEFAULT '',
+    ea1 text,
+    ea2 text,
+    eu text,
+    ec1 text,
+    es text,
+    ec2 text,
+    ez text
+);
+
+-- The row the patient lists give back: a patient with its names decrypted (fn, mn, ln).
+CREATE OR REPLACE VIEW cclientnamed AS SELECT c.*, ''::text AS fn, ''::text AS mn, ''::text AS ln FROM cclient c WHERE false;
+
+CREATE OR REPLACE FUNCTION clientnamed(ramz text) RETURNS SETOF cclientnamed LANGUAGE sql STABLE AS $$
+SELECT c.*, decryptbypassphrase($1, c.efn), decryptbypassphrase($1, c.emn), decryptbypassphrase($1, c.eln) FROM cclient c $$;

@@ -37,3 +37,36 @@ CREATE TABLE IF NOT EXISTS userslut (
     office_id integer NOT NULL,
     PRIMARY KEY (user_id, office_id)
 );
+
+-- Messaging and dental school jobs (J60–J68):
+-- The dental school's students: a user (user_id) with a student number, class (group_id), program
+-- (typ), progress and status (sstatus). No DAO saves them.
+CREATE TABLE IF NOT EXISTS sstudents (
+    user_id integer PRIMARY KEY,
+    typ integer NOT NULL DEFAULT 0,
+    num text NOT NULL DEFAULT '',
+    group_id integer,
+    subgroup_id integer,
+    emergencynum text NOT NULL DEFAULT '',
+    tcreated timestamp NOT NULL DEFAULT localtimestamp,
+    progress integer NOT NULL DEFAULT 0,
+    checklist text NOT NULL DEFAULT '',
+    tbirthdate timestamp,
+    tgraduated timestamp,
+    extendedinfo text,
+    paddress text,
+    laddress text,
+    iscoursereg boolean NOT NULL DEFAULT false,
+    sstatus integer NOT NULL DEFAULT 0,
+    intstd boolean
+);
+
+-- A student's place in a course (typ 42, a class) and the bits of its sections. No DAO saves them.
+CREATE TABLE IF NOT EXISTS sstudentcourseslut (
+    id serial PRIMARY KEY,
+    student_id integer NOT NULL,
+    course_id integer NOT NULL,
+    section integer NOT NULL DEFAULT 0,
+    status integer NOT NULL DEFAULT 1,
+    typ integer NOT NULL DEFAULT 0
+);

@@ -87,6 +87,12 @@ namespace System.Data.SqlClient
             {
                 lResult.NpgsqlDbType = ToNpgsqlType(Type.Value);
             }
+            else if (Value is string)
+            {
+                // Text added without a type (AddWithValue) goes untyped: PostgreSQL takes it as what
+                // it is compared with ("status IN (@status0)"), as SQL Server converts it.
+                lResult.NpgsqlDbType = NpgsqlDbType.Unknown;
+            }
             return lResult;
         }
 

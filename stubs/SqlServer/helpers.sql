@@ -45,13 +45,20 @@ SELECT $3 + $2 * CASE WHEN lower($1) IN ('yy', 'year') THEN interval '1 year' EL
 CREATE OR REPLACE FUNCTION dateadd(text, integer, integer) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$
 SELECT dateadd($1, $2, timestamp '1900-01-01' + $3 * interval '1 day') $$;
 
--- A datetime less a number of days (GETDATE() - 0.99), and a bit column compared with 1 or 0.
+-- A datetime less or plus a number of days (GETDATE() - 0.99, toDate + 0.0625), and a bit column compared
+-- with 1 or 0.
 CREATE OR REPLACE FUNCTION tsql_minusdays(timestamp, numeric) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$SELECT $1 - $2 * interval '1 day'$$;
+CREATE OR REPLACE FUNCTION tsql_plusdays(timestamp, numeric) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$SELECT $1 + $2 * interval '1 day'$$;
 CREATE OR REPLACE FUNCTION tsql_booleq(boolean, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = ($2 <> 0)';
 DO $$
 BEGIN
     CREATE OPERATOR - (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = tsql_minusdays);
     CREATE OPERATOR public.= (LEFTARG = boolean, RIGHTARG = integer, FUNCTION = tsql_booleq);
+EXCEPTION WHEN duplicate_function THEN NULL;
+END $$;
+DO $$
+BEGIN
+    CREATE OPERATOR + (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = tsql_plusdays);
 EXCEPTION WHEN duplicate_function THEN NULL;
 END $$;
 

@@ -775,7 +775,7 @@ namespace BLUE.DB.Generic
                         {
                             if (c.Type == ContactType.Sms)
                             {
-                                if (iNotifyPref == ConnectNotifyPreference.Sms
+                                if (iNotifyPref == ConnectNotifyPreference.Sms || iNotifyPref == ConnectNotifyPreference.SmsOnly
                                     || iNotifyPref == ConnectNotifyPreference.EmailAndSms)
                                 {
                                     // Unverified contacts get a connect code appended to the link,

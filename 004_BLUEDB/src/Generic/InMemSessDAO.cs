@@ -59,7 +59,7 @@ namespace BLUE.DB.Generic
             {
                 // Pending items are read under the original user and client before the ids are
                 // swapped below, because they are still stored under the old ids.
-                List<InMemSession> items = InMemSessGet(iUserId, (int)iClientId, ClassTypes.All, InMemSessGrpTypes.Clients, StatusType.SL | StatusType.Active, out ioErr);
+                List<InMemSession> items = InMemSessGet(iUserId, (int)iClientId, ClassTypes.All, InMemSessGrpTypes.Clients, StatusType.Active, out ioErr);
                 if (items.Count > 0)
                 {
                     // A new id replaces the old one only when it is positive and differs. Zero or
