@@ -178,7 +178,8 @@ RETURNS SETOF broadcastitems LANGUAGE plpgsql STABLE AS $$
 BEGIN
     RETURN QUERY
     SELECT DISTINCT ON (i.client_id) i.* FROM broadcastitems i
-    WHERE broadcastitemin(i, org_id, off_id) AND i.typ = typ AND i.tsent::date BETWEEN "from"::date AND "to"::date
+    WHERE broadcastitemin(i, org_id, off_id) AND i.typ = typ AND i.client_id IS NOT NULL
+      AND i.tsent::date BETWEEN "from"::date AND "to"::date
     ORDER BY i.client_id, i.id DESC;
 END $$;
 
