@@ -46,9 +46,9 @@ namespace Enterprise.Tests
         private static object Sql(string iSql, params object[] iValues)
         {
             using (var conn = new NpgsqlConnection(Environment.GetEnvironmentVariable("ENTERPRISE_DB") ?? "Host=localhost;Username=enterprise;Password=enterprise;Database=enterprise"))
+            using (var cmd = new NpgsqlCommand(iSql, conn))
             {
                 conn.Open();
-                var cmd = new NpgsqlCommand(iSql, conn);
                 cmd.Parameters.AddWithValue("k", Ramz.spRamz);
                 for (int i = 0; i < iValues.Length; i++)
                     cmd.Parameters.AddWithValue("p" + i, iValues[i]);
@@ -159,8 +159,9 @@ namespace Enterprise.Tests
                         context.Response.Close();
                     }
                 }
-                catch (HttpListenerException)
+                catch (Exception)
                 {
+                    // The listener was closed.
                 }
             }
 
@@ -168,6 +169,7 @@ namespace Enterprise.Tests
             {
                 _listener.Close();
                 Environment.SetEnvironmentVariable("TWILIO_API_URL", _oldUrl);
+                Directory.Delete(FilePaths.XMLDir, true);
                 FilePaths.XMLDir = _oldXmlDir;
                 ServerText.GetServerText();
             }
