@@ -181,6 +181,9 @@ namespace System.Data.SqlClient
         // A common table expression may refer to itself without the RECURSIVE that PostgreSQL asks for.
         private static readonly Regex WithPattern = new Regex(@"^\s*WITH\s+(?!RECURSIVE\b)", RegexOptions.IgnoreCase);
 
+        // T-SQL's DELETE may leave out the FROM before its table ("DELETE ObjectLinks WHERE ..."); PostgreSQL's may not.
+        private static readonly Regex DeletePattern = new Regex(@"^\s*DELETE\s+(?!FROM\b)(?=\w+\s+WHERE\b)", RegexOptions.IgnoreCase);
+
         public SqlCommand() { }
 
         public SqlCommand(string iText, SqlConnection iConnection)
@@ -283,7 +286,8 @@ namespace System.Data.SqlClient
         /// <summary>
         /// A procedure becomes a call of the function of that name with its arguments by name; inline
         /// SQL keeps its @name parameters, with each SELECT TOP n turned into a LIMIT n at the end of
-        /// its own query, and CONVERT, DATEADD, DATEDIFF and WITH put into PostgreSQL's forms.
+        /// its own query, and CONVERT, DATEADD, DATEDIFF, WITH and a DELETE without FROM put into
+        /// PostgreSQL's forms.
         /// </summary>
         internal string ToPostgreSql()
         {
@@ -296,6 +300,7 @@ namespace System.Data.SqlClient
             string lSql = ConvertPattern.Replace(CommandText, m => m.Groups[1].Value.ToUpperInvariant() == "DATETIME" ? "tsql_datetime(" : "tsql_text(");
             lSql = DatePartPattern.Replace(lSql, "$1('$2',");
             lSql = WithPattern.Replace(lSql, "WITH RECURSIVE ");
+            lSql = DeletePattern.Replace(lSql, "DELETE FROM ");
             var lText = new StringBuilder(lSql);
             var lMatches = TopPattern.Matches(lSql).Cast<Match>().Reverse().ToList();
             foreach (var lMatch in lMatches)

@@ -20,12 +20,15 @@ END $$;
 -- take them.
 CREATE OR REPLACE FUNCTION tsql_texteq(text, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.texteq(lower($1), lower($2))';
 CREATE OR REPLACE FUNCTION tsql_textne(text, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.textne(lower($1), lower($2))';
+-- T-SQL's LIKE has no escape character: a backslash in the pattern (as in a Windows path) matches itself.
+CREATE OR REPLACE FUNCTION tsql_like(text, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$SELECT $1 OPERATOR(pg_catalog.~~*) pg_catalog.like_escape($2, '')$$;
+CREATE OR REPLACE FUNCTION tsql_notlike(text, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$SELECT $1 OPERATOR(pg_catalog.!~~*) pg_catalog.like_escape($2, '')$$;
 DO $$
 BEGIN
     CREATE OPERATOR public.= (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_texteq, COMMUTATOR = OPERATOR(public.=), NEGATOR = OPERATOR(public.<>), RESTRICT = eqsel, JOIN = eqjoinsel);
     CREATE OPERATOR public.<> (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_textne, COMMUTATOR = OPERATOR(public.<>), NEGATOR = OPERATOR(public.=), RESTRICT = neqsel, JOIN = neqjoinsel);
-    CREATE OPERATOR public.~~ (LEFTARG = text, RIGHTARG = text, FUNCTION = texticlike, NEGATOR = OPERATOR(public.!~~), RESTRICT = iclikesel, JOIN = iclikejoinsel);
-    CREATE OPERATOR public.!~~ (LEFTARG = text, RIGHTARG = text, FUNCTION = texticnlike, NEGATOR = OPERATOR(public.~~), RESTRICT = icnlikesel, JOIN = icnlikejoinsel);
+    CREATE OPERATOR public.~~ (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_like, NEGATOR = OPERATOR(public.!~~), RESTRICT = iclikesel, JOIN = iclikejoinsel);
+    CREATE OPERATOR public.!~~ (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_notlike, NEGATOR = OPERATOR(public.~~), RESTRICT = icnlikesel, JOIN = icnlikejoinsel);
 EXCEPTION WHEN duplicate_function THEN NULL;
 END $$;
 
