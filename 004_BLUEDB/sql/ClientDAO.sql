@@ -38,3 +38,12 @@ CREATE TABLE IF NOT EXISTS cclient (
     extractteeth text NOT NULL DEFAULT '',
     user_ids text
 );
+
+-- Links between two patients (cClientLinks, saved by ClientDAO.ClientsLink); the forms and layouts of
+-- a patient are listed with those of the patients linked to it.
+CREATE TABLE IF NOT EXISTS cclientlinks (
+    id serial PRIMARY KEY,
+    id_from integer NOT NULL,
+    id_to integer NOT NULL,
+    user_id integer
+);

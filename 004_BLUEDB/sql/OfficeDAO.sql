@@ -20,3 +20,15 @@ CREATE TABLE IF NOT EXISTS offices (
     rating_url text NOT NULL DEFAULT '',
     media text NOT NULL DEFAULT ''
 );
+
+-- The rooms and devices of an office (office objects, OfficeRooms; OfficeDAO.OfficeObjectSave saves
+-- them); the images taken are counted by them.
+CREATE TABLE IF NOT EXISTS officerooms (
+    id serial PRIMARY KEY,
+    off_id integer NOT NULL,
+    name text NOT NULL DEFAULT '',
+    dsc text NOT NULL DEFAULT '',
+    status integer NOT NULL DEFAULT 1,
+    value text NOT NULL DEFAULT '',
+    typ integer NOT NULL DEFAULT 0
+);
