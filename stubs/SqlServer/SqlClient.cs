@@ -184,6 +184,9 @@ namespace System.Data.SqlClient
         // T-SQL reads a number run into AND ("bill_id = 5AND org_id = 3") as two words; PostgreSQL does not.
         private static readonly Regex NumberAndPattern = new Regex(@"\b(\d+)(AND)\b", RegexOptions.IgnoreCase);
 
+        // T-SQL's DELETE may leave out the FROM before its table ("DELETE ObjectLinks WHERE ..."); PostgreSQL's may not.
+        private static readonly Regex DeletePattern = new Regex(@"^\s*DELETE\s+(?!FROM\b)(?=\w+\s+WHERE\b)", RegexOptions.IgnoreCase);
+
         public SqlCommand() { }
 
         public SqlCommand(string iText, SqlConnection iConnection)
@@ -290,8 +293,8 @@ namespace System.Data.SqlClient
         /// <summary>
         /// A procedure becomes a call of the function of that name with its arguments by name; inline
         /// SQL keeps its @name parameters, with each SELECT TOP n turned into a LIMIT n at the end of
-        /// its own query, CONVERT, DATEADD, DATEDIFF and WITH put into PostgreSQL's forms, and a number
-        /// run into AND parted from it.
+        /// its own query, CONVERT, DATEADD, DATEDIFF, WITH and a DELETE without FROM put into
+        /// PostgreSQL's forms, and a number run into AND parted from it.
         /// </summary>
         internal string ToPostgreSql()
         {
@@ -305,6 +308,7 @@ namespace System.Data.SqlClient
             lSql = DatePartPattern.Replace(lSql, "$1('$2',");
             lSql = WithPattern.Replace(lSql, "WITH RECURSIVE ");
             lSql = NumberAndPattern.Replace(lSql, "$1 $2");
+            lSql = DeletePattern.Replace(lSql, "DELETE FROM ");
             var lText = new StringBuilder(lSql);
             var lMatches = TopPattern.Matches(lSql).Cast<Match>().Reverse().ToList();
             foreach (var lMatch in lMatches)
