@@ -39,7 +39,6 @@ CREATE TABLE IF NOT EXISTS cclient (
     user_ids text
 );
 
-<<<<<<< HEAD
 -- The patients' history: what a user did for a patient (tAction_id; 1 is a presentation shown) and on
 -- which record (_table1_id, _table2_id).
 CREATE TABLE IF NOT EXISTS cclienthistory (
@@ -53,7 +52,8 @@ CREATE TABLE IF NOT EXISTS cclienthistory (
     timestamp timestamp NOT NULL DEFAULT localtimestamp,
     off_id integer,
     org_id integer NOT NULL DEFAULT 0
-=======
+);
+
 -- Links between two patients (cClientLinks, saved by ClientDAO.ClientsLink); the forms and layouts of
 -- a patient are listed with those of the patients linked to it.
 CREATE TABLE IF NOT EXISTS cclientlinks (
@@ -61,5 +61,4 @@ CREATE TABLE IF NOT EXISTS cclientlinks (
     id_from integer NOT NULL,
     id_to integer NOT NULL,
     user_id integer
->>>>>>> i20
 );
