@@ -181,6 +181,14 @@ namespace System.Data.SqlClient
         // A common table expression may refer to itself without the RECURSIVE that PostgreSQL asks for.
         private static readonly Regex WithPattern = new Regex(@"^\s*WITH\s+(?!RECURSIVE\b)", RegexOptions.IgnoreCase);
 
+        // An UPDATE's SET may give a bit column the bare number 0 or 1; quoted, PostgreSQL takes it
+        // for a boolean or a number alike.
+        private static readonly Regex SetListPattern = new Regex(@"\bSET\b(.*?)(?=\bWHERE\b|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex SetBitPattern = new Regex(@"(\w\s*=\s*)([01])(?=\s*(,|$))");
+
+        // T-SQL reads a number run into a following AND ("5AND") as two words; PostgreSQL refuses it.
+        private static readonly Regex NumberAndPattern = new Regex(@"\b(\d+)(AND)\b", RegexOptions.IgnoreCase);
+
         public SqlCommand() { }
 
         public SqlCommand(string iText, SqlConnection iConnection)
@@ -287,7 +295,8 @@ namespace System.Data.SqlClient
         /// <summary>
         /// A procedure becomes a call of the function of that name with its arguments by name; inline
         /// SQL keeps its @name parameters, with each SELECT TOP n turned into a LIMIT n at the end of
-        /// its own query, and CONVERT, DATEADD, DATEDIFF and WITH put into PostgreSQL's forms.
+        /// its own query, and CONVERT, DATEADD, DATEDIFF, WITH, a bit set to 0 or 1 and a number run
+        /// into AND put into PostgreSQL's forms.
         /// </summary>
         internal string ToPostgreSql()
         {
@@ -300,6 +309,8 @@ namespace System.Data.SqlClient
             string lSql = ConvertPattern.Replace(CommandText, m => m.Groups[1].Value.ToUpperInvariant() == "DATETIME" ? "tsql_datetime(" : "tsql_text(");
             lSql = DatePartPattern.Replace(lSql, "$1('$2',");
             lSql = WithPattern.Replace(lSql, "WITH RECURSIVE ");
+            lSql = SetListPattern.Replace(lSql, m => "SET" + SetBitPattern.Replace(m.Groups[1].Value, "$1'$2'"));
+            lSql = NumberAndPattern.Replace(lSql, "$1 $2");
             var lText = new StringBuilder(lSql);
             var lMatches = TopPattern.Matches(lSql).Cast<Match>().Reverse().ToList();
             foreach (var lMatch in lMatches)

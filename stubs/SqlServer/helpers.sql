@@ -29,6 +29,19 @@ BEGIN
 EXCEPTION WHEN duplicate_function THEN NULL;
 END $$;
 
+-- Text compared with a number ('=' and '>'), as T-SQL does it: the text converts to an integer (blank
+-- or a lone sign is 0, anything else that is not a number fails).
+CREATE OR REPLACE FUNCTION tsql_int(text) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
+SELECT CASE WHEN btrim($1) IN ('', '-', '+') THEN 0 ELSE btrim($1)::integer END $$;
+CREATE OR REPLACE FUNCTION tsql_texteqint(text, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT tsql_int($1) = $2';
+CREATE OR REPLACE FUNCTION tsql_textgtint(text, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT tsql_int($1) > $2';
+DO $$
+BEGIN
+    CREATE OPERATOR public.= (LEFTARG = text, RIGHTARG = integer, FUNCTION = tsql_texteqint);
+    CREATE OPERATOR public.> (LEFTARG = text, RIGHTARG = integer, FUNCTION = tsql_textgtint);
+EXCEPTION WHEN duplicate_function THEN NULL;
+END $$;
+
 -- CONVERT(VARCHAR/NVARCHAR[(n)], x) and CONVERT(DATETIME, x), as SqlClient.cs rewrites them.
 CREATE OR REPLACE FUNCTION tsql_text(text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1';
 CREATE OR REPLACE FUNCTION tsql_text(anynonarray) RETURNS text LANGUAGE sql STABLE AS 'SELECT $1::text';
