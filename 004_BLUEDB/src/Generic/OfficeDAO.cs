@@ -1501,7 +1501,7 @@ private static Dictionary<int, OfficesDictValue> OfficesDict = new Dictionary<in
             cmd.Parameters.Add("@typ",          SqlDbType.Int);
             cmd.Parameters.Add("@status",       SqlDbType.Int);
 			cmd.Parameters["@off_id"].Value     = iChair.OfficeId;
-            cmd.Parameters["@room_id"].Value    = iChair.OfficeId;
+            cmd.Parameters["@room_id"].Value    = iChair.OfficeRoomId;
             cmd.Parameters["@name"].Value       = iChair.Name;
             cmd.Parameters["@typ"].Value        = (short)iChair.ChairType;
             cmd.Parameters["@status"].Value     = (short)iChair.Status;
