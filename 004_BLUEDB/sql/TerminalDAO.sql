@@ -20,3 +20,21 @@ CREATE TABLE IF NOT EXISTS terminals (
     val6 text NOT NULL DEFAULT '',
     txlog boolean NOT NULL DEFAULT false
 );
+
+-- An id below 1 registers a workstation and returns its new id; any other id updates it (the
+-- room, rights, signature, settings and name have calls of their own).
+CREATE OR REPLACE FUNCTION terminalsave(hwk_id integer, org_id integer, office_id integer, value text, serialnumber text, status integer,
+    lastip text, lastlogged timestamp, isserver boolean, INOUT id integer)
+LANGUAGE plpgsql AS $$
+#variable_conflict use_variable
+BEGIN
+    IF id IS NULL OR id < 1 THEN
+        INSERT INTO terminals (hwk_id, org_id, office_id, value, serialnumber, status, lastip, lastlogged, isserver)
+        VALUES (hwk_id, org_id, office_id, value, serialnumber, status, lastip, lastlogged, isserver::integer)
+        RETURNING terminals.id INTO id;
+    ELSE
+        UPDATE terminals t SET hwk_id = hwk_id, org_id = org_id, office_id = office_id, value = value, serialnumber = serialnumber,
+            status = status, lastip = lastip, lastlogged = lastlogged, isserver = isserver::integer
+        WHERE t.id = id;
+    END IF;
+END $$;
