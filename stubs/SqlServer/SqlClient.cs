@@ -181,11 +181,16 @@ namespace System.Data.SqlClient
         // A common table expression may refer to itself without the RECURSIVE that PostgreSQL asks for.
         private static readonly Regex WithPattern = new Regex(@"^\s*WITH\s+(?!RECURSIVE\b)", RegexOptions.IgnoreCase);
 
-        // T-SQL reads a number run into AND ("bill_id = 5AND org_id = 3") as two words; PostgreSQL does not.
-        private static readonly Regex NumberAndPattern = new Regex(@"\b(\d+)(AND)\b", RegexOptions.IgnoreCase);
-
         // T-SQL's DELETE may leave out the FROM before its table ("DELETE ObjectLinks WHERE ..."); PostgreSQL's may not.
         private static readonly Regex DeletePattern = new Regex(@"^\s*DELETE\s+(?!FROM\b)(?=\w+\s+WHERE\b)", RegexOptions.IgnoreCase);
+
+        // An UPDATE's SET may give a bit column the bare number 0 or 1; quoted, PostgreSQL takes it
+        // for a boolean or a number alike.
+        private static readonly Regex SetListPattern = new Regex(@"\bSET\b(.*?)(?=\bWHERE\b|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex SetBitPattern = new Regex(@"(\w\s*=\s*)([01])(?=\s*(,|$))");
+
+        // T-SQL reads a number run into a following AND ("bill_id = 5AND org_id = 3") as two words; PostgreSQL refuses it.
+        private static readonly Regex NumberAndPattern = new Regex(@"\b(\d+)(AND)\b", RegexOptions.IgnoreCase);
 
         public SqlCommand() { }
 
@@ -293,8 +298,8 @@ namespace System.Data.SqlClient
         /// <summary>
         /// A procedure becomes a call of the function of that name with its arguments by name; inline
         /// SQL keeps its @name parameters, with each SELECT TOP n turned into a LIMIT n at the end of
-        /// its own query, CONVERT, DATEADD, DATEDIFF, WITH and a DELETE without FROM put into
-        /// PostgreSQL's forms, and a number run into AND parted from it.
+        /// its own query, CONVERT, DATEADD, DATEDIFF, WITH, a DELETE without FROM and a bit set to 0 or
+        /// 1 put into PostgreSQL's forms, and a number run into AND parted from it.
         /// </summary>
         internal string ToPostgreSql()
         {
@@ -307,6 +312,7 @@ namespace System.Data.SqlClient
             string lSql = ConvertPattern.Replace(CommandText, m => m.Groups[1].Value.ToUpperInvariant() == "DATETIME" ? "tsql_datetime(" : "tsql_text(");
             lSql = DatePartPattern.Replace(lSql, "$1('$2',");
             lSql = WithPattern.Replace(lSql, "WITH RECURSIVE ");
+            lSql = SetListPattern.Replace(lSql, m => "SET" + SetBitPattern.Replace(m.Groups[1].Value, "$1'$2'"));
             lSql = NumberAndPattern.Replace(lSql, "$1 $2");
             lSql = DeletePattern.Replace(lSql, "DELETE FROM ");
             var lText = new StringBuilder(lSql);
