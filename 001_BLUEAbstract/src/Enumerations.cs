@@ -360,6 +360,8 @@ namespace BLUE.Abstract
 
     /// <summary>
     /// Secondary entries take 7 and 8, after Pager 6. They are not placed next to Mobile and Email.
+    /// CELL, CellPhone and Phone are other names of Mobile, EmailAddress of Email: the SQL picks
+    /// e-mail addresses as type 4 and phones as 1 to 3.
     /// </summary>
     public enum ContactType
     {
@@ -372,13 +374,13 @@ namespace BLUE.Abstract
         Pager = 6,
         SecondaryMobile = 7,
         SecondaryEmail = 8,
-        CELL = 9,
-        CellPhone = 10,
+        CELL = Mobile,
+        CellPhone = Mobile,
         ClientPhone = 11,
         CoParentCellPhone = 12,
         CoParentHomePhone = 13,
-        EmailAddress = 14,
-        Phone = 15,
+        EmailAddress = Email,
+        Phone = Mobile,
         Sms = 16,
     }
 

@@ -204,3 +204,14 @@ BEGIN
       AND (inczeros OR p.tot > 0)
     ORDER BY u.lastname, u.firstname, u.id, 36;
 END $$;
+
+-- Patient jobs (J18–J30):
+-- A user's history entries (cclienthistory, ClientDAO.sql) from "from" to "to" of the actions in the
+-- comma-separated filter (empty or -1: any), oldest first, and the days they fall on.
+CREATE OR REPLACE FUNCTION userhistoryget(user_id integer, "from" timestamp, "to" timestamp, filter text)
+RETURNS SETOF cclienthistory LANGUAGE sql STABLE AS $$
+SELECT * FROM cclienthistory h WHERE h.user_id = $1 AND h.timestamp >= $2 AND h.timestamp <= $3 AND inlist($4, h.taction_id) ORDER BY h.timestamp, h.id $$;
+
+CREATE OR REPLACE FUNCTION userhistorygetdates(user_id integer, tfrom timestamp, tto timestamp)
+RETURNS TABLE (hist_date timestamp) LANGUAGE sql STABLE AS $$
+SELECT DISTINCT date_trunc('day', h.timestamp) FROM cclienthistory h WHERE h.user_id = $1 AND h.timestamp >= $2 AND h.timestamp <= $3 ORDER BY 1 $$;

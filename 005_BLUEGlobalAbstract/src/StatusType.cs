@@ -82,7 +82,10 @@ namespace BLUE.Global.Abstract
         Enabled = Active,
         OK = Active,
         Normal = Active,
-        NONE = None,
+        /// <summary>
+        /// No status filter: the patient's alerts of every status (ClientDAO.GetClient).
+        /// </summary>
+        NONE = All,
         CANCELED = Cancelled,
     }
 }
