@@ -242,14 +242,14 @@ namespace Enterprise.Tests
             Environment.SetEnvironmentVariable("TWILIO_API_URL", "http://127.0.0.1:" + port);
             try
             {
-                Task<NameValueCollection> received = Task.Run(() =>
+                Task<Tuple<string, NameValueCollection>> received = Task.Run(() =>
                 {
                     HttpListenerContext context = listener.GetContext();
                     string form = new StreamReader(context.Request.InputStream).ReadToEnd();
                     byte[] answer = Encoding.UTF8.GetBytes("{\"sid\":\"SM2\",\"status\":\"queued\"}");
                     context.Response.OutputStream.Write(answer, 0, answer.Length);
                     context.Response.Close();
-                    return HttpUtility.ParseQueryString(form);
+                    return Tuple.Create(context.Request.Url.AbsolutePath, HttpUtility.ParseQueryString(form));
                 });
                 string number = ClientDAO.FormatMobileNumber("+1 (902) 555-0147 x9");
 
@@ -258,8 +258,10 @@ namespace Enterprise.Tests
                 ClientDAO.SendSMS("19025550000", number, "Your code is ABC123");
 
                 Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
-                Assert.Equal("19025550147", received.Result["To"]);
-                Assert.Equal("Your code is ABC123", received.Result["Body"]);
+                Assert.EndsWith("/Messages.json", received.Result.Item1);
+                Assert.Equal("19025550000", received.Result.Item2["From"]);
+                Assert.Equal("19025550147", received.Result.Item2["To"]);
+                Assert.Equal("Your code is ABC123", received.Result.Item2["Body"]);
             }
             finally
             {
@@ -410,7 +412,7 @@ namespace Enterprise.Tests
             Assert.Contains("Leo", links[0].Id3Value);
             Assert.Equal("mother", PeopleLinkDAO.GetLinksById(link.Id, out err).Note);
             Assert.Equal(new[] { link.Id }, PeopleLinkDAO.GetLinksFrom(mother.Id, PeopleTypes.CLIENT, out err).Select(l => l.Id));
-            Assert.Equal(new[] { link.Id }, PeopleLinkDAO.GetLinks(_orgId, -1, LinkTypes.FAMILY, PeopleTypes.CLIENT, 3, DateTime.Today, DateTime.Now.AddMinutes(1), false, out err).Select(l => l.Id).Where(i => i == link.Id));
+            Assert.Contains(link.Id, PeopleLinkDAO.GetLinks(_orgId, -1, LinkTypes.FAMILY, PeopleTypes.CLIENT, 3, DateTime.Today, DateTime.Now.AddMinutes(1), false, out err).Select(l => l.Id));
         }
 
         [Fact]
