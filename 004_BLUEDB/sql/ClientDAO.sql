@@ -330,32 +330,32 @@ BEGIN
     SELECT n.* FROM clientnamed(ramz) n WHERE n.username <> '' AND n.username = username AND n.password = password ORDER BY n.id;
 END $$;
 
+-- The functions that change rows the code counts give back the ids of the rows changed.
 -- Sets a patient's portal user name and password and puts the patient on the portal; a user name
--- another patient has changes nothing (rowcount 0).
-CREATE OR REPLACE FUNCTION clientupdusrpss(client_id integer, username text, password text, OUT rowcount integer)
-LANGUAGE plpgsql AS $$
+-- another patient has changes nothing.
+CREATE OR REPLACE FUNCTION clientupdusrpss(client_id integer, username text, password text)
+RETURNS SETOF integer LANGUAGE plpgsql AS $$
 #variable_conflict use_variable
 BEGIN
+    RETURN QUERY
     UPDATE cclient c SET username = username, password = password, tpssset = localtimestamp, onconnect = true
-    WHERE c.id = client_id AND NOT EXISTS (SELECT 1 FROM cclient o WHERE o.username = username AND o.id <> client_id);
-    GET DIAGNOSTICS rowcount = ROW_COUNT;
+    WHERE c.id = client_id AND NOT EXISTS (SELECT 1 FROM cclient o WHERE o.username = username AND o.id <> client_id)
+    RETURNING c.id;
 END $$;
 
-CREATE OR REPLACE FUNCTION clientsetconnectcommstatus(client_id integer, connect_typ integer, comm_typ integer, OUT rowcount integer)
-LANGUAGE plpgsql AS $$
+CREATE OR REPLACE FUNCTION clientsetconnectcommstatus(client_id integer, connect_typ integer, comm_typ integer)
+RETURNS SETOF integer LANGUAGE plpgsql AS $$
 #variable_conflict use_variable
 BEGIN
-    UPDATE cclient c SET connect_typ = connect_typ, comm_typ = comm_typ WHERE c.id = client_id;
-    GET DIAGNOSTICS rowcount = ROW_COUNT;
+    RETURN QUERY UPDATE cclient c SET connect_typ = connect_typ, comm_typ = comm_typ WHERE c.id = client_id RETURNING c.id;
 END $$;
 
 -- tverified NULL clears the date.
-CREATE OR REPLACE FUNCTION clientsetinfolastverified(client_id integer, user_id integer, tverified timestamp, OUT rowcount integer)
-LANGUAGE plpgsql AS $$
+CREATE OR REPLACE FUNCTION clientsetinfolastverified(client_id integer, user_id integer, tverified timestamp)
+RETURNS SETOF integer LANGUAGE plpgsql AS $$
 #variable_conflict use_variable
 BEGIN
-    UPDATE cclient c SET tlastverified = tverified WHERE c.id = client_id;
-    GET DIAGNOSTICS rowcount = ROW_COUNT;
+    RETURN QUERY UPDATE cclient c SET tlastverified = tverified WHERE c.id = client_id RETURNING c.id;
 END $$;
 
 -- Sets when the patient was last seen (tlast NULL: now); unless forced, only a later time replaces
@@ -432,20 +432,18 @@ BEGIN
 END $$;
 
 -- The code a patient signs up to the portal with, on one of its contacts.
-CREATE OR REPLACE FUNCTION clientcontactsetcode(id integer, code text, client_id integer, OUT rowcount integer)
-LANGUAGE plpgsql AS $$
+CREATE OR REPLACE FUNCTION clientcontactsetcode(id integer, code text, client_id integer)
+RETURNS SETOF integer LANGUAGE plpgsql AS $$
 #variable_conflict use_variable
 BEGIN
-    UPDATE cclientcontact t SET code = code WHERE t.id = id AND t.cclient_id = client_id;
-    GET DIAGNOSTICS rowcount = ROW_COUNT;
+    RETURN QUERY UPDATE cclientcontact t SET code = code WHERE t.id = id AND t.cclient_id = client_id RETURNING t.id;
 END $$;
 
-CREATE OR REPLACE FUNCTION clientcontactverify(id integer, OUT rowcount integer)
-LANGUAGE plpgsql AS $$
+CREATE OR REPLACE FUNCTION clientcontactverify(id integer)
+RETURNS SETOF integer LANGUAGE plpgsql AS $$
 #variable_conflict use_variable
 BEGIN
-    UPDATE cclientcontact t SET isverified = true, tverified = localtimestamp WHERE t.id = id;
-    GET DIAGNOSTICS rowcount = ROW_COUNT;
+    RETURN QUERY UPDATE cclientcontact t SET isverified = true, tverified = localtimestamp WHERE t.id = id RETURNING t.id;
 END $$;
 
 -- The address fields come encrypted by the code and go to the encrypted columns.

@@ -431,20 +431,15 @@ END $$;
 
 -- Patient jobs (J18–J30):
 -- Seats the patient for its appointment app_id (Seated, 2) and for none of its others; app_id -1
--- unseats it (back to Waiting, 1). An appointment that is not the patient's changes nothing.
-CREATE OR REPLACE FUNCTION appointmentsetseated(client_id integer, app_id integer, OUT rowcount integer)
-LANGUAGE plpgsql AS $$
+-- unseats it (back to Waiting, 1). Gives back the ids of the appointments and the patient changed; an
+-- appointment that is not the patient's changes nothing.
+CREATE OR REPLACE FUNCTION appointmentsetseated(client_id integer, app_id integer)
+RETURNS SETOF integer LANGUAGE plpgsql AS $$
 #variable_conflict use_variable
-DECLARE
-    clients integer;
 BEGIN
     IF app_id > 0 AND NOT EXISTS (SELECT 1 FROM appointments a WHERE a.id = app_id AND a.client_id = client_id) THEN
-        rowcount := 0;
         RETURN;
     END IF;
-    UPDATE appointments a SET client_seated = (a.id = app_id) WHERE a.client_id = client_id AND (a.client_seated OR a.id = app_id);
-    GET DIAGNOSTICS rowcount = ROW_COUNT;
-    UPDATE cclient c SET curstatus = CASE WHEN app_id > 0 THEN 2 ELSE 1 END WHERE c.id = client_id AND (app_id > 0 OR c.curstatus = 2);
-    GET DIAGNOSTICS clients = ROW_COUNT;
-    rowcount := rowcount + clients;
+    RETURN QUERY UPDATE appointments a SET client_seated = (a.id = app_id) WHERE a.client_id = client_id AND (a.client_seated OR a.id = app_id) RETURNING a.id;
+    RETURN QUERY UPDATE cclient c SET curstatus = CASE WHEN app_id > 0 THEN 2 ELSE 1 END WHERE c.id = client_id AND (app_id > 0 OR c.curstatus = 2) RETURNING c.id;
 END $$;
