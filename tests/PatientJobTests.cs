@@ -8,7 +8,10 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using BLUE.Abstract;
+using BLUE.Abstract.Financial;
 using BLUE.Abstract.Generic;
+using BLUE.Abstract.Schedule;
+using BLUE.DB.Financial;
 using BLUE.DB.Generic;
 using BLUE.DB.Schedule;
 using BLUE.Global.Abstract;
@@ -137,13 +140,16 @@ namespace Enterprise.Tests
             var client = SavePatient("Lena", "Park");
             int office = Row("INSERT INTO offices (org_id, name) VALUES (@p0, encryptbypassphrase(@p1, 'North clinic')) RETURNING id", _orgId, Ramz.spRamz);
 
-            Assert.True(ClientDAO.ClientUpdateStatus(client.Id, UserId, StatusType.Hidden, out Exception err));
+            Assert.True(ClientDAO.ClientChangeOfficeAssign(client.Id, office, UserId, true, true, DateTime.MinValue, DateTime.MaxValue, out Exception err));
+            var unbilled = ClientDAO.SearchClientSnapShot(_orgId, office, out err);
+            ServiceBillDAO.SnapshotSave(new ClientSnapshot { OrgId = _orgId, OffId = office, ClientId = client.Id, BilledPatient = 40 }, out err);
+            var billed = ClientDAO.SearchClientSnapShot(_orgId, office, out err);
+            Assert.True(ClientDAO.ClientUpdateStatus(client.Id, UserId, StatusType.Hidden, out err));
             Assert.True(ClientDAO.ClientUpdateImagefile(client.Id, UserId, "lena.jpg", out err));
             Assert.True(ClientDAO.ClientUpdateExtractedTeeth(client.Id, UserId, "18,1|", out err));
             Assert.True(ClientDAO.ClientUpdateDefaultUser(client.Id, 12, out err));
             Assert.True(ClientDAO.ClientUpdateDifficultyFactor(client.Id, (LangEnums.ClientDifficultyFactor)2, out err));
             Assert.True(ClientDAO.ClientSetInfoLastVerified(client.Id, UserId, new DateTime(2024, 3, 1), out err));
-            Assert.True(ClientDAO.ClientChangeOfficeAssign(client.Id, office, UserId, true, true, DateTime.MinValue, DateTime.MaxValue, out err));
             var offices = ClientDAO.GetAssociatedOfficesForClient(_orgId, client.Id, false, out err);
             var loaded = Load(client);
 
@@ -156,6 +162,8 @@ namespace Enterprise.Tests
             Assert.Equal(new DateTime(2024, 3, 1), loaded.DateInfoLastVerified);
             Assert.Equal(office, loaded.DefOffice.Id);
             Assert.Equal("North clinic", offices.Single().Name);
+            Assert.Equal(new[] { client.Id }, unbilled.Select(c => c.Id));
+            Assert.Empty(billed);
             Assert.True(offices[0].IsAssigned && offices[0].IsDefault);
             Assert.False(ClientDAO.ClientSetInfoLastVerified(-5, UserId, DateTime.Now, out err));
         }
@@ -496,9 +504,9 @@ namespace Enterprise.Tests
         public void AnArrivingPatientIsSeatedForItsAppointmentAndUnseated()
         {
             var client = SavePatient("Zoe", "Hart");
-            int appointment = Row("INSERT INTO appointments (client_id) VALUES (@p0) RETURNING id", client.Id);
+            int appointment = ScheduleDAO.AppointmentSave(new Appointment { ClientId = client.Id, AppFrom = DateTime.Today.AddHours(9), AppTo = DateTime.Today.AddHours(10), Options = "0,0,0,0" }, out Exception err).Id;
 
-            Assert.True(ClientDAO.ClientUpdateCurrentStatus(client.Id, UserId, ClientCurrentStatus.Waiting, out Exception err));
+            Assert.True(ClientDAO.ClientUpdateCurrentStatus(client.Id, UserId, ClientCurrentStatus.Waiting, out err));
             Assert.True(ClientDAO.ClientUpdateLastSeen(client.Id, UserId, appointment, false, new DateTime(2025, 6, 2), out err));
             Assert.True(ClientDAO.ClientUpdateLastSeen(client.Id, UserId, appointment, false, new DateTime(2025, 1, 1), out err));
             Assert.Equal((ClientCurrentStatus.Waiting, new DateTime(2025, 6, 2)), (Load(client).CurrentStatus, Load(client).LastSeen));
