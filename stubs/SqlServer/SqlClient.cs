@@ -170,6 +170,8 @@ namespace System.Data.SqlClient
 
     public sealed class SqlCommand : IDisposable
     {
+        private const string StatementSavepoint = "tsql_statement";
+
         private static readonly Regex TopPattern = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*\(?\s*(\d+)\s*\)?", RegexOptions.IgnoreCase);
 
         // CONVERT(type, x) becomes a call of helpers.sql's tsql_text or tsql_datetime on x.
@@ -276,12 +278,18 @@ namespace System.Data.SqlClient
                 {
                     lCommand.Parameters.Add(lParameter.ToNpgsql());
                 }
+                // SQL Server undoes only the statement that fails in a transaction and keeps the
+                // transaction going; PostgreSQL would abort it all, so each statement gets a savepoint.
+                if (Transaction != null)
+                    Transaction.Inner.Save(StatementSavepoint);
                 try
                 {
                     return iAction(lCommand);
                 }
                 catch (PostgresException lErr)
                 {
+                    if (Transaction != null)
+                        Transaction.Inner.Rollback(StatementSavepoint);
                     throw new SqlException(lErr);
                 }
             }

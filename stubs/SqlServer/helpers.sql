@@ -45,13 +45,20 @@ SELECT $3 + $2 * CASE WHEN lower($1) IN ('yy', 'year') THEN interval '1 year' EL
 CREATE OR REPLACE FUNCTION dateadd(text, integer, integer) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$
 SELECT dateadd($1, $2, timestamp '1900-01-01' + $3 * interval '1 day') $$;
 
--- A datetime less a number of days (GETDATE() - 0.99), and a bit column compared with 1 or 0.
+-- A datetime less a number of days (GETDATE() - 0.99), a bit column compared with 1 or 0, and a whole
+-- number column compared with a text parameter, which T-SQL turns into a number.
 CREATE OR REPLACE FUNCTION tsql_minusdays(timestamp, numeric) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$SELECT $1 - $2 * interval '1 day'$$;
 CREATE OR REPLACE FUNCTION tsql_booleq(boolean, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = ($2 <> 0)';
+CREATE OR REPLACE FUNCTION tsql_inttexteq(integer, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = $2::integer';
 DO $$
 BEGIN
     CREATE OPERATOR - (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = tsql_minusdays);
     CREATE OPERATOR public.= (LEFTARG = boolean, RIGHTARG = integer, FUNCTION = tsql_booleq);
+EXCEPTION WHEN duplicate_function THEN NULL;
+END $$;
+DO $$
+BEGIN
+    CREATE OPERATOR public.= (LEFTARG = integer, RIGHTARG = text, FUNCTION = tsql_inttexteq);
 EXCEPTION WHEN duplicate_function THEN NULL;
 END $$;
 
