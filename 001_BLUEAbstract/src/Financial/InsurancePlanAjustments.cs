@@ -36,7 +36,7 @@ namespace BLUE.Abstract.Financial
             {
                 Id = Convert.ToInt32(iReader["id"]);
                 Status = (StatusType)(iReader["status"] == DBNull.Value ? 0 : Convert.ToInt32(iReader["status"]));
-                PolicyId = iReader["policyId"] == DBNull.Value ? 0 : Convert.ToInt32(iReader["policyId"]);
+                PolicyId = iReader["policy_id"] == DBNull.Value ? 0 : Convert.ToInt32(iReader["policy_id"]);
                 PlanAjustAsOf = iReader["planAjustAsOf"] == DBNull.Value ? DateTime.MinValue : Convert.ToDateTime(iReader["planAjustAsOf"]);
                 PlanAjustm = iReader["planAjustm"].ToString();
                 TotalDedPaid = iReader["totalDedPaid"].ToString();

@@ -1123,7 +1123,7 @@ namespace BLUE.DB.Financial
             else
             {
                 SqlConnection conn = ConnectionManager.SqlConnect();
-                SqlCommand cmd = new SqlCommand("UPDATE InsurancePolicy SET status = " + ((short)iStatus) + " WHERE id = " + iId, conn);
+                SqlCommand cmd = new SqlCommand("UPDATE InsPolicys SET status = " + ((short)iStatus) + " WHERE id = " + iId, conn);
                 cmd.CommandType = System.Data.CommandType.Text;
                 try
                 {
@@ -2002,7 +2002,7 @@ namespace BLUE.DB.Financial
             else
             {
                 SqlConnection conn = ConnectionManager.SqlConnect();
-                SqlCommand cmd = new SqlCommand("UPDATE ClaimTransaction SET status = " +
+                SqlCommand cmd = new SqlCommand("UPDATE ClaimTrans SET status = " +
                                                         ((short)iStatus) + " WHERE id = " + iId, conn);
 
                 cmd.CommandType = System.Data.CommandType.Text;
