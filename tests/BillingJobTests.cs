@@ -5,7 +5,6 @@ using BLUE.Abstract;
 using BLUE.Abstract.Financial;
 using BLUE.DB.Financial;
 using BLUE.Global.Abstract;
-using Npgsql;
 using Xunit;
 
 namespace Enterprise.Tests
@@ -26,32 +25,10 @@ namespace Enterprise.Tests
         public BillingJobTests()
         {
             AppSettings.NetworkType = NetworkType.Single;
-            // The office (invoices start at its number 500), the provider and the patient that the bill
-            // reads join; no save of theirs is in this area, so they are written straight.
-            _offId = Row("INSERT INTO offices (org_id, invoice_no) VALUES (@p0, 500) RETURNING id", _orgId);
-            _userId = Row("INSERT INTO users (org_id, ttitle_id, firstname, lastname) VALUES (@p0, 1, 'Ben', 'Ray') RETURNING id", _orgId);
-            _clientId = Row("INSERT INTO cclient (org_id, ttitle_id, efn, eln) VALUES (@p0, 2, encryptbypassphrase(@p1, 'Ann'), "
-                + "encryptbypassphrase(@p1, 'Lee')) RETURNING id", _orgId, Ramz.spRamz);
-        }
-
-        private static int Row(string iSql, params object[] iValues)
-        {
-            using (var conn = new NpgsqlConnection(Environment.GetEnvironmentVariable("ENTERPRISE_DB") ?? "Host=localhost;Username=enterprise;Password=enterprise;Database=enterprise"))
-            using (var cmd = new NpgsqlCommand(iSql, conn))
-            {
-                conn.Open();
-                for (int i = 0; i < iValues.Length; i++)
-                    cmd.Parameters.AddWithValue("p" + i, iValues[i]);
-                return (int)cmd.ExecuteScalar();
-            }
-        }
-
-        private ServiceCode SaveCode(string iCode, double iFee, int iPricingGroupId)
-        {
-            var code = ServiceCodeDAO.ServiceCodeSave(new ServiceCode { Code = iCode, Name = "Service " + iCode, OrgId = _orgId, UserId = _userId,
-                VisibleToAll = true, Status = StatusType.Active, ServiceCodePricingGroupId = iPricingGroupId, PriceFrom = iFee, PriceTo = iFee }, out Exception err);
-            Assert.Null(err);
-            return code;
+            // The office (invoices start at its number 500), the provider and the patient that the bill reads join.
+            _offId = TestData.SaveOffice(_orgId, "Main", iFirstInvoiceNo: 500).Id;
+            _userId = TestData.SaveUser(_orgId, "Ben", "Ray", _offId).Id;
+            _clientId = TestData.SavePatient(_orgId, "Ann", "Lee").Id;
         }
 
         private ServiceBillItem Item(double iAmount, params ServicePayment[] iPayments)
@@ -83,8 +60,8 @@ namespace Enterprise.Tests
             var main = ServiceCodeDAO.ServiceCodeGroupSave(new ServiceCodeGroup { ParentId = 0, Name = "Diagnostic", Status = StatusType.Active }, out Exception err);
             var fees = ServiceCodeDAO.ServiceCodePricingGroupSave(new ServiceCodePricingGroup { Name = "Fees " + _orgId, ServiceCodeMainGroup = main, Status = StatusType.Active }, out err);
             string prefix = "X" + _orgId;
-            var exam = SaveCode(prefix + "1", 100, fees.Id);
-            SaveCode(prefix + "2", 60, fees.Id);
+            var exam = TestData.SaveServiceCode(_orgId, _userId, prefix + "1", 100, fees.Id);
+            TestData.SaveServiceCode(_orgId, _userId, prefix + "2", 60, fees.Id);
 
             var listed = ServiceCodeDAO.ServiceCodesGet(_orgId, _userId, prefix.ToLower(), fees.Id, -1, -1, -1, -1, out err);
             var byCode = ServiceCodeDAO.ServiceCodeGetByCode(_orgId, prefix + "1", fees.Id, -1, out err);

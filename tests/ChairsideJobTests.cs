@@ -7,7 +7,6 @@ using BLUE.Abstract.Generic;
 using BLUE.DB.ChairSide;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
-using Npgsql;
 using Xunit;
 
 namespace Enterprise.Tests
@@ -247,13 +246,7 @@ namespace Enterprise.Tests
             string unlicensed = PPresentationDAO.WebAppLicenseGetMovieName(_orgId, "c1", "u1", code, out err);
 
             // Nothing in the program grants a licence: the test writes one itself.
-            using (var conn = new NpgsqlConnection(Environment.GetEnvironmentVariable("ENTERPRISE_DB") ?? "Host=localhost;Username=enterprise;Password=enterprise;Database=enterprise"))
-            {
-                conn.Open();
-                var grant = new NpgsqlCommand("INSERT INTO webapplicenses (org_id, cid, uid) VALUES (@org_id, 'c1', 'u1')", conn);
-                grant.Parameters.AddWithValue("@org_id", _orgId);
-                grant.ExecuteNonQuery();
-            }
+            TestData.Sql("INSERT INTO webapplicenses (org_id, cid, uid) VALUES (@p0, 'c1', 'u1')", _orgId);
 
             Assert.Null(err);
             Assert.Equal("", unlicensed);

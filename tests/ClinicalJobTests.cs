@@ -9,7 +9,6 @@ using BLUE.DB.Briefcase;
 using BLUE.DB.Devices;
 using BLUE.DB.Generic;
 using BLUE.Global.Abstract;
-using Npgsql;
 using Xunit;
 
 namespace Enterprise.Tests
@@ -17,8 +16,7 @@ namespace Enterprise.Tests
     /// <summary>
     /// The clinical jobs (procedure templates, treatments and plans, the dental chart, fillings and
     /// anaesthetics, medications, the product catalogue, pharmacies, devices) of a standalone terminal
-    /// against the SQL Server stand-in. Staff users, categories and drugs have no save of their own
-    /// here, so the rows the reads join are put straight into the database.
+    /// against the SQL Server stand-in.
     /// </summary>
     public class ClinicalJobTests
     {
@@ -32,26 +30,16 @@ namespace Enterprise.Tests
             AppSettings.NetworkType = NetworkType.Single;
         }
 
-        private static int Insert(string iSql, params object[] iValues)
+        private int AddUser(string iLastName)
         {
-            using (var conn = new NpgsqlConnection(Environment.GetEnvironmentVariable("ENTERPRISE_DB") ?? "Host=localhost;Username=enterprise;Password=enterprise;Database=enterprise"))
-            using (var cmd = new NpgsqlCommand(iSql, conn))
-            {
-                conn.Open();
-                for (int i = 0; i < iValues.Length; i++)
-                    cmd.Parameters.AddWithValue("p" + i, iValues[i]);
-                return Convert.ToInt32(cmd.ExecuteScalar());
-            }
+            return TestData.SaveUser(_orgId, "Ann", iLastName).Id;
         }
 
-        private static int AddUser(string iLastName)
+        private int AddCategory(int iParentId, string iTitle)
         {
-            return Insert("INSERT INTO users (firstname, lastname) VALUES ('Ann', @p0) RETURNING id", iLastName);
-        }
-
-        private static int AddCategory(int iParentId, string iTitle)
-        {
-            return Insert("INSERT INTO icategory (parent_id, title) VALUES (@p0, @p1) RETURNING id", iParentId, iTitle);
+            var category = CategoryBaseDAO.CatSave(new CategoryBase { ParentId = iParentId, Title = iTitle }, _orgId, out Exception err);
+            Assert.Null(err);
+            return category.Id;
         }
 
         private MedProduct SaveProduct(string iName, MedProductTypes iType, string iStrength = null)
@@ -142,26 +130,27 @@ namespace Enterprise.Tests
         [Fact]
         public void TheCurrentStateCarriesTheActionItemsOfItsItemsAndAnActionIsMarkedDone()
         {
+            var code = TestData.SaveServiceCode(_orgId, _userId, "D" + _orgId, 80.5);
             var item = new TreatmentItem { InternalId = 1, Status = StatusType.Active };
-            item.TreatmentActionItems.Add(new TreatmentActionItem { Notes = "Scale", ServiceCodeCost = 80.5, Status = StatusType.Active });
+            item.TreatmentActionItems.Add(new TreatmentActionItem { Notes = "Scale", ServiceCode = code, ServiceCodeCost = 80.5, Status = StatusType.Active });
             var current = new Treatment { OrgId = _orgId, ClientId = _clientId, TreatmentType = TreatmentTypes.CurrentPhase, Status = StatusType.Active };
             current.TreatmentItems.Add(item);
             TreatmentDAO.TreatmentSave(current, true, true, out Exception err);
             Assert.Null(err);
             TreatmentDAO.TreatmentActionItemSave(new TreatmentActionItem { TreatmentId = current.Id, TreatmentItemIdAttacher = item.Id, Notes = "Polish" }, out err);
 
-            // Each action item read also looks its service code up, in the billing area's ServiceCodes
-            // table; the tests check the action items themselves.
             var state = TreatmentDAO.TreatmentGetCurrentState(_orgId, _clientId, out err);
             var action = Assert.Single(state.TreatmentItems).TreatmentActionItems[0];
             Assert.Equal((current.Id, "Scale", 80.5, item.Id), (state.Id, action.Notes, action.ServiceCodeCost, action.TreatmentItemIdAttacher));
-            Assert.Equal(new[] { "Scale", "Polish" }, TreatmentDAO.TreatmentActionItemGet(current.Id, out err).Select(a => a.Notes));
-            Assert.Equal(2, TreatmentDAO.TreatmentActionItemGet2(item.Id, out err).Count);
+            Assert.Equal(new[] { ("Scale", code.Name), ("Polish", "") }, TreatmentDAO.TreatmentActionItemGet(current.Id, out err).Select(a => (a.Notes, a.ServiceCode.Name)));
+            Assert.Null(err);
+            Assert.Equal(new[] { code.Name, "" }, TreatmentDAO.TreatmentActionItemGet2(item.Id, out err).Select(a => a.ServiceCode.Name));
+            Assert.Null(err);
 
             Assert.True(TreatmentDAO.TreatmentActionUpdateActionStatus(action.Id, (ActionStatus)2, "done", out err));
             Assert.True(TreatmentDAO.TreatmentActionItemUpdateStatus(action.Id, current.Id, StatusType.Hidden, out err));
             var done = TreatmentDAO.TreatmentActionItemGetById(action.Id, current.Id, out err);
-            Assert.Equal(((ActionStatus)2, "done", StatusType.Hidden), (done.ActionStatus, done.ActionNote, done.Status));
+            Assert.Equal(((ActionStatus)2, "done", StatusType.Hidden, code.Name), (done.ActionStatus, done.ActionNote, done.Status, done.ServiceCode.Name));
 
             Assert.True(TreatmentDAO.TreatmentUpdateStatus(current.Id, StatusType.Hidden, out err));
             Assert.Equal(-1, TreatmentDAO.TreatmentGetCurrentState(_orgId, _clientId, out err).Id);
@@ -236,8 +225,9 @@ namespace Enterprise.Tests
         {
             int user = AddUser("Lee");
             var composite = new RestorativeMedProduct(SaveProduct("Composite", MedProductTypes.Restortive));
+            var code = TestData.SaveServiceCode(_orgId, user, "F" + _orgId, 120);
             var filling = new Filling { ClientId = _clientId, UserId = user, OrgId = _orgId, ObjData = "<f/>", Status = StatusType.Active };
-            filling.FillingItems.Add(new FillingItem { ToothId = 14, ToothSpotsDB = "M,O", Color = FillingColors.White, Product = composite, Status = StatusType.Active });
+            filling.FillingItems.Add(new FillingItem { ToothId = 14, ToothSpotsDB = "M,O", Color = FillingColors.White, Product = composite, Service = code, Status = StatusType.Active });
             filling.FillingItems.Add(new FillingItem { ToothId = 14, ToothSpotsDB = "D", Color = FillingColors.White, Product = composite, Status = StatusType.Active });
             FillingDAO.FillingSave(filling, out Exception err);
             Assert.Null(err);
@@ -245,6 +235,7 @@ namespace Enterprise.Tests
             var read = FillingDAO.FillingGetById(filling.Id, _orgId, out err);
             Assert.Null(err);
             Assert.Equal(new[] { "M,O", "D" }, read.FillingItems.Select(i => i.ToothSpotsDB));
+            Assert.Equal(new[] { code.Name, null }, read.FillingItems.Select(i => i.Service?.Name));
             Assert.All(read.FillingItems, i => Assert.Equal((14, composite.Name, FillingColors.White), (i.ToothId, i.Product.Name, i.Color)));
 
             Assert.True(FillingDAO.FillingItemUpdateStatus(filling.Id, read.FillingItems[1].Id, StatusType.Hidden, out err));
@@ -304,8 +295,9 @@ namespace Enterprise.Tests
             var line = meds.Items[0];
             var locked = ClientMedsDAO.ItemHistLock(new ClientMedsItemHist { ClientMedsItemId = line.Id, IsLock = true, Taken = 7 }, _clientId, out err);
             Assert.Null(err);
-            // The dispensing also adds to the patient's history, in the patient area's ClientHistory.
             Assert.True(ClientMedsDAO.ItemHistDispense(locked.Id, line.Id, _clientId, out err));
+            Assert.Null(err);
+            Assert.True(ClientDAO.HistoryItemGetId(_clientId, ActionTypes.DisptenseMeds, _clientId, out err) > 0);
 
             var listed = Assert.Single(ClientMedsDAO.ClientMedsGetByClient(_clientId, StatusType.Active, true, out err));
             var readLine = Assert.Single(listed.Items);
@@ -346,7 +338,8 @@ namespace Enterprise.Tests
             product.Strengths.Add(new MedProdStrength { Name = "300 mg", Company = "Acme", Status = StatusType.Active });
             MedProductDAO.MedProductSave(product, out Exception err);
             Assert.Null(err);
-            int drug = Insert("INSERT INTO drugs (name, aka, note) VALUES (@p0, 'Cleocin', 'capsule') RETURNING id", "Clindamycin " + _orgId);
+            // Nothing in the program writes the drug list: the test writes the drug itself.
+            int drug = (int)TestData.Sql("INSERT INTO drugs (name, aka, note) VALUES (@p0, 'Cleocin', 'capsule') RETURNING id", "Clindamycin " + _orgId).Single()[0];
 
             var found = Assert.Single(MedProductDAO.MedProductSearch("CLINDAMYCIN " + _orgId, MedProductTypes.All, 5, out err));
             Assert.Equal(("Antibiotics", "1", "300 mg"), (found.CatName, found.RoutesDB, MedProductDAO.MedProductGetById(product.Id, out err).Strengths.Single().Name));
@@ -411,15 +404,17 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void ADeviceIsAssignedToAPatientForAPeriodAndFoundByItsDeviceId()
+        public void ADeviceIsAssignedToAUserForAPeriodAndFoundByItsDeviceId()
         {
+            int user = AddUser("Keller");
             var device = DeviceDAO.DeviceSave(new Device { OrgId = _orgId, Name = "Kiosk " + _orgId, Value1 = "lobby" }, out Exception err);
             Assert.Null(err);
-            var assignment = DeviceDAO.DeviceAssignmentSave(new DeviceAssignment { TheDevice = device, AssigneeType = PeopleTypes.Client, Assignee = new ClassBase { Id = _clientId },
+            var assignment = DeviceDAO.DeviceAssignmentSave(new DeviceAssignment { TheDevice = device, AssigneeType = PeopleTypes.USER, Assignee = new ClassBase { Id = user },
                 DateFrom = DateTime.Today, DateTo = DateTime.Today.AddDays(7) }, out err);
 
-            var listed = Assert.Single(DeviceDAO.DeviceAssignmentGet(_orgId, -1, (DeviceType)(-1), PeopleTypes.Client, _clientId, DateTime.MinValue, DateTime.Today.AddYears(1), out err));
-            Assert.Equal((assignment.Id, device.Name), (listed.Id, listed.TheDevice.Name));
+            var listed = Assert.Single(DeviceDAO.DeviceAssignmentGet(_orgId, -1, (DeviceType)(-1), PeopleTypes.USER, user, DateTime.MinValue, DateTime.Today.AddYears(1), out err));
+            Assert.Null(err);
+            Assert.Equal((assignment.Id, device.Name, "Keller"), (listed.Id, listed.TheDevice.Name, ((User)listed.Assignee).LastName));
             Assert.Null(DeviceDAO.DeviceAssignmentGet(_orgId, device.Id, (DeviceType)(-1), PeopleTypes.All, -1, DateTime.Today.AddDays(8), DateTime.Today.AddYears(1), out err));
             Assert.Equal(assignment.Id, DeviceDAO.DeviceAssignmentGetById(assignment.Id, out err).Id);
             Assert.Equal(DateTime.Today.AddDays(7), DeviceDAO.DeviceAssignmentGetByDeviceId(device.Id, out err).DateTo);

@@ -24,11 +24,15 @@ namespace Enterprise.Tests
     {
         private static readonly Random Ids = new Random();
         private readonly int _orgId = Ids.Next(1000, int.MaxValue);
-        private readonly int _clientId = Ids.Next(1000, int.MaxValue);
+        private readonly int _userId;
+        private readonly int _clientId;
 
         public FormsAndImagesJobTests()
         {
             AppSettings.NetworkType = NetworkType.Single;
+            // A patient whose default user has the portfolio the copies go to.
+            _userId = TestData.SaveUser(_orgId, "Ada", "Port").Id;
+            _clientId = TestData.SavePatient(_orgId, "Eva", "Lind", c => c.DefaultUserId = _userId).Id;
         }
 
         private CategoryBase SaveCategory(string iTitle, int iParentId = -1, int iUserId = 7, bool iVisibleToAll = false)
@@ -138,10 +142,9 @@ namespace Enterprise.Tests
             Assert.Equal("1", first.Items[0].Value);
             Assert.Equal(1, FormDAO.GetCompletedFormSavedSequentialCounter(first.Id, out err));
 
-            using (var other = new NpgsqlConnection(Environment.GetEnvironmentVariable("ENTERPRISE_DB") ?? "Host=localhost;Username=enterprise;Password=enterprise;Database=enterprise"))
+            using (var other = TestData.Connect())
             {
                 // Another terminal takes number 2 and has not committed when this save takes it too.
-                other.Open();
                 var trx = other.BeginTransaction();
                 new NpgsqlCommand("INSERT INTO completedforms (form_id, org_id, sequential_counter) VALUES (" + form.Id + ", " + _orgId + ", 2)", other, trx).ExecuteNonQuery();
                 var save = Task.Run(() => FormDAO.CompletedFormSave(Answers(form, "", "Bob"), true, 1, out Exception saveErr));
@@ -195,6 +198,7 @@ namespace Enterprise.Tests
             Assert.Empty(ClientImageDAO.ClientImagesGetByClientId(_clientId, xray.Id, false, StatusType.Active, _orgId, false, -1, out err));
 
             Assert.True(ClientImageDAO.ClientImageUpdateCategory(image.Id, _clientId, 7, xray.Id, out err));
+            Assert.Null(err);
             Assert.True(ClientImageDAO.ClientImageUpdateStatus(image.Id, StatusType.Hidden, out err));
             Assert.True(ClientImageDAO.ClientImageUpdateDateTaken(image.Id, new DateTime(2024, 5, 6), out err));
             Assert.True(ClientImageDAO.ClientImageUpdateTakenBy(image.Id, 12, "by Dr. Lee", out err));
@@ -204,16 +208,16 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void AnImageCopiedToAnotherPatientTakesItsBytesAndIsFoundByItsReference()
+        public void AnImageCopiedToThePortfolioTakesItsBytesIsFoundByItsReferenceAndIsRemovedFromIt()
         {
             FilePaths.Res = Path.Combine(Path.GetTempPath(), "TelnoNorTests") + "\\Res\\";
             string file = FileDAO.SaveBytesLocal(ResourceType.ePortfolio, _orgId, -1, _clientId, "pano.jpg", new byte[] { 1, 2, 3 });
             var source = SaveImage(2, file);
-            int dest = _clientId + 1;
 
-            var copy = ClientImageDAO.ClientImageCopyToClient(source.Id, _orgId, 7, _clientId, dest, 5, out Exception err);
+            var copy = ClientImageDAO.ClientImageCopyToPortfolio(source.Id, _orgId, 7, _clientId, 5, out Exception err);
 
-            Assert.NotNull(copy);
+            int dest = ClientDAO.GetLinkedClientId(_userId, LinkTypes.HasPortfolio, _orgId, 7, false, out err);
+            Assert.Equal(dest, copy.ClientId);
             Assert.NotEqual(file, copy.FirstFile);
             Assert.Equal(new byte[] { 1, 2, 3 }, FileDAO.GetBytesLocal(ResourceType.ePortfolio, _orgId, -1, dest, copy.FirstFile));
             Assert.Equal(new[] { source.Id }, ClientImageDAO.GetReferenceIdsForeFile(dest, "img", out err));
@@ -221,6 +225,8 @@ namespace Enterprise.Tests
             Assert.True(ClientImageDAO.DocumentAlreadyFilledOut(dest, "img|" + source.Id, out err));
             Assert.False(ClientImageDAO.DocumentAlreadyFilledOut(_clientId, "img|" + source.Id, out err));
             Assert.Equal(new[] { copy.Id }, ClientImageDAO.GetAllFMSSubmittedResultsByClientId(dest, -1, false, StatusType.Active, _orgId, false, -1, out err).Select(i => i.Id));
+            Assert.True(ClientImageDAO.RemoveFromEPortfolio(source.Id, _orgId, _clientId, "img", out err));
+            Assert.Empty(ClientImageDAO.GetClientImageIdByRefId(dest, "img|" + source.Id, out err));
             Assert.Null(err);
         }
 

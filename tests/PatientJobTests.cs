@@ -15,7 +15,6 @@ using BLUE.DB.Financial;
 using BLUE.DB.Generic;
 using BLUE.DB.Schedule;
 using BLUE.Global.Abstract;
-using Npgsql;
 using Xunit;
 
 namespace Enterprise.Tests
@@ -37,12 +36,7 @@ namespace Enterprise.Tests
 
         private Client SavePatient(string iFirst, string iLast, Action<Client> iFill = null)
         {
-            var client = new Client { FirstName = iFirst, LastName = iLast, DateOfBirth = new DateTime(1984, 5, 17) };
-            client.Org.Id = _orgId;
-            iFill?.Invoke(client);
-            client = ClientDAO.ClientSave(client, UserId, true, true, true, true, out Exception err);
-            Assert.Null(err);
-            return client;
+            return TestData.SavePatient(_orgId, iFirst, iLast, iFill);
         }
 
         private Client Load(Client iClient)
@@ -52,22 +46,9 @@ namespace Enterprise.Tests
             return client;
         }
 
-        /// <summary>A row of a table that another job area saves (a staff user, an office, an appointment).</summary>
-        private static int Row(string iSql, params object[] iValues)
-        {
-            using (var con = new NpgsqlConnection(Environment.GetEnvironmentVariable("ENTERPRISE_DB") ?? "Host=localhost;Username=enterprise;Password=enterprise;Database=enterprise"))
-            {
-                con.Open();
-                var cmd = new NpgsqlCommand(iSql, con);
-                for (int i = 0; i < iValues.Length; i++)
-                    cmd.Parameters.AddWithValue("p" + i, iValues[i]);
-                return Convert.ToInt32(cmd.ExecuteScalar());
-            }
-        }
-
         private int StaffUser(string iLast)
         {
-            return Row("INSERT INTO users (firstname, lastname, org_id, username, password) VALUES ('Ada', @p0, @p1, '-', '-') RETURNING id", iLast, _orgId);
+            return TestData.SaveUser(_orgId, "Ada", iLast).Id;
         }
 
         [Fact]
@@ -138,7 +119,7 @@ namespace Enterprise.Tests
         public void ThePatientRecordTakesItsChangesAndItsOffices()
         {
             var client = SavePatient("Lena", "Park");
-            int office = Row("INSERT INTO offices (org_id, name) VALUES (@p0, encryptbypassphrase(@p1, 'North clinic')) RETURNING id", _orgId, Ramz.spRamz);
+            int office = TestData.SaveOffice(_orgId, "North clinic").Id;
 
             Assert.True(ClientDAO.ClientChangeOfficeAssign(client.Id, office, UserId, true, true, DateTime.MinValue, DateTime.MaxValue, out Exception err));
             var unbilled = ClientDAO.SearchClientSnapShot(_orgId, office, out err);

@@ -11,7 +11,6 @@ using BLUE.DB.Briefcase;
 using BLUE.DB.Generic;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
-using Npgsql;
 using Xunit;
 
 namespace Enterprise.Tests
@@ -30,28 +29,6 @@ namespace Enterprise.Tests
         public PlatformJobTests()
         {
             AppSettings.NetworkType = NetworkType.Single;
-        }
-
-        // What no DAO reads back, or rows whose own save belongs to another area, straight from
-        // the database that the stand-in uses.
-        private static List<object[]> Query(string iSql, params object[] iArgs)
-        {
-            using (var conn = new NpgsqlConnection(Environment.GetEnvironmentVariable("ENTERPRISE_DB") ?? "Host=localhost;Username=enterprise;Password=enterprise;Database=enterprise"))
-            using (var cmd = new NpgsqlCommand(iSql, conn))
-            {
-                conn.Open();
-                for (int i = 0; i < iArgs.Length; i++)
-                    cmd.Parameters.AddWithValue("p" + i, iArgs[i]);
-                var rows = new List<object[]>();
-                using (var reader = cmd.ExecuteReader())
-                    while (reader.Read())
-                    {
-                        var row = new object[reader.FieldCount];
-                        reader.GetValues(row);
-                        rows.Add(row);
-                    }
-                return rows;
-            }
         }
 
         [Fact]
@@ -97,7 +74,7 @@ namespace Enterprise.Tests
             Assert.Null(err);
             Assert.Equal("2,2,2014,1,6", PreferenceDAO.GetPreferencesStringByOrgOffId(-1, _orgId, AppType.CCAPI, out err));
             Assert.Equal("0,1,2015,3,2", PreferenceDAO.GetPreferencesStringByOrgOffId(5, _orgId, AppType.CCAPI, out err));
-            Assert.Single(Query("SELECT 1 FROM preference WHERE org_id = @p0 AND off_id IS NULL", _orgId));
+            Assert.Single(TestData.Sql("SELECT 1 FROM preference WHERE org_id = @p0 AND off_id IS NULL", _orgId));
         }
 
         [Fact]
@@ -225,7 +202,7 @@ namespace Enterprise.Tests
 
             Assert.Null(err);
             Assert.True(second > first && first > 0);
-            Assert.Equal(new object[] { 3, "127.0.0.1", "GET", "/portal/login" }, Query("SELECT src_id, ip, field_1, field_2 FROM webactivity WHERE id = @p0", first).Single());
+            Assert.Equal(new object[] { 3, "127.0.0.1", "GET", "/portal/login" }, TestData.Sql("SELECT src_id, ip, field_1, field_2 FROM webactivity WHERE id = @p0", first).Single());
         }
 
         [Fact]
@@ -244,20 +221,26 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void AnUpdateFileOfANewMajorVersionForcesTheUpdateAndWithoutOneNoneIsNeeded()
+        public void AnUpdateFileOfANewMajorVersionForcesTheUpdateButNotOnWindowsXPAndWithoutOneNoneIsNeeded()
         {
             FilePaths.AppPath = Path.Combine(Path.GetTempPath(), "TelnoNorTests");
             string dir = FileDAO.GetResourceDir(ResourceType.Upgrade, _orgId, 2);
-            Func<UpdateInfo> check = () => GenericDAO.RequiresUpdate(new UpdateInfo { OrgId = _orgId, OffId = 2, NetType = NetworkType.Single, CurrentVersion = new AppVersion("1.2.3.4") }, out Exception err);
-            var none = check();
-            File.WriteAllLines(dir + "UpdateInfo_" + (int)NetworkType.Single + ".xml", new[] { "1.3.0.0", "setup.exe", "0" });
+            Exception err = null;
+            Func<int, UpdateInfo> check = iTerminalId => GenericDAO.RequiresUpdate(new UpdateInfo { OrgId = _orgId, OffId = 2, TermId = iTerminalId, NetType = NetworkType.Single, CurrentVersion = new AppVersion("1.2.3.4") }, out err);
+            var none = check(-1);
+            File.WriteAllLines(dir + "UpdateInfo_" + (int)NetworkType.Single + ".xml", new[] { "1.3.5.0", "setup.exe", "0" });
             File.WriteAllText(dir + "setup.exe", "");
+            var xp = TestData.SaveTerminal(_orgId, 2);
+            TerminalDAO.UpdateLastLogin(xp.Id, "127.0.0.1", "en-CA", "", "Windows XP", "", out err);
 
-            var major = check();
+            var major = check(-1);
+            var onXp = check(xp.Id);
 
+            Assert.Null(err);
             Assert.False(none.NeedsUpdate);
             Assert.Equal("1.2.3.4", none.NewVersion.Version);
-            Assert.Equal(new object[] { true, true, "1.3.0.0", true }, new object[] { major.NeedsUpdate, major.Inforced, major.NewVersion.Version, major.UpdateFileAvailable });
+            Assert.Equal(new object[] { true, true, "1.3.5.0", true }, new object[] { major.NeedsUpdate, major.Inforced, major.NewVersion.Version, major.UpdateFileAvailable });
+            Assert.Equal((false, false), (onXp.NeedsUpdate, onXp.Inforced));
         }
 
         [Fact]
@@ -275,22 +258,17 @@ namespace Enterprise.Tests
             Assert.Equal("<log>disk full</log>", File.ReadAllText(Directory.GetFiles(day, name).Single()));
         }
 
-        private int AddTerminal()
-        {
-            return (int)Query("INSERT INTO terminals (org_id, office_id) VALUES (@p0, 2) RETURNING id", _orgId).Single()[0];
-        }
-
         [Fact]
         public void APurchaseIsRecordedInTheHistoryAndTurnsTheModuleOnForTheOrganisationsTerminals()
         {
-            int user = (int)Query("INSERT INTO users (firstname, lastname, email, org_id, off_id) VALUES ('Ada', 'Byron', 'ada@clinic.example', @p0, 2) RETURNING id", _orgId).Single()[0];
-            int terminal = AddTerminal();
+            int user = TestData.SaveUser(_orgId, "Ada", "Byron", 2, u => u.Email = "ada@clinic.example").Id;
+            int terminal = TestData.SaveTerminal(_orgId, 2).Id;
             string unpaid = InAppPurchaseDAO.GetOrgStatus(_orgId, terminal, out Exception err);
             InAppPurchaseDAO.InAppPurchaseHistoryItemSave(new InAppPurchaseHistoryItem { OrgId = _orgId, OffId = 2, TerId = terminal, UserId = user, ActionType = InAppPurchaseActionTypes.Open_InAppPurchase }, out err);
 
             bool submitted = InAppPurchaseDAO.SubmitPurchase(new List<ProductSelection> { new ProductSelection(PurchaseSelection.FormPro, PurchaseType.Purchase, "form", "Forms", 0) }, "invoice me", user, _orgId, 2, terminal, out err);
             string status = InAppPurchaseDAO.GetOrgStatus(_orgId, terminal, out err);
-            var history = Query("SELECT action, selection FROM inapppurchasehistory WHERE org_id = @p0 ORDER BY id", _orgId);
+            var history = TestData.Sql("SELECT action, selection FROM inapppurchasehistory WHERE org_id = @p0 ORDER BY id", _orgId);
 
             Assert.Null(err);
             Assert.True(submitted);
@@ -303,8 +281,8 @@ namespace Enterprise.Tests
         [Fact]
         public void TheOrganisationsStatusFollowsTheModulesOnItsTerminals()
         {
-            int first = AddTerminal();
-            int second = AddTerminal();
+            int first = TestData.SaveTerminal(_orgId, 2).Id;
+            int second = TestData.SaveTerminal(_orgId, 2).Id;
             Exception err = null;
             TerminalDAO.UpdateModRights(first, new TerminalModRight { NotePRO = true }.ToString(), ref err);
             TerminalDAO.UpdateModRights(second, new TerminalModRight { FormPRO = true }.ToString(), ref err);

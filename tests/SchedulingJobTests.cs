@@ -5,7 +5,6 @@ using BLUE.Abstract.Generic;
 using BLUE.Abstract.Schedule;
 using BLUE.DB.Schedule;
 using BLUE.Global.Abstract;
-using Npgsql;
 using Xunit;
 
 namespace Enterprise.Tests
@@ -27,23 +26,8 @@ namespace Enterprise.Tests
         public SchedulingJobTests()
         {
             AppSettings.NetworkType = NetworkType.Single;
-            _providerId = Insert("INSERT INTO users (ttitle_id, firstname, lastname) VALUES (4, 'Ada', 'Lovelace') RETURNING id");
-            _patientId = Insert("INSERT INTO cclient (ttitle_id, efn, eln, gender, timebirthdate) VALUES (5, encryptbypassphrase(@k, 'Jane'), encryptbypassphrase(@k, 'Doe'), 2, '1990-05-01') RETURNING id");
-        }
-
-        /// <summary>
-        /// Users and patients are saved by the procedures of other areas; the rows these tests need
-        /// are written straight to the database that the stand-in reaches.
-        /// </summary>
-        private static int Insert(string iSql)
-        {
-            using (var lConnection = new NpgsqlConnection(Environment.GetEnvironmentVariable("ENTERPRISE_DB") ?? "Host=localhost;Username=enterprise;Password=enterprise;Database=enterprise"))
-            using (var lCommand = new NpgsqlCommand(iSql, lConnection))
-            {
-                lConnection.Open();
-                lCommand.Parameters.AddWithValue("k", Ramz.spRamz);
-                return (int)lCommand.ExecuteScalar();
-            }
+            _providerId = TestData.SaveUser(_orgId, "Ada", "Lovelace", iFill: u => u.Title = Salutation.Dr).Id;
+            _patientId = TestData.SavePatient(_orgId, "Jane", "Doe", c => c.Contacts.Add(new Contact(-1, ContactType.CellPhone, "902 555 0101"))).Id;
         }
 
         private Calendar SaveCalendar(Calendar iCalendar = null)
@@ -223,12 +207,12 @@ namespace Enterprise.Tests
             advice = ScheduleDAO.NextAppointmentAdvise(advice, out err);
             Assert.Null(err);
 
-            // The patients' phones are ClientDAO's (cClientContact): the lists are read here whatever
-            // that lookup reports.
             var due = ScheduleDAO.NextAppointmentsGet(-1, -1, _officeId, _orgId, StatusType.Active, DateTime.Today.AddMonths(6), DateTime.Today.AddMonths(6), out err);
+            Assert.Null(err);
             var appointment = Book(SaveCalendar(), Day.AddHours(9), "Recall", -advice.Id);
             var booked = ScheduleDAO.NextAppointmentGetById(advice.Id, out err);
 
+            Assert.Null(err);
             Assert.Equal(new[] { advice.Id }, due.Select(n => n.Id));
             Assert.Equal(new[] { "Six-month check" }, due[0].AppReasons.Select(r => r.Name));
             Assert.Equal(new[] { "Jane Doe", "Dr. Ada Lovelace" }, new[] { due[0].ClientFullName, due[0].UserFullName });
@@ -237,6 +221,7 @@ namespace Enterprise.Tests
             Assert.Equal(appointment.Id, booked.AppId);
             Assert.Equal(Day.AddHours(9), booked.AppTime);
             Assert.Equal("Dr. Ada Lovelace", booked.BookedByUserFullName);
+            Assert.Equal(new[] { "Phone: 902 555 0101", "Phone: 902 555 0101" }, new[] { due[0].ClientPhone, booked.ClientPhone });
         }
 
         [Fact]
@@ -261,9 +246,9 @@ namespace Enterprise.Tests
 
             Assert.True(ScheduleDAO.ListBaseUpdateStatus(green.Id, StatusType.Hidden, out Exception err));
             Assert.True(ScheduleDAO.ListBaseDelete(blue.Id, _orgId, _providerId + 1, out err));
-            // The organisation's exclusion lists are OrganizationDAO's: the list is read here whatever
-            // that lookup reports.
             var colours = ScheduleDAO.ListBaseGet(_orgId, _providerId, ListBaseTypes.ColorCodings, "34, x,2", out err);
+            Assert.Null(err);
+            Assert.Equal(new[] { "Surgery" }, ScheduleDAO.GetColorSchemes(_orgId, _providerId).Select(t => t.Title));
             Assert.Equal(new[] { "Surgery", "Hygiene" }, colours.Select(l => l.Name));
             Assert.Equal("Confirmed Hidden", string.Join(" ", colours.Select(l => l.Status)));
             Assert.Equal("-16776961|3", ScheduleDAO.ListBaseGetById(blue.Id, out err).Value);

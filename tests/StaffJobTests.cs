@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using BLUE.Abstract;
+using BLUE.Abstract.Financial;
 using BLUE.Abstract.Generic;
+using BLUE.DB.Financial;
 using BLUE.DB.Generic;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
@@ -27,18 +29,13 @@ namespace Enterprise.Tests
 
         private Office SaveOffice(string iName, string iAddress = "")
         {
-            var office = OfficeDAO.OfficeSave(new Office { OrgId = _orgId, Name = iName, AddressDB = iAddress }, out Exception err);
-            Assert.Null(err);
-            return office;
+            return TestData.SaveOffice(_orgId, iName, iAddress);
         }
 
         private User SaveUser(string iFirstName, int iOfficeId, string iUserName = null, string iPassword = "Secret1")
         {
-            var user = new User { FirstName = iFirstName, LastName = "Doe" + _tag, UserName = iUserName ?? iFirstName + _tag, Password = iPassword,
-                Email = iFirstName + _tag + "@clinic.test", ContactNum = "555" + _tag, Org = new Organization { Id = _orgId }, DefOffice = new Office { Id = iOfficeId } };
-            user = UserDAO.UserSave(user, out Exception err);
-            Assert.Null(err);
-            return user;
+            return TestData.SaveUser(_orgId, iFirstName, "Doe" + _tag, iOfficeId, u => { u.UserName = iUserName ?? iFirstName + _tag; u.Password = iPassword;
+                u.Email = iFirstName + _tag + "@clinic.test"; u.ContactNum = "555" + _tag; });
         }
 
         [Fact]
@@ -126,6 +123,23 @@ namespace Enterprise.Tests
 
             Assert.True(UserDAO.ChangeOfficeAssign(eve.Id, main.Id, false, false, out err));
             Assert.Equal(new[] { branch.Id }, OfficeDAO.OfficesIdGetForUserId(eve.Id, _orgId, out err));
+            Assert.Null(err);
+        }
+
+        [Fact]
+        public void OnlyUsersWithBilledItemsAreListedForTheFinancesByOfficeAndStatus()
+        {
+            var office = SaveOffice("Main");
+            var billed = SaveUser("Pia", office.Id);
+            SaveUser("Quinn", office.Id);
+            ServiceBillDAO.ItemSave(new ServiceBillItem { Service = new ServiceCode { ServiceCodeId = 1 }, OrgId = _orgId, OffId = office.Id, UserId = billed.Id, Amount = 10, Status = StatusType.Active }, out Exception err);
+            Assert.Null(err);
+
+            var atOffice = UserDAO.SearchForFinancial(office.Id, _orgId, "", "", CompactType.Compact, out err);
+            Assert.Equal(new[] { billed.Id }, atOffice.Select(u => u.Id));
+            Assert.Equal("Main", atOffice[0].DefOffice.Name);
+            Assert.Equal(new[] { billed.Id }, UserDAO.SearchForFinancial(-1, _orgId, "", ((int)StatusType.Active).ToString(), CompactType.None, out err).Select(u => u.Id));
+            Assert.Empty(UserDAO.SearchForFinancial(-1, _orgId, "", ((int)StatusType.Hidden).ToString(), CompactType.None, out err));
             Assert.Null(err);
         }
 

@@ -383,7 +383,7 @@ namespace BLUE.DB.Briefcase
             cmd.Parameters["@status"].Value = (Int16)iFillingItem.Status;
             cmd.Parameters["@objData"].Value = iFillingItem.ObjData;
             // Without a service, -1 is stored in place of a service Id.
-            cmd.Parameters["@service_id"].Value = iFillingItem.Service == null ? -1 : iFillingItem.Service.Id;
+            cmd.Parameters["@service_id"].Value = iFillingItem.Service == null ? -1 : iFillingItem.Service.ServiceCodeId;
 
 
             cmd.Parameters.Add("@id", SqlDbType.Int);
@@ -443,7 +443,7 @@ namespace BLUE.DB.Briefcase
                         if (tmpFI.Service != null)
                         {
                             // The two -1 arguments are passed as they are to the service lookup.
-                            tmpFI.Service = Financial.ServiceCodeDAO.ServiceCodeGetById(tmpFI.Service.Id, -1, -1, out err);
+                            tmpFI.Service = Financial.ServiceCodeDAO.ServiceCodeGetById(tmpFI.Service.ServiceCodeId, -1, -1, out err);
                         }
                         tmpFillingItems.Add(tmpFI);
                     }
