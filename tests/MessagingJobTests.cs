@@ -19,7 +19,6 @@ using BLUE.DB.Schedule;
 using BLUE.Global.Abstract;
 using BLUE.Global.Abstract.Generic;
 using BLUE.Global.DAO.Generic;
-using Npgsql;
 using Xunit;
 using Generic = BLUE.Common.Generic;
 
@@ -43,32 +42,29 @@ namespace Enterprise.Tests
             AppSettings.NetworkType = NetworkType.Single;
         }
 
-        private static object Sql(string iSql, params object[] iValues)
-        {
-            using (var conn = new NpgsqlConnection(Environment.GetEnvironmentVariable("ENTERPRISE_DB") ?? "Host=localhost;Username=enterprise;Password=enterprise;Database=enterprise"))
-            using (var cmd = new NpgsqlCommand(iSql, conn))
-            {
-                conn.Open();
-                cmd.Parameters.AddWithValue("k", Ramz.spRamz);
-                for (int i = 0; i < iValues.Length; i++)
-                    cmd.Parameters.AddWithValue("p" + i, iValues[i]);
-                return cmd.ExecuteScalar();
-            }
-        }
-
         private int AddUser(string iFirstName, string iLastName)
         {
-            return (int)Sql("INSERT INTO users (firstname, lastname, org_id, off_id, usertype) VALUES (@p0, @p1, @p2, @p3, 1) RETURNING id", iFirstName, iLastName, _orgId, _officeId);
+            return TestData.SaveUser(_orgId, iFirstName, iLastName, _officeId, u => u.UserType = UserTypes.Doctor).Id;
         }
 
-        private int AddPatient(string iFirstName, string iLastName, params string[] iContacts)
+        /// <summary>A patient of the office, with a phone number and the number it takes texts at, when given.</summary>
+        private int AddPatient(string iFirstName, string iLastName, string iPhone = null, string iTexts = null)
         {
-            int id = (int)Sql("INSERT INTO cclient (efn, eln, org_id, off_id) VALUES (encryptbypassphrase(@k, @p0), encryptbypassphrase(@k, @p1), @p2, @p3) RETURNING id",
-                iFirstName, iLastName, _orgId, _officeId);
-            // Each contact is "type:value", the type the code's ContactType number.
-            foreach (string contact in iContacts)
-                Sql("INSERT INTO cclientcontact (cclient_id, tcontact_id, value) VALUES (@p0, @p1, @p2)", id, short.Parse(contact.Split(':')[0]), contact.Split(':')[1]);
-            return id;
+            return TestData.SavePatient(_orgId, iFirstName, iLastName, c =>
+            {
+                c.DefOffice.Id = _officeId;
+                if (iPhone != null)
+                    c.Contacts.Add(new Contact(-1, ContactType.Phone, iPhone));
+                if (iTexts != null)
+                    c.Contacts.Add(new Contact(-1, ContactType.Sms, iTexts));
+            }).Id;
+        }
+
+        private SmartForm SaveForm(string iName, SmartFormType iType)
+        {
+            var form = FormDAO.SmartFormSave(new SmartForm { Name = iName, OrgId = _orgId, FormType = iType, Status = StatusType.Active }, false, out Exception err);
+            Assert.Null(err);
+            return form;
         }
 
         private BroadcastItem Send(int iFromUserId, int iToUserId, int iPatientId, string iContent)
@@ -129,7 +125,7 @@ namespace Enterprise.Tests
 
             public TextReceiver(int iOfficeId, string iNumber)
             {
-                Sql("INSERT INTO broadcastnumbers (off_id, internal, number) VALUES (@p0, false, @p1)", iOfficeId, iNumber);
+                TestData.Sql("INSERT INTO broadcastnumbers (off_id, internal, number) VALUES (@p0, false, @p1)", iOfficeId, iNumber);
                 FilePaths.XMLDir = Path.Combine(Path.GetTempPath(), "texts" + iOfficeId) + Path.DirectorySeparatorChar;
                 Directory.CreateDirectory(FilePaths.XMLDir);
                 File.WriteAllText(FilePaths.XMLDir + "ServerTxt_5.xml", "<t><n/><n/><n/><n><c>%M%</c></n></t>");
@@ -211,7 +207,7 @@ namespace Enterprise.Tests
         [Fact]
         public void ALinkIsTextedToThePatientsPhoneFromTheOfficesNumber()
         {
-            int patient = AddPatient("Jane", "Doe", "15:555-0100", "16:555-0199");
+            int patient = AddPatient("Jane", "Doe", "555-0100", "555-0199");
             using (var receiver = new TextReceiver(_officeId, "+15550001"))
             {
                 bool sent = false;
@@ -230,8 +226,8 @@ namespace Enterprise.Tests
         public void ASmartFormLinkIsTextedOnceUnlessTheUserSendsItAgainAndNeedsAPhoneOnFile()
         {
             int user = AddUser("Sam", "Sender");
-            int form = (int)Sql("INSERT INTO smartforms (org_id, name, typ) VALUES (@p0, 'Medical history', 1) RETURNING id", _orgId);
-            var patient = new Client { Id = AddPatient("Jane", "Doe", "15:555-0100", "16:555-0199") };
+            int form = SaveForm("Medical history", SmartFormType.Client).Id;
+            var patient = new Client { Id = AddPatient("Jane", "Doe", "555-0100", "555-0199") };
             patient.Contacts.Add(new Contact(1, ContactType.Phone, "555-0100"));
             using (var receiver = new TextReceiver(_officeId, "+15550001"))
             {
@@ -249,7 +245,7 @@ namespace Enterprise.Tests
                 Assert.Equal(new[] { "Send Link" }, boxes);
                 Assert.Single(receiver.Texts);
 
-                int noPhone = AddPatient("Joe", "Roe", "16:555-0198");
+                int noPhone = AddPatient("Joe", "Roe", null, "555-0198");
                 boxes = Answering(DialogResult.OK, () => again = Generic.SendLinkToClient(_orgId, _officeId, noPhone, "Survey", BroadcastItemTypes.Survey,
                     ConnectNotifyReason.Survey, null, false));
                 Assert.False(again);
@@ -262,8 +258,8 @@ namespace Enterprise.Tests
         public void TheWebSendTextsTheFormLinkAfterTheCallersWords()
         {
             int user = AddUser("Sam", "Sender");
-            int form = (int)Sql("INSERT INTO smartforms (org_id, name, typ) VALUES (@p0, 'Consent', 1) RETURNING id", _orgId);
-            int patient = AddPatient("Jane", "Doe", "15:555-0100", "16:555-0199");
+            int form = SaveForm("Consent", SmartFormType.Client).Id;
+            int patient = AddPatient("Jane", "Doe", "555-0100", "555-0199");
             using (var receiver = new TextReceiver(_officeId, "+15550002"))
             {
                 // Standalone, no e-mail goes out, which is what the method answers.
@@ -409,12 +405,12 @@ namespace Enterprise.Tests
         public void ReferrersAndPortalPatientsAreCounted()
         {
             int jane = AddPatient("Jane", "Doe"), joe = AddPatient("Joe", "Roe");
-            Sql("UPDATE cclient SET connect_typ = CASE id WHEN @p0 THEN 1 ELSE 2 END WHERE id IN (@p0, @p1)", jane, joe);
+            Assert.True(ClientDAO.SetConnectStatus(jane, ConnectStatusTypes.Active, out Exception err) & ClientDAO.SetConnectStatus(joe, ConnectStatusTypes.Invited, out err));
             var pending = SaveItem(ConnectItemTypes.BReferor, -1, jane, -1, "", DateTime.Today, DateTime.Today, StatusType.Pending);
             SaveItem(ConnectItemTypes.BReferor, -1, jane, -1, "", DateTime.Today, DateTime.Today, StatusType.Completed);
             SaveItem(ConnectItemTypes.BReferor, -1, joe, -1, "", DateTime.Today, DateTime.Today, StatusType.Active);
 
-            var referrers = ConnectDAO.ReferralsGetReferrers(_orgId, -1, 0, out Exception err);
+            var referrers = ConnectDAO.ReferralsGetReferrers(_orgId, -1, 0, out err);
             Assert.Equal(new[] { "Jane Doe:2,1,0,1", "Joe Roe:1,0,1,0" }, referrers.Select(r => r.Key.FirstName + " " + r.Key.LastName + ":" + string.Join(",", r.Value)));
             Assert.Equal(new[] { jane }, ConnectDAO.ReferralsGetReferrers(_orgId, -1, 1, out err).Keys.Select(c => c.Id));
             Assert.Equal(new[] { pending.Id }, ConnectDAO.ReferralsGetDetail(_orgId, jane, StatusType.Pending, out err).Select(i => i.Id));
@@ -463,7 +459,7 @@ namespace Enterprise.Tests
 
             Assert.True(ClientCorrespondenceDAO.ClientCorrespondenceReminderEmailSent(first.Id, out Exception err));
             Assert.Equal(1, ClientCorrespondenceDAO.ClientCorrespondenceGetCount(dentist, "1,52", "2", out err));
-            Sql("UPDATE cclientcorrespondences SET tlastreminded = localtimestamp - interval '1 day' WHERE id = @p0", first.Id);
+            TestData.Sql("UPDATE cclientcorrespondences SET tlastreminded = localtimestamp - interval '1 day' WHERE id = @p0", first.Id);
             Assert.Equal(2, ClientCorrespondenceDAO.ClientCorrespondenceGetCount(dentist, "1,52", "2", out err));
             Assert.Equal(0, ClientCorrespondenceDAO.ClientCorrespondenceGetCount(dentist, "1", "3", out err));
 
@@ -528,8 +524,8 @@ namespace Enterprise.Tests
         private int AddStudent(string iFirstName, int iCourseId, int iSection, int iStatus)
         {
             int student = AddUser(iFirstName, "Student");
-            Sql("INSERT INTO sstudents (user_id, num, sstatus) VALUES (@p0, @p1, 1)", student, "S-" + student);
-            Sql("INSERT INTO sstudentcourseslut (student_id, course_id, section, status, typ) VALUES (@p0, @p1, @p2, @p3, 42)", student, iCourseId, iSection, iStatus);
+            TestData.Sql("INSERT INTO sstudents (user_id, num, sstatus) VALUES (@p0, @p1, 1)", student, "S-" + student);
+            TestData.Sql("INSERT INTO sstudentcourseslut (student_id, course_id, section, status, typ) VALUES (@p0, @p1, @p2, @p3, 42)", student, iCourseId, iSection, iStatus);
             return student;
         }
 
@@ -548,8 +544,10 @@ namespace Enterprise.Tests
             Assert.Equal(new object[] { student, 2, 1, 0, 0, 1, "Sue" }, new object[] { attendance.StudentId, attendance.Count, attendance.Val1, attendance.Val2,
                 attendance.Val3, attendance.Val4, ((TinyStudent)attendance.RefObj).FirstName });
 
-            int form = (int)Sql("INSERT INTO smartforms (org_id, name, typ) VALUES (@p0, 'Crown prep grading', 3) RETURNING id", _orgId);
-            int graded = (int)Sql("INSERT INTO completedforms (form_id, org_id, student_id, name) VALUES (@p0, @p1, @p2, 'Crown prep: B+') RETURNING id", form, _orgId, student);
+            int form = SaveForm("Crown prep grading", SmartFormType.GeniusForm).Id;
+            int graded = FormDAO.CompletedFormSave(new CompletedForm { SmartFormId = form, OrgId = _orgId, StudentId = student, Name = "Crown prep: B+",
+                FileNamesDB = "page1.png", PreviewFileNames = new[] { "page1.png" } }, false, 1, out err).Id;
+            Assert.Null(err);
             Assert.Equal(new[] { graded }, FormDAO.ClinicalCompletedFormsGetByStudent(form, student, false, out err).Select(f => f.Id));
             Assert.Equal(new[] { "Crown prep grading" }, FormDAO.GetAllFilledOutGeniusFormsByStudentId(_orgId, student, StatusType.Active, false, out err).Select(f => f.Name));
             Assert.Null(err);
@@ -559,8 +557,7 @@ namespace Enterprise.Tests
         public void SchoolListsFollowSectionsStatusDatesAndOffices()
         {
             int course = Ids.Next(1000, int.MaxValue), sue = AddStudent("Sue", course, 1, 1);
-            AddStudent("Sam", course, 2, 0);
-            Sql("INSERT INTO userslut (user_id, office_id) VALUES (@p0, @p1)", sue, _officeId);
+            int sam = AddStudent("Sam", course, 2, 0);
             SaveItem(ConnectItemTypes.Assignment, sue, -1, course, "Old task", DateTime.Today.AddDays(-9), DateTime.Today.AddDays(-2));
             var today = SaveItem(ConnectItemTypes.Attendance, sue, -1, course, "2", DateTime.Today, DateTime.Today);
             SaveItem(ConnectItemTypes.Parking, sue, -1, -1, "Lot B", DateTime.Today, DateTime.Today);
@@ -572,8 +569,9 @@ namespace Enterprise.Tests
             var day = Assert.Single(ConnectDAO.GetAttendance(_orgId, -1, sue, course, "1", false, DateTime.Today, DateTime.Today, out err));
             Assert.Equal(new[] { today.Id, 0, 1 }, new[] { day.Id, day.Val1, day.Val2 });
 
-            Assert.Equal(new[] { sue }, UserDAO.SearchHasStudent(_officeId, _orgId, "-1", "1", "s", CompactType.None, true, out err).Select(u => u.Id));
-            Assert.Equal(new[] { _officeId }, UserDAO.SearchHasStudent(_officeId, _orgId, "1", "-1", "SU", CompactType.None, true, out err).Single().OfficeIds);
+            Assert.Equal(new[] { sue, sam }, UserDAO.SearchHasStudent(_officeId, _orgId, "-1", "1", "s", CompactType.None, true, out err).Select(u => u.Id).OrderBy(i => i));
+            Assert.Equal(new[] { _officeId }, UserDAO.SearchHasStudent(_officeId, _orgId, "1", "-1", "SUE", CompactType.None, true, out err).Single().OfficeIds);
+            Assert.Empty(UserDAO.SearchHasStudent(_officeId, _orgId, "0", "-1", "", CompactType.None, true, out err));
             Assert.Equal(new[] { sue }, UserDAO.SearchHasStudent(-1, _orgId, "-1", "-1", "", CompactType.None, true, false, true, out err).Select(u => u.Id));
             Assert.Null(err);
         }

@@ -30,10 +30,6 @@ CREATE TABLE IF NOT EXISTS clut (
     modby_id integer
 );
 
--- True when the comma-separated list is empty or -1 (no filter) or holds the value.
-CREATE OR REPLACE FUNCTION inlist(list text, value integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$
-SELECT coalesce($1, '') IN ('', '-1') OR $2::text = ANY (string_to_array(replace($1, ' ', ''), ',')) $$;
-
 -- Whether an item goes to a section (-1: any): the item's bits and the section's share one.
 CREATE OR REPLACE FUNCTION clutinsection(item_section integer, section integer)
 RETURNS boolean LANGUAGE sql IMMUTABLE AS $$

@@ -87,12 +87,6 @@ namespace System.Data.SqlClient
             {
                 lResult.NpgsqlDbType = ToNpgsqlType(Type.Value);
             }
-            else if (Value is string)
-            {
-                // Text added without a type (AddWithValue) goes untyped: PostgreSQL takes it as what
-                // it is compared with ("status IN (@status0)"), as SQL Server converts it.
-                lResult.NpgsqlDbType = NpgsqlDbType.Unknown;
-            }
             return lResult;
         }
 
@@ -176,6 +170,8 @@ namespace System.Data.SqlClient
 
     public sealed class SqlCommand : IDisposable
     {
+        private const string StatementSavepoint = "tsql_statement";
+
         private static readonly Regex TopPattern = new Regex(@"\bSELECT(\s+DISTINCT)?\s+TOP\s*\(?\s*(\d+)\s*\)?", RegexOptions.IgnoreCase);
 
         // CONVERT(type, x) becomes a call of helpers.sql's tsql_text or tsql_datetime on x.
@@ -187,7 +183,15 @@ namespace System.Data.SqlClient
         // A common table expression may refer to itself without the RECURSIVE that PostgreSQL asks for.
         private static readonly Regex WithPattern = new Regex(@"^\s*WITH\s+(?!RECURSIVE\b)", RegexOptions.IgnoreCase);
 
-        // T-SQL reads a number run into AND ("bill_id = 5AND org_id = 3") as two words; PostgreSQL does not.
+        // T-SQL's DELETE may leave out the FROM before its table ("DELETE ObjectLinks WHERE ..."); PostgreSQL's may not.
+        private static readonly Regex DeletePattern = new Regex(@"^\s*DELETE\s+(?!FROM\b)(?=\w+\s+WHERE\b)", RegexOptions.IgnoreCase);
+
+        // An UPDATE's SET may give a bit column the bare number 0 or 1; quoted, PostgreSQL takes it
+        // for a boolean or a number alike.
+        private static readonly Regex SetListPattern = new Regex(@"\bSET\b(.*?)(?=\bWHERE\b|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex SetBitPattern = new Regex(@"(\w\s*=\s*)([01])(?=\s*(,|$))");
+
+        // T-SQL reads a number run into a following AND ("bill_id = 5AND org_id = 3") as two words; PostgreSQL refuses it.
         private static readonly Regex NumberAndPattern = new Regex(@"\b(\d+)(AND)\b", RegexOptions.IgnoreCase);
 
         public SqlCommand() { }
@@ -282,12 +286,18 @@ namespace System.Data.SqlClient
                 {
                     lCommand.Parameters.Add(lParameter.ToNpgsql());
                 }
+                // SQL Server undoes only the statement that fails in a transaction and keeps the
+                // transaction going; PostgreSQL would abort it all, so each statement gets a savepoint.
+                if (Transaction != null)
+                    Transaction.Inner.Save(StatementSavepoint);
                 try
                 {
                     return iAction(lCommand);
                 }
                 catch (PostgresException lErr)
                 {
+                    if (Transaction != null)
+                        Transaction.Inner.Rollback(StatementSavepoint);
                     throw new SqlException(lErr);
                 }
             }
@@ -296,8 +306,8 @@ namespace System.Data.SqlClient
         /// <summary>
         /// A procedure becomes a call of the function of that name with its arguments by name; inline
         /// SQL keeps its @name parameters, with each SELECT TOP n turned into a LIMIT n at the end of
-        /// its own query, CONVERT, DATEADD, DATEDIFF and WITH put into PostgreSQL's forms, and a number
-        /// run into AND parted from it.
+        /// its own query, CONVERT, DATEADD, DATEDIFF, WITH, a DELETE without FROM and a bit set to 0 or
+        /// 1 put into PostgreSQL's forms, and a number run into AND parted from it.
         /// </summary>
         internal string ToPostgreSql()
         {
@@ -310,7 +320,9 @@ namespace System.Data.SqlClient
             string lSql = ConvertPattern.Replace(CommandText, m => m.Groups[1].Value.ToUpperInvariant() == "DATETIME" ? "tsql_datetime(" : "tsql_text(");
             lSql = DatePartPattern.Replace(lSql, "$1('$2',");
             lSql = WithPattern.Replace(lSql, "WITH RECURSIVE ");
+            lSql = SetListPattern.Replace(lSql, m => "SET" + SetBitPattern.Replace(m.Groups[1].Value, "$1'$2'"));
             lSql = NumberAndPattern.Replace(lSql, "$1 $2");
+            lSql = DeletePattern.Replace(lSql, "DELETE FROM ");
             var lText = new StringBuilder(lSql);
             var lMatches = TopPattern.Matches(lSql).Cast<Match>().Reverse().ToList();
             foreach (var lMatch in lMatches)

@@ -20,12 +20,28 @@ END $$;
 -- take them.
 CREATE OR REPLACE FUNCTION tsql_texteq(text, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.texteq(lower($1), lower($2))';
 CREATE OR REPLACE FUNCTION tsql_textne(text, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT pg_catalog.textne(lower($1), lower($2))';
+-- T-SQL's LIKE has no escape character: a backslash in the pattern (as in a Windows path) matches itself.
+CREATE OR REPLACE FUNCTION tsql_like(text, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$SELECT $1 OPERATOR(pg_catalog.~~*) pg_catalog.like_escape($2, '')$$;
+CREATE OR REPLACE FUNCTION tsql_notlike(text, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$SELECT $1 OPERATOR(pg_catalog.!~~*) pg_catalog.like_escape($2, '')$$;
 DO $$
 BEGIN
     CREATE OPERATOR public.= (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_texteq, COMMUTATOR = OPERATOR(public.=), NEGATOR = OPERATOR(public.<>), RESTRICT = eqsel, JOIN = eqjoinsel);
     CREATE OPERATOR public.<> (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_textne, COMMUTATOR = OPERATOR(public.<>), NEGATOR = OPERATOR(public.=), RESTRICT = neqsel, JOIN = neqjoinsel);
-    CREATE OPERATOR public.~~ (LEFTARG = text, RIGHTARG = text, FUNCTION = texticlike, NEGATOR = OPERATOR(public.!~~), RESTRICT = iclikesel, JOIN = iclikejoinsel);
-    CREATE OPERATOR public.!~~ (LEFTARG = text, RIGHTARG = text, FUNCTION = texticnlike, NEGATOR = OPERATOR(public.~~), RESTRICT = icnlikesel, JOIN = icnlikejoinsel);
+    CREATE OPERATOR public.~~ (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_like, NEGATOR = OPERATOR(public.!~~), RESTRICT = iclikesel, JOIN = iclikejoinsel);
+    CREATE OPERATOR public.!~~ (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_notlike, NEGATOR = OPERATOR(public.~~), RESTRICT = icnlikesel, JOIN = icnlikejoinsel);
+EXCEPTION WHEN duplicate_function THEN NULL;
+END $$;
+
+-- Text compared with a number ('=' and '>'), as T-SQL does it: the text converts to an integer (blank
+-- or a lone sign is 0, anything else that is not a number fails).
+CREATE OR REPLACE FUNCTION tsql_int(text) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
+SELECT CASE WHEN btrim($1) IN ('', '-', '+') THEN 0 ELSE btrim($1)::integer END $$;
+CREATE OR REPLACE FUNCTION tsql_texteqint(text, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT tsql_int($1) = $2';
+CREATE OR REPLACE FUNCTION tsql_textgtint(text, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT tsql_int($1) > $2';
+DO $$
+BEGIN
+    CREATE OPERATOR public.= (LEFTARG = text, RIGHTARG = integer, FUNCTION = tsql_texteqint);
+    CREATE OPERATOR public.> (LEFTARG = text, RIGHTARG = integer, FUNCTION = tsql_textgtint);
 EXCEPTION WHEN duplicate_function THEN NULL;
 END $$;
 
@@ -45,15 +61,21 @@ SELECT $3 + $2 * CASE WHEN lower($1) IN ('yy', 'year') THEN interval '1 year' EL
 CREATE OR REPLACE FUNCTION dateadd(text, integer, integer) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$
 SELECT dateadd($1, $2, timestamp '1900-01-01' + $3 * interval '1 day') $$;
 
--- A datetime less or plus a number of days (GETDATE() - 0.99, toDate + 0.0625), and a bit column compared
--- with 1 or 0.
+-- A datetime less or plus a number of days (GETDATE() - 0.99, toDate + 0.0625), a bit column compared with
+-- 1 or 0, and a whole number column compared with a text parameter, which T-SQL turns into a number.
 CREATE OR REPLACE FUNCTION tsql_minusdays(timestamp, numeric) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$SELECT $1 - $2 * interval '1 day'$$;
 CREATE OR REPLACE FUNCTION tsql_plusdays(timestamp, numeric) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$SELECT $1 + $2 * interval '1 day'$$;
 CREATE OR REPLACE FUNCTION tsql_booleq(boolean, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = ($2 <> 0)';
+CREATE OR REPLACE FUNCTION tsql_inttexteq(integer, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = $2::integer';
 DO $$
 BEGIN
     CREATE OPERATOR - (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = tsql_minusdays);
     CREATE OPERATOR public.= (LEFTARG = boolean, RIGHTARG = integer, FUNCTION = tsql_booleq);
+EXCEPTION WHEN duplicate_function THEN NULL;
+END $$;
+DO $$
+BEGIN
+    CREATE OPERATOR public.= (LEFTARG = integer, RIGHTARG = text, FUNCTION = tsql_inttexteq);
 EXCEPTION WHEN duplicate_function THEN NULL;
 END $$;
 DO $$
