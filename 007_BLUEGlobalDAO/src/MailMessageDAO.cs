@@ -110,6 +110,7 @@ namespace BLUE.Global.DAO
                 lSqlCommand.Parameters["@valuedb"].Value = iMailMessage.ValueDB;
                 lSqlCommand.Parameters["@attachmentsdb"].Value = iMailMessage.AttachmentsDb;
                 lSqlCommand.Parameters["@alternateviewdb"].Value = iMailMessage.AlternateViewDb;
+                lSqlCommand.Parameters.Add("@id", SqlDbType.Int).Direction = ParameterDirection.Output;
                 try
                 {
                     lSqlCommand.ExecuteNonQuery();
@@ -224,6 +225,7 @@ namespace BLUE.Global.DAO
                 lSqlCommand.CommandType = CommandType.StoredProcedure;
                 lSqlCommand.Parameters.Add("@filenamedb", SqlDbType.NVarChar);
                 lSqlCommand.Parameters["@filenamedb"].Value = iAttachment.FilenameDb;
+                lSqlCommand.Parameters.Add("@id", SqlDbType.Int).Direction = ParameterDirection.Output;
                 try
                 {
                     lSqlCommand.ExecuteNonQuery();
@@ -285,9 +287,9 @@ namespace BLUE.Global.DAO
                 try
                 {
                     lReader = lSqlCommand.ExecuteReader();
-                    if (lReader.HasRows)
+                    if (lReader.Read())
                     {
-                        foreach (string lMsgId in lReader.ToString().Split(','))
+                        foreach (string lMsgId in lReader["message_ids"].ToString().Split(','))
                         {
                             lMsgIds.Add(Convert.ToInt32(lMsgId));
                         }

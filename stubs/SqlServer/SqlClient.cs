@@ -203,7 +203,21 @@ namespace System.Data.SqlClient
 
         public SqlDataReader ExecuteReader()
         {
-            return Run(c => new SqlDataReader(c.ExecuteReader()));
+            return Run(c =>
+            {
+                var lReader = c.ExecuteReader();
+                if (CommandType != CommandType.StoredProcedure || lReader.FieldCount != 1 || lReader.GetDataTypeName(0) != "refcursor")
+                    return new SqlDataReader(lReader);
+                // A procedure of several result sets returns a cursor for each (helpers.sql's
+                // tsql_result_set): each cursor's rows become a result set of the reader, and the
+                // cursors are closed.
+                var lFetches = new StringBuilder();
+                using (lReader)
+                    while (lReader.Read())
+                        lFetches.AppendFormat("FETCH ALL FROM \"{0}\"; CLOSE \"{0}\"; ", lReader.GetString(0));
+                var lFetch = new NpgsqlCommand(lFetches.Length > 0 ? lFetches.ToString() : "SELECT WHERE false", Connection.Inner);
+                return new SqlDataReader(lFetch.ExecuteReader());
+            });
         }
 
         public int ExecuteNonQuery()

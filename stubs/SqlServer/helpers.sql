@@ -60,3 +60,15 @@ END $$;
 CREATE EXTENSION IF NOT EXISTS pgcrypto;
 CREATE OR REPLACE FUNCTION encryptbypassphrase(text, text) RETURNS bytea LANGUAGE sql VOLATILE AS 'SELECT pgp_sym_encrypt($2, $1)';
 CREATE OR REPLACE FUNCTION decryptbypassphrase(text, bytea) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT pgp_sym_decrypt($2, $1)';
+
+-- A procedure of several result sets (MailMessageGet) is a function that returns one cursor for each
+-- set, opened here on the query with its argument ($1): WITH HOLD, so that it outlives the call, and
+-- under a name of its own. SqlClient.cs gives the rows of each cursor as a result set of the reader,
+-- then closes the cursors.
+CREATE OR REPLACE FUNCTION tsql_result_set(query text, arg anyelement) RETURNS refcursor LANGUAGE plpgsql VOLATILE AS $$
+DECLARE
+    name text := 'tsql_set_' || replace(gen_random_uuid()::text, '-', '');
+BEGIN
+    EXECUTE format('DECLARE %I CURSOR WITH HOLD FOR %s', name, query) USING arg;
+    RETURN name;
+END $$;

@@ -434,7 +434,7 @@ namespace BLUE.Global.Abstract.Mail
             {
                 iMaxLength = 0;
                 line = Utilities.ReadLine(_stream, ref iMaxLength, Encoding);
-                ret.AppendLine(line);
+                ret.Append(line).Append("\r\n");
             } while (!line.Contains(iTag));
 
             return ret.ToString();
@@ -1038,9 +1038,7 @@ namespace BLUE.Global.Abstract.Mail
                     string tag = _tag.GetNext();
                     string command = tag + "CREATE \"" + iFolderName + "\"";
                     string response = SendCommandGetResponse(command);
-                    // The check expects a space after the tag, while GetNext's tag format is not
-                    // shown here. CheckConnection and Login match tag + "OK" without a space.
-                    if (!response.StartsWith(tag + " OK"))
+                    if (!response.StartsWith(tag + "OK"))
                     {
                         ex = new Exception("Error creating folder.");
                     }
@@ -1070,7 +1068,7 @@ namespace BLUE.Global.Abstract.Mail
                     string tag = _tag.GetNext();
                     string command = tag + "DELETE \"" + iFolderName + "\"";
                     string response = SendCommandGetResponse(command);
-                    if (!response.StartsWith(tag + " OK"))
+                    if (!response.StartsWith(tag + "OK"))
                     {
                         ex = new Exception("Error deleting folder.");
                     }
@@ -1097,7 +1095,7 @@ namespace BLUE.Global.Abstract.Mail
                     string tag = _tag.GetNext();
                     string command = tag + "RENAME \"" + iOriginalFolderName + "\" \"" + iNewFolderName + "\"";
                     string response = SendCommandGetResponse(command);
-                    if (!response.StartsWith(tag + " OK"))
+                    if (!response.StartsWith(tag + "OK"))
                     {
                         ex = new Exception("Error renaming folder.");
                     }
