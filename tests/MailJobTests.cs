@@ -224,6 +224,12 @@ namespace Enterprise.Tests
             Assert.Equal("Scan " + _marker, stored.Subject);
             Assert.Equal(Mailbox, stored.Sender.Address);
             Assert.Equal("xray", Encoding.ASCII.GetString(Assert.Single(stored.Attachments).GetData()));
+
+            var uid = new List<string> { read.Uid.ToString() };
+            Assert.Null(mail.MarkAsRead(uid, "INBOX"));
+            Assert.True(mail.GetMessagesByUids("INBOX", new List<int> { read.Uid }, true).Item1.Single().Seen);
+            Assert.Null(mail.DeleteAndExpunge(uid, "INBOX"));
+            Assert.Null(mail.GetMessagesByUids("INBOX", new List<int> { read.Uid }).Item1);
         }
 
         [Fact]
