@@ -204,92 +204,7 @@ namespace Enterprise.Tests
             }
             Assert.Null(err);
         }
-        [Fact]
-        public void ALinkIsTextedToThePatientsPhoneFromTheOfficesNumber()
-        {
-            int patient = AddPatient("Jane", "Doe", "555-0100", "555-0199");
-            using (var receiver = new TextReceiver(_officeId, "+15550001"))
-            {
-                bool sent = false;
-                var boxes = Answering(DialogResult.OK, () => sent = Generic.SendLinkToClient(_orgId, _officeId, patient, "Tell us how we did: https://survey.example/1",
-                    BroadcastItemTypes.Survey, ConnectNotifyReason.Survey, null, false));
 
-                Assert.True(sent);
-                Assert.Equal(new[] { "Survey" }, boxes);
-                var text = Assert.Single(receiver.Texts);
-                Assert.Equal(new[] { "+15550001", "555-0199", "\"Tell us how we did: https://survey.example/1\"" }, new[] { text["From"], text["To"], text["Body"] });
-                var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient, MessageStatus.All, BroadcastItemTypes.Survey, out Exception err));
-                Assert.Equal("Tell us how we did: https://survey.example/1", item.Content);
-            }
-        }
-        [Fact]
-        public void ASmartFormLinkIsTextedOnceUnlessTheUserSendsItAgainAndNeedsAPhoneOnFile()
-        {
-            int user = AddUser("Sam", "Sender");
-            int form = SaveForm("Medical history", SmartFormType.Client).Id;
-            var patient = new Client { Id = AddPatient("Jane", "Doe", "555-0100", "555-0199") };
-            patient.Contacts.Add(new Contact(1, ContactType.Phone, "555-0100"));
-            using (var receiver = new TextReceiver(_officeId, "+15550001"))
-            {
-                var boxes = Answering(DialogResult.OK, () => Generic.SendSmartForm(_orgId, _officeId, user, form, patient));
-                var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient.Id, MessageStatus.All, BroadcastItemTypes.SmartForm, out Exception err));
-                Assert.Equal(new[] { "SmartForm" }, boxes);
-                Assert.Equal(form + "|Medical history", item.FileNames);
-                Assert.Contains("/resourcepage.aspx?id=", item.Content);
-                Assert.Equal("\"" + item.Content + "\"", Assert.Single(receiver.Texts)["Body"]);
-
-                bool again = true;
-                boxes = Answering(DialogResult.No, () => again = Generic.SendLinkToClient(_orgId, _officeId, patient.Id, form, user, "",
-                    BroadcastItemTypes.SmartForm, ConnectNotifyReason.SmartForm, null, true));
-                Assert.False(again);
-                Assert.Equal(new[] { "Send Link" }, boxes);
-                Assert.Single(receiver.Texts);
-
-                int noPhone = AddPatient("Joe", "Roe", null, "555-0198");
-                boxes = Answering(DialogResult.OK, () => again = Generic.SendLinkToClient(_orgId, _officeId, noPhone, "Survey", BroadcastItemTypes.Survey,
-                    ConnectNotifyReason.Survey, null, false));
-                Assert.False(again);
-                Assert.Equal(new[] { "No Mobile Number" }, boxes);
-                Assert.Empty(BroadcastDAO.GetItemByType(_orgId, _officeId, noPhone, MessageStatus.All, BroadcastItemTypes.All, out err));
-            }
-        }
-
-        [Fact]
-        public void TheWebSendTextsTheFormLinkAfterTheCallersWords()
-        {
-            int user = AddUser("Sam", "Sender");
-            int form = SaveForm("Consent", SmartFormType.Client).Id;
-            int patient = AddPatient("Jane", "Doe", "555-0100", "555-0199");
-            using (var receiver = new TextReceiver(_officeId, "+15550002"))
-            {
-                // Standalone, no e-mail goes out, which is what the method answers.
-                Assert.False(Generic.SendLinkToClientweb(_orgId, _officeId, patient, form, user, "Please sign:", "visit 3", BroadcastItemTypes.SmartForm,
-                    ConnectNotifyReason.SmartForm, null, false));
-
-                var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient, MessageStatus.All, BroadcastItemTypes.SmartForm, out Exception err));
-                Assert.StartsWith("Please sign: ", item.Content);
-                Assert.Contains("&ref=", item.Content);
-                Assert.Equal(form + "|Consent", item.FileNames);
-                Assert.Equal(new[] { "+15550002", "\"" + item.Content + "\"" }, new[] { Assert.Single(receiver.Texts)["From"], receiver.Texts[0]["Body"] });
-            }
-        }
-
-        [Fact]
-        public void AnEConsultCalendarGetsAWeekOfWorkingHoursFromSevenToSeven()
-        {
-            int user = AddUser("Ann", "Able");
-
-            Generic.CreateCalendarAndUserSchedule(_orgId, _officeId, user, CalendarTypes.Appointment);
-
-            int calendar = Assert.Single(ScheduleDAO.CalenderGetIds(user, ProviderTypes.Provider, out Exception err));
-            foreach (int day in new[] { 0, 6 })
-            {
-                var hours = Assert.Single(ScheduleDAO.UserSchedulesGetByCalendar(calendar, StatusType.Active, DateTime.Today.AddDays(day), out err));
-                Assert.Equal(new[] { DateTime.Today.AddDays(day).AddHours(7), DateTime.Today.AddDays(day).AddHours(19) }, new[] { hours.From, hours.To });
-            }
-            Assert.Empty(ScheduleDAO.UserSchedulesGetByCalendar(calendar, StatusType.Active, DateTime.Today.AddDays(7), out err));
-            Assert.Null(err);
-        }
         [Fact]
         public void ABroadcastShowsOnlyInItsTimeToWhomItIsForAndWhileActive()
         {
@@ -359,6 +274,95 @@ namespace Enterprise.Tests
             Assert.False(BroadcastDAO.UpdateItemStatus(0, sam, MessageStatus.Read, out err));
             Assert.Null(err);
         }
+
+        [Fact]
+        public void ALinkIsTextedToThePatientsPhoneFromTheOfficesNumber()
+        {
+            int patient = AddPatient("Jane", "Doe", "555-0100", "555-0199");
+            using (var receiver = new TextReceiver(_officeId, "+15550001"))
+            {
+                bool sent = false;
+                var boxes = Answering(DialogResult.OK, () => sent = Generic.SendLinkToClient(_orgId, _officeId, patient, "Tell us how we did: https://survey.example/1",
+                    BroadcastItemTypes.Survey, ConnectNotifyReason.Survey, null, false));
+
+                Assert.True(sent);
+                Assert.Equal(new[] { "Survey" }, boxes);
+                var text = Assert.Single(receiver.Texts);
+                Assert.Equal(new[] { "+15550001", "555-0199", "\"Tell us how we did: https://survey.example/1\"" }, new[] { text["From"], text["To"], text["Body"] });
+                var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient, MessageStatus.All, BroadcastItemTypes.Survey, out Exception err));
+                Assert.Equal("Tell us how we did: https://survey.example/1", item.Content);
+            }
+        }
+
+        [Fact]
+        public void ASmartFormLinkIsTextedOnceUnlessTheUserSendsItAgainAndNeedsAPhoneOnFile()
+        {
+            int user = AddUser("Sam", "Sender");
+            int form = SaveForm("Medical history", SmartFormType.Client).Id;
+            var patient = new Client { Id = AddPatient("Jane", "Doe", "555-0100", "555-0199") };
+            patient.Contacts.Add(new Contact(1, ContactType.Phone, "555-0100"));
+            using (var receiver = new TextReceiver(_officeId, "+15550001"))
+            {
+                var boxes = Answering(DialogResult.OK, () => Generic.SendSmartForm(_orgId, _officeId, user, form, patient));
+                var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient.Id, MessageStatus.All, BroadcastItemTypes.SmartForm, out Exception err));
+                Assert.Equal(new[] { "SmartForm" }, boxes);
+                Assert.Equal(form + "|Medical history", item.FileNames);
+                Assert.Contains("/resourcepage.aspx?id=", item.Content);
+                Assert.Equal("\"" + item.Content + "\"", Assert.Single(receiver.Texts)["Body"]);
+
+                bool again = true;
+                boxes = Answering(DialogResult.No, () => again = Generic.SendLinkToClient(_orgId, _officeId, patient.Id, form, user, "",
+                    BroadcastItemTypes.SmartForm, ConnectNotifyReason.SmartForm, null, true));
+                Assert.False(again);
+                Assert.Equal(new[] { "Send Link" }, boxes);
+                Assert.Single(receiver.Texts);
+
+                int noPhone = AddPatient("Joe", "Roe", null, "555-0198");
+                boxes = Answering(DialogResult.OK, () => again = Generic.SendLinkToClient(_orgId, _officeId, noPhone, "Survey", BroadcastItemTypes.Survey,
+                    ConnectNotifyReason.Survey, null, false));
+                Assert.False(again);
+                Assert.Equal(new[] { "No Mobile Number" }, boxes);
+                Assert.Empty(BroadcastDAO.GetItemByType(_orgId, _officeId, noPhone, MessageStatus.All, BroadcastItemTypes.All, out err));
+            }
+        }
+
+        [Fact]
+        public void TheWebSendTextsTheFormLinkAfterTheCallersWords()
+        {
+            int user = AddUser("Sam", "Sender");
+            int form = SaveForm("Consent", SmartFormType.Client).Id;
+            int patient = AddPatient("Jane", "Doe", "555-0100", "555-0199");
+            using (var receiver = new TextReceiver(_officeId, "+15550002"))
+            {
+                // Standalone, no e-mail goes out, which is what the method answers.
+                Assert.False(Generic.SendLinkToClientweb(_orgId, _officeId, patient, form, user, "Please sign:", "visit 3", BroadcastItemTypes.SmartForm,
+                    ConnectNotifyReason.SmartForm, null, false));
+
+                var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient, MessageStatus.All, BroadcastItemTypes.SmartForm, out Exception err));
+                Assert.StartsWith("Please sign: ", item.Content);
+                Assert.Contains("&ref=", item.Content);
+                Assert.Equal(form + "|Consent", item.FileNames);
+                Assert.Equal(new[] { "+15550002", "\"" + item.Content + "\"" }, new[] { Assert.Single(receiver.Texts)["From"], receiver.Texts[0]["Body"] });
+            }
+        }
+
+        [Fact]
+        public void AnEConsultCalendarGetsAWeekOfWorkingHoursFromSevenToSeven()
+        {
+            int user = AddUser("Ann", "Able");
+
+            Generic.CreateCalendarAndUserSchedule(_orgId, _officeId, user, CalendarTypes.Appointment);
+
+            int calendar = Assert.Single(ScheduleDAO.CalenderGetIds(user, ProviderTypes.Provider, out Exception err));
+            foreach (int day in new[] { 0, 6 })
+            {
+                var hours = Assert.Single(ScheduleDAO.UserSchedulesGetByCalendar(calendar, StatusType.Active, DateTime.Today.AddDays(day), out err));
+                Assert.Equal(new[] { DateTime.Today.AddDays(day).AddHours(7), DateTime.Today.AddDays(day).AddHours(19) }, new[] { hours.From, hours.To });
+            }
+            Assert.Empty(ScheduleDAO.UserSchedulesGetByCalendar(calendar, StatusType.Active, DateTime.Today.AddDays(7), out err));
+            Assert.Null(err);
+        }
+
         [Fact]
         public void APortalAnnouncementIsListedForThePatientUntilItExpiresOrIsHidden()
         {
@@ -419,6 +423,7 @@ namespace Enterprise.Tests
                 ConnectDAO.ConnectClientsGet(_orgId, _officeId, -1, 30, out err).Select(c => c.Num1 + ":" + c.Num2 + ":" + c.Value));
             Assert.Null(err);
         }
+
         private ClientCorrespondence SaveCorrespondence(int iMainUserId, string iWriterEmail, string iQuestion)
         {
             var mail = new ClientCorrespondence { ClientId = 77, ClientFullName = "Jane Doe", ClientEmail = "jane@example.org", MainUserId = iMainUserId,
