@@ -185,3 +185,13 @@ BEGIN
         WHERE f.id = id;
     END IF;
 END $$;
+
+-- Messaging and dental school jobs (J60–J68):
+-- The forms a student has filled out (graded) from a smart form, oldest first.
+CREATE OR REPLACE FUNCTION completedformgetbystudent(smartform_id integer, student_id integer)
+RETURNS SETOF completedforms LANGUAGE plpgsql STABLE AS $$
+#variable_conflict use_variable
+BEGIN
+    RETURN QUERY
+    SELECT f.* FROM completedforms f WHERE f.form_id = smartform_id AND f.student_id = student_id ORDER BY f.id;
+END $$;
