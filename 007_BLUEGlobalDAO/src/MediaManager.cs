@@ -340,9 +340,9 @@ namespace BLUE.Global.DAO
                 try
                 {
                     // An ExpectationFailed response clears the shared token and marks it expired.
-                    // The casts sit inside the try, so errors of any other shape fall through to
-                    // the surrounding catch, and no sender callback runs for them.
-                    if (((HttpWebResponse)((WebException)e.Error).Response).StatusCode == HttpStatusCode.ExpectationFailed)
+                    // As for downloads, the null-conditionals cover a WebException that carries no
+                    // response (the server could not be reached), so the sender still hears of it.
+                    if (((HttpWebResponse)((WebException)e.Error)?.Response)?.StatusCode == HttpStatusCode.ExpectationFailed)
                     {
                         GenericAbstract.Token = "";
                         GenericAbstract.TokenIsExpired = true;
