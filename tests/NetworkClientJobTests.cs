@@ -415,5 +415,27 @@ namespace Enterprise.Tests
                 Assert.True(WaitFor(() => StatusOf(queued) == StatusType.Received));
             }
         }
+    
+        [Fact]
+        public void TheQueueListsHigherPrioritiesFirstAndFollowsAnEntryToAnotherTerminal()
+        {
+            OnTheOfficeServer();
+            int terminalId = Ids.Next(1000, int.MaxValue);
+            MediaQueue first = Queue(terminalId, "first" + _orgId + ".jpg", StatusType.Undelivered);
+            MediaQueue second = Queue(terminalId, "second" + _orgId + ".jpg", StatusType.Undelivered);
+
+            Assert.True(QueueDAO.UpdatePriority(second.Id, PriorityTypes.High, out Exception err));
+            Assert.Equal(new[] { second.Id, first.Id }, QueueDAO.GetByStatus(_orgId, StatusType.Undelivered, out err).Select(q => q.Id));
+            Assert.True(QueueDAO.UpdateTerminalId(first.Id, terminalId + 1, terminalId, out err));
+
+            Assert.Null(err);
+            Assert.Equal(new[] { second.Id }, QueueDAO.GetByTerId(terminalId, StatusType.Undelivered, out err).Select(q => q.Id));
+            MediaQueue moved = QueueDAO.GetById(first.Id, out err);
+            Assert.Equal(new[] { terminalId + 1, terminalId }, new[] { moved.TerminalId, moved.LastTerminalId });
+            Assert.Equal(second.Id, QueueDAO.GetId(_orgId, 2, 0, ResourceType.ClientImage, out err).Id);
+            // A file with an entry in another status than Available or CheckingIn is not valid; one with none is.
+            Assert.False(QueueDAO.IsQueueItemValid(_orgId, 1, "first" + _orgId + ".jpg"));
+            Assert.True(QueueDAO.IsQueueItemValid(_orgId, -1, "third" + _orgId + ".jpg"));
+        }
     }
 }

@@ -30,3 +30,10 @@ BEGIN
         WHERE q.id = id;
     END IF;
 END $$;
+
+-- Gives an entry a new priority; the queue lists higher priorities first.
+CREATE OR REPLACE FUNCTION mediaqueueupdatepriority(id integer, priority integer)
+RETURNS void LANGUAGE sql AS $$
+    UPDATE queue SET priority = mediaqueueupdatepriority.priority, updated = localtimestamp
+    WHERE queue.id = mediaqueueupdatepriority.id;
+$$;
