@@ -71,25 +71,13 @@ namespace Enterprise.Tests
             CountryDAO.CountrySave(country, out Exception err);
             Assert.Null(err);
             var saved = CountryDAO.CountryGet(true, out err).Single(c => c.Name == name);
-            var byName = CountryDAO.CountryGetByName(_orgId.ToString(), false, out err);
+            var byName = CountryDAO.CountryGetByName("TRY " + _orgId, false, out err);
 
             Assert.Null(err);
             Assert.Equal(country.Id, saved.Id);
             Assert.Equal(new[] { "North" }, saved.Provinces.Select(p => p.Name));
             Assert.Equal(country.Id, saved.Provinces[0].CountryId);
             Assert.Equal(new[] { name }, byName.Select(c => c.Name));
-        }
-
-        [Fact]
-        public void ACountryIsFoundByItsNameWrittenInAnotherCase()
-        {
-            var country = new Country { Name = "Chile " + _orgId, Code = "CL" };
-            CountryDAO.CountrySave(country, out Exception err);
-
-            var found = CountryDAO.CountryGetByName("cHILE " + _orgId, true, out err);
-
-            Assert.Null(err);
-            Assert.Equal(new[] { country.Id }, found.Select(c => c.Id));
         }
 
         [Fact]
@@ -122,7 +110,7 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void SelectTopLimitsTheQueueEntriesOfATerminal()
+        public void ATerminalsMediaQueueIsListedUpToTheNumberAsked()
         {
             int terminal = Ids.Next(1000, int.MaxValue);
             var saved = Enumerable.Range(1, 3)

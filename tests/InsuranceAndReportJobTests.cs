@@ -13,7 +13,6 @@ using BLUE.DB.Reports;
 using BLUE.DB.Schedule;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
-using Npgsql;
 using Xunit;
 
 namespace Enterprise.Tests
@@ -36,28 +35,14 @@ namespace Enterprise.Tests
         public InsuranceAndReportJobTests()
         {
             AppSettings.NetworkType = NetworkType.Single;
-            // The office, the provider and the patient are saved by other areas; their rows are written straight.
-            _offId = Row("INSERT INTO offices (org_id) VALUES (@p0) RETURNING id", _orgId);
-            _userId = Row("INSERT INTO users (org_id, ttitle_id, firstname, lastname, usertype) VALUES (@p0, 1, 'Ben', 'Ray', 2) RETURNING id", _orgId);
-            _clientId = Row("INSERT INTO cclient (org_id, ttitle_id, efn, eln) VALUES (@p0, 2, encryptbypassphrase(@p1, 'Ann'), "
-                + "encryptbypassphrase(@p1, 'Lee')) RETURNING id", _orgId, Ramz.spRamz);
+            _offId = TestData.SaveOffice(_orgId, "Main office").Id;
+            _userId = TestData.SaveUser(_orgId, "Ben", "Ray", _offId).Id;
+            _clientId = TestData.SavePatient(_orgId, "Ann", "Lee").Id;
         }
 
         public void Dispose()
         {
             AppSettings.IsServer = false;
-        }
-
-        private static int Row(string iSql, params object[] iValues)
-        {
-            using (var conn = new NpgsqlConnection(Environment.GetEnvironmentVariable("ENTERPRISE_DB") ?? "Host=localhost;Username=enterprise;Password=enterprise;Database=enterprise"))
-            using (var cmd = new NpgsqlCommand(iSql, conn))
-            {
-                conn.Open();
-                for (int i = 0; i < iValues.Length; i++)
-                    cmd.Parameters.AddWithValue("p" + i, iValues[i]);
-                return (int)cmd.ExecuteScalar();
-            }
         }
 
         private InsuranceCarrier Carrier(string iName, int iOrgId = -2, InsuranceNetworkTypes iNetwork = InsuranceNetworkTypes.CDCS)
@@ -132,6 +117,7 @@ namespace Enterprise.Tests
             var other = Carrier("Other Org " + _orgId, _orgId + 1);
 
             var all = InsuranceDAO.CarrierGetAll(_orgId, out Exception err).Where(c => c.Name.EndsWith(" " + _orgId)).ToList();
+            Assert.Null(err);
             var byNet = InsuranceDAO.CarrierGetByCarrierIdNet(own.CarrierId, _orgId, InsuranceNetworkTypes.CDCS, out err);
             var onOtherNet = InsuranceDAO.CarrierGetByCarrierIdNet(own.CarrierId, _orgId, InsuranceNetworkTypes.ABC, out err);
             var ofOrg = InsuranceDAO.CarriersGetByCarrierId(own.CarrierId, _orgId, out err);
@@ -290,7 +276,7 @@ namespace Enterprise.Tests
 
             Assert.Null(err);
             Assert.Equal(new[] { "600:400:200:500:320" }, fees.Select(f => f.Amount + ":" + f.ClientAmount + ":" + f.InsAmount + ":" + f.Lab + ":" + f.Payment));
-            Assert.Equal(new object[] { Day, _userId, Tools.GetFullName("1|Ben|Ray") }, new object[] { fees[0].Date_Service, fees[0].UserId, fees[0].UserFullName });
+            Assert.Equal(new object[] { Day, _userId, Tools.GetFullName("0|Ben|Ray") }, new object[] { fees[0].Date_Service, fees[0].UserId, fees[0].UserFullName });
             Assert.Equal(new[] { "Diagnostic:100:1", "Restorative:500:1" }, groups.Select(g => g.CodeGroupName + ":" + g.Amount + ":" + g.Count));
             Assert.Equal(new[] { "Service E" + _orgId, "Service K" + _orgId }, codes.Select(c => c.ServiceName));
             Assert.Equal(320, collected);

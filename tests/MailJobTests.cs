@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using BLUE.Abstract;
 using BLUE.Abstract.Generic;
 using BLUE.DB;
+using BLUE.DB.Generic;
 using BLUE.Global.Abstract;
 using BLUE.Global.Abstract.Mail;
 using BLUE.Global.DAO;
@@ -16,13 +16,10 @@ namespace Enterprise.Tests
 {
     /// <summary>
     /// The mail jobs against the database and the mail servers of this machine that .ci/mail-setup
-    /// sets up: Postfix and Dovecot behind mail.clinicmail.example, with the mailbox below.
+    /// sets up: Postfix and Dovecot behind mail.clinicmail.example, with the mailbox of TestData.
     /// </summary>
     public class MailJobTests
     {
-        private const string Host = "mail.clinicmail.example";
-        private const string Mailbox = "frontdesk@clinic.test";
-        private const string Password = "frontdesk";
         private static readonly Random Ids = new Random();
         private readonly int _orgId = Ids.Next(1000, int.MaxValue);
         private readonly string _marker = "m" + Guid.NewGuid().ToString("N").Substring(0, 12);
@@ -31,28 +28,6 @@ namespace Enterprise.Tests
         {
             AppSettings.NetworkType = NetworkType.Single;
             FilePaths.AppPath = Path.Combine(Path.GetTempPath(), "TelnoNorTests");
-        }
-
-        private static EmailAccountSetting Account(string iPassword = Password)
-        {
-            return new EmailAccountSetting { EmailAddress = Mailbox, DisplayName = "Front desk", InServer = Host, InPort = 993, InSsl = true,
-                OutServer = Host, OutPort = 25, InUsername = Mailbox, InPassword = iPassword, SentFolder = "Sent" };
-        }
-
-        /// <summary>
-        /// The newest message of the inbox that the IMAP search finds, once it has been delivered.
-        /// </summary>
-        private static MailMessage Arrived(EmailUtil iMail, string iSearch)
-        {
-            for (int i = 0; i < 50; i++)
-            {
-                var page = iMail.GetMessages("INBOX", 1, 1, false, iSearch);
-                Assert.Null(page.Item2);
-                if (page.Item1.EmailMessages.Count > 0)
-                    return page.Item1.EmailMessages[0];
-                Thread.Sleep(200);
-            }
-            throw new TimeoutException("no message for " + iSearch);
         }
 
         private static void AsEnterpriseServer(Action iAction)
@@ -81,7 +56,7 @@ namespace Enterprise.Tests
         public void AQueuedEmailIsPickedUpSentThroughSmtpAndReadBackOverImap()
         {
             FileDAO.SaveBytesLocal(ResourceType.ImageSingle, _orgId, -1, 501, "bitewing.png", new byte[] { 1, 2, 3, 4 });
-            var email = SaveEmail(Mailbox, EmailContentTypes.SingleImage, "bitewing.png");
+            var email = SaveEmail(TestData.Mailbox, EmailContentTypes.SingleImage, "bitewing.png");
             bool sent = false;
 
             AsEnterpriseServer(() =>
@@ -103,9 +78,9 @@ namespace Enterprise.Tests
             Assert.True(stored.TimeSent > DateTime.Now.AddMinutes(-1));
             Assert.Empty(MailDAO.EmailTransactionGetToBeSent(_orgId, StatusType.Ready, out getErr));
 
-            MailMessage arrived = Arrived(new EmailUtil(Account()), "FROM \"" + _marker + "\"");
+            MailMessage arrived = TestData.Arrived("FROM \"" + _marker + "\"");
             Assert.Equal("Patient Image", arrived.Subject);
-            Assert.Equal(Mailbox, arrived.EmailAddress);
+            Assert.Equal(TestData.Mailbox, arrived.EmailAddress);
             Assert.Contains("would like you to view an Image: bitewing", arrived.Body);
             Assert.Contains("Before Monday.", arrived.Body);
             Attachment image = Assert.Single(arrived.Attachments);
@@ -118,7 +93,7 @@ namespace Enterprise.Tests
         {
             var invalid = SaveEmail("anna.berg", EmailContentTypes.None);
             var outside = SaveEmail("anna@elsewhere.org", EmailContentTypes.None);
-            var offServer = SaveEmail(Mailbox, EmailContentTypes.None);
+            var offServer = SaveEmail(TestData.Mailbox, EmailContentTypes.None);
 
             Assert.False(MailDAO.SendEmail(offServer, out Exception err));
             AsEnterpriseServer(() =>
@@ -139,24 +114,24 @@ namespace Enterprise.Tests
         [Fact]
         public void MailToAPatientAndMailToSupportGoOutOverStartTls()
         {
-            var link = new EmailTransaction { OrgId = _orgId, PersonId = 501, Type = EmailContentTypes.Promotional, EmailAddress = Mailbox, MailBody = "Offer " + _marker };
+            var link = new EmailTransaction { OrgId = _orgId, PersonId = 501, Type = EmailContentTypes.Promotional, EmailAddress = TestData.Mailbox, MailBody = "Offer " + _marker };
 
             bool queued = MailDAO.NewMailToPatient("", link, 7, "Clinic", "clinic@clinic.test", false, true, 0, out Exception err);
-            MailDAO.SendMail("Recall " + _marker, "Clinic", null, new List<string> { Mailbox }, "Recall", "support@clinicmail.example", "pw");
+            MailDAO.SendMail("Recall " + _marker, "Clinic", null, new List<string> { TestData.Mailbox }, "Recall", "support@clinicmail.example", "pw");
 
             Assert.True(queued);
             Assert.Null(err);
             Assert.True(link.Id > 0);
-            var mail = new EmailUtil(Account());
-            Assert.Contains("Offer " + _marker, Arrived(mail, "BODY \"Offer " + _marker + "\"").Body);
-            Assert.Equal("Recall", Arrived(mail, "BODY \"Recall " + _marker + "\"").Subject);
+            var mail = new EmailUtil(TestData.MailAccount());
+            Assert.Contains("Offer " + _marker, TestData.Arrived("BODY \"Offer " + _marker + "\"", mail).Body);
+            Assert.Equal("Recall", TestData.Arrived("BODY \"Recall " + _marker + "\"", mail).Subject);
         }
 
         [Fact]
         public void ALinkForAPatientIsQueuedWithItsDefaultsAndKeepsCountOfViewsAndNotes()
         {
             Assert.False(MailDAO.NewMailToPatientnNotUrl(new EmailTransaction { EmailAddress = "" }, _orgId, 7, false, false, out Exception err));
-            var link = new EmailTransaction { PersonId = 502, EmailAddress = Mailbox };
+            var link = new EmailTransaction { PersonId = 502, EmailAddress = TestData.Mailbox };
 
             Assert.True(MailDAO.NewMailToPatientnNotUrl(link, _orgId, 7, false, false, out err));
             MailDAO.EmailTransactionIncrementNumViewed(link.Id, out err);
@@ -176,12 +151,15 @@ namespace Enterprise.Tests
             Assert.Equal(new DateTime(1900, 1, 1), stored.TimeContentExpires);
             Assert.Empty(MailDAO.EmailTransactionGetToBeSent(_orgId, StatusType.MessageQued, out err));
             Assert.False(MailDAO.EmailTransactionAddHist(502, 7, (int)link.Id, ActionTypes.None, out err));
+            Assert.True(MailDAO.EmailTransactionAddHist(502, 7, (int)link.Id, ActionTypes.MagLinkSent, out err));
+            Assert.True(ClientDAO.HistoryItemGetId(502, ActionTypes.MagLinkSent, (int)link.Id, out err) > 0);
+            Assert.Null(err);
         }
 
         [Fact]
         public void ASentMessageArrivesAsNewMailAndIsStoredWithItsAttachment()
         {
-            var account = Account();
+            var account = TestData.MailAccount();
             account.OrgId = _orgId;
             account.Status = StatusType.Active;
             account = EmailAccountSettingDAO.EmailAccountSettingSave(account, out Exception err);
@@ -194,19 +172,19 @@ namespace Enterprise.Tests
             Assert.Contains("Sent", mail.GetFolders().Item1.Keys);
             int uidNext = mail.SelectFolder("INBOX").Item1;
 
-            var message = new MailMessage { Sender = new System.Net.Mail.MailAddress(Mailbox, "Front desk"), Subject = "Scan " + _marker, Body = "The scan of today." };
-            message.To.Add(Mailbox);
+            var message = new MailMessage { Sender = new System.Net.Mail.MailAddress(TestData.Mailbox, "Front desk"), Subject = "Scan " + _marker, Body = "The scan of today." };
+            message.To.Add(TestData.Mailbox);
             var scan = new Attachment { RawHeaders = "Content-Type: application/octet-stream; name=\"scan.bin\"\r\nContent-Disposition: attachment; filename=\"scan.bin\"\r\n" };
             scan.SetBody("xray");
             message.Attachments.Add(scan);
             Assert.Null(mail.SendMessage(new System.Net.Mail.SmtpClient(account.OutServer, account.OutPort), message).Item2);
             Assert.Equal("Scan " + _marker, mail.GetMessages("Sent", 1, 1, false, null).Item1.EmailMessages.Single().Subject);
-            Arrived(mail, "SUBJECT \"" + _marker + "\"");
+            TestData.Arrived("SUBJECT \"" + _marker + "\"", mail);
 
             List<int> uids = mail.GetUidsForUidNext(uidNext);
             MailMessage read = mail.GetMessagesByUids("INBOX", uids).Item1.Single(m => m.Subject == "Scan " + _marker);
             Assert.Contains(read.Uid, mail.CheckAttachments(uids));
-            Assert.Equal(Mailbox, read.Sender.Address);
+            Assert.Equal(TestData.Mailbox, read.Sender.Address);
             read.OrgId = _orgId;
             read.Folder = "INBOX";
             read.ToClientIdString = "501," + _orgId;
@@ -216,13 +194,13 @@ namespace Enterprise.Tests
             Assert.Null(err);
             Assert.True(read.Attachments[0].Id > 0);
 
-            Assert.Contains(read.Id, MailMessageDAO.GetMessageIdsForFolder(Mailbox, "INBOX", out err));
+            Assert.Contains(read.Id, MailMessageDAO.GetMessageIdsForFolder(TestData.Mailbox, "INBOX", out err));
             Assert.Equal(new[] { read.Id }, MailMessageDAO.GetMessageIdsForClient(_orgId, _orgId, out err));
-            Assert.Equal(read.Id, MailMessageDAO.GetMessageIDForMailMessageID(Mailbox, read.MessageID, out err));
+            Assert.Equal(read.Id, MailMessageDAO.GetMessageIDForMailMessageID(TestData.Mailbox, read.MessageID, out err));
             MailMessage stored = MailMessageDAO.GetMailMessageById(read.Id, out err);
             Assert.Null(err);
             Assert.Equal("Scan " + _marker, stored.Subject);
-            Assert.Equal(Mailbox, stored.Sender.Address);
+            Assert.Equal(TestData.Mailbox, stored.Sender.Address);
             Assert.Equal("xray", Encoding.ASCII.GetString(Assert.Single(stored.Attachments).GetData()));
 
             var uid = new List<string> { read.Uid.ToString() };
@@ -252,14 +230,14 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { first.Id }, MailMessageDAO.GetMessageIdsForFolder(_marker + "@clinic.test", "INBOX", out err));
             Assert.Null(MailMessageDAO.GetMailMessageById(-1, out err));
             Assert.Empty(MailMessageDAO.GetMessageIdsForClient(_orgId, -_orgId, out err));
-            Assert.Equal(0, MailMessageDAO.GetMessageIDForMailMessageID(Mailbox, "<none@clinic.test>", out err));
+            Assert.Equal(0, MailMessageDAO.GetMessageIDForMailMessageID(TestData.Mailbox, "<none@clinic.test>", out err));
             Assert.Null(err);
         }
 
         [Fact]
         public void AFolderIsMadeRenamedAndDeletedAndANewOneIsEmpty()
         {
-            var mail = new EmailUtil(Account());
+            var mail = new EmailUtil(TestData.MailAccount());
 
             Assert.Null(mail.CreateFolder(_marker));
             Assert.Null(mail.RenameFolder(_marker, _marker + "x"));
@@ -274,7 +252,7 @@ namespace Enterprise.Tests
             Assert.Equal(0, empty.Item1.NumTotalMessages);
             Assert.Empty(empty.Item1.EmailMessages);
             Assert.Equal(0, status.Item1);
-            Assert.Empty(MailMessageDAO.GetMessageIdsForFolder(Mailbox, _marker + "x", out Exception err));
+            Assert.Empty(MailMessageDAO.GetMessageIdsForFolder(TestData.Mailbox, _marker + "x", out Exception err));
             Assert.Null(err);
             Assert.DoesNotContain(_marker + "x", mail.GetFolders().Item1.Keys);
             Assert.NotNull(mail.DeleteFolder(_marker + "x"));
@@ -283,7 +261,7 @@ namespace Enterprise.Tests
         [Fact]
         public void AWrongPasswordIsRefusedByTheServer()
         {
-            var account = Account("not-" + Password);
+            var account = TestData.MailAccount("not-" + TestData.MailPassword);
 
             Exception refused = new EmailUtil(account).CheckConnection();
 
@@ -296,7 +274,7 @@ namespace Enterprise.Tests
         [Fact]
         public void AccountsAreFilteredByStatusTextAndChangeTimeAndSavedAgainInPlace()
         {
-            var account = Account();
+            var account = TestData.MailAccount();
             account.OrgId = _orgId;
             account.DisplayName = "Reception " + _marker;
             account.Status = StatusType.Active;
@@ -313,7 +291,7 @@ namespace Enterprise.Tests
             var stored = Assert.Single(byText);
             Assert.Equal(143, stored.InPort);
             Assert.False(stored.InSsl);
-            Assert.Equal(Password, stored.InPassword);
+            Assert.Equal(TestData.MailPassword, stored.InPassword);
             Assert.Null(EmailAccountSettingDAO.EmailAccountSettingsGet(_orgId, -1, -1, EmailAccountStatus.Active, EmailAccountType.All, "", 0, out err));
             Assert.Null(EmailAccountSettingDAO.EmailAccountSettingsGet(_orgId, -1, -1, EmailAccountStatus.All, EmailAccountType.All, "", DateTime.Now.AddDays(1).Ticks, out err));
             Assert.True(EmailUtil.TryConnectionDetails(stored));

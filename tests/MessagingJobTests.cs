@@ -1,13 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
-using System.Web;
 using System.Windows.Forms;
 using BLUE.Abstract;
 using BLUE.Abstract.Briefcase;
@@ -27,9 +20,9 @@ namespace Enterprise.Tests
     /// <summary>
     /// The messaging jobs (broadcasts and messages, portal items, client correspondence, links texted
     /// to patients, the working set) and the dental school's of a standalone terminal against the SQL
-    /// Server stand-in. Users, patients, their contacts, students and graded forms have no save in these
-    /// areas, so the rows the jobs read are written straight to the database. Each test works in an
-    /// organisation and office of its own.
+    /// Server stand-in. Users, patients and forms are saved through their DAOs; students, their courses
+    /// and the offices' text numbers have no save in the program, so those rows are written straight to
+    /// the database. Each test works in an organisation and office of its own.
     /// </summary>
     public class MessagingJobTests
     {
@@ -109,66 +102,6 @@ namespace Enterprise.Tests
                 iAction();
             }
             return boxes.Select(b => b.Text).ToList();
-        }
-
-        /// <summary>
-        /// Twilio's messages endpoint on this machine: TWILIO_API_URL points the stand-in at it while it
-        /// runs, and each text posted is kept (From, To, Body). The office texts from its number and the
-        /// text's wording comes from the server texts (node 3, entry 0: "%M%"), put in a folder of its own.
-        /// </summary>
-        private sealed class TextReceiver : IDisposable
-        {
-            private readonly HttpListener _listener = new HttpListener();
-            private readonly string _oldUrl = Environment.GetEnvironmentVariable("TWILIO_API_URL");
-            private readonly string _oldXmlDir = FilePaths.XMLDir;
-            public readonly List<NameValueCollection> Texts = new List<NameValueCollection>();
-
-            public TextReceiver(int iOfficeId, string iNumber)
-            {
-                TestData.Sql("INSERT INTO broadcastnumbers (off_id, internal, number) VALUES (@p0, false, @p1)", iOfficeId, iNumber);
-                FilePaths.XMLDir = Path.Combine(Path.GetTempPath(), "texts" + iOfficeId) + Path.DirectorySeparatorChar;
-                Directory.CreateDirectory(FilePaths.XMLDir);
-                File.WriteAllText(FilePaths.XMLDir + "ServerTxt_5.xml", "<t><n/><n/><n/><n><c>%M%</c></n></t>");
-                ServerText.GetServerText();
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-                probe.Stop();
-                _listener.Prefixes.Add(url);
-                _listener.Start();
-                Environment.SetEnvironmentVariable("TWILIO_API_URL", url);
-                Task.Run(() => Receive());
-            }
-
-            private void Receive()
-            {
-                try
-                {
-                    while (true)
-                    {
-                        var context = _listener.GetContext();
-                        using (var reader = new StreamReader(context.Request.InputStream))
-                            lock (Texts)
-                                Texts.Add(HttpUtility.ParseQueryString(reader.ReadToEnd()));
-                        byte[] answer = Encoding.UTF8.GetBytes("{\"sid\": \"SM1\", \"status\": \"queued\"}");
-                        context.Response.OutputStream.Write(answer, 0, answer.Length);
-                        context.Response.Close();
-                    }
-                }
-                catch (Exception)
-                {
-                    // The listener was closed.
-                }
-            }
-
-            public void Dispose()
-            {
-                _listener.Close();
-                Environment.SetEnvironmentVariable("TWILIO_API_URL", _oldUrl);
-                Directory.Delete(FilePaths.XMLDir, true);
-                FilePaths.XMLDir = _oldXmlDir;
-                ServerText.GetServerText();
-            }
         }
 
         private static User Staff(int iUserId, int iOrgId, int iOfficeId)
@@ -279,7 +212,7 @@ namespace Enterprise.Tests
         public void ALinkIsTextedToThePatientsPhoneFromTheOfficesNumber()
         {
             int patient = AddPatient("Jane", "Doe", "555-0100", "555-0199");
-            using (var receiver = new TextReceiver(_officeId, "+15550001"))
+            using (var receiver = new TestData.TextReceiver(_officeId, "+15550001"))
             {
                 bool sent = false;
                 var boxes = Answering(DialogResult.OK, () => sent = Generic.SendLinkToClient(_orgId, _officeId, patient, "Tell us how we did: https://survey.example/1",
@@ -301,7 +234,7 @@ namespace Enterprise.Tests
             int form = SaveForm("Medical history", SmartFormType.Client).Id;
             var patient = new Client { Id = AddPatient("Jane", "Doe", "555-0100", "555-0199") };
             patient.Contacts.Add(new Contact(1, ContactType.Phone, "555-0100"));
-            using (var receiver = new TextReceiver(_officeId, "+15550001"))
+            using (var receiver = new TestData.TextReceiver(_officeId, "+15550001"))
             {
                 var boxes = Answering(DialogResult.OK, () => Generic.SendSmartForm(_orgId, _officeId, user, form, patient));
                 var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient.Id, MessageStatus.All, BroadcastItemTypes.SmartForm, out Exception err));
@@ -332,7 +265,7 @@ namespace Enterprise.Tests
             int user = AddUser("Sam", "Sender");
             int form = SaveForm("Consent", SmartFormType.Client).Id;
             int patient = AddPatient("Jane", "Doe", "555-0100", "555-0199");
-            using (var receiver = new TextReceiver(_officeId, "+15550002"))
+            using (var receiver = new TestData.TextReceiver(_officeId, "+15550002"))
             {
                 // Standalone, no e-mail goes out, which is what the method answers.
                 Assert.False(Generic.SendLinkToClientweb(_orgId, _officeId, patient, form, user, "Please sign:", "visit 3", BroadcastItemTypes.SmartForm,

@@ -1,16 +1,12 @@
 using System;
-using System.Collections.Specialized;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
-using System.Web;
 using BLUE.Abstract;
+using BLUE.Abstract.ChairSide;
 using BLUE.Abstract.Financial;
 using BLUE.Abstract.Generic;
 using BLUE.Abstract.Schedule;
+using BLUE.DB;
+using BLUE.DB.ChairSide;
 using BLUE.DB.Financial;
 using BLUE.DB.Generic;
 using BLUE.DB.Schedule;
@@ -176,8 +172,11 @@ namespace Enterprise.Tests
         {
             var client = SavePatient("Marta", "Quintero");
             var contact = ClientDAO.SaveClientEmail(client.Id, "mq" + _orgId + "@example.com", UserId, out Exception err);
+            int office = TestData.SaveOffice(_orgId, "North clinic").Id;
+            using var receiver = new TestData.TextReceiver(office, "19025550000", "<t><n><s>Welcome</s><c/><c>Join: %L%</c></n><n><c>Join: %L%</c></n></t>");
 
-            string code = ClientDAO.SendConnectCodeEmail(_orgId, 0, contact.Id, client.Id, contact.Value, UserId, CodeSendReason.Reimburse, out err);
+            string code = ClientDAO.SendConnectCodeEmail(_orgId, office, contact.Id, client.Id, TestData.Mailbox, UserId, CodeSendReason.Initial, out err);
+            Assert.Null(err);
             Assert.Equal(6, code.Length);
             Assert.Equal(code, ClientDAO.ContactGetCode(contact.Id, out err));
             Assert.Equal(client.Id, ClientDAO.ClientWithContactGetByCode(code, out err).Id);
@@ -195,10 +194,13 @@ namespace Enterprise.Tests
 
             Assert.True(ClientDAO.SetConnectAndCommunicationStatus(client.Id, ConnectStatusTypes.Invited, CommunicationStatusTypes.DND, out err));
             Assert.True(ClientDAO.SetConnectStatus(client.Id, ConnectStatusTypes.Active, out err));
-            string smsCode = ClientDAO.GenCodeForContactAndNotify(_orgId, 0, -1, client.Id, "9025550123", UserId, CodeSendReason.Reimburse, out err);
+            string smsCode = ClientDAO.GenCodeForContactAndNotify(_orgId, office, -1, client.Id, "9025550123", UserId, CodeSendReason.Initial, out err);
+            Assert.Null(err);
             var loaded = Load(client);
             Assert.Equal((ConnectStatusTypes.Active, CommunicationStatusTypes.DND), (loaded.ConnectStatus, loaded.CommunicationStatus));
             Assert.Equal("9025550123", ClientDAO.ContactGetByCode(smsCode, out err).Value);
+            Assert.EndsWith("/Signup.aspx?ct=" + smsCode, Assert.Single(receiver.Texts)["Body"]);
+            Assert.Contains("/Signup.aspx?ct=" + code, TestData.Arrived("BODY \"ct=" + code + "\"").Body);
         }
 
         [Fact]
@@ -219,43 +221,19 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void ATextMessageGoesToTheFormattedMobileNumberThroughTheMessagingService()
+        public void ATextMessageGoesToTheFormattedMobileNumberFromTheOfficesNumber()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            listener.Start();
-            Environment.SetEnvironmentVariable("TWILIO_API_URL", "http://127.0.0.1:" + port);
-            try
+            int office = TestData.SaveOffice(_orgId, "North clinic").Id;
+            using (var receiver = new TestData.TextReceiver(office, "19025550000"))
             {
-                Task<Tuple<string, NameValueCollection>> received = Task.Run(() =>
-                {
-                    HttpListenerContext context = listener.GetContext();
-                    string form = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    byte[] answer = Encoding.UTF8.GetBytes("{\"sid\":\"SM2\",\"status\":\"queued\"}");
-                    context.Response.OutputStream.Write(answer, 0, answer.Length);
-                    context.Response.Close();
-                    return Tuple.Create(context.Request.Url.AbsolutePath, HttpUtility.ParseQueryString(form));
-                });
                 string number = ClientDAO.FormatMobileNumber("+1 (902) 555-0147 x9");
 
                 Assert.True(ClientDAO.isMobileSendable(number));
                 Assert.False(ClientDAO.isMobileSendable("555-0147"));
-                ClientDAO.SendSMS("19025550000", number, "Your code is ABC123");
+                ClientDAO.SendSMS(office, false, number, "Your code is ABC123");
 
-                Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
-                Assert.EndsWith("/Messages.json", received.Result.Item1);
-                Assert.Equal("19025550000", received.Result.Item2["From"]);
-                Assert.Equal("19025550147", received.Result.Item2["To"]);
-                Assert.Equal("Your code is ABC123", received.Result.Item2["Body"]);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("TWILIO_API_URL", null);
-                listener.Close();
+                var text = Assert.Single(receiver.Texts);
+                Assert.Equal(new[] { "19025550000", "19025550147", "Your code is ABC123" }, new[] { text["From"], text["To"], text["Body"] });
             }
         }
 
@@ -338,6 +316,15 @@ namespace Enterprise.Tests
             Assert.Equal(2, UserDAO.UserHistoryGetDates(staff, DateTime.Today.AddDays(-7), DateTime.Now, out err).Count);
             var report = HistoryReportDAO.HistoryReportGet(_orgId, -1, -2, DateTime.Today, DateTime.Now.AddMinutes(1), ActionTypes.Viewed, out err);
             Assert.Equal((staff, 1, 1), (report.Single().ObjId, report[0].Count, report[0].Count2));
+
+            var shown = PPresentationDAO.PresentationSave(new PPresentation { categoryId = 1, title = "Whitening", type = PresentationType.Slides }, _orgId, false, false, 1, out err);
+            var mail = MailDAO.EmailTransactionSave(new EmailTransaction { OrgId = _orgId, PersonId = client.Id, EmailAddress = "tom@example.com", RefId = shown.Id }, out err);
+            var sent = new HistoryItem(client.Id, UserId, ActionTypes.Sent) { RefPrimaryObject = new ClassBase { Id = (int)mail.Id } };
+            ClientDAO.HistoryItemAdd(sent, out err);
+            ClientDAO.ClientHistoryUpdateTime(sent.Id, UserId, DateTime.Now.AddSeconds(-2), out err);
+            var byItem = HistoryReportDAO.HistoryReportGet(_orgId, -1, -1, DateTime.Today, DateTime.Now, ActionTypes.Sent, out err);
+            Assert.Null(err);
+            Assert.Equal((shown.Id, 1, 1, "Whitening"), (byItem.Single().ObjId, byItem[0].Count, byItem[0].Count2, byItem[0].Value));
         }
 
         [Fact]

@@ -261,12 +261,12 @@ namespace Enterprise.Tests
         [Fact]
         public void APurchaseIsRecordedInTheHistoryAndTurnsTheModuleOnForTheOrganisationsTerminals()
         {
-            int user = TestData.SaveUser(_orgId, "Ada", "Byron", 2, u => u.Email = "ada@clinic.example").Id;
+            int user = TestData.SaveUser(_orgId, "Ada", "Byron", 2, u => u.Email = TestData.Mailbox).Id;
             int terminal = TestData.SaveTerminal(_orgId, 2).Id;
             string unpaid = InAppPurchaseDAO.GetOrgStatus(_orgId, terminal, out Exception err);
             InAppPurchaseDAO.InAppPurchaseHistoryItemSave(new InAppPurchaseHistoryItem { OrgId = _orgId, OffId = 2, TerId = terminal, UserId = user, ActionType = InAppPurchaseActionTypes.Open_InAppPurchase }, out err);
 
-            bool submitted = InAppPurchaseDAO.SubmitPurchase(new List<ProductSelection> { new ProductSelection(PurchaseSelection.FormPro, PurchaseType.Purchase, "form", "Forms", 0) }, "invoice me", user, _orgId, 2, terminal, out err);
+            bool submitted = InAppPurchaseDAO.SubmitPurchase(new List<ProductSelection> { new ProductSelection(PurchaseSelection.FormPro, PurchaseType.Purchase, "form", "Forms", 0) }, "invoice me " + _orgId, user, _orgId, 2, terminal, out err);
             string status = InAppPurchaseDAO.GetOrgStatus(_orgId, terminal, out err);
             var history = TestData.Sql("SELECT action, selection FROM inapppurchasehistory WHERE org_id = @p0 ORDER BY id", _orgId);
 
@@ -275,7 +275,10 @@ namespace Enterprise.Tests
             Assert.DoesNotContain('1', unpaid);
             Assert.Equal('1', status[(int)InAppDecisionPoints.FormPro]);
             Assert.Equal(new[] { (int)InAppPurchaseActionTypes.Open_InAppPurchase, (int)InAppPurchaseActionTypes.UserExitSelection_Click }, history.Select(h => (int)h[0]));
-            Assert.Contains("<c>invoice me</c>", (string)history[1][1]);
+            Assert.Contains("<c>invoice me " + _orgId + "</c>", (string)history[1][1]);
+            var mail = TestData.Arrived("BODY \"invoice me " + _orgId + "\"");
+            Assert.Equal("TelnoNor Purchase", mail.Subject);
+            Assert.Contains("Forms", mail.Body);
         }
 
         [Fact]
@@ -298,12 +301,12 @@ namespace Enterprise.Tests
         {
             FilePaths.AppPath = Path.Combine(Path.GetTempPath(), "TelnoNorTests");
             AppSettings.Terminal.CanTxLog = false;
-            DateTime before = DateTime.Now.AddSeconds(-1);
+            var before = new HashSet<string>(Directory.GetFiles(FilePaths.LogDir, "log_*.xml"));
 
             InAppPurchaseDAO.Send("Order " + _orgId, "Clinic", "", new List<string> { "ada@clinic.example" }, "Purchase", "iap@clinic.example", "");
 
-            var written = new DirectoryInfo(FilePaths.LogDir).GetFiles("log_*.xml").Where(f => f.LastWriteTime >= before);
-            Assert.Contains(written, f => File.ReadAllText(f.FullName).Contains("Error sending email."));
+            var written = Directory.GetFiles(FilePaths.LogDir, "log_*.xml").Where(f => !before.Contains(f)).Select(File.ReadAllText);
+            Assert.Contains(written, t => t.Contains("Error sending email.  System.Net.Mail.SmtpFailedRecipientsException"));
         }
     }
 }

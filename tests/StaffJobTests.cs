@@ -352,6 +352,7 @@ namespace Enterprise.Tests
             Assert.True(customer.MissingInfo);
             Assert.False(kilid.IsValid);
             Assert.False(kilid.OtherInfo.KilidHast);
+            Assert.Equal((int)ErrorCode.CannotFindDevice, kilid.OtherInfo.ErrorCode);
             Assert.Equal("", kilid.Shomareh);
             Assert.False(SecurityDAO.RequestKilid(new EncMessage(), out err, false).KilidHast);
             Assert.Equal(new ushort[5], SecurityDAO.GetCellsABC());
