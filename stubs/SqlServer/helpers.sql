@@ -6,12 +6,23 @@ CREATE OR REPLACE FUNCTION len(text) RETURNS integer LANGUAGE sql IMMUTABLE AS '
 CREATE OR REPLACE FUNCTION charindex(text, text) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT strpos($2, $1)';
 CREATE OR REPLACE FUNCTION newid() RETURNS uuid LANGUAGE sql VOLATILE AS 'SELECT gen_random_uuid()';
 
+-- Makes an operator in public unless it is there already (a shell that another operator's NEGATOR or
+-- COMMUTATOR left counts as missing). Its function is replaced by CREATE OR REPLACE, so setup can run
+-- again over an existing database and every operator below is made or kept.
+CREATE OR REPLACE FUNCTION tsql_operator(name text, lefttype regtype, righttype regtype, func text, more text DEFAULT '')
+RETURNS void LANGUAGE plpgsql AS $$
+BEGIN
+    IF NOT EXISTS (SELECT FROM pg_operator o WHERE o.oprname = name AND o.oprnamespace = 'public'::regnamespace
+                   AND o.oprleft = lefttype AND o.oprright = righttype AND o.oprcode::oid <> 0) THEN
+        EXECUTE format('CREATE OPERATOR public.%s (LEFTARG = %s, RIGHTARG = %s, FUNCTION = %s%s)', name, lefttype, righttype, func, more);
+    END IF;
+END $$;
+
 -- '+' joins text as in T-SQL (NULL on either side gives NULL).
 CREATE OR REPLACE FUNCTION tsql_concat(text, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1 || $2';
 DO $$
 BEGIN
-    CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_concat);
-EXCEPTION WHEN duplicate_function THEN NULL;
+    PERFORM tsql_operator('+', 'text', 'text', 'tsql_concat');
 END $$;
 
 -- Text compares without regard to case, as under SQL Server's default collation: '=', '<>', LIKE and
@@ -25,11 +36,10 @@ CREATE OR REPLACE FUNCTION tsql_like(text, text) RETURNS boolean LANGUAGE sql IM
 CREATE OR REPLACE FUNCTION tsql_notlike(text, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$SELECT $1 OPERATOR(pg_catalog.!~~*) pg_catalog.like_escape($2, '')$$;
 DO $$
 BEGIN
-    CREATE OPERATOR public.= (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_texteq, COMMUTATOR = OPERATOR(public.=), NEGATOR = OPERATOR(public.<>), RESTRICT = eqsel, JOIN = eqjoinsel);
-    CREATE OPERATOR public.<> (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_textne, COMMUTATOR = OPERATOR(public.<>), NEGATOR = OPERATOR(public.=), RESTRICT = neqsel, JOIN = neqjoinsel);
-    CREATE OPERATOR public.~~ (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_like, NEGATOR = OPERATOR(public.!~~), RESTRICT = iclikesel, JOIN = iclikejoinsel);
-    CREATE OPERATOR public.!~~ (LEFTARG = text, RIGHTARG = text, FUNCTION = tsql_notlike, NEGATOR = OPERATOR(public.~~), RESTRICT = icnlikesel, JOIN = icnlikejoinsel);
-EXCEPTION WHEN duplicate_function THEN NULL;
+    PERFORM tsql_operator('=', 'text', 'text', 'tsql_texteq', ', COMMUTATOR = OPERATOR(public.=), NEGATOR = OPERATOR(public.<>), RESTRICT = eqsel, JOIN = eqjoinsel');
+    PERFORM tsql_operator('<>', 'text', 'text', 'tsql_textne', ', COMMUTATOR = OPERATOR(public.<>), NEGATOR = OPERATOR(public.=), RESTRICT = neqsel, JOIN = neqjoinsel');
+    PERFORM tsql_operator('~~', 'text', 'text', 'tsql_like', ', NEGATOR = OPERATOR(public.!~~), RESTRICT = iclikesel, JOIN = iclikejoinsel');
+    PERFORM tsql_operator('!~~', 'text', 'text', 'tsql_notlike', ', NEGATOR = OPERATOR(public.~~), RESTRICT = icnlikesel, JOIN = icnlikejoinsel');
 END $$;
 
 -- Text compared with a number ('=' and '>'), as T-SQL does it: the text converts to an integer (blank
@@ -40,9 +50,8 @@ CREATE OR REPLACE FUNCTION tsql_texteqint(text, integer) RETURNS boolean LANGUAG
 CREATE OR REPLACE FUNCTION tsql_textgtint(text, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT tsql_int($1) > $2';
 DO $$
 BEGIN
-    CREATE OPERATOR public.= (LEFTARG = text, RIGHTARG = integer, FUNCTION = tsql_texteqint);
-    CREATE OPERATOR public.> (LEFTARG = text, RIGHTARG = integer, FUNCTION = tsql_textgtint);
-EXCEPTION WHEN duplicate_function THEN NULL;
+    PERFORM tsql_operator('=', 'text', 'integer', 'tsql_texteqint');
+    PERFORM tsql_operator('>', 'text', 'integer', 'tsql_textgtint');
 END $$;
 
 -- CONVERT(VARCHAR/NVARCHAR[(n)], x) and CONVERT(DATETIME, x), as SqlClient.cs rewrites them.
@@ -69,19 +78,10 @@ CREATE OR REPLACE FUNCTION tsql_booleq(boolean, integer) RETURNS boolean LANGUAG
 CREATE OR REPLACE FUNCTION tsql_inttexteq(integer, text) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = $2::integer';
 DO $$
 BEGIN
-    CREATE OPERATOR - (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = tsql_minusdays);
-    CREATE OPERATOR public.= (LEFTARG = boolean, RIGHTARG = integer, FUNCTION = tsql_booleq);
-EXCEPTION WHEN duplicate_function THEN NULL;
-END $$;
-DO $$
-BEGIN
-    CREATE OPERATOR public.= (LEFTARG = integer, RIGHTARG = text, FUNCTION = tsql_inttexteq);
-EXCEPTION WHEN duplicate_function THEN NULL;
-END $$;
-DO $$
-BEGIN
-    CREATE OPERATOR + (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = tsql_plusdays);
-EXCEPTION WHEN duplicate_function THEN NULL;
+    PERFORM tsql_operator('-', 'timestamp', 'numeric', 'tsql_minusdays');
+    PERFORM tsql_operator('+', 'timestamp', 'numeric', 'tsql_plusdays');
+    PERFORM tsql_operator('=', 'boolean', 'integer', 'tsql_booleq');
+    PERFORM tsql_operator('=', 'integer', 'text', 'tsql_inttexteq');
 END $$;
 
 -- Column encryption (EncryptByPassPhrase, DecryptByPassPhrase) with pgcrypto, under the pass-phrase
