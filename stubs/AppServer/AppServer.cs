@@ -192,16 +192,20 @@ namespace AppServer
             return FileDAO.GetBytes(type, orgId, offId, profileId, f[4], f[5] == "1", ref err);
         }
 
+        // The library's types, read once: every web API request looks its class up among them.
+        private static readonly Lazy<Type[]> DaoTypes = new Lazy<Type[]>(() =>
+        {
+            try { return typeof(FileDAO).Assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException ex) { return ex.Types.Where(t => t != null).ToArray(); }
+        });
+
         /// <summary>
         /// Runs the DAO method's object[] overload with the request's arguments and gives back its
         /// result as JSON; the method's error comes back in oErr.
         /// </summary>
         private static string Dispatch(string iClass, string iMethod, string iJson, out Exception oErr)
         {
-            Type[] types;
-            try { types = typeof(FileDAO).Assembly.GetTypes(); }
-            catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
-            MethodInfo method = types.Where(t => t.Name == iClass)
+            MethodInfo method = DaoTypes.Value.Where(t => t.Name == iClass)
                 .SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.Static))
                 .FirstOrDefault(m => m.Name == iMethod && m.GetParameters().Length > 1
                     && m.GetParameters()[0].ParameterType == typeof(object[])
