@@ -117,8 +117,7 @@ namespace Enterprise.Tests
 
         /// <summary>
         /// Runs the call on this thread as a user would sit through it: every message box it shows
-        /// is closed (as Cancel), and a connection window that says the server is disconnected is
-        /// cancelled. Gives back the captions of the boxes and the states of the window.
+        /// is closed (as Cancel). Gives back the captions of the boxes.
         /// </summary>
         private static List<string> AnswerDialogs(Action iCall)
         {
@@ -127,18 +126,10 @@ namespace Enterprise.Tests
             {
                 timer.Tick += (sender, e) =>
                 {
-                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal).ToList())
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal && !(f is VSocket)).ToList())
                     {
-                        if (!(form is VSocket))
-                        {
-                            seen.Add(form.Text);
-                            form.Close();
-                        }
-                        else if (form.Controls["status_lbl"].Text == "Disconnected")
-                        {
-                            seen.Add("Disconnected");
-                            ((Button)form.Controls["cancel_btn"]).PerformClick();
-                        }
+                        seen.Add(form.Text);
+                        form.Close();
                     }
                 };
                 timer.Start();
@@ -251,10 +242,10 @@ namespace Enterprise.Tests
                     notice.Close();
                 }
 
-                // The connection window says so and waits until the user cancels.
+                // The terminal tries to connect again 20 times, then asks whether to go on; the user cancels.
                 Assert.Null(reply);
                 Assert.Equal("Null Result", err.Message);
-                Assert.Contains("Disconnected", seen);
+                Assert.Equal(new[] { "Connection Failed" }, seen);
                 Assert.True(cancelled);
                 Assert.Null(main.SendRecieveString(VersionRequest, out err));
                 Assert.Equal("Null Result", err.Message);

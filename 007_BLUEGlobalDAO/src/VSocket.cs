@@ -508,6 +508,11 @@ namespace BLUE.Global.DAO
 							// async state.
 							this._socketPacket = new SocketPacket();
 
+							// The window's handle is made first, so that onConnect's result reaches it
+							// through its message queue even when the connect ends before it shows.
+							if (this.ShowConnectionWindow && !this.IsHandleCreated)
+								this.CreateHandle();
+
 							SocketPacket.BeginConnectAsync(this._socketPacket, this._remoteIP, this._remotePort, new AsyncCallback(this.onConnect));
 
 							if (this.ShowConnectionWindow)
