@@ -47,16 +47,20 @@ namespace Enterprise.Tests
         public void APresentationAuthoredWithTwoScenesAndAMediaItemComesBackWhole()
         {
             var category = PCategoryDAO.Insert(new PCategory { ParentId = _rootId, Title = "Implants", index = "imp" }, 1, out Exception err);
+            Assert.Null(err);
             var p = SavePresentation("Implant basics", _orgId, "IB", category.Id, true, Scene("Intro", "A post replaces the root."), Scene("Healing"));
             int item = p.scenes[0].MediaItems[0].Id;
             Assert.True(MediaItemDAO.UpdateText(item, 1, "A titanium post replaces the root.", out err));
+            Assert.Null(err);
 
             var back = PPresentationDAO.GetByPresId(p.Id, _orgId, 1, true, true, out err);
 
             Assert.Null(err);
             Assert.Equal(new object[] { "Implant basics", "Implant basics explained", "IB", category.Id, PresentationType.Slides, 3 },
                 new object[] { back.title, back.description, back.index, back.categoryId, back.type, back.officeId });
-            Assert.Equal(p.scenes.Select(s => s.Id + ":" + s.sceneNum), back.scenes.Select(s => s.Id + ":" + s.sceneNum));
+            Assert.Equal(p.scenes.Select(s => s.Id + ":" + s.sceneNum + ":" + s.title), back.scenes.Select(s => s.Id + ":" + s.sceneNum + ":" + s.title));
+            Assert.Equal("Healing", PSceneDAO.GetById(p.scenes[1].Id, 1, false, out err).title);
+            Assert.Null(err);
             Assert.Equal(new[] { 1, 0 }, back.scenes.Select(s => s.MediaItems.Count));
             Assert.Equal("A titanium post replaces the root.", back.scenes[0].MediaItems[0].value);
             Assert.Equal(new Rectangle(10, 20, 300, 40), back.scenes[0].MediaItems[0].Bounds);

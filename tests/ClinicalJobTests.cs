@@ -57,10 +57,17 @@ namespace Enterprise.Tests
         {
             int category = Ids.Next(1000, int.MaxValue);
             var note = NoteDAO.Save(new NoteTemplate { CategoryId = category, OrgId = _orgId, Value = "Rinse twice a day." }, out Exception err);
-            var template = new ProcedureTemplate { CatId = category, OrgId = _orgId, UserId = _userId, UserType = UserTypes.Doctor, Name = "Extraction" };
+            Assert.Null(err);
+            int office = Ids.Next(1000, int.MaxValue);
+            var template = new ProcedureTemplate { CatId = category, OrgId = _orgId, OffId = office, UserId = _userId, UserType = UserTypes.Doctor, Name = "Extraction" };
             template.Items.Add(new ProcedureTemplateItem { Index = 2, RefId = 77, RefType = ReferenceTypes.Image });
             template.Items.Add(new ProcedureTemplateItem { Index = 1, RefId = note.Id, RefType = ReferenceTypes.NoteTemplate });
             ProcedureDAO.Save(template, true, out err);
+            Assert.Null(err);
+
+            ProcedureDAO.Save(new ProcedureTemplate { CatId = category + 1, OrgId = _orgId, OffId = office, Name = "Crown" }, true, out err);
+            Assert.Null(err);
+            Assert.Equal(2, ProcedureDAO.Get(-1, _orgId, office, UserTypes.All, -1, StatusType.All, false, false, out err).Count);
             Assert.Null(err);
 
             var listed = Assert.Single(ProcedureDAO.Get(category, _orgId, -1, UserTypes.Doctor, -1, StatusType.All, true, false, out err));

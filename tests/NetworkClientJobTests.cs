@@ -356,6 +356,25 @@ namespace Enterprise.Tests
             uploader.DisposeFileUploader();
             Assert.Equal("note" + _orgId + ".txt", uploader.Filename);
             Assert.Equal(note, Download(ResourceType.Media, uploader.Filename));
+
+            // A list of downloads is taken one after the other.
+            var receiver = new Receiver();
+            var media = new MediaManager();
+            media.AddListOfItemsToProcess(new[] { (ResourceType.ClientImage, filename), (ResourceType.Media, uploader.Filename), (ResourceType.ClientImage, filename) }
+                .Select(f => new ResourceRequest { ResType = f.Item1, OrgId = _orgId, OffId = 1, ProfileId = 2, Filename = f.Item2, MediaDir = MediaDirection.Download, Sender = receiver }).ToList());
+            Assert.True(WaitFor(() => receiver.Received.Count == 3));
+            media.Dispose();
+            Assert.Equal(new[] { scan, note, scan }, receiver.Received);
+        }
+
+        private class Receiver : IAsyncVMedia
+        {
+            public readonly List<byte[]> Received = new List<byte[]>();
+            public void DownloadStarted() { }
+            public void WaitingForDownload() { }
+            public void OnProgress(int iTotal, int iRemaining) { }
+            public void OnComplete(ResourceRequest iResourceRequest, byte[] iData) { Received.Add(iData); }
+            public void OnError(Exception iException) { Received.Add(null); }
         }
 
         [Fact]

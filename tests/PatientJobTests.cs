@@ -271,8 +271,11 @@ namespace Enterprise.Tests
         public void ANoteIsSavedRaisedListedAndHiddenFromOtherUsersWhenPrivate()
         {
             var client = SavePatient("Rita", "Moss");
-            var note = ClientDAO.ClientSaveNote(new Note { ClientId = client.Id, UserId = UserId, Type = NoteTypes.Payment, Value = "Pays in June" }, _orgId, out Exception err);
+            var exam = TestData.SaveServiceCode(_orgId, UserId, "N" + _orgId, 50);
+            var note = ClientDAO.ClientSaveNote(new Note { ClientId = client.Id, UserId = UserId, Type = NoteTypes.Payment, Value = "Pays in June", Service = exam }, _orgId, out Exception err);
+            Assert.Null(err);
             var secret = ClientDAO.ClientSaveNote(new Note { ClientId = client.Id, UserId = UserId, Value = "Private", VisibleToAll = false }, _orgId, out err);
+            Assert.Null(err);
 
             Assert.True(ClientDAO.NoteSetPriority(note.Id, PriorityTypes.High, out err));
             Assert.False(ClientDAO.NoteSetPriority(-5, PriorityTypes.High, out err));
@@ -280,7 +283,9 @@ namespace Enterprise.Tests
             Assert.False(ClientDAO.ClientHasNote(client.Id, NoteTypes.EOBNote, out err));
             Assert.Equal(new[] { "Pays in June", "Private" }, ClientDAO.GetNotes(client.Id, _orgId, UserId, out err).Select(n => n.Value).OrderBy(v => v));
             Assert.Equal(new[] { note.Id }, ClientDAO.GetNotes(client.Id, _orgId, UserId + 1, out err).Select(n => n.Id));
-            Assert.Equal(PriorityTypes.High, ClientDAO.GetNoteById(note.Id, _orgId, UserId, out err).Priority);
+            var byId = ClientDAO.GetNoteById(note.Id, _orgId, UserId, out err);
+            Assert.Null(err);
+            Assert.Equal((PriorityTypes.High, exam.ServiceCodeId), (byId.Priority, byId.Service.ServiceCodeId));
             Assert.True(ClientDAO.NoteUpdateStatus(note.Id, StatusType.Deleted, out err));
             Assert.Equal(StatusType.Deleted, ClientDAO.GetNoteById(note.Id, _orgId, UserId, out err).Status);
             Assert.Null(err);
@@ -473,6 +478,7 @@ namespace Enterprise.Tests
         {
             var client = SavePatient("Zoe", "Hart");
             int appointment = ScheduleDAO.AppointmentSave(new Appointment { ClientId = client.Id, AppFrom = DateTime.Today.AddHours(9), AppTo = DateTime.Today.AddHours(10), Options = "0,0,0,0" }, out Exception err).Id;
+            Assert.Null(err);
 
             Assert.True(ClientDAO.ClientUpdateCurrentStatus(client.Id, UserId, ClientCurrentStatus.Waiting, out err));
             Assert.True(ClientDAO.ClientUpdateLastSeen(client.Id, UserId, appointment, false, new DateTime(2025, 6, 2), out err));
@@ -480,9 +486,12 @@ namespace Enterprise.Tests
             Assert.Equal((ClientCurrentStatus.Waiting, new DateTime(2025, 6, 2)), (Load(client).CurrentStatus, Load(client).LastSeen));
 
             Assert.False(ScheduleDAO.SeatingMasterMethod(client.Id, appointment + 1, out err));
-            ScheduleDAO.SeatClientForAppointment(client.Id, appointment, out err);
+            Assert.Null(err);
+            Assert.True(ScheduleDAO.SeatClientForAppointment(client.Id, appointment, out err));
+            Assert.Null(err);
             Assert.Equal(ClientCurrentStatus.Seated, Load(client).CurrentStatus);
-            ScheduleDAO.UnseatClient(client.Id, out err);
+            Assert.True(ScheduleDAO.UnseatClient(client.Id, out err));
+            Assert.Null(err);
             Assert.Equal(ClientCurrentStatus.Waiting, Load(client).CurrentStatus);
             Assert.False(ScheduleDAO.SeatingMasterMethod(client.Id, -1, out err));
             Assert.True(ClientDAO.ClientUpdateLastSeen(client.Id, UserId, appointment, true, new DateTime(2025, 1, 1), out err));

@@ -275,6 +275,7 @@ namespace Enterprise.Tests
         public void TodaysLastPunchComesBackAndPayPeriodsFollowOnEachOther()
         {
             var punch = UserPunchInDAO.Open(new UserPunchIn { OrgId = _orgId, OffId = -1, UserId = 7, OpnPunchTyp = PunchInTypes.Checked_In }, out Exception err);
+            Assert.Null(err);
 
             var last = UserPunchInDAO.UserPunchInGetLast(7, _orgId, out err);
             var periods = UserPunchInDAO.GetPeriods(_orgId, 2025);
@@ -284,6 +285,7 @@ namespace Enterprise.Tests
             Assert.Equal(DateTime.Today, last.OpnTime.Date);
             Assert.Equal(new DateTime(2024, 12, 30), periods[0].Start);
             Assert.All(periods.Skip(1), p => Assert.Equal(14, (p.Start - periods[p.PeriodNumber - 2].Start).Days));
+            Assert.All(periods, p => Assert.Equal(p.Start.AddDays(14).AddSeconds(-1), p.End));
         }
 
         [Fact]

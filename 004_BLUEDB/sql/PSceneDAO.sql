@@ -1,6 +1,6 @@
 -- The scenes of the chairside presentations (PSceneDAO). A scene's title is in languagelut
--- (MediaItemDAO.sql) under tlanguagelut_id 3. Templates are scenes marked istemplate, kept under
--- presentation 10000.
+-- (MediaItemDAO.sql) under tlanguagelut_id 3, and the last one saved in pscene. Templates are
+-- scenes marked istemplate, kept under presentation 10000.
 CREATE TABLE IF NOT EXISTS pscene (
     id serial PRIMARY KEY,
     ppresentation_id integer NOT NULL,
@@ -8,6 +8,7 @@ CREATE TABLE IF NOT EXISTS pscene (
     secwait smallint NOT NULL DEFAULT 0,
     istemplate boolean NOT NULL DEFAULT false,
     visdata text NOT NULL DEFAULT '',
+    title text,
     filename text NOT NULL DEFAULT ''
 );
 
@@ -16,8 +17,8 @@ CREATE OR REPLACE FUNCTION sceneinsert(presentationid integer, scenenum smallint
 LANGUAGE plpgsql AS $$
 #variable_conflict use_variable
 BEGIN
-    INSERT INTO pscene (ppresentation_id, scenenum, secwait, istemplate, visdata)
-    VALUES (presentationid, scenenum, secwait, istemplate, coalesce(visdata, ''))
+    INSERT INTO pscene (ppresentation_id, scenenum, secwait, istemplate, visdata, title)
+    VALUES (presentationid, scenenum, secwait, istemplate, coalesce(visdata, ''), title)
     RETURNING pscene.id INTO oitemid;
     PERFORM languagelutsave(3, oitemid, languageid, title, NULL, NULL, NULL);
 END $$;
@@ -27,7 +28,8 @@ CREATE OR REPLACE FUNCTION sceneupdate(id integer, presid integer, scenenum smal
 RETURNS void LANGUAGE plpgsql AS $$
 #variable_conflict use_variable
 BEGIN
-    UPDATE pscene s SET ppresentation_id = presid, scenenum = scenenum, secwait = secwait, istemplate = istemplate, visdata = coalesce(visdata, '')
+    UPDATE pscene s SET ppresentation_id = presid, scenenum = scenenum, secwait = secwait, istemplate = istemplate, visdata = coalesce(visdata, ''),
+        title = title
     WHERE s.id = id;
     PERFORM languagelutsave(3, id, languageid, title, NULL, NULL, NULL);
 END $$;

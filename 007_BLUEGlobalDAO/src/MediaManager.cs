@@ -486,6 +486,8 @@ namespace BLUE.Global.DAO
                 {
                     (sender as Component)?.Dispose();
                 }
+                // Clearing the current item starts the next queued item.
+                RemoveCurrentObjObj();
             }
         }
 

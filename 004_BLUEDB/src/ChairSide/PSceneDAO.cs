@@ -56,6 +56,7 @@ namespace BLUE.DB.ChairSide
                         i.sceneNum = Convert.ToInt16(sqlReader["sceneNum"]);
                         i.secWait = Convert.ToInt16(sqlReader["secWait"]);
                         i.visualData = sqlReader["visData"].ToString();
+                        i.title = sqlReader["title"].ToString();
 
                         // Content is loaded with a separate query per Scene, after the Scene
                         // fields are read.
@@ -151,6 +152,7 @@ namespace BLUE.DB.ChairSide
                     item.secWait = Convert.ToInt16(sqlReader["secWait"]);
                     item.isTemplate = Convert.ToBoolean(sqlReader["isTemplate"]);
                     item.visualData = sqlReader["visData"].ToString();
+                    item.title = sqlReader["title"].ToString();
                     // A failure reading the filename column is ignored so that the rest of the
                     // Scene is still returned.
                     try

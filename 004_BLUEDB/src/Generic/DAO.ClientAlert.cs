@@ -315,7 +315,7 @@ namespace BLUE.DB.Generic
                 cmd.Parameters.Add("@ttimestamp", SqlDbType.DateTime);
                 cmd.Parameters.Add("@visibleToAll", SqlDbType.Bit).Value = (object)serial.VisibleToAll;
                 cmd.Parameters.Add("@org_id", SqlDbType.Int).Value = (object)iOrgId;
-                cmd.Parameters.Add("@service_id", SqlDbType.Int).Value = (object)((serial.Service == null) ? -1 : serial.Service.Id);
+                cmd.Parameters.Add("@service_id", SqlDbType.Int).Value = (object)((serial.Service == null) ? -1 : serial.Service.ServiceCodeId);
                 cmd.Parameters.Add("@ev", SqlDbType.NText).Value = (object)serial._value;
                 cmd.Parameters.Add("@priority", SqlDbType.Int).Value = (object)((short)serial.Priority);
 

@@ -56,7 +56,7 @@ namespace BLUE.DB.Generic
                         " SELECT a.* FROM ProcedureTemplates a " +
                         " INNER JOIN iCats ON iCats.id = a.cat_id " +
                         " WHERE a.org_id IN (0, " + iOrgId.ToString() + ") AND " +
-                        " (-1 = " + iOffId.ToString() + " OR a.user_id = " + iOffId.ToString() + ") AND " +
+                        " (-1 = " + iOffId.ToString() + " OR a.off_id = " + iOffId.ToString() + ") AND " +
                         " (-1 = " + ((short)iUserType).ToString() + " OR a.userTyp = " + ((short)iUserType).ToString() + ") AND " +
                         " (-1 = " + iUserId.ToString() + " OR a.user_id = " + iUserId.ToString() + ") AND " +
                         " (-1 = " + ((short)iStatus).ToString() + " OR a.status = " + ((short)iStatus).ToString() + ") ORDER BY a.id ASC";
@@ -68,7 +68,7 @@ namespace BLUE.DB.Generic
                 query = "SELECT a.* FROM ProcedureTemplates a " +
                         " WHERE a.org_id IN (0, " + iOrgId.ToString() + ") AND " +
                         " (-1 = " + iCatId.ToString() + " OR a.cat_id = " + iCatId.ToString() + ") AND " +
-                        " (-1 = " + iOffId.ToString() + " OR a.user_id = " + iOffId.ToString() + ") AND " +
+                        " (-1 = " + iOffId.ToString() + " OR a.off_id = " + iOffId.ToString() + ") AND " +
                         " (-1 = " + ((short)iUserType).ToString() + " OR a.userTyp = " + ((short)iUserType).ToString() + ") AND " +
                         " (-1 = " + iUserId.ToString() + " OR a.user_id = " + iUserId.ToString() + ") AND " +
                         " (-1 = " + ((short)iStatus).ToString() + " OR a.status = " + ((short)iStatus).ToString() + ") ORDER BY a.id ASC";

@@ -721,14 +721,14 @@ namespace BLUE.DB.Generic
                     case PeriodTypes.Daily:
                     default:
                         pPeriod.Start = pPeriod.Start.AddDays(14);
-                        pPeriod.End = pPeriod.End.AddDays(14);
+                        pPeriod.End = pPeriod.Start.AddDays(14);
                         firstPeriod = pPeriod.End.AddDays(pPeriod.PayDayAfterEndDay + 14);
                         break;
                     case PeriodTypes.Monthly:
                         pPeriod.Start = pPeriod.Start.AddMonths(1);
-                        // Monthly and weekly ends are recomputed from the new Start, not moved
-                        // from the old End. This keeps the one-second trim below from adding up
-                        // over the passes.
+                        // Every end is recomputed from the new Start, not moved from the old
+                        // End. This keeps the one-second trim below from adding up over the
+                        // passes.
                         pPeriod.End = pPeriod.Start.AddMonths(1);
 
                         firstPeriod = pPeriod.End.AddDays(pPeriod.PayDayAfterEndDay).AddMonths(1);
@@ -759,9 +759,7 @@ namespace BLUE.DB.Generic
                         break;
                 }
 
-                // The end is trimmed by one second on each pass. The daily branch moves End on
-                // from the previous, already trimmed value, so there the second is taken off again
-                // every time.
+                // The end is trimmed by one second on each pass.
                 pPeriod.End = pPeriod.End.AddSeconds(-1);
 
                 pPeriod.PeriodNumber++;
@@ -803,7 +801,7 @@ namespace BLUE.DB.Generic
                     case PeriodTypes.Daily:
                     default:
                         pPeriod.Start = pPeriod.Start.AddDays(14);
-                        pPeriod.End = pPeriod.End.AddDays(14);
+                        pPeriod.End = pPeriod.Start.AddDays(14);
                         firstPeriod = pPeriod.End.AddDays(pPeriod.PayDayAfterEndDay + 14);
                         break;
                     case PeriodTypes.Monthly:

@@ -538,7 +538,7 @@ namespace BLUE.DB.Schedule
 			Exception ex = null;
 			// -1 as the appointment id clears seating for the client, as described in the comment
 			// in SeatingMasterMethod.
-			SeatingMasterMethod(iClientId, -1, out ex);
+			ret = SeatingMasterMethod(iClientId, -1, out iErr);
 
 			return ret;
 			}
@@ -549,7 +549,7 @@ namespace BLUE.DB.Schedule
 			bool ret = false;
 
 			Exception ex = null;
-			SeatingMasterMethod(iClientId, iAppointmentId, out ex);
+			ret = SeatingMasterMethod(iClientId, iAppointmentId, out iErr);
 
 			// The hub is told the client is Seated even when the seating call failed. The ints are
 			// ordered organisation, office, client, status, appointment.
