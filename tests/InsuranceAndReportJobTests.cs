@@ -99,11 +99,11 @@ namespace Enterprise.Tests
             return code;
         }
 
-        private ClaimTransaction Claim(ServiceBill iBill, int iPrimary, int iSecondary, int iSent = 0)
+        private ClaimTransaction Claim(ServiceBill iBill, int iPrimary, int iSecondary, int iSent = 0, EDI_Transactions iCode = EDI_Transactions.Claim)
         {
             var claim = InsuranceDAO.ClaimTransactionSave(new ClaimTransaction { OrgId = _orgId, OffId = _offId, UserId = _userId, ClientId = _clientId,
                 ServiceBillId = iBill.Id, PriCarrierId = iPrimary, SecCarrierId = iSecondary, TransStatus = iSent, FormatVersion = CDAnetFormatVersion.Version_4,
-                Transaction_Code = EDI_Transactions.Claim, Status = StatusType.Active }, out Exception err);
+                Transaction_Code = iCode, Status = StatusType.Active }, out Exception err);
             Assert.Null(err);
             return claim;
         }
@@ -212,21 +212,33 @@ namespace Enterprise.Tests
             var claim = Claim(bill, 7, -1);
 
             var unsent = InsuranceDAO.ClaimTransactionGetByBillId(_offId, _orgId, bill.Id, false, out Exception err);
+            Assert.Null(err);
+            Assert.Equal(new[] { claim.Id }, unsent.Select(c => c.Id));
             claim.TransStatus = 1;
             claim.TransRefNo = "R" + _orgId;
             InsuranceDAO.ClaimTransactionSave(claim, out err);
-            var sent = InsuranceDAO.ClaimTransactionGetByBillId(_offId, _orgId, bill.Id, true, out err);
-            var byCode = InsuranceDAO.ClaimTransactionGetByBillIdTransCode(_offId, _orgId, bill.Id, EDI_SendTransactions.Claim, out err);
-            var ofClient = InsuranceDAO.ClaimTransactionGetByClientId(_offId, _orgId, _clientId, true, out err);
-            var ofOffice = InsuranceDAO.ClaimTransactionGet(_offId, _orgId, true, out err);
-            Assert.True(InsuranceDAO.ClaimTransactionUpdateStatus(claim.Id, StatusType.Deleted, out err));
-
             Assert.Null(err);
-            Assert.Equal(new[] { claim.Id }, unsent.Select(c => c.Id));
+            var sent = InsuranceDAO.ClaimTransactionGetByBillId(_offId, _orgId, bill.Id, true, out err);
+            Assert.Null(err);
             Assert.Equal(new[] { claim.Id }, sent.Select(c => c.Id));
-            Assert.Equal(new[] { claim.Id }, byCode.Concat(ofClient).Concat(ofOffice).Select(c => c.Id).Distinct());
             Assert.Equal(new object[] { "R" + _orgId, 7, 1, 1 }, new object[] { sent[0].TransRefNo, sent[0].PriCarrierId, sent[0].OffSeqNo, sent[0].PriCarrierTransCount });
+            var byCode = InsuranceDAO.ClaimTransactionGetByBillIdTransCode(_offId, _orgId, bill.Id, EDI_SendTransactions.Claim, out err);
+            Assert.Null(err);
+            Assert.Equal(new[] { claim.Id }, byCode.Select(c => c.Id));
+            var ofClient = InsuranceDAO.ClaimTransactionGetByClientId(_offId, _orgId, _clientId, true, out err);
+            Assert.Null(err);
+            var ofOffice = InsuranceDAO.ClaimTransactionGet(_offId, _orgId, true, out err);
+            Assert.Null(err);
+            Assert.Equal(new[] { claim.Id }, ofClient.Concat(ofOffice).Select(c => c.Id).Distinct());
+            Assert.True(InsuranceDAO.ClaimTransactionUpdateStatus(claim.Id, StatusType.Deleted, out err));
+            Assert.Null(err);
             Assert.Equal(StatusType.Deleted, InsuranceDAO.ClaimTransactionGetById(claim.Id, out err).Status);
+            Assert.Null(err);
+
+            var reversal = Claim(bill, 7, -1, 1, EDI_Transactions.Claim_Reversal);
+            var reversals = InsuranceDAO.ClaimTransactionGetByBillIdTransCode(_offId, _orgId, bill.Id, EDI_SendTransactions.Claim_Reversal, out err);
+            Assert.Null(err);
+            Assert.Equal(new[] { reversal.Id }, reversals.Select(c => c.Id));
         }
 
         [Fact]

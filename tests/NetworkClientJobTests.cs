@@ -328,6 +328,26 @@ namespace Enterprise.Tests
             return bytes;
         }
 
+        // J16 in network-client mode
+        [Fact]
+        public void TheServerGivesItsTimeAndKeepsTheLogFileSentToIt()
+        {
+            DateTime before = DateTime.Now;
+            DateTime server = GenericDAO.ServerTimeAsDateTime(out Exception err);
+            Assert.Null(err);
+            DateTime asClient = GenericDAO.ServerTimeAsClientDateTime(out err);
+            Assert.Null(err);
+            Assert.InRange(server, before, DateTime.Now);
+            Assert.InRange(asClient, before, DateTime.Now);
+            Assert.True(Served("web GenericDAO/ServerTimeGet") && Served("web GenericDAO/ServerTimeAsClient"));
+            Assert.True(GenericDAO.CanPingServer());
+
+            Assert.True(GenericDAO.SendLogFile(_orgId, 2, 5, 1, "<log>server " + _orgId + "</log>", out err));
+            Assert.Null(err);
+            string day = Path.Combine(Path.GetTempPath(), "AppServerMedia", "Logs", DateTime.Now.ToString("MM-dd-yy"));
+            Assert.Equal("<log>server " + _orgId + "</log>", File.ReadAllText(Directory.GetFiles(day, "XLog_1_" + _orgId + "_2_5_Log_*.xml").Single()));
+        }
+
         [Fact]
         public void AQueuedFileIsUploadedByTheQueueMarkedReceivedAndDownloadedAgain()
         {

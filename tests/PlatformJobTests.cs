@@ -51,16 +51,25 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void AUsersPreferencesComeBackAsTheirModuleClassUntilDeleted()
+        public void AUsersPreferencesComeBackAsTheirModuleClassUntilDeletedApartFromTheOfficesOfThatModule()
         {
-            Assert.True(PreferenceDAO.Save(_userId, new FontPreferences { HistoryNote = FontSize.Large }, out Exception err));
+            Assert.True(PreferenceDAO.Save(_userId, new FontPreferences { HistoryNote = FontSize.Small }, out Exception err));
+            Assert.Null(err);
+            Assert.True(PreferenceDAO.Save(_userId, 5, _orgId, new FontPreferences { HistoryNote = FontSize.Medium }, out err));
+            Assert.Null(err);
+            Assert.True(PreferenceDAO.Save(_userId, new FontPreferences { HistoryNote = FontSize.Large }, out err));
+            Assert.Null(err);
 
             var font = (FontPreferences)PreferenceDAO.GetPreferencesByUserId(_userId, AppType.PrefsFontPreferences, out err);
-            Assert.True(PreferenceDAO.Delete(_userId, AppType.PrefsFontPreferences, out err));
-
             Assert.Null(err);
             Assert.Equal(FontSize.Large, font.HistoryNote);
+            Assert.True(PreferenceDAO.Delete(_userId, AppType.PrefsFontPreferences, out err));
+            Assert.Null(err);
             Assert.Equal("", PreferenceDAO.GetPreferencesStringByUserId(_userId, AppType.PrefsFontPreferences, out err));
+            Assert.Null(err);
+            var office = (FontPreferences)PreferenceDAO.GetPreferencesByOrgOffId(5, _orgId, AppType.PrefsFontPreferences, out err);
+            Assert.Null(err);
+            Assert.Equal(FontSize.Medium, office.HistoryNote);
         }
 
         [Fact]

@@ -1,8 +1,8 @@
 -- Module preferences (PreferenceDAO), each the text of a ModulePreferences class under its AppType
 -- (tApp_id): a user's own (org_id and off_id NULL), or an organisation's (off_id NULL) or an
--- office's, the last saved by user_id.
+-- office's (user_id NULL, so that a user's rows, picked by user and module, never take them in).
 CREATE TABLE IF NOT EXISTS preference (
-    user_id integer NOT NULL,
+    user_id integer,
     tapp_id smallint NOT NULL,
     org_id integer,
     off_id integer,
@@ -19,11 +19,11 @@ BEGIN
         UPDATE preference p SET value = pref
         WHERE p.user_id = user_id AND p.tapp_id = tapp_id AND p.org_id IS NULL;
     ELSE
-        UPDATE preference p SET value = pref, user_id = user_id
+        UPDATE preference p SET value = pref
         WHERE p.org_id = org_id AND p.off_id IS NOT DISTINCT FROM nullif(off_id, -1) AND p.tapp_id = tapp_id;
     END IF;
     IF NOT FOUND THEN
         INSERT INTO preference (user_id, tapp_id, org_id, off_id, value)
-        VALUES (user_id, tapp_id, nullif(org_id, -1), nullif(off_id, -1), pref);
+        VALUES (CASE WHEN org_id = -1 THEN user_id END, tapp_id, nullif(org_id, -1), nullif(off_id, -1), pref);
     END IF;
 END $$;

@@ -7,10 +7,11 @@
 //   update) are answered. The sign-in (Auth) carries the licence and account status, so it is always
 //   refused; every other command gets the protocol's error reply, <ERR>...</ERR>.
 // - Web API, /Api/DAO/{class}/{method}: each request goes to the object[] overload of the DAO method
-//   of that class and name, as the DAOs' own comments say the server does, run with
-//   AppSettings.IsServer against the same database (ENTERPRISE_DB). The licence and registration
-//   class, SecurityDAO, is refused. DAO/Upload and DAO/Download store and serve the media files,
-//   through FileDAO, in the folder given.
+//   of that class and name (or to one whose only parameter is the out error), as the DAOs' own
+//   comments say the server does, run with AppSettings.IsServer against the same database
+//   (ENTERPRISE_DB). The licence and registration class, SecurityDAO, is refused. DAO/Upload and
+//   DAO/Download store and serve the media files, through FileDAO, in the folder given; the log files
+//   sent go to its Logs folder.
 // Run: MONO_IOMAP=all mono AppServer.exe <ip> <port> <media folder>; it prints a line when it
 // listens and one for each request.
 using System;
@@ -36,6 +37,7 @@ namespace AppServer
             AppSettings.IsServer = true;
             AppSettings.NetworkType = NetworkType.Network;
             FilePaths.Res = Path.GetFullPath(iArgs[2]) + "\\";
+            FilePaths.LogDir = FilePaths.Res + "Logs\\";
             var listener = new TcpListener(IPAddress.Parse(iArgs[0]), int.Parse(iArgs[1]));
             listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
@@ -200,24 +202,26 @@ namespace AppServer
         });
 
         /// <summary>
-        /// Runs the DAO method's object[] overload with the request's arguments and gives back its
-        /// result as JSON; the method's error comes back in oErr.
+        /// Runs the DAO method's object[] overload with the request's arguments (or the method of the
+        /// out error alone) and gives back its result as JSON; the method's error comes back in oErr.
         /// </summary>
         private static string Dispatch(string iClass, string iMethod, string iJson, out Exception oErr)
         {
+            Type error = typeof(Exception).MakeByRefType();
             MethodInfo method = DaoTypes.Value.Where(t => t.Name == iClass)
                 .SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.Static))
-                .FirstOrDefault(m => m.Name == iMethod && m.GetParameters().Length > 1
-                    && m.GetParameters()[0].ParameterType == typeof(object[])
-                    && m.GetParameters()[1].ParameterType == typeof(Exception).MakeByRefType());
+                .FirstOrDefault(m => m.Name == iMethod && (m.GetParameters().Length == 1 ? m.GetParameters()[0].ParameterType == error
+                    : m.GetParameters().Length > 1 && m.GetParameters()[0].ParameterType == typeof(object[]) && m.GetParameters()[1].ParameterType == error));
             if (method == null) { throw new MissingMethodException(iClass, iMethod); }
 
+            // A method of the out error alone (ServerTimeGet) takes no arguments.
             ParameterInfo[] parameters = method.GetParameters();
             object[] call = new object[parameters.Length];
-            call[0] = JsonConvert.DeserializeObject<object[]>(string.IsNullOrEmpty(iJson) ? "[]" : iJson);
-            for (int i = 2; i < call.Length; i++) { call[i] = parameters[i].HasDefaultValue ? parameters[i].DefaultValue : null; }
+            int errorAt = call.Length == 1 ? 0 : 1;
+            if (errorAt == 1) { call[0] = JsonConvert.DeserializeObject<object[]>(string.IsNullOrEmpty(iJson) ? "[]" : iJson); }
+            for (int i = errorAt + 1; i < call.Length; i++) { call[i] = parameters[i].HasDefaultValue ? parameters[i].DefaultValue : null; }
             object result = method.Invoke(null, call);
-            oErr = (Exception)call[1];
+            oErr = (Exception)call[errorAt];
             return JsonConvert.SerializeObject(result);
         }
     }

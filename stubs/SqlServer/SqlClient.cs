@@ -191,8 +191,11 @@ namespace System.Data.SqlClient
         private static readonly Regex SetListPattern = new Regex(@"\bSET\b(.*?)(?=\bWHERE\b|$)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex SetBitPattern = new Regex(@"(\w\s*=\s*)([01])(?=\s*(,|$))");
 
-        // T-SQL reads a number run into a following AND ("bill_id = 5AND org_id = 3") as two words; PostgreSQL refuses it.
-        private static readonly Regex NumberAndPattern = new Regex(@"\b(\d+)(AND)\b", RegexOptions.IgnoreCase);
+        // T-SQL reads a number run into a following keyword ("bill_id = 5AND org_id = 3", "code_typ = 1ORDER BY") as two
+        // words; PostgreSQL refuses it.
+        private static readonly Regex NumberKeywordPattern = new Regex(
+            @"\b(\d+)(AND|OR|ORDER|GROUP|HAVING|UNION|EXCEPT|INTERSECT|FROM|WHERE|JOIN|INNER|LEFT|RIGHT|ON|AS|ASC|DESC|WHEN|THEN|ELSE|END|IS|NOT|IN|LIKE|BETWEEN)\b",
+            RegexOptions.IgnoreCase);
 
         public SqlCommand() { }
 
@@ -321,7 +324,7 @@ namespace System.Data.SqlClient
         /// A procedure becomes a call of the function of that name with its arguments by name; inline
         /// SQL keeps its @name parameters, with each SELECT TOP n turned into a LIMIT n at the end of
         /// its own query, CONVERT, DATEADD, DATEDIFF, WITH, a DELETE without FROM and a bit set to 0 or
-        /// 1 put into PostgreSQL's forms, and a number run into AND parted from it.
+        /// 1 put into PostgreSQL's forms, and a number run into a keyword parted from it.
         /// </summary>
         internal string ToPostgreSql()
         {
@@ -335,7 +338,7 @@ namespace System.Data.SqlClient
             lSql = DatePartPattern.Replace(lSql, "$1('$2',");
             lSql = WithPattern.Replace(lSql, "WITH RECURSIVE ");
             lSql = SetListPattern.Replace(lSql, m => "SET" + SetBitPattern.Replace(m.Groups[1].Value, "$1'$2'"));
-            lSql = NumberAndPattern.Replace(lSql, "$1 $2");
+            lSql = NumberKeywordPattern.Replace(lSql, "$1 $2");
             lSql = DeletePattern.Replace(lSql, "DELETE FROM ");
             var lText = new StringBuilder(lSql);
             var lMatches = TopPattern.Matches(lSql).Cast<Match>().Reverse().ToList();
