@@ -6,6 +6,7 @@ using BLUE.Abstract;
 using BLUE.Abstract.Briefcase;
 using BLUE.Abstract.Generic;
 using BLUE.Abstract.School;
+using BLUE.DB;
 using BLUE.DB.Briefcase;
 using BLUE.DB.Generic;
 using BLUE.DB.Schedule;
@@ -40,16 +41,16 @@ namespace Enterprise.Tests
             return TestData.SaveUser(_orgId, iFirstName, iLastName, _officeId, u => u.UserType = UserTypes.Doctor).Id;
         }
 
-        /// <summary>A patient of the office, with a phone number and the number it takes texts at, when given.</summary>
-        private int AddPatient(string iFirstName, string iLastName, string iPhone = null, string iTexts = null)
+        /// <summary>A patient of the office, with a mobile number and an e-mail address, when given.</summary>
+        private int AddPatient(string iFirstName, string iLastName, string iMobile = null, string iEmail = null)
         {
             return TestData.SavePatient(_orgId, iFirstName, iLastName, c =>
             {
                 c.DefOffice.Id = _officeId;
-                if (iPhone != null)
-                    c.Contacts.Add(new Contact(-1, ContactType.Phone, iPhone));
-                if (iTexts != null)
-                    c.Contacts.Add(new Contact(-1, ContactType.Sms, iTexts));
+                if (iMobile != null)
+                    c.Contacts.Add(new Contact(-1, ContactType.Phone, iMobile));
+                if (iEmail != null)
+                    c.Contacts.Add(new Contact(-1, ContactType.Email, iEmail));
             }).Id;
         }
 
@@ -211,7 +212,7 @@ namespace Enterprise.Tests
         [Fact]
         public void ALinkIsTextedToThePatientsPhoneFromTheOfficesNumber()
         {
-            int patient = AddPatient("Jane", "Doe", "555-0100", "555-0199");
+            int patient = AddPatient("Jane", "Doe", "555-0199");
             using (var receiver = new TestData.TextReceiver(_officeId, "+15550001"))
             {
                 bool sent = false;
@@ -232,8 +233,8 @@ namespace Enterprise.Tests
         {
             int user = AddUser("Sam", "Sender");
             int form = SaveForm("Medical history", SmartFormType.Client).Id;
-            var patient = new Client { Id = AddPatient("Jane", "Doe", "555-0100", "555-0199") };
-            patient.Contacts.Add(new Contact(1, ContactType.Phone, "555-0100"));
+            var patient = new Client { Id = AddPatient("Jane", "Doe", "555-0199") };
+            patient.Contacts.Add(new Contact(1, ContactType.Phone, "555-0199"));
             using (var receiver = new TestData.TextReceiver(_officeId, "+15550001"))
             {
                 var boxes = Answering(DialogResult.OK, () => Generic.SendSmartForm(_orgId, _officeId, user, form, patient));
@@ -250,7 +251,7 @@ namespace Enterprise.Tests
                 Assert.Equal(new[] { "Send Link" }, boxes);
                 Assert.Single(receiver.Texts);
 
-                int noPhone = AddPatient("Joe", "Roe", null, "555-0198");
+                int noPhone = AddPatient("Joe", "Roe");
                 boxes = Answering(DialogResult.OK, () => again = Generic.SendLinkToClient(_orgId, _officeId, noPhone, "Survey", BroadcastItemTypes.Survey,
                     ConnectNotifyReason.Survey, null, false));
                 Assert.False(again);
@@ -260,22 +261,41 @@ namespace Enterprise.Tests
         }
 
         [Fact]
-        public void TheWebSendTextsTheFormLinkAfterTheCallersWords()
+        public void TheOfficeServerTextsTheFormLinkAfterTheCallersWordsAndMailsIt()
         {
-            int user = AddUser("Sam", "Sender");
+            string sender = "Sender" + _orgId;
+            int user = TestData.SaveUser(_orgId, "Sam", sender, _officeId, u => u.Email = "sam@clinic.test").Id;
             int form = SaveForm("Consent", SmartFormType.Client).Id;
-            int patient = AddPatient("Jane", "Doe", "555-0100", "555-0199");
-            using (var receiver = new TestData.TextReceiver(_officeId, "+15550002"))
+            int patient = AddPatient("Jane", "Doe", "555-0199", TestData.Mailbox);
+            AppSettings.NetworkType = NetworkType.Enterprise;
+            AppSettings.IsServer = true;
+            try
             {
-                // Standalone, no e-mail goes out, which is what the method answers.
-                Assert.False(Generic.SendLinkToClientweb(_orgId, _officeId, patient, form, user, "Please sign:", "visit 3", BroadcastItemTypes.SmartForm,
-                    ConnectNotifyReason.SmartForm, null, false));
+                using (var receiver = new TestData.TextReceiver(_officeId, "+15550002"))
+                {
+                    Assert.True(Generic.SendLinkToClientweb(_orgId, _officeId, patient, form, user, "Please sign:", "visit 3", BroadcastItemTypes.SmartForm,
+                        ConnectNotifyReason.SmartForm, null, false));
 
-                var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient, MessageStatus.All, BroadcastItemTypes.SmartForm, out Exception err));
-                Assert.StartsWith("Please sign: ", item.Content);
-                Assert.Contains("&ref=", item.Content);
-                Assert.Equal(form + "|Consent", item.FileNames);
-                Assert.Equal(new[] { "+15550002", "\"" + item.Content + "\"" }, new[] { Assert.Single(receiver.Texts)["From"], receiver.Texts[0]["Body"] });
+                    var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient, MessageStatus.All, BroadcastItemTypes.SmartForm, out Exception err));
+                    Assert.Null(err);
+                    Assert.StartsWith("Please sign: ", item.Content);
+                    Assert.Contains("&ref=", item.Content);
+                    Assert.Equal(form + "|Consent", item.FileNames);
+                    Assert.Equal(new[] { "+15550002", "555-0199", "\"" + item.Content + "\"" }, new[] { Assert.Single(receiver.Texts)["From"], receiver.Texts[0]["To"], receiver.Texts[0]["Body"] });
+
+                    var email = Assert.Single(MailDAO.EmailTransactionGet(_orgId, patient, PeopleTypes.Client, StatusType.All, out err));
+                    Assert.Null(err);
+                    Assert.Equal((StatusType.MessageSent, EmailContentTypes.Form, form, TestData.Mailbox), (email.Status, email.Type, email.RefId, email.EmailAddress));
+                    var mail = TestData.Arrived("FROM \"" + sender + "\"");
+                    Assert.Equal("Patient Form", mail.Subject);
+                    Assert.Contains("would like you to view a form: Consent", mail.Body);
+                    Assert.Contains(item.Content.Substring("Please sign: ".Length), mail.Body);
+                }
+            }
+            finally
+            {
+                AppSettings.NetworkType = NetworkType.Single;
+                AppSettings.IsServer = false;
             }
         }
 
@@ -313,6 +333,13 @@ namespace Enterprise.Tests
             var hidden = ConnectDAO.ConnectItemGetById(notice.Id, _orgId, 1, false, out err);
             Assert.Equal(new object[] { StatusType.Hidden, StatusType.Active, 8 }, new object[] { hidden.Status, hidden.PreviousStatus, hidden.ModifiedBy });
             Assert.Null(listErr ?? err);
+
+            // A form shared with the patient comes with the form itself.
+            var form = SaveForm("Consent", SmartFormType.Client);
+            var shared = SaveItem(ConnectItemTypes.SmartForm, -1, patient, form.Id, "Please fill in", DateTime.Today, DateTime.Today.AddDays(7));
+            var listed = Assert.Single(ConnectDAO.ConnectItemGet(_orgId, -1, -1, patient, ((int)ConnectItemTypes.SmartForm).ToString(), "1", -1, true, out listErr));
+            Assert.Null(listErr);
+            Assert.Equal((shared.Id, "Consent"), (listed.Id, ((SmartForm)listed.RefObj).Name));
         }
 
         [Fact]

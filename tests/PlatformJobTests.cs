@@ -273,16 +273,19 @@ namespace Enterprise.Tests
             int user = TestData.SaveUser(_orgId, "Ada", "Byron", 2, u => u.Email = TestData.Mailbox).Id;
             int terminal = TestData.SaveTerminal(_orgId, 2).Id;
             string unpaid = InAppPurchaseDAO.GetOrgStatus(_orgId, terminal, out Exception err);
+            Assert.Null(err);
+            Assert.Equal(new string('0', Enum.GetValues(typeof(InAppDecisionPoints)).Length), unpaid);
             InAppPurchaseDAO.InAppPurchaseHistoryItemSave(new InAppPurchaseHistoryItem { OrgId = _orgId, OffId = 2, TerId = terminal, UserId = user, ActionType = InAppPurchaseActionTypes.Open_InAppPurchase }, out err);
+            Assert.Null(err);
 
             bool submitted = InAppPurchaseDAO.SubmitPurchase(new List<ProductSelection> { new ProductSelection(PurchaseSelection.FormPro, PurchaseType.Purchase, "form", "Forms", 0) }, "invoice me " + _orgId, user, _orgId, 2, terminal, out err);
-            string status = InAppPurchaseDAO.GetOrgStatus(_orgId, terminal, out err);
-            var history = TestData.Sql("SELECT action, selection FROM inapppurchasehistory WHERE org_id = @p0 ORDER BY id", _orgId);
-
             Assert.Null(err);
             Assert.True(submitted);
-            Assert.DoesNotContain('1', unpaid);
-            Assert.Equal('1', status[(int)InAppDecisionPoints.FormPro]);
+            string status = InAppPurchaseDAO.GetOrgStatus(_orgId, terminal, out err);
+            Assert.Null(err);
+            Assert.Equal(('1', '0'), (status[(int)InAppDecisionPoints.Has_FormPro], status[(int)InAppDecisionPoints.Has_NotePro]));
+            var history = TestData.Sql("SELECT action, selection FROM inapppurchasehistory WHERE org_id = @p0 ORDER BY id", _orgId);
+
             Assert.Equal(new[] { (int)InAppPurchaseActionTypes.Open_InAppPurchase, (int)InAppPurchaseActionTypes.UserExitSelection_Click }, history.Select(h => (int)h[0]));
             Assert.Contains("<c>invoice me " + _orgId + "</c>", (string)history[1][1]);
             var mail = TestData.Arrived("BODY \"invoice me " + _orgId + "\"");
@@ -302,7 +305,7 @@ namespace Enterprise.Tests
             string status = InAppPurchaseDAO.GetOrgStatus(_orgId, first, out err);
 
             Assert.Null(err);
-            Assert.Equal("1010", new string(new[] { InAppDecisionPoints.NotePro, InAppDecisionPoints.ChartPro, InAppDecisionPoints.FormPro, InAppDecisionPoints.ProFormForThisTerminal }.Select(d => status[(int)d]).ToArray()));
+            Assert.Equal("1010", new string(new[] { InAppDecisionPoints.Has_NotePro, InAppDecisionPoints.Has_ChartPro, InAppDecisionPoints.Has_FormPro, InAppDecisionPoints.Term_Has_FormPro }.Select(d => status[(int)d]).ToArray()));
         }
 
         [Fact]

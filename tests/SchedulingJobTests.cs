@@ -221,7 +221,9 @@ namespace Enterprise.Tests
             Assert.Equal(appointment.Id, booked.AppId);
             Assert.Equal(Day.AddHours(9), booked.AppTime);
             Assert.Equal("Dr. Ada Lovelace", booked.BookedByUserFullName);
-            Assert.Equal(new[] { "Phone: 902 555 0101", "Phone: 902 555 0101" }, new[] { due[0].ClientPhone, booked.ClientPhone });
+            // The phone's type is shown by its name, one of the names of Mobile.
+            string phone = ContactType.Mobile + ": 902 555 0101";
+            Assert.Equal(new[] { phone, phone }, new[] { due[0].ClientPhone, booked.ClientPhone });
         }
 
         [Fact]

@@ -214,20 +214,7 @@ namespace BLUE.Abstract
         Has_MessagePro,
         Term_Has_FormPro,
         Has_Chairside,
-        Has_Weblink,
-        ChairsidePro,
-        ChartPro,
-        DocumentPro,
-        FormPro,
-        ImagePro,
-        MessagePro,
-        NotePro,
-        ProFormAndDocumentAndImageAndNotePro,
-        ProFormForThisTerminal,
-        PunchClock,
-        SchedulePro,
-        TreatmentPro,
-        WebLink,
+        Has_Weblink
     }
     /// <summary>
     /// All is -1, so Not_Set falls to 0 and is the default. The remaining members count up from 1.

@@ -255,8 +255,8 @@ namespace BLUE.Abstract
         Promotional = 4,
         Form = 5,
         Image = 6,
-        PatientForm = 7,
-        SingleImage = 8,
+        PatientForm = Form,
+        SingleImage = Image,
     }
 
     public enum EmailReplyBackTypes
@@ -381,7 +381,7 @@ namespace BLUE.Abstract
         CoParentHomePhone = 13,
         EmailAddress = Email,
         Phone = Mobile,
-        Sms = 16,
+        Sms = Mobile,
     }
 
     public enum Ethnicity

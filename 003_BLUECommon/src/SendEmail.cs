@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using BLUE.Abstract;
+using BLUE.Abstract.Briefcase;
 using BLUE.Abstract.Generic;
 using BLUE.DB;
+using BLUE.DB.Briefcase;
 using BLUE.DB.Generic;
+using BLUE.Global.Abstract;
 
 namespace BLUE.Common
 {
@@ -11,7 +14,8 @@ namespace BLUE.Common
     {
         /// <summary>
         /// E-mails the link of a smart form to each of the patient's addresses (loaded when none
-        /// are given). True when every one was sent.
+        /// are given), each saved as an e-mail row first, from the sending user's name and address
+        /// (which MailDAO.SendEmail checks) and under the form's name. True when every one was sent.
         /// </summary>
         public static bool SendSmartForm(int iOrgId, int iOffId, int iUserId, string iLink, int iClientId, List<Contact> iEmails, int iFormId)
         {
@@ -21,21 +25,31 @@ namespace BLUE.Common
             {
                 return false;
             }
+            User user = UserDAO.GetUserById(iUserId, iOrgId, CompactType.None, false, out err, false);
+            SmartForm form = err == null ? FormDAO.SmartFormGetById(iFormId, iOrgId, iUserId, false, out err) : null;
+            if (err != null)
+            {
+                return false;
+            }
             bool sent = true;
             foreach (Contact email in emails)
             {
-                EmailTransaction transaction = new EmailTransaction
+                EmailTransaction transaction = MailDAO.EmailTransactionSave(new EmailTransaction
                 {
                     OrgId = iOrgId,
                     UserId = iUserId,
+                    UserName = user.FullName,
+                    UserEmail = user.Email,
                     PersonId = iClientId,
                     PersonType = PeopleTypes.CLIENT,
-                    Type = EmailContentTypes.Form,
+                    Type = EmailContentTypes.PatientForm,
                     EmailAddress = email.Value,
                     RefId = iFormId,
-                    MailBody = iLink
-                };
-                sent &= MailDAO.SendEmail(transaction, out err);
+                    RefName = form == null ? "" : form.Name,
+                    MailBody = iLink,
+                    Files = new string[0]
+                }, out err);
+                sent &= err == null && MailDAO.SendEmail(transaction, out err);
             }
             return sent;
         }

@@ -57,7 +57,7 @@ namespace BLUE.Global.Abstract
         MessageQued = 39,
         MessageSent = 40,
         New = 41,
-        Open = 42,
+        Open = Active,
         PUBLISHED = 43,
         Protected = 44,
         QueueItemsSubQueued = 45,

@@ -459,7 +459,7 @@ namespace BLUE.DB.Briefcase
                     xCount = 0;
                     switch (xDec)
                     {
-                        case InAppDecisionPoints.ProFormAndDocumentAndImageAndNotePro:
+                        case InAppDecisionPoints.Has_Suite:
                             xCount =
                                 xTers.Where(
                                     x =>
@@ -467,51 +467,51 @@ namespace BLUE.DB.Briefcase
                                         x.ModRights.NotePRO).Count();
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
-                        case InAppDecisionPoints.FormPro:
+                        case InAppDecisionPoints.Has_FormPro:
                             xCount = xTers.Where(x => x.ModRights.FormPRO).Count();
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
-                        case InAppDecisionPoints.DocumentPro:
+                        case InAppDecisionPoints.Has_DocumentPro:
                             xCount = xTers.Where(x => x.ModRights.DocumentPRO.HasFlagExt(ModuleEdition.Basic)).Count();
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
-                        case InAppDecisionPoints.ImagePro:
+                        case InAppDecisionPoints.Has_ImagePro:
                             xCount = xTers.Where(x => x.ModRights.ImagePRO).Count();
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
-                        case InAppDecisionPoints.PunchClock:
+                        case InAppDecisionPoints.Has_PunchClock:
                             xCount = xTers.Where(x => x.ModRights.PunchClock).Count();
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
-                        case InAppDecisionPoints.ChartPro:
+                        case InAppDecisionPoints.Has_ChartPro:
                             xCount = xTers.Where(x => x.ModRights.ChartPRO).Count();
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
-                        case InAppDecisionPoints.NotePro:
+                        case InAppDecisionPoints.Has_NotePro:
                             xCount = xTers.Where(x => x.ModRights.NotePRO).Count();
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
-                        case InAppDecisionPoints.SchedulePro:
+                        case InAppDecisionPoints.Has_SchedulePro:
                             xCount = xTers.Where(x => x.ModRights.SchedulePRO.HasFlagExt(ScheduleModuleEdition.Basic)).Count();
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
-                        case InAppDecisionPoints.TreatmentPro:
+                        case InAppDecisionPoints.Has_Treatment:
                             xCount = xTers.Where(x => x.ModRights.TreatmentPRO.HasFlagExt(TreatmentModuleEdition.Basic)).Count();
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
-                        case InAppDecisionPoints.MessagePro:
+                        case InAppDecisionPoints.Has_MessagePro:
                             xCount = xTers.Where(x => (int)x.ModRights.MessagePRO > 0).Count();
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
-                        case InAppDecisionPoints.ProFormForThisTerminal:
+                        case InAppDecisionPoints.Term_Has_FormPro:
                             xCount = xTers.Where(x => x.ModRights.FormPRO && x.Id == iTerId).Count();
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
-                        case InAppDecisionPoints.ChairsidePro:
+                        case InAppDecisionPoints.Has_Chairside:
                             xCount = xTers.Where(x => x.ModRights.Chairside.HasFlagExt(ModuleEdition.Basic)).Count();
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
-                        case InAppDecisionPoints.WebLink:
+                        case InAppDecisionPoints.Has_Weblink:
                             xCount = xTers.Where(x => x.ModRights.WebLink).Count();
                             sb.Append(xCount > 0 ? "1" : "0");
                             break;
