@@ -238,15 +238,15 @@ namespace Enterprise.Tests
             using (var receiver = new TestData.TextReceiver(_officeId, "+15550001"))
             {
                 var boxes = Answering(DialogResult.OK, () => Generic.SendSmartForm(_orgId, _officeId, user, form, patient));
-                var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient.Id, MessageStatus.All, BroadcastItemTypes.SmartForm, out Exception err));
-                Assert.Equal(new[] { "SmartForm" }, boxes);
+                var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient.Id, MessageStatus.All, BroadcastItemTypes.SmartFormSent, out Exception err));
+                Assert.Equal(new[] { "SmartFormSent" }, boxes);
                 Assert.Equal(form + "|Medical history", item.FileNames);
                 Assert.Contains("/resourcepage.aspx?id=", item.Content);
                 Assert.Equal("\"" + item.Content + "\"", Assert.Single(receiver.Texts)["Body"]);
 
                 bool again = true;
                 boxes = Answering(DialogResult.No, () => again = Generic.SendLinkToClient(_orgId, _officeId, patient.Id, form, user, "",
-                    BroadcastItemTypes.SmartForm, ConnectNotifyReason.SmartForm, null, true));
+                    BroadcastItemTypes.SmartFormSent, ConnectNotifyReason.SmartForm, null, true));
                 Assert.False(again);
                 Assert.Equal(new[] { "Send Link" }, boxes);
                 Assert.Single(receiver.Texts);
@@ -273,10 +273,10 @@ namespace Enterprise.Tests
             {
                 using (var receiver = new TestData.TextReceiver(_officeId, "+15550002"))
                 {
-                    Assert.True(Generic.SendLinkToClientweb(_orgId, _officeId, patient, form, user, "Please sign:", "visit 3", BroadcastItemTypes.SmartForm,
+                    Assert.True(Generic.SendLinkToClientweb(_orgId, _officeId, patient, form, user, "Please sign:", "visit 3", BroadcastItemTypes.SmartFormSent,
                         ConnectNotifyReason.SmartForm, null, false));
 
-                    var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient, MessageStatus.All, BroadcastItemTypes.SmartForm, out Exception err));
+                    var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient, MessageStatus.All, BroadcastItemTypes.SmartFormSent, out Exception err));
                     Assert.Null(err);
                     Assert.StartsWith("Please sign: ", item.Content);
                     Assert.Contains("&ref=", item.Content);

@@ -248,11 +248,11 @@ namespace Enterprise.Tests
 
             Assert.True(ScheduleDAO.ListBaseUpdateStatus(green.Id, StatusType.Hidden, out Exception err));
             Assert.True(ScheduleDAO.ListBaseDelete(blue.Id, _orgId, _providerId + 1, out err));
-            var colours = ScheduleDAO.ListBaseGet(_orgId, _providerId, ListBaseTypes.ColorCodings, "34, x,2", out err);
+            var colours = ScheduleDAO.ListBaseGet(_orgId, _providerId, ListBaseTypes.ColorCodings, "1, x,2", out err);
             Assert.Null(err);
             Assert.Equal(new[] { "Surgery" }, ScheduleDAO.GetColorSchemes(_orgId, _providerId).Select(t => t.Title));
             Assert.Equal(new[] { "Surgery", "Hygiene" }, colours.Select(l => l.Name));
-            Assert.Equal("Confirmed Hidden", string.Join(" ", colours.Select(l => l.Status)));
+            Assert.Equal(new[] { (int)StatusType.Confirmed, (int)StatusType.Hidden }, colours.Select(l => (int)l.Status));
             Assert.Equal("-16776961|3", ScheduleDAO.ListBaseGetById(blue.Id, out err).Value);
 
             Assert.True(ScheduleDAO.ListBaseDelete(blue.Id, _orgId, _providerId, out err));

@@ -21,7 +21,7 @@ namespace BLUE.Common
         {
             Tools.Generic.GetLinkForFormForNewClient(iOrgId, iOffId, iUserId, iClient.Id, iFormId, null);
             var phones = iClient.Contacts.Where(c => c.Type == Abstract.ContactType.Phone).ToList();
-            SendLinkToClient(iOrgId, iOffId, iClient.Id, iFormId, iUserId, "", Abstract.BroadcastItemTypes.SmartForm, Abstract.ConnectNotifyReason.SmartForm, phones, true);
+            SendLinkToClient(iOrgId, iOffId, iClient.Id, iFormId, iUserId, "", Abstract.BroadcastItemTypes.SmartFormSent, Abstract.ConnectNotifyReason.SmartForm, phones, true);
         }
 
 
@@ -224,7 +224,7 @@ namespace BLUE.Common
             var meetingInformation = GoToMeeting.CreateGoToMeeting(iAppointment, ref err);
             if (err == null)
             {
-                retVal = CreateConnectItem(iAppointment, meetingInformation, Abstract.ConnectNotifyReason.Scheduling, out err);
+                retVal = CreateConnectItem(iAppointment, meetingInformation, Abstract.ConnectNotifyReason.CreateeConsult, out err);
             }
             return retVal;
         }
@@ -241,7 +241,7 @@ namespace BLUE.Common
                 GoToMeeting.DeleteMeeting(meetingInformation, ref err);
                 if (err == null)
                 {
-                    retVal = CreateConnectItem(iAppointment, meetingInformation, Abstract.ConnectNotifyReason.SchedulingCancel, out err);
+                    retVal = CreateConnectItem(iAppointment, meetingInformation, Abstract.ConnectNotifyReason.DeleteeConsult, out err);
                 }
             }
             return retVal;
@@ -257,7 +257,7 @@ namespace BLUE.Common
                 meetingInformation = GoToMeeting.UpdateMeeting(meetingInformation, iAppointment.AppFrom, iAppointment.AppTo, ref err);
                 if (err == null)
                 {
-                    retVal = CreateConnectItem(iAppointment, meetingInformation, Abstract.ConnectNotifyReason.SchedulingModify, out err);
+                    retVal = CreateConnectItem(iAppointment, meetingInformation, Abstract.ConnectNotifyReason.UpdateeConsult, out err);
                 }
             }
             return retVal;

@@ -136,7 +136,7 @@ SELECT d >= tfrom::date AND CASE rep_typ WHEN 1 THEN (d - tfrom::date) % 7 = 0 W
     WHEN 4 THEN (d - tfrom::date) % 28 = 0 ELSE d = tfrom::date END $$;
 
 -- The active calendars (status 1) of an office, of one provider type and provider (-1 for any). ws keeps
--- those with a confirmed schedule (status 34, what the calendar reads ask for) on the day of tfrom; wa
+-- those with a confirmed schedule (status 1, what the calendar reads ask for) on the day of tfrom; wa
 -- those with an appointment that is not cancelled starting between tfrom and tto.
 CREATE OR REPLACE FUNCTION calendarsgetfor(off_id integer, tfrom timestamp, tto timestamp, provider_typ integer, provider_id integer, ws boolean, wa boolean)
 RETURNS TABLE (id integer, off_id integer, name text, provider_full text, provider_id integer, provider_typ smallint, typ smallint, status smallint, do_show boolean)
@@ -146,7 +146,7 @@ FROM calendars c LEFT JOIN users u ON c.provider_typ = 1 AND u.id = c.provider_i
 WHERE c.off_id = calendarsgetfor.off_id AND c.status = 1
   AND (calendarsgetfor.provider_typ = -1 OR c.provider_typ = calendarsgetfor.provider_typ)
   AND (calendarsgetfor.provider_id = -1 OR c.provider_id = calendarsgetfor.provider_id)
-  AND (NOT ws OR EXISTS (SELECT 1 FROM userschedules s WHERE s.cal_id = c.id AND s.status = 34
+  AND (NOT ws OR EXISTS (SELECT 1 FROM userschedules s WHERE s.cal_id = c.id AND s.status = 1
       AND userscheduleholdson(s.tfrom, s.rep_typ, calendarsgetfor.tfrom::date)))
   AND (NOT wa OR EXISTS (SELECT 1 FROM appointments a WHERE a.cal_id = c.id AND a.status <> 4
       AND a.appfrom >= calendarsgetfor.tfrom AND a.appfrom < calendarsgetfor.tto))

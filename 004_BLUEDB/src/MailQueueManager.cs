@@ -91,10 +91,10 @@ namespace BLUE.DB
                 {
                   foreach (string filename in emailTransaction.Files)
                   {
-                    byte[] fileBytes = FileDAO.GetBytes(ResourceType.XmlFile1, 0, 0, 0, filename, false, ref er);
+                    byte[] fileBytes = FileDAO.GetBytes(ResourceType.XmlFile, 0, 0, 0, filename, false, ref er);
                     if (er == null)
                     {
-                      FileDAO.SaveFile(_socketBase1, ResourceType.XmlFile1, 0, 0, 0, filename, fileBytes, true);
+                      FileDAO.SaveFile(_socketBase1, ResourceType.XmlFile, 0, 0, 0, filename, fileBytes, true);
                     }
                   }
                 }

@@ -709,7 +709,6 @@ namespace BLUE.Global.Abstract
         PatientForm = 50,
         PatientFormPendingSignature = 51,
         Upgrade = 52,
-        XmlFile1 = 53,
         ePortfolio = 54,
     }
 

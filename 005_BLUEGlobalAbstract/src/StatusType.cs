@@ -49,7 +49,7 @@ namespace BLUE.Global.Abstract
         Booked = 31,
         Cancelled = 32,
         CheckingIn = 33,
-        Confirmed = 34,
+        Confirmed = Active,
         IMPORTED = 35,
         InProgress = 36,
         Locked = 37,
@@ -58,7 +58,7 @@ namespace BLUE.Global.Abstract
         MessageSent = 40,
         New = 41,
         Open = Active,
-        PUBLISHED = 43,
+        PUBLISHED = Active,
         Protected = 44,
         QueueItemsSubQueued = 45,
         QueueOrgInRemote = 46,
@@ -72,7 +72,7 @@ namespace BLUE.Global.Abstract
         SL = 54,
         SL_Processed = 55,
         ToSchedule = 56,
-        Undelivered = 57,
+        Undelivered = Active,
         Unverified = 58,
         /// <summary>
         /// Other names for the same states.

@@ -614,9 +614,9 @@ namespace BLUE.DB.Generic
                     {
                         switch (iNotifyReason)
                         {
-                            case ConnectNotifyReason.VideoConsult:
-                            case ConnectNotifyReason.VideoConsultUpdate:
-                            case ConnectNotifyReason.VideoConsultCancelled:
+                            case ConnectNotifyReason.CreateeConsult:
+                            case ConnectNotifyReason.UpdateeConsult:
+                            case ConnectNotifyReason.DeleteeConsult:
                                 senderId = iConnectItem.UserId;
                                 break;
                             default:
@@ -690,7 +690,7 @@ namespace BLUE.DB.Generic
                                     xOfficeName, xUrlExtension, xClient, ret, xReferral.Mobile);
                         }
                     }
-                    else if (iNotifyReason == ConnectNotifyReason.VideoConsult)
+                    else if (iNotifyReason == ConnectNotifyReason.CreateeConsult)
                     {
                         // The connect item's Val holds the meeting as JSON for all three video
                         // reasons.
@@ -718,7 +718,7 @@ namespace BLUE.DB.Generic
                             xClient, strSenderName, xOfficeName, meetingInfo,
                             strMessage);
                     }
-                    else if (iNotifyReason == ConnectNotifyReason.VideoConsultUpdate)
+                    else if (iNotifyReason == ConnectNotifyReason.UpdateeConsult)
                     {
                         MeetingInformation meetingInfo = JsonConvert.DeserializeObject<MeetingInformation>(iConnectItem.Val);
                         string strMessage =
@@ -730,7 +730,7 @@ namespace BLUE.DB.Generic
                             xClient, strSenderName, xOfficeName, meetingInfo,
                             strMessage);
                     }
-                    else if (iNotifyReason == ConnectNotifyReason.VideoConsultCancelled)
+                    else if (iNotifyReason == ConnectNotifyReason.DeleteeConsult)
                     {
                         MeetingInformation meetingInfo = JsonConvert.DeserializeObject<MeetingInformation>(iConnectItem.Val);
                         string strMessage =
@@ -1035,9 +1035,9 @@ namespace BLUE.DB.Generic
                     strSMS = ServerText.EvaluateTokens(xNode.GetContent(12), xContentToInclude, iBroadcastItem.Content,
                         xProviderName, "", xOfficeName);
                     break;
-                case ConnectNotifyReason.VideoConsult:
-                case ConnectNotifyReason.VideoConsultUpdate:
-                case ConnectNotifyReason.VideoConsultCancelled:
+                case ConnectNotifyReason.CreateeConsult:
+                case ConnectNotifyReason.UpdateeConsult:
+                case ConnectNotifyReason.DeleteeConsult:
                     // Video consult texts are fully composed by the caller, so no template is
                     // applied.
                     strSMS = xContentToInclude;
@@ -1194,9 +1194,9 @@ namespace BLUE.DB.Generic
                     xSubject = ServerText.EvaluateTokens(xNode.GetSubject(10), xContentToInclude, null, xSenderName, "", xOfficeName);
                     break;
                 }
-                case ConnectNotifyReason.VideoConsult:
-                case ConnectNotifyReason.VideoConsultUpdate:
-                case ConnectNotifyReason.VideoConsultCancelled:
+                case ConnectNotifyReason.CreateeConsult:
+                case ConnectNotifyReason.UpdateeConsult:
+                case ConnectNotifyReason.DeleteeConsult:
                     xMessage = xContentToInclude;
                     xSubject = iSubject;
                     break;
