@@ -416,10 +416,10 @@ namespace Enterprise.Tests
             int user = AddUser("Keller");
             var device = DeviceDAO.DeviceSave(new Device { OrgId = _orgId, Name = "Kiosk " + _orgId, Value1 = "lobby" }, out Exception err);
             Assert.Null(err);
-            var assignment = DeviceDAO.DeviceAssignmentSave(new DeviceAssignment { TheDevice = device, AssigneeType = PeopleTypes.USER, Assignee = new ClassBase { Id = user },
+            var assignment = DeviceDAO.DeviceAssignmentSave(new DeviceAssignment { TheDevice = device, AssigneeType = PeopleTypes.Provider, Assignee = new ClassBase { Id = user },
                 DateFrom = DateTime.Today, DateTo = DateTime.Today.AddDays(7) }, out err);
 
-            var listed = Assert.Single(DeviceDAO.DeviceAssignmentGet(_orgId, -1, (DeviceType)(-1), PeopleTypes.USER, user, DateTime.MinValue, DateTime.Today.AddYears(1), out err));
+            var listed = Assert.Single(DeviceDAO.DeviceAssignmentGet(_orgId, -1, (DeviceType)(-1), PeopleTypes.Provider, user, DateTime.MinValue, DateTime.Today.AddYears(1), out err));
             Assert.Null(err);
             Assert.Equal((assignment.Id, device.Name, "Keller"), (listed.Id, listed.TheDevice.Name, ((User)listed.Assignee).LastName));
             Assert.Null(DeviceDAO.DeviceAssignmentGet(_orgId, device.Id, (DeviceType)(-1), PeopleTypes.All, -1, DateTime.Today.AddDays(8), DateTime.Today.AddYears(1), out err));

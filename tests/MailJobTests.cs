@@ -143,7 +143,7 @@ namespace Enterprise.Tests
             MailDAO.EmailTransactionUpdTimes(_orgId, (int)link.Id, DateTime.Now.AddDays(1), DateTime.Now, DateTime.MinValue, out err);
 
             Assert.Null(err);
-            var stored = Assert.Single(MailDAO.EmailTransactionGet(_orgId, 502, PeopleTypes.ClientMale, StatusType.MessageQued, out err));
+            var stored = Assert.Single(MailDAO.EmailTransactionGet(_orgId, 502, PeopleTypes.Client, StatusType.MessageQued, out err));
             Assert.Equal(5, stored.MaxNumViews);
             Assert.Equal(2, stored.NumViewed);
             Assert.Equal("opened, opened again", stored.Notes);

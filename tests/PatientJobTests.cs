@@ -309,8 +309,8 @@ namespace Enterprise.Tests
 
             Assert.Null(err);
             Assert.Equal(new[] { created.Id, viewed.Id }, page.Select(h => h.Id));
-            Assert.Equal(HistRevActionTypes.Cancel, page[0].Rev.Type);
-            Assert.Equal(new[] { "Time_Changed", "Cancel" }, ClientDAO.HistoryRevGet(created.Id, out err).Select(r => r.Type.ToString()));
+            Assert.Equal(HistRevActionTypes.Crossed_Out, page[0].Rev.Type);
+            Assert.Equal(new[] { "Time_Changed", "Crossed_Out" }, ClientDAO.HistoryRevGet(created.Id, out err).Select(r => r.Type.ToString()));
             Assert.Equal(new[] { viewed.Id }, recent.Select(h => h.Id));
             Assert.Equal(new[] { DateTime.Today.AddDays(-3), DateTime.Today }, ClientDAO.ClientHistoryGetDates(client.Id, DateTime.Today.AddDays(-7), DateTime.Now, -1, out err));
             Assert.Equal(DateTime.Today.AddDays(-3).AddHours(9), ClientDAO.ClientHistoryGetRange(client.Id, out err)[0]);
@@ -361,7 +361,7 @@ namespace Enterprise.Tests
             Assert.True(ClientDAO.ClientHistoryUpdateNoteType(entry.Id, staff, note.Id, NoteTypes.Payment, out err));
             Assert.Equal(entry.Id, ClientDAO.HistoryItemGetId(client.Id, ActionTypes.PaymentProcessed, note.Id, out err));
             Assert.Equal(NoteTypes.Payment, ClientDAO.GetNoteById(note.Id, _orgId, staff, out err).Type);
-            Assert.Equal(HistRevActionTypes.Update, ClientDAO.HistoryRevGetLast(entry.Id, out err).Type);
+            Assert.Equal(HistRevActionTypes.Note_Type_Changed, ClientDAO.HistoryRevGetLast(entry.Id, out err).Type);
             Assert.Null(err);
         }
 
@@ -401,14 +401,14 @@ namespace Enterprise.Tests
         {
             int staff = StaffUser("Linked" + _orgId);
             var client = SavePatient("Kai", "West");
-            var link = PeopleLinkDAO.PeopleLinkSave(new PeopleLink { Id1 = staff, Id1Type = PeopleTypes.USER, Id2 = client.Id, Id2Type = PeopleTypes.CLIENT, LinkType = LinkTypes.INSURED }, false, UserId, out Exception err);
+            var link = PeopleLinkDAO.PeopleLinkSave(new PeopleLink { Id1 = staff, Id1Type = PeopleTypes.Provider, Id2 = client.Id, Id2Type = PeopleTypes.CLIENT, LinkType = LinkTypes.INSURED }, false, UserId, out Exception err);
             Assert.Equal(new[] { link.Id }, PeopleLinkDAO.GetLinksForClient(client.Id, LinkTypes.INSURED, out err).Select(l => l.Id));
             Assert.True(PeopleLinkDAO.PeopleLinkSetStatus(link.Id, StatusType.Hidden, out err));
             Assert.Empty(PeopleLinkDAO.GetLinksForClient(client.Id, LinkTypes.INSURED, out err));
 
             Assert.True(PeopleLinkDAO.SaveEPortfolioClient(staff, client.Id, out err));
             Assert.Equal(new[] { client.Id }, PeopleLinkDAO.GetEPortfolioClient(staff, out err).Select(l => l.Id2));
-            PeopleLinkDAO.PeopleLinkSave(new PeopleLink { Id1 = staff, Id1Type = PeopleTypes.USER, Id2 = client.Id, Id2Type = PeopleTypes.CLIENT, LinkType = LinkTypes.E_PORTFOLIO }, true, UserId, out err);
+            PeopleLinkDAO.PeopleLinkSave(new PeopleLink { Id1 = staff, Id1Type = PeopleTypes.Provider, Id2 = client.Id, Id2Type = PeopleTypes.CLIENT, LinkType = LinkTypes.E_PORTFOLIO }, true, UserId, out err);
             Assert.Empty(PeopleLinkDAO.GetEPortfolioClient(staff, out err));
 
             var linked = ClientDAO.GetLinkedClient(staff, LinkTypes.USER, _orgId, UserId, true, out err);

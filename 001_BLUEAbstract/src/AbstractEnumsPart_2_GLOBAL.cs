@@ -108,7 +108,7 @@ namespace BLUE.Abstract {
         INTRADERMAL = 87,
         CARDIAC = 88,
         BILIARY = 89,
-        None = 90,
+        None = NotSet,
     }; //RouteTypes
 
 
@@ -354,7 +354,7 @@ namespace BLUE.Abstract {
         Oral_Maxillofacial_Radiology,
         [System.ComponentModel.Description("Oral & Maxillofacial Surgery")]
         Oral_Maxillofacial_Surgery,
-        Undefined,
+        Undefined = None,
     } // SpecialtyUS
 
 
@@ -1138,7 +1138,6 @@ namespace BLUE.Abstract {
         TreatmentCoordinator,
         Instructor,
         Owner,
-        Admin = 12,
     } //UserTypes
 
     /// <summary>
@@ -1279,7 +1278,7 @@ namespace BLUE.Abstract {
         Before_Cleansing = 7,
         During_Cleansing = 8,
         After_Cleansing = 9,
-        None = 10,
+        None = NotSet,
     }
     /// <summary>
     /// Values are fixed from 0 to 3 and can be stored.

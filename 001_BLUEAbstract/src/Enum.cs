@@ -87,7 +87,7 @@ namespace BLUE.Abstract
         Every_30_Days,
         As_Needed,
         One_Time,
-        None,
+        None = NotSet,
     }
     public enum FurcationTypes
     {
@@ -119,8 +119,8 @@ namespace BLUE.Abstract
         Reconciliation = 3,
         FEE_AND_PAYMENT = FeeAndPayment,
         RECONCILIATION = Reconciliation,
-        SERVICE_CODES_DETAILED = 4,
-        USERS_RECONCILIATION = 5,
+        SERVICE_CODES_DETAILED = ServiceCodes,
+        USERS_RECONCILIATION = ProviderReconciliation,
     }
 
     /// <summary>
@@ -169,7 +169,7 @@ namespace BLUE.Abstract
         ServiceCode = 3,
         APPOINTMENT = Appointment,
         FEE_AND_PAYMENT = FeeAndPayment,
-        SERVICE_CODES_DETAILED = 4,
+        SERVICE_CODES_DETAILED = ServiceCode,
         SERVICE_CODE_GROUP = ServiceCodeGroup,
     }
     /// <summary>
@@ -190,10 +190,6 @@ namespace BLUE.Abstract
         Uncrossed_Out,
         Note_Type_Changed,
         Time_Changed,
-        Cancel,
-        DELETED,
-        Restore,
-        Update,
     }
     public enum ImageProFileType
     {
@@ -244,7 +240,7 @@ namespace BLUE.Abstract
         WorkPadCurrentNote,
         FillingSettings,
         AnestheticsSettings,
-        Clients = 5,
+        Clients = WorkPadPendingItems,
     }
     public enum InsCodeClassTypes
     {
@@ -598,7 +594,7 @@ namespace BLUE.Abstract
         FMSTemplateSubmitResult,
         FMSTemplateBlueprint,
         Chalk,
-        Movie,
+        Movie = Video,
     }
     public enum MessageDistributionTypes
     {
@@ -852,9 +848,9 @@ namespace BLUE.Abstract
         SeenPatient = 1,
         [System.ComponentModel.Description("Patient By History")]
         HistoryPatient = 2,
-        EXAMINED_BY_USER = 3,
-        HISTORY_IN_TIME = 4,
-        PATIENT_INFO = 5,
+        EXAMINED_BY_USER = SeenPatient,
+        HISTORY_IN_TIME = HistoryPatient,
+        PATIENT_INFO = NewPatient,
     }
     /// <summary>
     /// Numbered by position from Provider=0. Append only, so existing numbers keep their meaning.
@@ -938,12 +934,9 @@ namespace BLUE.Abstract
         [System.ComponentModel.Description("Other")]
         OtherOut = 109,
         CLIENT = Client,
-        ClientMale = 110,
         OFFICE = Office,
-        ORG = 111,
         ORGANISATION = 112,
         STUDENT = Student,
-        USER = 113,
     }
 
     /// <summary>
@@ -1102,8 +1095,6 @@ namespace BLUE.Abstract
         SK = 11,
         [System.ComponentModel.Description("Yukon")]
         YT = 12,
-        Add = 13,
-        Count = 14,
     }
     public enum PunchInSourceTypes
     {
@@ -1126,7 +1117,6 @@ namespace BLUE.Abstract
         On_Break = 4,
         On_Emergency_Leave = 5,
         adjustment =6,
-        Unknown = 7,
     }
     /// <summary>
     /// Implicit members run 0-20, ending at EduPro=20. CPTV is set to 23, so 21 and 22 are not
@@ -1178,10 +1168,7 @@ namespace BLUE.Abstract
         EduPro,
         [System.ComponentModel.Description("SPTV")]
         CPTV =  23,
-        ChairsidePRO = 24,
         MessagePRO = MessagePro,
-        PRO = 25,
-        WebLinkPRO = 26,
     }
     public enum PurchaseType
     {
@@ -1223,9 +1210,7 @@ namespace BLUE.Abstract
         NoteTemplate,
         Image,
         TemplateForm,
-        NOTE,
-        PatientForm,
-        PatientFormEmailed_PendingSignature,
+        PatientFormEmailed_PendingSignature = 9,
     }
     public enum ReferralReason
     {

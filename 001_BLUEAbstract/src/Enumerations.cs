@@ -301,7 +301,7 @@ namespace BLUE.Abstract
         None = 0,
         Simple = 1,
         Complex = 2,
-        FillingDetailTypeUnknown = 3,
+        FillingDetailTypeUnknown = All,
     }
 
     /// <summary>
@@ -655,7 +655,7 @@ namespace BLUE.Abstract
         ResendPassword = 1,
         ShareInviteCombo = 2,
         Connect = 3,
-        Initial = 4,
+        Initial = Invite,
         Reimburse = 5,
         ResendInvitationSameDay = 6,
     }

@@ -452,7 +452,7 @@ namespace BLUE.Abstract
     CancelNote = 11,
     eConsult = 12,
     TreatmentType = 13,
-    NewAppointment = 14,
+    NewAppointment = Created,
   }
 
   public enum AppDayViewMode

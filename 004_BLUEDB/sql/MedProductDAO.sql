@@ -104,7 +104,7 @@ END $$;
 
 -- The properties of the organisation (and the shared ones of org 0) that the user made or that are
 -- visible to all. -1 disables the product, linked property, user, type, view and status filters; an empty
--- value disables the value filter, and -1 or FillingDetailTypeUnknown (3) the detail type filter.
+-- value disables the value filter, and -1 (All, or FillingDetailTypeUnknown) the detail type filter.
 -- Org, view and status come as text.
 CREATE OR REPLACE FUNCTION medproductpropertiesget_20170921(medproduct_id integer, org_id text, user_id integer, med_typ integer, view_typ text,
     status text, propertyvalue text, detail_typ integer, mpp_id integer)
@@ -121,7 +121,7 @@ BEGIN
       AND (view_typ::integer = -1 OR p.view_typ = view_typ::integer)
       AND (status::integer = -1 OR p.status = status::integer)
       AND (coalesce(propertyvalue, '') = '' OR p.val = propertyvalue)
-      AND (detail_typ IN (-1, 3) OR p.detail_typ = detail_typ)
+      AND (detail_typ = -1 OR p.detail_typ = detail_typ)
     ORDER BY p.id;
 END $$;
 

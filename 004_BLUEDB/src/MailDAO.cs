@@ -57,7 +57,7 @@ namespace BLUE.DB { public class MailDAO {
 		xEmailTrx.TimeToBeSend = DateTime.Now;
 		xEmailTrx.TimeContentExpires = DateTime.Now.AddDays(3);
 		xEmailTrx.MaxNumViews = 5;
-		xEmailTrx.PersonType = PeopleTypes.ClientMale;
+		xEmailTrx.PersonType = PeopleTypes.Client;
 		xEmailTrx.OrgId = iOrgId;
 		xEmailTrx.UserId = iUserId;
 		xEmailTrx.Status = StatusType.MessageQued;
@@ -217,7 +217,7 @@ namespace BLUE.DB { public class MailDAO {
 							switch (iEmailTrx.RefType) {
 								case ReferenceTypes.PatientFormEmailed_PendingSignature:
 									xResourceReq = new ResourceRequest(ResourceType.PatientFormPendingSignature, iEmailTrx.OrgId, 0, iEmailTrx.PersonId, iEmailTrx.Files[0]); break;
-								case ReferenceTypes.PatientForm:
+								case ReferenceTypes.ClientForm:
 									xResourceReq = new ResourceRequest(ResourceType.PatientForm, iEmailTrx.OrgId, 0, -1, iEmailTrx.Files[0], false, true, true); break;
 							}
 							string xPath = FileDAO.GetFile(xResourceReq);

@@ -268,7 +268,7 @@ namespace BLUE.Abstract.Generic
         /// </summary>
         public override string ToString()
         {
-            if (ClsPunchTyp != PunchInTypes.Unknown)
+            if (ClsPunchTyp != PunchInTypes.Not_Set)
             {
                 return ClsPunchTyp.ToString();
             }

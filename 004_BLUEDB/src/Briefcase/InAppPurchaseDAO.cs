@@ -106,7 +106,7 @@ namespace BLUE.DB.Briefcase
                     switch (xSelection.PSelection)
                     {
                         //this is one stop shopping
-                        case PurchaseSelection.PRO:
+                        case PurchaseSelection.Suite:
                             EnableTerminals(xTerminals, xSb, "DocumentPRO");
                             EnableTerminals(xTerminals, xSb, "FormPRO");
                             EnableTerminals(xTerminals, xSb, "ImagePRO");
@@ -142,13 +142,13 @@ namespace BLUE.DB.Briefcase
                         case PurchaseSelection.Referral:
                             EnableTerminals(xTerminals, xSb, "Referral");
                             break;
-                        case PurchaseSelection.WebLinkPRO:
+                        case PurchaseSelection.Weblink:
                             EnableTerminals(xTerminals, xSb, "WebLink");
                             break;
                         case PurchaseSelection.MessagePRO:
                             EnableTerminals(xTerminals, xSb, "MessagePRO");
                             break;
-                        case PurchaseSelection.ChairsidePRO:
+                        case PurchaseSelection.Chairside:
                             EnableTerminals(xTerminals, xSb, "Chairside");
                             break;
                     }

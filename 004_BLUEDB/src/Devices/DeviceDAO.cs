@@ -519,7 +519,7 @@ namespace BLUE.DB.Devices
             {
               myDeviceAssignment.Assignee = BLUE.DB.Generic.ClientDAO.GetClient(myDeviceAssignment.Assignee.Id, -10, false, false, false, false, -1, out ioErr);
             }
-            else if (myDeviceAssignment.AssigneeType == PeopleTypes.USER)
+            else if (myDeviceAssignment.AssigneeType == PeopleTypes.Provider)
             {
               myDeviceAssignment.Assignee = BLUE.DB.Generic.UserDAO.GetUserById(myDeviceAssignment.Assignee.Id, -1, CompactType.COMPACT, out ioErr, true);
             }
@@ -590,7 +590,7 @@ namespace BLUE.DB.Devices
           {
             myDeviceAssignment.Assignee = BLUE.DB.Generic.ClientDAO.GetClient(myDeviceAssignment.Assignee.Id, -10, false, false, false, false, -1, out ioErr);
           }
-          else if (myDeviceAssignment.AssigneeType == PeopleTypes.USER)
+          else if (myDeviceAssignment.AssigneeType == PeopleTypes.Provider)
           {
             myDeviceAssignment.Assignee = BLUE.DB.Generic.UserDAO.GetUserById(myDeviceAssignment.Assignee.Id, -1, CompactType.COMPACT, out ioErr, true);
           }
@@ -659,7 +659,7 @@ namespace BLUE.DB.Devices
           {
             myDeviceAssignment.Assignee = BLUE.DB.Generic.ClientDAO.GetClient(myDeviceAssignment.Assignee.Id, -10, false, false, false, false, -1, out ioErr);
           }
-          else if (myDeviceAssignment.AssigneeType == PeopleTypes.USER)
+          else if (myDeviceAssignment.AssigneeType == PeopleTypes.Provider)
           {
             myDeviceAssignment.Assignee = BLUE.DB.Generic.UserDAO.GetUserById(myDeviceAssignment.Assignee.Id, -1, CompactType.COMPACT, out ioErr, true);
           }

@@ -398,13 +398,13 @@ namespace BLUE.DB.Generic
                 }
 
                 // Only a successful status change on the owning record gets a revision row; a
-                // failed or unsupported type leaves the history unchanged, so no Cancel or Restore
-                // appears without a real change.
+                // failed or unsupported type leaves the history unchanged, so no Crossed_Out or
+                // Uncrossed_Out appears without a real change.
                 if (retVal)
                 {
-                    // Any status other than Cancelled is logged as Restore, so a new StatusType
+                    // Any status other than Cancelled is logged as Uncrossed_Out, so a new StatusType
                     // value reaching here would be recorded as a restore.
-                    retVal = HistoryRevRecord(histId, userId, statusType == StatusType.Cancelled ? HistRevActionTypes.Cancel : HistRevActionTypes.Restore, out iErr);
+                    retVal = HistoryRevRecord(histId, userId, statusType == StatusType.Cancelled ? HistRevActionTypes.Crossed_Out : HistRevActionTypes.Uncrossed_Out, out iErr);
                 }
             }
 
@@ -471,7 +471,7 @@ namespace BLUE.DB.Generic
                     // This overwrites the result of the action update, so the return value
                     // reflects only the revision insert; a failed action update with a successful
                     // insert still returns true and its error is replaced.
-                    retVal = HistoryRevRecord(histId, userId, HistRevActionTypes.Update, out iErr);
+                    retVal = HistoryRevRecord(histId, userId, HistRevActionTypes.Note_Type_Changed, out iErr);
                 }
             }
 

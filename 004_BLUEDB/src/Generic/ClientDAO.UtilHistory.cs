@@ -757,10 +757,10 @@ namespace BLUE.DB.Generic
                     case ActionTypes.OPEN_SERIES:
                     case ActionTypes.OPEN_SCENE:
                         // For opened presentations, series and scenes the revision decides the
-                        // status: a DELETED revision shows the entry as canceled, any other
+                        // status: a Crossed_Out revision shows the entry as canceled, any other
                         // revision as published.
                         if (tmpObj.Rev != null)
-                            tmpObj.Status = tmpObj.Rev.Type == HistRevActionTypes.DELETED ? StatusType.CANCELED : StatusType.PUBLISHED;
+                            tmpObj.Status = tmpObj.Rev.Type == HistRevActionTypes.Crossed_Out ? StatusType.CANCELED : StatusType.PUBLISHED;
                         break;
                     case ActionTypes.BROADCAST_SMS_SENT:
                     case ActionTypes.BROADCAST_SMS_READ:

@@ -221,9 +221,9 @@ namespace BLUE.DB.Generic
                         {
                             switch (insPL.Id1Type)
                             {
-                                case PeopleTypes.USER: insPL.Id1Value = UserDAO.GetUsersNameById(insPL.Id1, out iErr); break;
+                                case PeopleTypes.Provider: insPL.Id1Value = UserDAO.GetUsersNameById(insPL.Id1, out iErr); break;
                                 case PeopleTypes.CLIENT: insPL.Id1Value = ClientDAO.GetClientNameById(insPL.Id1, out iErr); break;
-                                case PeopleTypes.ORG: insPL.Id1Value = OrganizationDAO.OrganizationGetById(insPL.Id1, false, out iErr, true).Name; break;
+                                case PeopleTypes.Organization: insPL.Id1Value = OrganizationDAO.OrganizationGetById(insPL.Id1, false, out iErr, true).Name; break;
                                 case PeopleTypes.OFFICE: insPL.Id1Value = OfficeDAO.GetOfficeNameById(insPL.Id1, out iErr); break;
                             }
                         }
@@ -231,9 +231,9 @@ namespace BLUE.DB.Generic
                         {
                             switch (insPL.Id2Type)
                             {
-                                case PeopleTypes.USER: insPL.Id2Value = UserDAO.GetUsersNameById(insPL.Id2, out iErr); break;
+                                case PeopleTypes.Provider: insPL.Id2Value = UserDAO.GetUsersNameById(insPL.Id2, out iErr); break;
                                 case PeopleTypes.CLIENT: insPL.Id2Value = ClientDAO.GetClientNameById(insPL.Id2, out iErr); break;
-                                case PeopleTypes.ORG: insPL.Id2Value = OrganizationDAO.OrganizationGetById(insPL.Id2, false, out iErr, true).Name; break;
+                                case PeopleTypes.Organization: insPL.Id2Value = OrganizationDAO.OrganizationGetById(insPL.Id2, false, out iErr, true).Name; break;
                                 case PeopleTypes.OFFICE: insPL.Id2Value = OfficeDAO.GetOfficeNameById(insPL.Id2, out iErr); break;
                                 // A student who cannot be found leaves a null name rather than
                                 // throwing.
@@ -358,9 +358,9 @@ namespace BLUE.DB.Generic
                         {
                             switch (theResult.Id1Type)
                             {
-                                case PeopleTypes.USER: theResult.Id1Value = UserDAO.GetUsersNameById(theResult.Id1, out iErr); break;
+                                case PeopleTypes.Provider: theResult.Id1Value = UserDAO.GetUsersNameById(theResult.Id1, out iErr); break;
                                 case PeopleTypes.CLIENT: theResult.Id1Value = ClientDAO.GetClientNameById(theResult.Id1, out iErr); break;
-                                case PeopleTypes.ORG: theResult.Id1Value = OrganizationDAO.OrganizationGetById(theResult.Id1, false, out iErr, true).Name; break;
+                                case PeopleTypes.Organization: theResult.Id1Value = OrganizationDAO.OrganizationGetById(theResult.Id1, false, out iErr, true).Name; break;
                                 case PeopleTypes.OFFICE: theResult.Id1Value = OfficeDAO.GetOfficeNameById(theResult.Id1, out iErr); break;
                             }
                         }
@@ -368,9 +368,9 @@ namespace BLUE.DB.Generic
                         {
                             switch(theResult.Id2Type)
                             {
-                                case PeopleTypes.USER: theResult.Id2Value = UserDAO.GetUsersNameById(theResult.Id2, out iErr); break;
+                                case PeopleTypes.Provider: theResult.Id2Value = UserDAO.GetUsersNameById(theResult.Id2, out iErr); break;
                                 case PeopleTypes.CLIENT: theResult.Id2Value = ClientDAO.GetClientNameById(theResult.Id2, out iErr); break;
-                                case PeopleTypes.ORG: theResult.Id2Value = OrganizationDAO.OrganizationGetById(theResult.Id2, false, out iErr, true).Name; break;
+                                case PeopleTypes.Organization: theResult.Id2Value = OrganizationDAO.OrganizationGetById(theResult.Id2, false, out iErr, true).Name; break;
                                 case PeopleTypes.OFFICE: theResult.Id2Value = OfficeDAO.GetOfficeNameById(theResult.Id2, out iErr); break;
                                 case PeopleTypes.STUDENT: theResult.Id2Value = UserDAO.StudentGetById(theResult.Id2, out iErr)?.FullName; break;
                                 default:
@@ -474,9 +474,9 @@ namespace BLUE.DB.Generic
                         {
                             switch (insPL.Id1Type)
                             {
-                                case PeopleTypes.USER: insPL.Id1Value = UserDAO.GetUsersNameById(insPL.Id1, out iErr); break;
+                                case PeopleTypes.Provider: insPL.Id1Value = UserDAO.GetUsersNameById(insPL.Id1, out iErr); break;
                                 case PeopleTypes.CLIENT: insPL.Id1Value = ClientDAO.GetClientNameById(insPL.Id1, out iErr); break;
-                                case PeopleTypes.ORG: insPL.Id1Value = OrganizationDAO.OrganizationGetById(insPL.Id1, false, out iErr, true).Name; break;
+                                case PeopleTypes.Organization: insPL.Id1Value = OrganizationDAO.OrganizationGetById(insPL.Id1, false, out iErr, true).Name; break;
                                 case PeopleTypes.OFFICE: insPL.Id1Value = OfficeDAO.GetOfficeNameById(insPL.Id1, out iErr); break;
                             }
                         }
@@ -484,9 +484,9 @@ namespace BLUE.DB.Generic
                         {
                             switch (insPL.Id2Type)
                             {
-                                case PeopleTypes.USER: insPL.Id2Value = UserDAO.GetUsersNameById(insPL.Id2, out iErr); break;
+                                case PeopleTypes.Provider: insPL.Id2Value = UserDAO.GetUsersNameById(insPL.Id2, out iErr); break;
                                 case PeopleTypes.CLIENT: insPL.Id2Value = ClientDAO.GetClientNameById(insPL.Id2, out iErr); break;
-                                case PeopleTypes.ORG: insPL.Id2Value = OrganizationDAO.OrganizationGetById(insPL.Id2, false, out iErr, true).Name; break;
+                                case PeopleTypes.Organization: insPL.Id2Value = OrganizationDAO.OrganizationGetById(insPL.Id2, false, out iErr, true).Name; break;
                                 case PeopleTypes.OFFICE: insPL.Id2Value = OfficeDAO.GetOfficeNameById(insPL.Id2, out iErr); break;
                                 case PeopleTypes.STUDENT: insPL.Id2Value = UserDAO.StudentGetById(insPL.Id2, out iErr)?.FullName; break;
                                 default:
@@ -594,9 +594,9 @@ namespace BLUE.DB.Generic
                         {
                             switch (insPL.Id1Type)
                             {
-                                case PeopleTypes.USER: insPL.Id1Value = UserDAO.GetUsersNameById(insPL.Id1, out iErr); break;
+                                case PeopleTypes.Provider: insPL.Id1Value = UserDAO.GetUsersNameById(insPL.Id1, out iErr); break;
                                 case PeopleTypes.CLIENT: insPL.Id1Value = ClientDAO.GetClientNameById(insPL.Id1, out iErr); break;
-                                case PeopleTypes.ORG: insPL.Id1Value = OrganizationDAO.OrganizationGetById(insPL.Id1, false, out iErr, true).Name; break;
+                                case PeopleTypes.Organization: insPL.Id1Value = OrganizationDAO.OrganizationGetById(insPL.Id1, false, out iErr, true).Name; break;
                                 case PeopleTypes.OFFICE: insPL.Id1Value = OfficeDAO.GetOfficeNameById(insPL.Id1, out iErr); break;
                             }
                         }
@@ -604,9 +604,9 @@ namespace BLUE.DB.Generic
                         {
                             switch (insPL.Id2Type)
                             {
-                                case PeopleTypes.USER: insPL.Id2Value = UserDAO.GetUsersNameById(insPL.Id2, out iErr); break;
+                                case PeopleTypes.Provider: insPL.Id2Value = UserDAO.GetUsersNameById(insPL.Id2, out iErr); break;
                                 case PeopleTypes.CLIENT: insPL.Id2Value = ClientDAO.GetClientNameById(insPL.Id2, out iErr); break;
-                                case PeopleTypes.ORG: insPL.Id2Value = OrganizationDAO.OrganizationGetById(insPL.Id2, false, out iErr, true).Name; break;
+                                case PeopleTypes.Organization: insPL.Id2Value = OrganizationDAO.OrganizationGetById(insPL.Id2, false, out iErr, true).Name; break;
                                 case PeopleTypes.OFFICE: insPL.Id2Value = OfficeDAO.GetOfficeNameById(insPL.Id2, out iErr); break;
                                 case PeopleTypes.STUDENT: insPL.Id2Value = UserDAO.StudentGetById(insPL.Id2, out iErr)?.FullName; break;
                                 default:
@@ -743,9 +743,9 @@ namespace BLUE.DB.Generic
                         {
                             switch (insPL.Id1Type)
                             {
-                                case PeopleTypes.USER: insPL.Id1Value = UserDAO.GetUsersNameById(insPL.Id1, out iErr); break;
+                                case PeopleTypes.Provider: insPL.Id1Value = UserDAO.GetUsersNameById(insPL.Id1, out iErr); break;
                                 case PeopleTypes.CLIENT: insPL.Id1Value = ClientDAO.GetClientNameById(insPL.Id1, out iErr); break;
-                                case PeopleTypes.ORG: insPL.Id1Value = OrganizationDAO.OrganizationGetById(insPL.Id1, false, out iErr, true).Name; break;
+                                case PeopleTypes.Organization: insPL.Id1Value = OrganizationDAO.OrganizationGetById(insPL.Id1, false, out iErr, true).Name; break;
                                 case PeopleTypes.OFFICE: insPL.Id1Value = OfficeDAO.GetOfficeNameById(insPL.Id1, out iErr); break;
                             }
                         }
@@ -753,9 +753,9 @@ namespace BLUE.DB.Generic
                         {
                             switch (insPL.Id2Type)
                             {
-                                case PeopleTypes.USER: insPL.Id2Value = UserDAO.GetUsersNameById(insPL.Id2, out iErr); break;
+                                case PeopleTypes.Provider: insPL.Id2Value = UserDAO.GetUsersNameById(insPL.Id2, out iErr); break;
                                 case PeopleTypes.CLIENT: insPL.Id2Value = ClientDAO.GetClientNameById(insPL.Id2, out iErr); break;
-                                case PeopleTypes.ORG: insPL.Id2Value = OrganizationDAO.OrganizationGetById(insPL.Id2, false, out iErr, true).Name; break;
+                                case PeopleTypes.Organization: insPL.Id2Value = OrganizationDAO.OrganizationGetById(insPL.Id2, false, out iErr, true).Name; break;
                                 case PeopleTypes.OFFICE: insPL.Id2Value = OfficeDAO.GetOfficeNameById(insPL.Id2, out iErr); break;
                                 case PeopleTypes.STUDENT: insPL.Id2Value = UserDAO.StudentGetById(insPL.Id2, out iErr)?.FullName; break;
                                 default:
@@ -873,7 +873,7 @@ namespace BLUE.DB.Generic
         {
             ioErr = null;
             List<PeopleLink> theResult = new List<PeopleLink>();
-            var theLinks = GetLinksByLinkType(iUserId, PeopleTypes.USER, iLinkType, out ioErr);
+            var theLinks = GetLinksByLinkType(iUserId, PeopleTypes.Provider, iLinkType, out ioErr);
             if (theLinks != null)
             {
                 foreach (var _link in theLinks)
@@ -899,7 +899,7 @@ namespace BLUE.DB.Generic
 
             PeopleLink thePeopleLink = new PeopleLink();
             thePeopleLink.Id1 = iUserId;
-            thePeopleLink.Id1Type = PeopleTypes.USER;
+            thePeopleLink.Id1Type = PeopleTypes.Provider;
             thePeopleLink.Id2 = iClientId;
             thePeopleLink.Id2Type = PeopleTypes.CLIENT;
             thePeopleLink.LinkType = iLinkType;

@@ -56,7 +56,7 @@ namespace BLUE.DB.Generic
             var xUser = GetUserByIdWithDict(iUserId, AppProperties.OrgId, CompactType.None, out xErr);
 
             // return sender id if Doctor or Admin
-            if (xUser.UserType == UserTypes.Doctor || xUser.UserType == UserTypes.Admin)
+            if (xUser.UserType == UserTypes.Doctor || xUser.UserType == UserTypes.OfficeAdministrator)
                 return iUserId;
 
             if (iClient.ProviderList.Count > 0)
@@ -64,8 +64,8 @@ namespace BLUE.DB.Generic
                 if (iClient.ProviderList.Where(x => x.UserType == UserTypes.Doctor).Count() > 0)
                     return iClient.ProviderList.Where(x => x.UserType == UserTypes.Doctor).First().UserId;
 
-                if (iClient.ProviderList.Where(x => x.UserType == UserTypes.Admin).Count() > 0)
-                    return iClient.ProviderList.Where(x => x.UserType == UserTypes.Admin).First().UserId;
+                if (iClient.ProviderList.Where(x => x.UserType == UserTypes.OfficeAdministrator).Count() > 0)
+                    return iClient.ProviderList.Where(x => x.UserType == UserTypes.OfficeAdministrator).First().UserId;
 
                 return 2;
             }
