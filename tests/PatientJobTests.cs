@@ -315,9 +315,9 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { DateTime.Today.AddDays(-3), DateTime.Today }, ClientDAO.ClientHistoryGetDates(client.Id, DateTime.Today.AddDays(-7), DateTime.Now, -1, out err));
             Assert.Equal(DateTime.Today.AddDays(-3).AddHours(9), ClientDAO.ClientHistoryGetRange(client.Id, out err)[0]);
             Assert.Equal(created.Id, ClientDAO.HistoryItemGetId(client.Id, ActionTypes.ItemCreate, -1, out err));
-            Assert.Equal(new[] { viewed.Id }, ClientDAO.ClientHistoryGetByOffId(_orgId, 0, client.Id, "347, x", out err).Select(h => h.Id));
+            Assert.Equal(new[] { viewed.Id }, ClientDAO.ClientHistoryGetByOffId(_orgId, 0, client.Id, "1, x", out err).Select(h => h.Id));
             Assert.Equal(new[] { client.Id }, ClientDAO.ClientsWithHistoryGet(_orgId, -1, DateTime.Today, DateTime.Now, staff, out err).Select(c => c.Id));
-            Assert.Equal(new[] { viewed.Id }, UserDAO.UserHistoryGet(staff, _orgId, 1, DateTime.Today, DateTime.Now, "347", out err).Select(h => h.Id));
+            Assert.Equal(new[] { viewed.Id }, UserDAO.UserHistoryGet(staff, _orgId, 1, DateTime.Today, DateTime.Now, "1", out err).Select(h => h.Id));
             Assert.Equal(2, UserDAO.UserHistoryGetDates(staff, DateTime.Today.AddDays(-7), DateTime.Now, out err).Count);
             var report = HistoryReportDAO.HistoryReportGet(_orgId, -1, -2, DateTime.Today, DateTime.Now.AddMinutes(1), ActionTypes.Viewed, out err);
             Assert.Equal((staff, 1, 1), (report.Single().ObjId, report[0].Count, report[0].Count2));

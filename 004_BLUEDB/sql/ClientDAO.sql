@@ -307,10 +307,10 @@ BEGIN
     ORDER BY n.id;
 END $$;
 
--- The patients the users of the list viewed (VIEW, 346) from tfrom to tto.
+-- The patients the users of the list viewed (VIEW = Patient_Viewed, 16) from tfrom to tto.
 CREATE OR REPLACE FUNCTION userclientseen(org_id integer, off_id integer, user_id text, tfrom timestamp, tto timestamp, ramz text)
 RETURNS SETOF cclientnamed LANGUAGE sql STABLE AS $$
-SELECT * FROM clientswithhistory($1, $2, $3, $4, $5, $6, 346) $$;
+SELECT * FROM clientswithhistory($1, $2, $3, $4, $5, $6, 16) $$;
 
 CREATE OR REPLACE FUNCTION clientgetbyhistory(org_id integer, off_id integer, user_id text, tfrom timestamp, tto timestamp, ramz text)
 RETURNS SETOF cclientnamed LANGUAGE sql STABLE AS $$
