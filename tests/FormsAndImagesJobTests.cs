@@ -216,7 +216,7 @@ namespace Enterprise.Tests
 
             var copy = ClientImageDAO.ClientImageCopyToPortfolio(source.Id, _orgId, 7, _clientId, 5, out Exception err);
 
-            int dest = ClientDAO.GetLinkedClientId(_userId, LinkTypes.HasPortfolio, _orgId, 7, false, out err);
+            int dest = ClientDAO.GetLinkedClientId(_userId, LinkTypes.EPortfolio, _orgId, 7, false, out err);
             Assert.Equal(dest, copy.ClientId);
             Assert.NotEqual(file, copy.FirstFile);
             Assert.Equal(new byte[] { 1, 2, 3 }, FileDAO.GetBytesLocal(ResourceType.ePortfolio, _orgId, -1, dest, copy.FirstFile));

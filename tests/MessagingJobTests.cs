@@ -48,7 +48,7 @@ namespace Enterprise.Tests
             {
                 c.DefOffice.Id = _officeId;
                 if (iMobile != null)
-                    c.Contacts.Add(new Contact(-1, ContactType.Phone, iMobile));
+                    c.Contacts.Add(new Contact(-1, ContactType.Mobile, iMobile));
                 if (iEmail != null)
                     c.Contacts.Add(new Contact(-1, ContactType.Email, iEmail));
             }).Id;
@@ -217,13 +217,13 @@ namespace Enterprise.Tests
             {
                 bool sent = false;
                 var boxes = Answering(DialogResult.OK, () => sent = Generic.SendLinkToClient(_orgId, _officeId, patient, "Tell us how we did: https://survey.example/1",
-                    BroadcastItemTypes.Survey, ConnectNotifyReason.Survey, null, false));
+                    BroadcastItemTypes.SurveySent, ConnectNotifyReason.Survey, null, false));
 
                 Assert.True(sent);
                 Assert.Equal(new[] { "Survey" }, boxes);
                 var text = Assert.Single(receiver.Texts);
                 Assert.Equal(new[] { "+15550001", "555-0199", "\"Tell us how we did: https://survey.example/1\"" }, new[] { text["From"], text["To"], text["Body"] });
-                var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient, MessageStatus.All, BroadcastItemTypes.Survey, out Exception err));
+                var item = Assert.Single(BroadcastDAO.GetItemByType(_orgId, _officeId, patient, MessageStatus.All, BroadcastItemTypes.SurveySent, out Exception err));
                 Assert.Equal("Tell us how we did: https://survey.example/1", item.Content);
             }
         }
@@ -234,7 +234,7 @@ namespace Enterprise.Tests
             int user = AddUser("Sam", "Sender");
             int form = SaveForm("Medical history", SmartFormType.Client).Id;
             var patient = new Client { Id = AddPatient("Jane", "Doe", "555-0199") };
-            patient.Contacts.Add(new Contact(1, ContactType.Phone, "555-0199"));
+            patient.Contacts.Add(new Contact(1, ContactType.Mobile, "555-0199"));
             using (var receiver = new TestData.TextReceiver(_officeId, "+15550001"))
             {
                 var boxes = Answering(DialogResult.OK, () => Generic.SendSmartForm(_orgId, _officeId, user, form, patient));
@@ -252,7 +252,7 @@ namespace Enterprise.Tests
                 Assert.Single(receiver.Texts);
 
                 int noPhone = AddPatient("Joe", "Roe");
-                boxes = Answering(DialogResult.OK, () => again = Generic.SendLinkToClient(_orgId, _officeId, noPhone, "Survey", BroadcastItemTypes.Survey,
+                boxes = Answering(DialogResult.OK, () => again = Generic.SendLinkToClient(_orgId, _officeId, noPhone, "Survey", BroadcastItemTypes.SurveySent,
                     ConnectNotifyReason.Survey, null, false));
                 Assert.False(again);
                 Assert.Equal(new[] { "No Mobile Number" }, boxes);
@@ -525,7 +525,7 @@ namespace Enterprise.Tests
             int sam = AddStudent("Sam", course, 2, 0);
             SaveItem(ConnectItemTypes.Assignment, sue, -1, course, "Old task", DateTime.Today.AddDays(-9), DateTime.Today.AddDays(-2));
             var today = SaveItem(ConnectItemTypes.Attendance, sue, -1, course, "2", DateTime.Today, DateTime.Today);
-            SaveItem(ConnectItemTypes.Parking, sue, -1, -1, "Lot B", DateTime.Today, DateTime.Today);
+            SaveItem(ConnectItemTypes.ParkingLot, sue, -1, -1, "Lot B", DateTime.Today, DateTime.Today);
 
             Assert.Empty(UserDAO.SearchAssigned(_orgId, -1, -1, "", StatusType.All, course, 2, out Exception err));
             Assert.Equal(new[] { "Sue" }, UserDAO.SearchAssigned(_orgId, _officeId, -1, "", StatusType.All, course, -1, out err).Select(u => u.FirstName));

@@ -356,7 +356,7 @@ namespace Enterprise.Tests
             byte[] scan = Encoding.UTF8.GetBytes("scan " + _orgId);
             // A network terminal holds the file and queues it through the server's web API.
             FileDAO.SaveBytesLocal(ResourceType.ClientImage, _orgId, 1, 2, filename, scan);
-            MediaQueue queued = Queue(terminalId, filename, StatusType.Undelivered);
+            MediaQueue queued = Queue(terminalId, filename, StatusType.Active);
             Assert.True(Served("web QueueDAO/MediaQueueSave"));
 
             OnTheOfficeServer();
@@ -402,10 +402,10 @@ namespace Enterprise.Tests
         {
             OnTheOfficeServer();
             int terminalId = Ids.Next(1000, int.MaxValue);
-            MediaQueue gone = Queue(terminalId, "gone" + _orgId + ".jpg", StatusType.Undelivered);
-            MediaQueue nested = Queue(terminalId, "", StatusType.Undelivered);
+            MediaQueue gone = Queue(terminalId, "gone" + _orgId + ".jpg", StatusType.Active);
+            MediaQueue nested = Queue(terminalId, "", StatusType.Active);
             FileDAO.SaveBytesLocal(ResourceType.ClientImage, _orgId, 1, 2, "other" + _orgId + ".jpg", new byte[] { 1 });
-            MediaQueue otherTerminal = Queue(terminalId + 1, "other" + _orgId + ".jpg", StatusType.Undelivered);
+            MediaQueue otherTerminal = Queue(terminalId + 1, "other" + _orgId + ".jpg", StatusType.Active);
             MediaQueue received = Queue(terminalId, "other" + _orgId + ".jpg", StatusType.Received);
 
             using (var queue = new QueueBase(_orgId, 1, terminalId, false, null))
@@ -417,7 +417,7 @@ namespace Enterprise.Tests
 
             Assert.Equal(StatusType.Deleted, StatusOf(gone));
             Assert.Equal(StatusType.QueueItemsSubQueued, StatusOf(nested));
-            Assert.Equal(StatusType.Undelivered, StatusOf(otherTerminal));
+            Assert.Equal(StatusType.Active, StatusOf(otherTerminal));
             Assert.Equal(StatusType.Received, StatusOf(received));
             Assert.False(Served("web Upload"));
         }
@@ -429,7 +429,7 @@ namespace Enterprise.Tests
             int terminalId = Ids.Next(1000, int.MaxValue);
             string filename = "scan" + _orgId + ".jpg";
             FileDAO.SaveBytesLocal(ResourceType.ClientImage, _orgId, 1, 2, filename, new byte[] { 1, 2 });
-            MediaQueue queued = Queue(terminalId, filename, StatusType.Undelivered);
+            MediaQueue queued = Queue(terminalId, filename, StatusType.Active);
             DateTime start = DateTime.Now.AddSeconds(-1);
             StopServer();
 
@@ -438,7 +438,7 @@ namespace Enterprise.Tests
                 queue.UpdateQueues();
                 Assert.True(WaitFor(() => Directory.GetFiles(FilePaths.LogDir, "log_*.xml").Where(f => File.GetLastWriteTime(f) >= start)
                     .Any(f => File.ReadAllText(f).Contains("<src>ImageRelayer</src>"))));
-                Assert.Equal(StatusType.Undelivered, StatusOf(queued));
+                Assert.Equal(StatusType.Active, StatusOf(queued));
 
                 StartServer();
                 queue.UpdateQueues();
@@ -451,15 +451,15 @@ namespace Enterprise.Tests
         {
             OnTheOfficeServer();
             int terminalId = Ids.Next(1000, int.MaxValue);
-            MediaQueue first = Queue(terminalId, "first" + _orgId + ".jpg", StatusType.Undelivered);
-            MediaQueue second = Queue(terminalId, "second" + _orgId + ".jpg", StatusType.Undelivered);
+            MediaQueue first = Queue(terminalId, "first" + _orgId + ".jpg", StatusType.Active);
+            MediaQueue second = Queue(terminalId, "second" + _orgId + ".jpg", StatusType.Active);
 
             Assert.True(QueueDAO.UpdatePriority(second.Id, PriorityTypes.High, out Exception err));
-            Assert.Equal(new[] { second.Id, first.Id }, QueueDAO.GetByStatus(_orgId, StatusType.Undelivered, out err).Select(q => q.Id));
+            Assert.Equal(new[] { second.Id, first.Id }, QueueDAO.GetByStatus(_orgId, StatusType.Active, out err).Select(q => q.Id));
             Assert.True(QueueDAO.UpdateTerminalId(first.Id, terminalId + 1, terminalId, out err));
 
             Assert.Null(err);
-            Assert.Equal(new[] { second.Id }, QueueDAO.GetByTerId(terminalId, StatusType.Undelivered, out err).Select(q => q.Id));
+            Assert.Equal(new[] { second.Id }, QueueDAO.GetByTerId(terminalId, StatusType.Active, out err).Select(q => q.Id));
             MediaQueue moved = QueueDAO.GetById(first.Id, out err);
             Assert.Equal(new[] { terminalId + 1, terminalId }, new[] { moved.TerminalId, moved.LastTerminalId });
             Assert.Equal(second.Id, QueueDAO.GetId(_orgId, 2, 0, ResourceType.ClientImage, out err).Id);

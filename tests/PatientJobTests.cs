@@ -52,7 +52,7 @@ namespace Enterprise.Tests
         {
             string email = "marta" + _orgId + "@example.com", phone = (_orgId % 10000000).ToString("D7");
             var marta = SavePatient("Marta", "Quintero", c => c.Contacts.Add(new Contact(-1, ContactType.Email, email)));
-            var jonas = SavePatient("Jonas", "Berg", c => c.Contacts.Add(new Contact(-1, ContactType.CellPhone, "(902) " + phone.Insert(3, "-"))));
+            var jonas = SavePatient("Jonas", "Berg", c => c.Contacts.Add(new Contact(-1, ContactType.Mobile, "(902) " + phone.Insert(3, "-"))));
 
             var byName = ClientDAO.SearchClients("UINTER", "", _orgId, -1, UserId, true, out Exception err);
             var byStatus = ClientDAO.SearchClientsByStatus("berg jo", StatusType.Active, _orgId, -1, UserId, true, out err);
@@ -150,7 +150,7 @@ namespace Enterprise.Tests
         {
             var client = SavePatient("Omar", "Haddad");
             var email = ClientDAO.SaveClientEmail(client.Id, "Omar@Example.com", UserId, out Exception err);
-            var phone = ClientDAO.ClientSaveContact(new Contact(-1, ContactType.CellPhone, "(902) 555-0199") { ClientId = client.Id, IsPreferred = true }, UserId, out err);
+            var phone = ClientDAO.ClientSaveContact(new Contact(-1, ContactType.Mobile, "(902) 555-0199") { ClientId = client.Id, IsPreferred = true }, UserId, out err);
             var address = ClientDAO.ClientSaveLocation(new Location { ClientId = client.Id, Address1 = "4 Bay Rd", City = "Truro", ZipPostal = "B2N 1A1" }, UserId, out err);
             ClientDAO.VerifyContact(email.Id, out err);
 
@@ -385,15 +385,23 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { family.Id }, ClientDAO.ClientGroupSearch("STONE FAMILY", _orgId, out err).Select(g => g.Id));
             Assert.Equal(2, ClientDAO.ClientsGetByGrpId(family.Id, _orgId, out err).Count);
 
-            var link = PeopleLinkDAO.PeopleLinkSave(new PeopleLink { Id1 = mother.Id, Id1Type = PeopleTypes.CLIENT, Id3 = son.Id, Id3Type = PeopleTypes.CLIENT, LinkType = LinkTypes.FAMILY, Note = "mother" }, false, UserId, out err);
+            var link = PeopleLinkDAO.PeopleLinkSave(new PeopleLink { Id1 = mother.Id, Id1Type = PeopleTypes.Client, Id3 = son.Id, Id3Type = PeopleTypes.Client, LinkType = LinkTypes.FAMILY, Note = "mother" }, false, UserId, out err);
             var links = PeopleLinkDAO.GetLinksForClient(son.Id, LinkTypes.FAMILY, out err);
             Assert.Null(err);
             Assert.Equal(new[] { link.Id }, links.Select(l => l.Id));
             Assert.Contains("Eva", links[0].Id1Value);
             Assert.Contains("Leo", links[0].Id3Value);
             Assert.Equal("mother", PeopleLinkDAO.GetLinksById(link.Id, out err).Note);
-            Assert.Equal(new[] { link.Id }, PeopleLinkDAO.GetLinksFrom(mother.Id, PeopleTypes.CLIENT, out err).Select(l => l.Id));
-            Assert.Contains(link.Id, PeopleLinkDAO.GetLinks(_orgId, -1, LinkTypes.FAMILY, PeopleTypes.CLIENT, 3, DateTime.Today, DateTime.Now.AddMinutes(1), false, out err).Select(l => l.Id));
+            Assert.Equal(new[] { link.Id }, PeopleLinkDAO.GetLinksFrom(mother.Id, PeopleTypes.Client, out err).Select(l => l.Id));
+            Assert.Contains(link.Id, PeopleLinkDAO.GetLinks(_orgId, -1, LinkTypes.FAMILY, PeopleTypes.Client, 3, DateTime.Today, DateTime.Now.AddMinutes(1), false, out err).Select(l => l.Id));
+            Assert.Null(err);
+
+            int doctor = StaffUser("Surgeon" + _orgId);
+            PeopleLinkDAO.PeopleLinkSave(new PeopleLink { Id1 = staff, Id1Type = PeopleTypes.Provider, Id2 = doctor, Id2Type = PeopleTypes.Provider, Id3 = son.Id, Id3Type = PeopleTypes.Client, LinkType = LinkTypes.Referred_To }, false, UserId, out err);
+            Assert.Null(err);
+            var referral = Assert.Single(PeopleLinkDAO.GetLinksFrom(staff, PeopleTypes.Provider, out err));
+            Assert.Null(err);
+            Assert.Equal("Current Patient: Leo Stone Referred Out - To Doctors / Hygienists: Mr. Ada Surgeon" + _orgId + " from Doctors / Hygienists: Mr. Ada Guardian" + _orgId, referral.ToString(true, false));
         }
 
         [Fact]
@@ -401,14 +409,14 @@ namespace Enterprise.Tests
         {
             int staff = StaffUser("Linked" + _orgId);
             var client = SavePatient("Kai", "West");
-            var link = PeopleLinkDAO.PeopleLinkSave(new PeopleLink { Id1 = staff, Id1Type = PeopleTypes.Provider, Id2 = client.Id, Id2Type = PeopleTypes.CLIENT, LinkType = LinkTypes.INSURED }, false, UserId, out Exception err);
+            var link = PeopleLinkDAO.PeopleLinkSave(new PeopleLink { Id1 = staff, Id1Type = PeopleTypes.Provider, Id2 = client.Id, Id2Type = PeopleTypes.Client, LinkType = LinkTypes.INSURED }, false, UserId, out Exception err);
             Assert.Equal(new[] { link.Id }, PeopleLinkDAO.GetLinksForClient(client.Id, LinkTypes.INSURED, out err).Select(l => l.Id));
             Assert.True(PeopleLinkDAO.PeopleLinkSetStatus(link.Id, StatusType.Hidden, out err));
             Assert.Empty(PeopleLinkDAO.GetLinksForClient(client.Id, LinkTypes.INSURED, out err));
 
             Assert.True(PeopleLinkDAO.SaveEPortfolioClient(staff, client.Id, out err));
             Assert.Equal(new[] { client.Id }, PeopleLinkDAO.GetEPortfolioClient(staff, out err).Select(l => l.Id2));
-            PeopleLinkDAO.PeopleLinkSave(new PeopleLink { Id1 = staff, Id1Type = PeopleTypes.Provider, Id2 = client.Id, Id2Type = PeopleTypes.CLIENT, LinkType = LinkTypes.E_PORTFOLIO }, true, UserId, out err);
+            PeopleLinkDAO.PeopleLinkSave(new PeopleLink { Id1 = staff, Id1Type = PeopleTypes.Provider, Id2 = client.Id, Id2Type = PeopleTypes.Client, LinkType = LinkTypes.EPortfolio }, true, UserId, out err);
             Assert.Empty(PeopleLinkDAO.GetEPortfolioClient(staff, out err));
 
             var linked = ClientDAO.GetLinkedClient(staff, LinkTypes.USER, _orgId, UserId, true, out err);

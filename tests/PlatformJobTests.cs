@@ -90,31 +90,31 @@ namespace Enterprise.Tests
         public void AFavouriteIsListedWithItsItemAndIsGoneOnceDeleted()
         {
             var note = NoteDAO.Save(new NoteTemplate { CategoryId = 1, OrgId = _orgId, Value = "Floss daily." }, out Exception err);
-            FavoriteDAO.Save(_userId, new Favorite(note.Id, ItemType.Note) { FavTyp = 2 }, out err);
+            FavoriteDAO.Save(_userId, new Favorite(note.Id, ItemType.NoteTemplate) { FavTyp = 2 }, out err);
 
-            var listed = FavoriteDAO.FavoriteGetByUserId(_userId, _orgId, ItemType.Note, 1, out err);
-            Assert.True(FavoriteDAO.Delete(_userId, new Favorite(note.Id, ItemType.Note), out err));
+            var listed = FavoriteDAO.FavoriteGetByUserId(_userId, _orgId, ItemType.NoteTemplate, 1, out err);
+            Assert.True(FavoriteDAO.Delete(_userId, new Favorite(note.Id, ItemType.NoteTemplate), out err));
 
             Assert.Null(err);
             Assert.Equal(new[] { "Floss daily." }, listed.Select(f => ((NoteTemplate)f.ItemObj).Value));
             Assert.Equal(2, listed[0].FavTyp);
-            Assert.Null(FavoriteDAO.Get(_userId, note.Id, ItemType.Note, _orgId, false, out err));
+            Assert.Null(FavoriteDAO.Get(_userId, note.Id, ItemType.NoteTemplate, _orgId, false, out err));
         }
 
         [Fact]
         public void SavingAFavouriteAgainChangesItsTypeAndOneWhoseItemIsGoneIsLeftOutOfTheList()
         {
             var note = NoteDAO.Save(new NoteTemplate { CategoryId = 1, OrgId = _orgId, Value = "Rinse." }, out Exception err);
-            FavoriteDAO.Save(_userId, new Favorite(note.Id, ItemType.Note) { FavTyp = 1 }, out err);
-            FavoriteDAO.Save(_userId, new Favorite(note.Id, ItemType.Note) { FavTyp = 3 }, out err);
-            FavoriteDAO.Save(_userId, new Favorite(int.MaxValue, ItemType.Note) { FavTyp = 1 }, out err);
+            FavoriteDAO.Save(_userId, new Favorite(note.Id, ItemType.NoteTemplate) { FavTyp = 1 }, out err);
+            FavoriteDAO.Save(_userId, new Favorite(note.Id, ItemType.NoteTemplate) { FavTyp = 3 }, out err);
+            FavoriteDAO.Save(_userId, new Favorite(int.MaxValue, ItemType.NoteTemplate) { FavTyp = 1 }, out err);
 
-            var listed = FavoriteDAO.FavoriteGetByUserId(_userId, _orgId, ItemType.Note, 1, out err);
+            var listed = FavoriteDAO.FavoriteGetByUserId(_userId, _orgId, ItemType.NoteTemplate, 1, out err);
 
             Assert.Null(err);
             Assert.Equal(new[] { note.Id }, listed.Select(f => f.ItemId));
-            Assert.Equal(3, FavoriteDAO.Get(_userId, note.Id, ItemType.Note, _orgId, true, out err).FavTyp);
-            Assert.Equal(1, FavoriteDAO.Get(_userId, int.MaxValue, ItemType.Note, _orgId, false, out err).FavTyp);
+            Assert.Equal(3, FavoriteDAO.Get(_userId, note.Id, ItemType.NoteTemplate, _orgId, true, out err).FavTyp);
+            Assert.Equal(1, FavoriteDAO.Get(_userId, int.MaxValue, ItemType.NoteTemplate, _orgId, false, out err).FavTyp);
         }
 
         private WhatsNew SaveWhatsNew(string iVersion, DateTime iExpiry, params string[] iImages)

@@ -27,7 +27,7 @@ namespace Enterprise.Tests
         {
             AppSettings.NetworkType = NetworkType.Single;
             _providerId = TestData.SaveUser(_orgId, "Ada", "Lovelace", iFill: u => u.Title = Salutation.Dr).Id;
-            _patientId = TestData.SavePatient(_orgId, "Jane", "Doe", c => c.Contacts.Add(new Contact(-1, ContactType.CellPhone, "902 555 0101"))).Id;
+            _patientId = TestData.SavePatient(_orgId, "Jane", "Doe", c => c.Contacts.Add(new Contact(-1, ContactType.Mobile, "902 555 0101"))).Id;
         }
 
         private Calendar SaveCalendar(Calendar iCalendar = null)
@@ -146,11 +146,11 @@ namespace Enterprise.Tests
         public void ACalendarsWeeklyWorkingHoursComeBackOnTheSameWeekdayLater()
         {
             var calendar = new Calendar { CalendarType = CalendarTypes.Appointment };
-            calendar.Schedules.Add(new UserSchedule { OfficeId = _officeId, From = Day.AddHours(8), To = Day.AddHours(16), EventType = UserStatusTypes.In_Office, ScheduleType = ScheduleTypes.Weekly, Status = StatusType.Confirmed });
+            calendar.Schedules.Add(new UserSchedule { OfficeId = _officeId, From = Day.AddHours(8), To = Day.AddHours(16), EventType = UserStatusTypes.In_Office, ScheduleType = ScheduleTypes.Weekly, Status = StatusType.Active });
             calendar = SaveCalendar(calendar);
 
             var twoWeeksOn = ScheduleDAO.CalendarGet(calendar.Id, _officeId, Day.AddDays(14), AppStatusType.No, true, true, out Exception err);
-            var tuesday = ScheduleDAO.UserSchedulesGetByCalendar(calendar.Id, StatusType.Confirmed, Day.AddDays(15), out err);
+            var tuesday = ScheduleDAO.UserSchedulesGetByCalendar(calendar.Id, StatusType.Active, Day.AddDays(15), out err);
             var working = ScheduleDAO.CalendarsGetFor(_officeId, Day.AddDays(7), Day.AddDays(8), ProviderTypes.All, -1, true, false, true, false, out err);
 
             Assert.Null(err);
@@ -172,7 +172,7 @@ namespace Enterprise.Tests
             hours = ScheduleDAO.UserScheduleGetById(hours.Id, _officeId, out err);
             var nextWeek = ScheduleDAO.UserScheduleReproduce(hours, 7, out err);
             var weekAfter = ScheduleDAO.UserScheduleReproduce(hours, 14, out err);
-            Func<int, int[]> confirmedOn = days => ScheduleDAO.UserSchedulesGetByCalendar(calendar.Id, StatusType.Confirmed, Day.AddDays(days), out err).Select(s => s.Id).ToArray();
+            Func<int, int[]> confirmedOn = days => ScheduleDAO.UserSchedulesGetByCalendar(calendar.Id, StatusType.Active, Day.AddDays(days), out err).Select(s => s.Id).ToArray();
             Assert.Equal(new[] { nextWeek.Id }, confirmedOn(7));
 
             Assert.True(ScheduleDAO.UserScheduleChangeStatus(nextWeek.Id, StatusType.Deleted, true, out err));
@@ -221,8 +221,7 @@ namespace Enterprise.Tests
             Assert.Equal(appointment.Id, booked.AppId);
             Assert.Equal(Day.AddHours(9), booked.AppTime);
             Assert.Equal("Dr. Ada Lovelace", booked.BookedByUserFullName);
-            // The phone's type is shown by its name, one of the names of Mobile.
-            string phone = ContactType.Mobile + ": 902 555 0101";
+            string phone = "Mobile: 902 555 0101";
             Assert.Equal(new[] { phone, phone }, new[] { due[0].ClientPhone, booked.ClientPhone });
         }
 
@@ -241,7 +240,7 @@ namespace Enterprise.Tests
         [Fact]
         public void APickListIsReadBackByTypeAndStatusAndDeletedOnlyByItsOwner()
         {
-            ListBase Save(string iName, ListBaseTypes iType) => ScheduleDAO.ListBaseSave(new ListBase { OrgId = _orgId, UserId = _providerId, Name = iName, Type = iType, Status = StatusType.Confirmed, Value = "-16776961|3" }, out Exception saveErr);
+            ListBase Save(string iName, ListBaseTypes iType) => ScheduleDAO.ListBaseSave(new ListBase { OrgId = _orgId, UserId = _providerId, Name = iName, Type = iType, Status = StatusType.Active, Value = "-16776961|3" }, out Exception saveErr);
             var blue = Save("Surgery", ListBaseTypes.ColorCodings);
             var green = Save("Hygiene", ListBaseTypes.ColorCodings);
             Save("Check-up", ListBaseTypes.AppReasons);
@@ -252,7 +251,7 @@ namespace Enterprise.Tests
             Assert.Null(err);
             Assert.Equal(new[] { "Surgery" }, ScheduleDAO.GetColorSchemes(_orgId, _providerId).Select(t => t.Title));
             Assert.Equal(new[] { "Surgery", "Hygiene" }, colours.Select(l => l.Name));
-            Assert.Equal(new[] { (int)StatusType.Confirmed, (int)StatusType.Hidden }, colours.Select(l => (int)l.Status));
+            Assert.Equal(new[] { (int)StatusType.Active, (int)StatusType.Hidden }, colours.Select(l => (int)l.Status));
             Assert.Equal("-16776961|3", ScheduleDAO.ListBaseGetById(blue.Id, out err).Value);
 
             Assert.True(ScheduleDAO.ListBaseDelete(blue.Id, _orgId, _providerId, out err));

@@ -53,6 +53,7 @@ namespace Enterprise.Tests
             Assert.Equal("Main", found[0].DefOffice.Name);
             Assert.Equal(user.Id, signedIn.Id);
             Assert.Equal("anna" + _tag, signedIn.UserName);
+            Assert.Contains("\"st\":\"Active\"", signedIn.ToJsonString(CompactType.Full));
             Assert.Equal(ClassBase.NEW_ID, refused.Id);
         }
 

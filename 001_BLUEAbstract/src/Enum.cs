@@ -393,12 +393,7 @@ namespace BLUE.Abstract
         TreatmentSmartForm,
         SmartForm,
         TreatmentTool,
-        Client = Patient,
-        FormEntry = TreatmentSmartForm,
         GeneralDoc = 12,
-        MeadProduct = MedProduct,
-        Note = NoteTemplate,
-        PPresentaion = Presentation,
     }
     public enum LanguageLUT
     {
@@ -435,17 +430,13 @@ namespace BLUE.Abstract
         Consultant,
         EPortfolio,
         UserFile,
-        ALL = All,
         AUTHORIZEDFOR = 11,
         CHARGETOCASE = 12,
         COVEREDBYPOLICY = 13,
         ClientWithCaseMgr = 14,
         DOCTOR = 15,
         EXTERNALLYREFENCED = 16,
-        E_PORTFOLIO = EPortfolio,
         FAMILY = 17,
-        HasPortfolio = EPortfolio,
-        HasUserFile = UserFile,
         INSURED = 20,
         MANAGEDBY = 21,
         USER = 22,
@@ -933,10 +924,7 @@ namespace BLUE.Abstract
         Prosthodontist = 108,
         [System.ComponentModel.Description("Other")]
         OtherOut = 109,
-        CLIENT = Client,
-        OFFICE = Office,
         ORGANISATION = 112,
-        STUDENT = Student,
     }
 
     /// <summary>
@@ -1168,7 +1156,6 @@ namespace BLUE.Abstract
         EduPro,
         [System.ComponentModel.Description("SPTV")]
         CPTV =  23,
-        MessagePRO = MessagePro,
     }
     public enum PurchaseType
     {

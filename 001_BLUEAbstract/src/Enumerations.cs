@@ -360,8 +360,7 @@ namespace BLUE.Abstract
 
     /// <summary>
     /// Secondary entries take 7 and 8, after Pager 6. They are not placed next to Mobile and Email.
-    /// CELL, CellPhone and Phone are other names of Mobile, EmailAddress of Email: the SQL picks
-    /// e-mail addresses as type 4 and phones as 1 to 3.
+    /// The SQL picks e-mail addresses as type 4 and phones as 1 to 3.
     /// </summary>
     public enum ContactType
     {
@@ -374,14 +373,9 @@ namespace BLUE.Abstract
         Pager = 6,
         SecondaryMobile = 7,
         SecondaryEmail = 8,
-        CELL = Mobile,
-        CellPhone = Mobile,
         ClientPhone = 11,
         CoParentCellPhone = 12,
         CoParentHomePhone = 13,
-        EmailAddress = Email,
-        Phone = Mobile,
-        Sms = Mobile,
     }
 
     public enum Ethnicity
@@ -988,11 +982,8 @@ namespace BLUE.Abstract
         CollabShare = 18,
         CollabShareDelete = 19,
         CollabShareUpdate = 20,
-        Document = SharedDocument,
-        Image = SharedImage,
         Message = 23,
         MessageNotify = 24,
-        PPt = SharedPresentation,
         Referral = 26,
         ReferralUpdate = 27,
         Share = 31,
@@ -1001,7 +992,6 @@ namespace BLUE.Abstract
         TxnReviewCreate = 34,
         TxnReviewResult = 35,
         TxnReviewUpdate = 36,
-        Undefined = None,
     }
 
     /// <summary>
@@ -1053,14 +1043,8 @@ namespace BLUE.Abstract
         BReview = 40,
         Card_Video_Report_PhotoBook_Url = 41,
         Class = 42,
-        ClientAppWrite = ClientImage,
         Connect = 44,
-        Credentials = GoToMeetingUsers,
-        GoToMeeting = eConsult,
-        Meeting = eConsult,
         Milestone = 48,
-        PPt = Presentation,
-        Parking = ParkingLot,
     }
 
     /// <summary>

@@ -20,7 +20,7 @@ namespace BLUE.Common
         public static void SendSmartForm(int iOrgId, int iOffId, int iUserId, int iFormId, Client iClient)
         {
             Tools.Generic.GetLinkForFormForNewClient(iOrgId, iOffId, iUserId, iClient.Id, iFormId, null);
-            var phones = iClient.Contacts.Where(c => c.Type == Abstract.ContactType.Phone).ToList();
+            var phones = iClient.Contacts.Where(c => c.Type == Abstract.ContactType.Mobile).ToList();
             SendLinkToClient(iOrgId, iOffId, iClient.Id, iFormId, iUserId, "", Abstract.BroadcastItemTypes.SmartFormSent, Abstract.ConnectNotifyReason.SmartForm, phones, true);
         }
 
@@ -133,7 +133,7 @@ namespace BLUE.Common
                         BroadcastDAO.BroadcastItemSave(broadcastItem, null, Abstract.ConnectNotifyPreference.SmsOnly, iConnectNotifyReason, -1, true, out ex);
                         if (ex == null)
                         {
-                            VMessageBoxWPF.Show(iBroadcastItemType == Abstract.BroadcastItemTypes.Survey ? "Survey was sent" : "Questionnaire was sent", iBroadcastItemType.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            VMessageBoxWPF.Show(iBroadcastItemType == Abstract.BroadcastItemTypes.SurveySent ? "Survey was sent" : "Questionnaire was sent", iBroadcastItemType.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Information);
 
                             flag = true;
                         }
@@ -152,7 +152,7 @@ namespace BLUE.Common
                     BroadcastDAO.BroadcastItemSave(broadcastItem, null, Abstract.ConnectNotifyPreference.SmsOnly, iConnectNotifyReason, -1, true, out ex);
                     if (ex == null)
                     {
-                        VMessageBoxWPF.Show(iBroadcastItemType == Abstract.BroadcastItemTypes.Survey ? "Survey was sent" : "Questionnaire was sent", iBroadcastItemType == Abstract.BroadcastItemTypes.Survey ? "Survey" : "Questionnaire", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        VMessageBoxWPF.Show(iBroadcastItemType == Abstract.BroadcastItemTypes.SurveySent ? "Survey was sent" : "Questionnaire was sent", iBroadcastItemType == Abstract.BroadcastItemTypes.SurveySent ? "Survey" : "Questionnaire", MessageBoxButtons.OK, MessageBoxIcon.Information);
                         flag = true;
                     }
                     else
@@ -180,7 +180,7 @@ namespace BLUE.Common
         private static List<Contact> GetContact(int iClientId, List<Contact> iContact, ref System.Exception err)
         {
             if (iContact == null || iContact.Count <= 0)
-                return ClientDAO.ClientGetContacts(iClientId, ((short)Abstract.ContactType.Phone).ToString(), out err);
+                return ClientDAO.ClientGetContacts(iClientId, ((short)Abstract.ContactType.Mobile).ToString(), out err);
             return iContact;
         }
 
@@ -274,7 +274,7 @@ namespace BLUE.Common
             if (iAppointment != null)
             {
                 var connectItems = ConnectDAO.ConnectItemGetByRefId(Abstract.AppProperties.OrgId, iAppointment.OfficeId, iAppointment.ClientId,
-                    Abstract.ConnectItemTypes.Meeting, ((short)Abstract.OnOrOff.On).ToString(), iAppointment.Id, false, out err);
+                    Abstract.ConnectItemTypes.eConsult, ((short)Abstract.OnOrOff.On).ToString(), iAppointment.Id, false, out err);
                 if (connectItems?.Count > 0)
                 {
                     retVal = connectItems.FirstOrDefault();
@@ -312,7 +312,7 @@ namespace BLUE.Common
             try
             {
                 var connectItems = ConnectDAO.ConnectItemGetByRefId(Abstract.AppProperties.OrgId, iAppointment.OfficeId, iAppointment.ClientId ,
-                    Abstract.ConnectItemTypes.Meeting, ((short)Abstract.OnOrOff.On).ToString(), iAppointment.Id, false, out var err);
+                    Abstract.ConnectItemTypes.eConsult, ((short)Abstract.OnOrOff.On).ToString(), iAppointment.Id, false, out var err);
                 if (connectItems?.Count > 0)
                 {
                     return GetMeetinginfo(connectItems.FirstOrDefault());
@@ -358,7 +358,7 @@ namespace BLUE.Common
             {
                 //first check if there is one with the same Terminal
                 var connectItems = ConnectDAO.ConnectItemGetByRefId(Abstract.AppProperties.OrgId, -1, -1,
-                    Abstract.ConnectItemTypes.Credentials, ((short)Abstract.OnOrOff.On).ToString(), -1, false, out var err1);
+                    Abstract.ConnectItemTypes.GoToMeetingUsers, ((short)Abstract.OnOrOff.On).ToString(), -1, false, out var err1);
                 if (connectItems?.Count > 0)
                 {
                     // Falls back to the organisation's first item when none is bound to this
@@ -371,7 +371,7 @@ namespace BLUE.Common
                 }
                 //if still didn't find check any item that is not assign to any org
                 connectItems = ConnectDAO.ConnectItemGetByRefId(0, -1, -1,
-                    Abstract.ConnectItemTypes.Credentials, ((short)Abstract.OnOrOff.On).ToString(), -1, false, out var err2);
+                    Abstract.ConnectItemTypes.GoToMeetingUsers, ((short)Abstract.OnOrOff.On).ToString(), -1, false, out var err2);
                 if (connectItems?.Count > 0)
                 {
                     var connectItem = connectItems.FirstOrDefault();
@@ -397,7 +397,7 @@ namespace BLUE.Common
             {
                 OrgId = Abstract.AppProperties.OrgId,
                 OffId = iAppointment != null ? iAppointment.OfficeId : Abstract.AppProperties.OffId,
-                ConnectItemType = Abstract.ConnectItemTypes.Meeting,
+                ConnectItemType = Abstract.ConnectItemTypes.eConsult,
                 Val = JsonConvert.SerializeObject(iMeetingInformation),
                 TempVal = iMeetingInformation.JoinUrl,
                 ClientId = iAppointment != null ? iAppointment.ClientId : Abstract.AppSession.CurrentClient.Id,
@@ -423,7 +423,7 @@ namespace BLUE.Common
             cal.OfficeId = iOffId;
             cal.ProviderId = iUserId;
             cal.ProviderType = ProviderTypes.Provider;
-            cal.Status = StatusType.Enabled;
+            cal.Status = StatusType.Active;
             // The schedules below use the saved calendar's Id, so the calendar is saved first.
             cal = ScheduleDAO.CalendarSave(cal, out var err);
 
@@ -434,7 +434,7 @@ namespace BLUE.Common
                 userSchedule.Id = -1;
                 userSchedule.OfficeId = cal.OfficeId;
                 userSchedule.CalendarId = cal.Id;
-                userSchedule.Status = StatusType.Enabled;
+                userSchedule.Status = StatusType.Active;
                 userSchedule.ScheduleType = Abstract.ScheduleTypes.Standard;
                 userSchedule.EventType = Abstract.UserStatusTypes.Active;
                 // Uses the date part only, so the time of day when this runs does not shift the

@@ -41,7 +41,7 @@ namespace BLUE.Common
                     UserName = user.FullName,
                     UserEmail = user.Email,
                     PersonId = iClientId,
-                    PersonType = PeopleTypes.CLIENT,
+                    PersonType = PeopleTypes.Client,
                     Type = EmailContentTypes.PatientForm,
                     EmailAddress = email.Value,
                     RefId = iFormId,

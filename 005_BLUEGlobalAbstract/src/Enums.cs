@@ -36,7 +36,6 @@ namespace BLUE.Global.Abstract
         Semi_Monthly,
         [Description("Daily")]
         Daily,
-        SemiMonthly = Semi_Monthly,
     }
     /// <summary>
     /// None is 0 and is what a default-initialised field of this type holds.
@@ -465,19 +464,6 @@ namespace BLUE.Global.Abstract
         ar,
         [Description("da")]
         da,
-        en = English,
-        ru = Russian,
-        it = Italian,
-        es = Spanish,
-        de = German,
-        pt = Portuguese,
-        pl = Polish,
-        fi = Finnish,
-        nl = Dutch,
-        fr = French,
-        sv = Swedish,
-        tr = Turkish,
-        zh_cn = ChineseSimplified,
     }
 
     /// <summary>

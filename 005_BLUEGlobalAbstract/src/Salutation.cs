@@ -12,9 +12,5 @@ namespace BLUE.Global.Abstract
         Miss,
         Dr,
         None,
-        NotSet = None,
-        Empty = None,
-        Default = None,
-        Unknown = None,
     }
 }

@@ -49,7 +49,6 @@ namespace BLUE.Global.Abstract
         Booked = 31,
         Cancelled = 32,
         CheckingIn = 33,
-        Confirmed = Active,
         IMPORTED = 35,
         InProgress = 36,
         Locked = 37,
@@ -57,8 +56,6 @@ namespace BLUE.Global.Abstract
         MessageQued = 39,
         MessageSent = 40,
         New = 41,
-        Open = Active,
-        PUBLISHED = Active,
         Protected = 44,
         QueueItemsSubQueued = 45,
         QueueOrgInRemote = 46,
@@ -72,20 +69,7 @@ namespace BLUE.Global.Abstract
         SL = 54,
         SL_Processed = 55,
         ToSchedule = 56,
-        Undelivered = Active,
         Unverified = 58,
-        /// <summary>
-        /// Other names for the same states.
-        /// </summary>
-        ACTIVE = Active,
-        A = Active,
-        Enabled = Active,
-        OK = Active,
-        Normal = Active,
-        /// <summary>
-        /// No status filter: the patient's alerts of every status (ClientDAO.GetClient).
-        /// </summary>
-        NONE = All,
         CANCELED = Cancelled,
     }
 }

@@ -14,6 +14,5 @@ namespace BLUE.Global.Abstract
         Evening = 3, 
         BetweenTime = 4,
         Around = 5,
-        Anytime = None,
     }
 }

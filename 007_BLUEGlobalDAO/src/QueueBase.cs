@@ -83,7 +83,7 @@ namespace BLUE.Global.DAO
         public void UpdateQueues()
         {
             _processing = true;
-            StatusType downstatus = AppSettings.IsEnterpriseRelayServer ? StatusType.QueueRelayServerInRemote: StatusType.Undelivered;
+            StatusType downstatus = AppSettings.IsEnterpriseRelayServer ? StatusType.QueueRelayServerInRemote: StatusType.Active;
             System.Exception err = null;
             _lastLockTime = DateTime.Now;
             _curQueue = null;

@@ -235,7 +235,7 @@ namespace BLUE.Global.Tools
             {
                     OrgId = AppProperties.OrgId,
                     OffId = iAppointment?.OfficeId ?? AppProperties.OffId,
-                    ConnectItemType = ConnectItemTypes.GoToMeeting,
+                    ConnectItemType = ConnectItemTypes.eConsult,
                     Val = JsonConvert.SerializeObject(iMeetingInformation),
                     TempVal = iMeetingInformation.JoinUrl,
                     ClientId = iAppointment?.ClientId ?? AppSession.CurrentClient.Id,

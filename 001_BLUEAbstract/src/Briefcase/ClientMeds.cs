@@ -37,7 +37,7 @@ namespace BLUE.Abstract.Briefcase
     public ClientMeds()
       : base()
     {
-      Status = StatusType.Enabled;
+      Status = StatusType.Active;
     }
 
     /// <summary>

@@ -38,7 +38,7 @@ namespace BLUE.Abstract.Briefcase
         /// </summary>
         public SmartForm()
         {
-            this.Status = StatusType.A;
+            this.Status = StatusType.Active;
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace BLUE.Abstract.Briefcase
                             {
                                 // The stored text is ignored, and the status is always forced to
                                 // A.
-                                this.Status = StatusType.A;
+                                this.Status = StatusType.Active;
                                 break;
                             }
 

@@ -34,7 +34,7 @@ namespace BLUE.Abstract.Devices
         public string Value2 = string.Empty;
 
         [JsonProperty("_d6")]
-        public StatusType Status = StatusType.Normal;
+        public StatusType Status = StatusType.Active;
 
         [JsonProperty("_d7")]
         public string TokenNumber = string.Empty;

@@ -29,7 +29,7 @@ namespace BLUE.Abstract.Financial
         
         public InsuranceCodeCoverageItem()
         {
-            Status = StatusType.ACTIVE;
+            Status = StatusType.Active;
         }
         
         public InsuranceCodeCoverageItem(string iXmlString, XmlStringTypes iType = XmlStringTypes.STANDARD)

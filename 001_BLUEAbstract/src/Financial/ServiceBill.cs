@@ -35,7 +35,7 @@ namespace BLUE.Abstract.Financial
         [JsonProperty("_sb8")]
         public string ClientLastName = "";
         [JsonProperty("_sb9")]
-        public Salutation ClientSalutation = Salutation.Empty;
+        public Salutation ClientSalutation = Salutation.None;
         [JsonProperty("_sb10")]
         public int OffId;
         [JsonProperty("_sb11")]

@@ -213,7 +213,7 @@ namespace BLUE.Abstract.Financial
         {
             // Only new items start Open with procedure type X. The reader and XML constructors do
             // not run this constructor.
-            Status=(StatusType.Open);
+            Status=(StatusType.Active);
             ProcedureTypeCodeName = ProcedureTypeCode.X.ToString();
         }
 

@@ -65,7 +65,7 @@ namespace BLUE.Abstract.Generic
 		#region Properties
 
 		[JsonProperty("_c2")]
-		public Salutation Title = Salutation.Default;
+		public Salutation Title = Salutation.None;
 		[JsonProperty("_c3")]
 		public string FirstName = "";
 		[JsonProperty("_c4")]

@@ -138,7 +138,7 @@ namespace BLUE.Abstract.Generic
 		}
 		public ConnectItem()
 		{
-			this.Status = StatusType.Normal;
+			this.Status = StatusType.Active;
 		}
 		/// <summary>
 		/// Fails soft: an exception is logged, and fields after the failing column keep their

@@ -111,7 +111,7 @@ namespace BLUE.Abstract.Generic
         #region Constructors
         public InMemSession() 
         {
-            Status = StatusType.OK;
+            Status = StatusType.Active;
         }
         /// <summary>
         /// Defaults are set again before the try so a row that fails part-way still leaves a usable

@@ -44,7 +44,7 @@ namespace BLUE.Abstract.Generic
 
         public ListBase()
         {
-            Status = StatusType.OK;
+            Status = StatusType.Active;
         }
         /// <summary>
         /// Chains through the parameterless constructor so Status starts as OK.

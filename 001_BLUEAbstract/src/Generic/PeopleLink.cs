@@ -75,7 +75,7 @@ namespace BLUE.Abstract.Generic
         #region Constructors
         public PeopleLink() 
         {
-            Status = StatusType.OK;
+            Status = StatusType.Active;
         }
         /// <summary>
         /// Defaults are reset before reading so a failed row still has empty strings and the open

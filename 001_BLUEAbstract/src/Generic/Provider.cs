@@ -47,7 +47,7 @@ namespace BLUE.Abstract.Generic
         //=====================================
 
         [JsonProperty("_p1")]
-        public Salutation Title = Salutation.NotSet;
+        public Salutation Title = Salutation.None;
         [JsonProperty("_p2")]
         public string FirstName = "";
         [JsonProperty("_p4")]

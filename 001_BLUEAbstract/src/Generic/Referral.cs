@@ -99,8 +99,8 @@ namespace BLUE.Abstract.Generic
 		}
 		private void parseXML(XmlNode iNode)
 		{
-			// Set first so that the greeting is Unknown when the "s" element is missing.
-			this.Greeting = Salutation.Unknown;
+			// Set first so that the greeting is None when the "s" element is missing.
+			this.Greeting = Salutation.None;
 			if (iNode["i"] != null)
 			{
 				int num = 0;

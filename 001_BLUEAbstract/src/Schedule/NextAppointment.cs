@@ -359,7 +359,7 @@ namespace BLUE.Abstract.Schedule
 			string pref = string.Empty;
 			switch(PrefTimeOfDay)
 			{
-				case TimeOfDay.Anytime:
+				case TimeOfDay.None:
 					pref= "Prefers: Anytime";break;
 				case TimeOfDay.Around:
 					pref = "Prefers around " + PrefTimeToString();break;

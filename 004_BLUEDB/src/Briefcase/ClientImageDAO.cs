@@ -1066,7 +1066,7 @@ namespace BLUE.DB.Briefcase
         /// </summary>
         public static ClientImage ClientImageCopyToUserFile(int iClientImageId, int iOrgId, int iUserId, int iClientId, int iDestCategoryId, out Exception err)
         {
-            return ClientImageCopyToLinkedClient(iClientImageId, iOrgId, iUserId, iClientId, LinkTypes.HasUserFile, iDestCategoryId, out err);
+            return ClientImageCopyToLinkedClient(iClientImageId, iOrgId, iUserId, iClientId, LinkTypes.UserFile, iDestCategoryId, out err);
         }
 
         /// <summary>
@@ -1074,7 +1074,7 @@ namespace BLUE.DB.Briefcase
         /// </summary>
         public static ClientImage ClientImageCopyToPortfolio(int iClientImageId, int iOrgId, int iUserId, int iClientId, int iDestCategoryId, out Exception err)
         {
-            return ClientImageCopyToLinkedClient(iClientImageId, iOrgId, iUserId, iClientId, LinkTypes.HasPortfolio, iDestCategoryId, out err);
+            return ClientImageCopyToLinkedClient(iClientImageId, iOrgId, iUserId, iClientId, LinkTypes.EPortfolio, iDestCategoryId, out err);
         }
 
         private static ClientImage ClientImageCopyToLinkedClient(int iClientImageId, int iOrgId, int iUserId, int iClientId, LinkTypes iLinkType, 
@@ -2087,7 +2087,7 @@ namespace BLUE.DB.Briefcase
         public static bool RemoveFromEPortfolio(int iClientImageId, int iOrgId, int iClientId, string refFormat, out Exception err) 
         {
             Client client = ClientDAO.GetClient(iClientId, iOrgId, false, false, false, false, AppSession.CurrentUser.Id, out err);
-            Client linkedClient = ClientDAO.GetLinkedClient(client.DefaultUserId, LinkTypes.HasPortfolio, iOrgId, AppSession.CurrentUser.Id, true, out err);
+            Client linkedClient = ClientDAO.GetLinkedClient(client.DefaultUserId, LinkTypes.EPortfolio, iOrgId, AppSession.CurrentUser.Id, true, out err);
             
             // The "{refFormat}|{id}" form must match the tag written when the image was copied,
             // for example "img|42", or no portfolio entry will be found.

@@ -145,7 +145,7 @@ namespace BLUE.DB.Briefcase
                         case PurchaseSelection.Weblink:
                             EnableTerminals(xTerminals, xSb, "WebLink");
                             break;
-                        case PurchaseSelection.MessagePRO:
+                        case PurchaseSelection.MessagePro:
                             EnableTerminals(xTerminals, xSb, "MessagePRO");
                             break;
                         case PurchaseSelection.Chairside:

@@ -773,7 +773,7 @@ namespace BLUE.DB.Generic
                         string xCode = string.Empty;
                         foreach (Contact c in xClient.Contacts)
                         {
-                            if (c.Type == ContactType.Sms)
+                            if (c.Type == ContactType.Mobile)
                             {
                                 if (iNotifyPref == ConnectNotifyPreference.Sms || iNotifyPref == ConnectNotifyPreference.SmsOnly
                                     || iNotifyPref == ConnectNotifyPreference.EmailAndSms)
@@ -810,7 +810,7 @@ namespace BLUE.DB.Generic
                                             // "contactType&clientId&orgId". For an SMS contact of
                                             // client 12 in org 3, that is the contact type number
                                             // followed by "&12&3".
-                                            xUrlExtension += "&sharedjoin=" + GenericAbstract.EncryptUrlSafe((Convert.ToInt32(ContactType.Sms).ToString() + "&"
+                                            xUrlExtension += "&sharedjoin=" + GenericAbstract.EncryptUrlSafe((Convert.ToInt32(ContactType.Mobile).ToString() + "&"
                                                                            + xClient.Id.ToString() + "&" + xClient.Org.Id.ToString()));
                                         }
                                     }
@@ -935,7 +935,7 @@ namespace BLUE.DB.Generic
             // Only the first Email contact and the first Sms contact receive a video consult
             // notice. A missing one is skipped.
             string email = xClient.Contacts.FirstOrDefault(x => x.Type == ContactType.Email)?.Value;
-            string cell = xClient.Contacts.FirstOrDefault(x => x.Type == ContactType.Sms)?.Value;
+            string cell = xClient.Contacts.FirstOrDefault(x => x.Type == ContactType.Mobile)?.Value;
 
             if (iNotifyPref == ConnectNotifyPreference.Sms
                 || iNotifyPref == ConnectNotifyPreference.EmailAndSms)

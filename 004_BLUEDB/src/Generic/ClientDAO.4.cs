@@ -138,7 +138,7 @@ namespace BLUE.DB.Generic
                 string _iEmail = Convert.ToString(iArgs[1]);
                 int _iUserId = Convert.ToInt32(iArgs[2]);
 
-                iNewContact = new Contact(-1, ContactType.EmailAddress, _iEmail);
+                iNewContact = new Contact(-1, ContactType.Email, _iEmail);
                 iNewContact.ClientId = _iClientId;
 
                 iNewContact = ClientSaveContact(iNewContact, _iUserId, out iErr);
@@ -247,7 +247,7 @@ namespace BLUE.DB.Generic
                     isClientOnConnect = _client.OnConnect;
                     foreach (Contact ct in _client.Contacts)
                     {
-                        if (ct.Type == ContactType.CellPhone)
+                        if (ct.Type == ContactType.Mobile)
                         {
                             if (isMobileSendable(ct.Value))
                             {
@@ -256,7 +256,7 @@ namespace BLUE.DB.Generic
                                 iPhoneNumber = ct.Value;
                             }
                         }
-                        else if (ct.Type == ContactType.EmailAddress && ct.IsVerified)
+                        else if (ct.Type == ContactType.Email && ct.IsVerified)
                         {
                             if (ct.IsPreferred)
                                 PreferredContactType = "email";
@@ -319,7 +319,7 @@ namespace BLUE.DB.Generic
                 SqlCommand com = new SqlCommand("ClientContactSave_161219", dbCon);
                 com.CommandType = CommandType.StoredProcedure;
                 string _valrefined = string.Empty;
-                if (iNewContact.Type == ContactType.CellPhone || iNewContact.Type == ContactType.ClientPhone ||
+                if (iNewContact.Type == ContactType.Mobile || iNewContact.Type == ContactType.ClientPhone ||
                     iNewContact.Type == ContactType.CoParentCellPhone || iNewContact.Type == ContactType.CoParentHomePhone)
                 {
                     _valrefined = Regex.Replace(iNewContact.Value, "[^0-9]", "");

@@ -240,11 +240,11 @@ namespace BLUE.DB.Generic
                         xBrd.ReceiverOrgId = intOrgID;
                         xBrd.Patient = new Client() { Id = intClientID };
                         xBrd.Content = strEmail;
-                        xBrd.BroadcastItemType = BroadcastItemTypes.ContactInvitation;
+                        xBrd.BroadcastItemType = BroadcastItemTypes.ConnectInvitationSent;
 
                         // This overwrites iErr, so a caller sees the broadcast outcome rather than
                         // the earlier code-saving result. The code itself is still returned.
-                        BroadcastDAO.BroadcastItemSave(xBrd, null, ConnectNotifyPreference.Undefined, ConnectNotifyReason.Undefined, -1, true, out iErr);
+                        BroadcastDAO.BroadcastItemSave(xBrd, null, ConnectNotifyPreference.Undefined, ConnectNotifyReason.None, -1, true, out iErr);
 
                         //save history
                         HistoryItem xHist = new HistoryItem();
@@ -270,7 +270,7 @@ namespace BLUE.DB.Generic
                         xBrd.Patient = new Client() { Id = intClientID };
                         xBrd.BroadcastItemType = BroadcastItemTypes.ContactForDevice;
 
-                        BroadcastDAO.BroadcastItemSave(xBrd, null, ConnectNotifyPreference.Undefined, ConnectNotifyReason.Undefined, -1, true, out iErr);
+                        BroadcastDAO.BroadcastItemSave(xBrd, null, ConnectNotifyPreference.Undefined, ConnectNotifyReason.None, -1, true, out iErr);
                     }
                 }
             }
@@ -317,7 +317,7 @@ namespace BLUE.DB.Generic
                 // string is returned.
                 if (intContactID < 1 && strMobileNum.Length > 9)
                 {
-                    xCont = new Contact(-1, ContactType.Phone, strMobileNum);
+                    xCont = new Contact(-1, ContactType.Mobile, strMobileNum);
                     xCont.ClientId = intClientID;
                     xCont.Status = StatusType.Unverified;
 
@@ -397,9 +397,9 @@ namespace BLUE.DB.Generic
                             xBrd.ReceiverOrgId = intOrgID;
                             xBrd.Patient = new Client() { Id = intClientID };
                             xBrd.Content = strMobileNum;
-                            xBrd.BroadcastItemType = BroadcastItemTypes.ContactInvitation;
+                            xBrd.BroadcastItemType = BroadcastItemTypes.ConnectInvitationSent;
 
-                            BroadcastDAO.BroadcastItemSave(xBrd, null, ConnectNotifyPreference.Undefined, ConnectNotifyReason.Undefined, -1, true, out iErr);
+                            BroadcastDAO.BroadcastItemSave(xBrd, null, ConnectNotifyPreference.Undefined, ConnectNotifyReason.None, -1, true, out iErr);
 
                             //save history
                             HistoryItem xHist = new HistoryItem();
@@ -422,7 +422,7 @@ namespace BLUE.DB.Generic
                             xBrd.Patient = new Client() { Id = intClientID };
                             xBrd.BroadcastItemType = BroadcastItemTypes.ContactForDevice;
 
-                            BroadcastDAO.BroadcastItemSave(xBrd, null, ConnectNotifyPreference.Undefined, ConnectNotifyReason.Undefined, -1, true, out iErr);
+                            BroadcastDAO.BroadcastItemSave(xBrd, null, ConnectNotifyPreference.Undefined, ConnectNotifyReason.None, -1, true, out iErr);
                         }
 
                     }

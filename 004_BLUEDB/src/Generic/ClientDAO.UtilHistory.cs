@@ -716,7 +716,7 @@ namespace BLUE.DB.Generic
 
                     case ActionTypes.PAYMENT_REVERSAL_INSERTED:
                     case ActionTypes.PAYMENT_REVERSAL_PERFORMED:
-                        tmpObj.RefPrimaryObject = ServiceBillDAO.PaymentGetById(tmpObj.RefPrimaryObject.Id, iOrgId, StatusType.PUBLISHED, ((short)-1).ToString(), out iErr);
+                        tmpObj.RefPrimaryObject = ServiceBillDAO.PaymentGetById(tmpObj.RefPrimaryObject.Id, iOrgId, StatusType.Active, ((short)-1).ToString(), out iErr);
                         break;
 
                     case ActionTypes.CONSENT_SENT:
@@ -760,7 +760,7 @@ namespace BLUE.DB.Generic
                         // status: a Crossed_Out revision shows the entry as canceled, any other
                         // revision as published.
                         if (tmpObj.Rev != null)
-                            tmpObj.Status = tmpObj.Rev.Type == HistRevActionTypes.Crossed_Out ? StatusType.CANCELED : StatusType.PUBLISHED;
+                            tmpObj.Status = tmpObj.Rev.Type == HistRevActionTypes.Crossed_Out ? StatusType.CANCELED : StatusType.Active;
                         break;
                     case ActionTypes.BROADCAST_SMS_SENT:
                     case ActionTypes.BROADCAST_SMS_READ:

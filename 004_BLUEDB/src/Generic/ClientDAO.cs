@@ -254,7 +254,7 @@ namespace BLUE.DB.Generic
                             }
                             if (GetAlerts)
                             {
-                                loClient.Alerts = ClientGetAlerts(ClientId, StatusType.NONE, out iErr);
+                                loClient.Alerts = ClientGetAlerts(ClientId, StatusType.All, out iErr);
                             }
                         }
                         //RecordHistory
@@ -468,7 +468,7 @@ namespace BLUE.DB.Generic
                 ioClient.Status = loUser.Status;
                 ioClient.ImageFile = loUser.ImageFile;
                 Contact loContact = new Contact();
-                loContact.Type = ContactType.CELL;
+                loContact.Type = ContactType.Mobile;
                 loContact.Value = loUser.ContactNum;
                 ioClient.Contacts.Add(loContact);
                 Location loLocation = new Location();

@@ -70,8 +70,8 @@ namespace BLUE.DB.Generic
                 // Only these four shared-content types get a "has shared" message. Reviews and
                 // milestones are handled further down, and every other type saves with no
                 // broadcast.
-                if ((connectItem.ConnectItemType == ConnectItemTypes.ClientAppWrite) || (connectItem.ConnectItemType == ConnectItemTypes.CompletedForm) ||
-                    (connectItem.ConnectItemType == ConnectItemTypes.SmartForm) || (connectItem.ConnectItemType == ConnectItemTypes.PPt))
+                if ((connectItem.ConnectItemType == ConnectItemTypes.ClientImage) || (connectItem.ConnectItemType == ConnectItemTypes.CompletedForm) ||
+                    (connectItem.ConnectItemType == ConnectItemTypes.SmartForm) || (connectItem.ConnectItemType == ConnectItemTypes.Presentation))
                 {
                     lBroadcastItem = new BroadcastItem();
 
@@ -81,7 +81,7 @@ namespace BLUE.DB.Generic
                     lBroadcastItem.OrgId = connectItem.OrgId;
                     lBroadcastItem.OffId = connectItem.OffId;
                     lBroadcastItem.ReceiverOrgId = connectItem.OrgId;
-                    lBroadcastItem.BroadcastItemType = BroadcastItemTypes.ConnectItem;
+                    lBroadcastItem.BroadcastItemType = BroadcastItemTypes.ResourceShared;
                     lBroadcastItem.Patient = new Client() {Id = connectItem.ClientId };
 
                     StringBuilder lContent = new StringBuilder();
@@ -98,13 +98,13 @@ namespace BLUE.DB.Generic
 
                     // This is only a starting value. Each case of the switch below sets its own
                     // reason.
-                    lReason = ConnectNotifyReason.PPt;
+                    lReason = ConnectNotifyReason.SharedPresentation;
 
                     switch (connectItem.ConnectItemType)
                     {
-                        case ConnectItemTypes.ClientAppWrite:
+                        case ConnectItemTypes.ClientImage:
                             ClientImage lImage = connectItem.RefObj as ClientImage;
-                            lReason = ConnectNotifyReason.Image;
+                            lReason = ConnectNotifyReason.SharedImage;
                             // An image counts as a document only when its DocType says so.
                             // Everything else, including a RefObj that is not a ClientImage, gets
                             // the image wording.
@@ -123,7 +123,7 @@ namespace BLUE.DB.Generic
                                     || lExtension.Equals(".ppt") || lExtension.Equals(".pptx") || lExtension.Equals(".xls")
                                     || lExtension.Equals(".xlsx"))
                                 {
-                                    lReason = ConnectNotifyReason.Document;
+                                    lReason = ConnectNotifyReason.SharedDocument;
                                 }
                             }
                             else
@@ -132,9 +132,9 @@ namespace BLUE.DB.Generic
                             }
 
                             break;
-                        case ConnectItemTypes.PPt:
+                        case ConnectItemTypes.Presentation:
                             PPresentation lPresentation = connectItem.RefObj as PPresentation;
-                            lReason = ConnectNotifyReason.PPt;
+                            lReason = ConnectNotifyReason.SharedPresentation;
                             lContent.Append("a Presentation with you: " + (lPresentation != null ? lPresentation.title : ""));
 
                             break;
@@ -159,7 +159,7 @@ namespace BLUE.DB.Generic
                     // leaves the reason at -1.
                     BroadcastItemTypes lBroadcastItemType = BroadcastItemTypes.TxnReviewResult;
 
-                    if (connectItem.Status == StatusType.Open)
+                    if (connectItem.Status == StatusType.Active)
                     {
                         lReason = ConnectNotifyReason.TxnReviewCreate;
                         lBroadcastItemType = BroadcastItemTypes.TxnReviewCreate;
@@ -344,10 +344,10 @@ string iStatusFilter, int iLangId, bool iReturnItem, out Exception iErr, bool iC
                             {
                                 switch (lConnectItem.ConnectItemType)
                                 {
-                                    case ConnectItemTypes.PPt:
+                                    case ConnectItemTypes.Presentation:
                                         lConnectItem.RefObj = ChairSide.PPresentationDAO.GetByPresId(lConnectItem.RefObj.Id, lOrgId, lConnectItem.LangId, true,true, out iErr);
                                         break;
-                                    case ConnectItemTypes.ClientAppWrite:
+                                    case ConnectItemTypes.ClientImage:
                                         lConnectItem.RefObj = Briefcase.ClientImageDAO.ClientImageGetById(lConnectItem.RefObj.Id, lOrgId, true, out iErr);
                                         break;
                                     case ConnectItemTypes.CompletedForm:
@@ -359,13 +359,13 @@ string iStatusFilter, int iLangId, bool iReturnItem, out Exception iErr, bool iC
                                     default:
                                         // Types with no loader get an Open placeholder, so the
                                         // status check below never drops them.
-                                        lConnectItem.RefObj = new ClassBase() { Status = StatusType.Open };
+                                        lConnectItem.RefObj = new ClassBase() { Status = StatusType.Active };
                                         break;
                                 }
 
                                 // Shared items whose referenced object is no longer Open are left
                                 // out of the result.
-                                if (lConnectItem.RefObj.Status != StatusType.Open)
+                                if (lConnectItem.RefObj.Status != StatusType.Active)
                                     continue;
                             }
 
@@ -452,10 +452,10 @@ string iStatusFilter, int iLangId, bool iReturnItem, out Exception iErr, bool iC
                         {
                             switch (lConnectItem.ConnectItemType)
                             {
-                                case ConnectItemTypes.PPt:
+                                case ConnectItemTypes.Presentation:
                                     lConnectItem.RefObj = ChairSide.PPresentationDAO.GetByPresId(lConnectItem.RefObj.Id, lOrgId, lConnectItem.LangId, true,true, out iErr);
                                     break;
-                                case ConnectItemTypes.ClientAppWrite:
+                                case ConnectItemTypes.ClientImage:
                                     lConnectItem.RefObj = Briefcase.ClientImageDAO.ClientImageGetById(lConnectItem.RefObj.Id, lOrgId, true, out iErr);
                                     break;
                                 case ConnectItemTypes.CompletedForm:
@@ -472,13 +472,13 @@ string iStatusFilter, int iLangId, bool iReturnItem, out Exception iErr, bool iC
                                     lConnectItem.Items = ConnectItemGetByRefId(lOrgId, -1, -1, ConnectItemTypes.Connect, "1", lConnectItem.Id, false, out iErr);
                                     break;
                                 default:
-                                    lConnectItem.RefObj = new ClassBase() { Status = StatusType.Open };
+                                    lConnectItem.RefObj = new ClassBase() { Status = StatusType.Active };
                                     break;
                             }
 
                             // When the referenced object is not Open, its status is copied onto
                             // the item. Unlike ConnectItemGet, the item is still returned.
-                            if ((lConnectItem.RefObj.Id > -1) && (lConnectItem.RefObj.Status != StatusType.Open))
+                            if ((lConnectItem.RefObj.Id > -1) && (lConnectItem.RefObj.Status != StatusType.Active))
                             {
                                 lConnectItem.Status = lConnectItem.RefObj.Status;
                             }

@@ -83,22 +83,22 @@ namespace BLUE.DB.Generic
                             _obj.FavTyp = (int)_rs["typ"];
                             switch (_iItemType)
                             {
-                                case ItemType.PPresentaion:
+                                case ItemType.Presentation:
                                     // Each lookup overwrites iErr, so after the loop it holds only
                                     // the most recent lookup's result. An error from an earlier
                                     // item is not kept.
                                     _obj.ItemObj = BLUE.DB.ChairSide.PPresentationDAO.GetByPresId(_obj.ItemId, _orgId, _langiD, false, false, out iErr);
                                     break;
 
-                                case ItemType.MeadProduct:
+                                case ItemType.MedProduct:
                                     _obj.ItemObj = BLUE.DB.Briefcase.MedProductDAO.MedProductGetById(_obj.ItemId, out iErr);
                                     break;
 
-                                case ItemType.Client:
+                                case ItemType.Patient:
                                     _obj.ItemObj = BLUE.DB.Generic.ClientDAO.GetClient(_obj.ItemId, _orgId, false, false, false, false, _userId, out iErr);
                                     break;
 
-                                case ItemType.Note:
+                                case ItemType.NoteTemplate:
                                     _obj.ItemObj = BLUE.DB.Generic.NoteDAO.GetById(_obj.ItemId, _orgId, out iErr);
                                     break;
 
@@ -116,7 +116,7 @@ namespace BLUE.DB.Generic
                                 case ItemType.SmartForm:
                                 // Both form item types are loaded through the same smart-form
                                 // lookup.
-                                case ItemType.FormEntry:
+                                case ItemType.TreatmentSmartForm:
                                     _obj.ItemObj = BLUE.DB.Briefcase.FormDAO.SmartFormGetById(_obj.ItemId, _orgId, _userId, false, out iErr);
                                     break;
 
@@ -335,20 +335,20 @@ namespace BLUE.DB.Generic
                             // ItemObj stays null.
                             switch (iItemType)
                             {
-                                case ItemType.PPresentaion:
+                                case ItemType.Presentation:
                                     // Language id 1 is passed here, whereas the list method passes
                                     // the caller's language.
                                     _owner.ItemObj = BLUE.DB.ChairSide.PPresentationDAO.GetByPresId(_owner.ItemId, iOrgId, 1, false, false, out err);
                                     break;
 
-                                case ItemType.MeadProduct:
+                                case ItemType.MedProduct:
                                     _owner.ItemObj = BLUE.DB.Briefcase.MedProductDAO.MedProductGetById(_owner.ItemId, out err);
                                     break;
 
-                                case ItemType.Client:
+                                case ItemType.Patient:
                                     _owner.ItemObj = BLUE.DB.Generic.ClientDAO.GetClient(_owner.ItemId, iOrgId, false, false, false, false, iUserId, out err);
                                     break;
-                                case ItemType.Note:
+                                case ItemType.NoteTemplate:
                                     _owner.ItemObj = BLUE.DB.Generic.NoteDAO.GetById(_owner.ItemId, iOrgId, out err);
                                     break;
                                 case ItemType.ServiceCode:

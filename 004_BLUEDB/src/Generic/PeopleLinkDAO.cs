@@ -222,9 +222,9 @@ namespace BLUE.DB.Generic
                             switch (insPL.Id1Type)
                             {
                                 case PeopleTypes.Provider: insPL.Id1Value = UserDAO.GetUsersNameById(insPL.Id1, out iErr); break;
-                                case PeopleTypes.CLIENT: insPL.Id1Value = ClientDAO.GetClientNameById(insPL.Id1, out iErr); break;
+                                case PeopleTypes.Client: insPL.Id1Value = ClientDAO.GetClientNameById(insPL.Id1, out iErr); break;
                                 case PeopleTypes.Organization: insPL.Id1Value = OrganizationDAO.OrganizationGetById(insPL.Id1, false, out iErr, true).Name; break;
-                                case PeopleTypes.OFFICE: insPL.Id1Value = OfficeDAO.GetOfficeNameById(insPL.Id1, out iErr); break;
+                                case PeopleTypes.Office: insPL.Id1Value = OfficeDAO.GetOfficeNameById(insPL.Id1, out iErr); break;
                             }
                         }
                         if (insPL.Id2 > 0)
@@ -232,12 +232,12 @@ namespace BLUE.DB.Generic
                             switch (insPL.Id2Type)
                             {
                                 case PeopleTypes.Provider: insPL.Id2Value = UserDAO.GetUsersNameById(insPL.Id2, out iErr); break;
-                                case PeopleTypes.CLIENT: insPL.Id2Value = ClientDAO.GetClientNameById(insPL.Id2, out iErr); break;
+                                case PeopleTypes.Client: insPL.Id2Value = ClientDAO.GetClientNameById(insPL.Id2, out iErr); break;
                                 case PeopleTypes.Organization: insPL.Id2Value = OrganizationDAO.OrganizationGetById(insPL.Id2, false, out iErr, true).Name; break;
-                                case PeopleTypes.OFFICE: insPL.Id2Value = OfficeDAO.GetOfficeNameById(insPL.Id2, out iErr); break;
+                                case PeopleTypes.Office: insPL.Id2Value = OfficeDAO.GetOfficeNameById(insPL.Id2, out iErr); break;
                                 // A student who cannot be found leaves a null name rather than
                                 // throwing.
-                                case PeopleTypes.STUDENT: insPL.Id2Value = UserDAO.StudentGetById(insPL.Id2, out iErr)?.FullName; break;
+                                case PeopleTypes.Student: insPL.Id2Value = UserDAO.StudentGetById(insPL.Id2, out iErr)?.FullName; break;
                                 default:
                                     // Slot 2 types numbered above 100 are resolved through the
                                     // user name lookup.
@@ -251,7 +251,7 @@ namespace BLUE.DB.Generic
 
                         // Slot 3 names are filled in only for clients. Other types keep the stored
                         // Id3Value.
-                        if(insPL.Id3 > 0 && insPL.Id3Type == PeopleTypes.CLIENT )
+                        if(insPL.Id3 > 0 && insPL.Id3Type == PeopleTypes.Client )
                         {
                             insPL.Id3Value = ClientDAO.GetClientNameById(insPL.Id3, out iErr); 
                         }
@@ -359,9 +359,9 @@ namespace BLUE.DB.Generic
                             switch (theResult.Id1Type)
                             {
                                 case PeopleTypes.Provider: theResult.Id1Value = UserDAO.GetUsersNameById(theResult.Id1, out iErr); break;
-                                case PeopleTypes.CLIENT: theResult.Id1Value = ClientDAO.GetClientNameById(theResult.Id1, out iErr); break;
+                                case PeopleTypes.Client: theResult.Id1Value = ClientDAO.GetClientNameById(theResult.Id1, out iErr); break;
                                 case PeopleTypes.Organization: theResult.Id1Value = OrganizationDAO.OrganizationGetById(theResult.Id1, false, out iErr, true).Name; break;
-                                case PeopleTypes.OFFICE: theResult.Id1Value = OfficeDAO.GetOfficeNameById(theResult.Id1, out iErr); break;
+                                case PeopleTypes.Office: theResult.Id1Value = OfficeDAO.GetOfficeNameById(theResult.Id1, out iErr); break;
                             }
                         }
                         if (theResult.Id2 > 0)
@@ -369,10 +369,10 @@ namespace BLUE.DB.Generic
                             switch(theResult.Id2Type)
                             {
                                 case PeopleTypes.Provider: theResult.Id2Value = UserDAO.GetUsersNameById(theResult.Id2, out iErr); break;
-                                case PeopleTypes.CLIENT: theResult.Id2Value = ClientDAO.GetClientNameById(theResult.Id2, out iErr); break;
+                                case PeopleTypes.Client: theResult.Id2Value = ClientDAO.GetClientNameById(theResult.Id2, out iErr); break;
                                 case PeopleTypes.Organization: theResult.Id2Value = OrganizationDAO.OrganizationGetById(theResult.Id2, false, out iErr, true).Name; break;
-                                case PeopleTypes.OFFICE: theResult.Id2Value = OfficeDAO.GetOfficeNameById(theResult.Id2, out iErr); break;
-                                case PeopleTypes.STUDENT: theResult.Id2Value = UserDAO.StudentGetById(theResult.Id2, out iErr)?.FullName; break;
+                                case PeopleTypes.Office: theResult.Id2Value = OfficeDAO.GetOfficeNameById(theResult.Id2, out iErr); break;
+                                case PeopleTypes.Student: theResult.Id2Value = UserDAO.StudentGetById(theResult.Id2, out iErr)?.FullName; break;
                                 default:
                                     if ((int)theResult.Id2Type > 100)
                                     {
@@ -382,7 +382,7 @@ namespace BLUE.DB.Generic
                             }
                         }
                         
-                        if (theResult.Id3 > 0 && theResult.Id3Type == PeopleTypes.CLIENT)
+                        if (theResult.Id3 > 0 && theResult.Id3Type == PeopleTypes.Client)
                         {
                             theResult.Id3Value = ClientDAO.GetClientNameById(theResult.Id3, out iErr);
                         }
@@ -475,9 +475,9 @@ namespace BLUE.DB.Generic
                             switch (insPL.Id1Type)
                             {
                                 case PeopleTypes.Provider: insPL.Id1Value = UserDAO.GetUsersNameById(insPL.Id1, out iErr); break;
-                                case PeopleTypes.CLIENT: insPL.Id1Value = ClientDAO.GetClientNameById(insPL.Id1, out iErr); break;
+                                case PeopleTypes.Client: insPL.Id1Value = ClientDAO.GetClientNameById(insPL.Id1, out iErr); break;
                                 case PeopleTypes.Organization: insPL.Id1Value = OrganizationDAO.OrganizationGetById(insPL.Id1, false, out iErr, true).Name; break;
-                                case PeopleTypes.OFFICE: insPL.Id1Value = OfficeDAO.GetOfficeNameById(insPL.Id1, out iErr); break;
+                                case PeopleTypes.Office: insPL.Id1Value = OfficeDAO.GetOfficeNameById(insPL.Id1, out iErr); break;
                             }
                         }
                         if (insPL.Id2 > 0)
@@ -485,10 +485,10 @@ namespace BLUE.DB.Generic
                             switch (insPL.Id2Type)
                             {
                                 case PeopleTypes.Provider: insPL.Id2Value = UserDAO.GetUsersNameById(insPL.Id2, out iErr); break;
-                                case PeopleTypes.CLIENT: insPL.Id2Value = ClientDAO.GetClientNameById(insPL.Id2, out iErr); break;
+                                case PeopleTypes.Client: insPL.Id2Value = ClientDAO.GetClientNameById(insPL.Id2, out iErr); break;
                                 case PeopleTypes.Organization: insPL.Id2Value = OrganizationDAO.OrganizationGetById(insPL.Id2, false, out iErr, true).Name; break;
-                                case PeopleTypes.OFFICE: insPL.Id2Value = OfficeDAO.GetOfficeNameById(insPL.Id2, out iErr); break;
-                                case PeopleTypes.STUDENT: insPL.Id2Value = UserDAO.StudentGetById(insPL.Id2, out iErr)?.FullName; break;
+                                case PeopleTypes.Office: insPL.Id2Value = OfficeDAO.GetOfficeNameById(insPL.Id2, out iErr); break;
+                                case PeopleTypes.Student: insPL.Id2Value = UserDAO.StudentGetById(insPL.Id2, out iErr)?.FullName; break;
                                 default:
                                     if ((int)insPL.Id2Type > 100)
                                     {
@@ -498,7 +498,7 @@ namespace BLUE.DB.Generic
                             }
                         }
 
-                        if (insPL.Id3 > 0 && insPL.Id3Type == PeopleTypes.CLIENT)
+                        if (insPL.Id3 > 0 && insPL.Id3Type == PeopleTypes.Client)
                         {
                             insPL.Id3Value = ClientDAO.GetClientNameById(insPL.Id3, out iErr);
                         }
@@ -543,7 +543,7 @@ namespace BLUE.DB.Generic
         }
         
         /// <summary>
-        /// Same as GetLinksFrom, narrowed to one link type unless LinkTypes.ALL is passed, in which
+        /// Same as GetLinksFrom, narrowed to one link type unless LinkTypes.All is passed, in which
         /// case every type is returned.
         /// </summary>
         public static List<PeopleLink> GetLinksByLinkType(int iId, PeopleTypes iIdType, LinkTypes iLinkType,
@@ -579,7 +579,7 @@ namespace BLUE.DB.Generic
                                                                     "id1 = " + iId.ToString() + " AND id1_typ = " + ((short)iIdType).ToString() + " OR " +
                                                                     "id2 = " + iId.ToString() + " AND id2_typ = " + ((short)iIdType).ToString() + " OR " +
                                                                     "id3 = " + iId.ToString() + " AND id3_typ = " + ((short)iIdType).ToString() + " )" +
-                                                                    (iLinkType == LinkTypes.ALL ? "" : "AND link_typ = "+((short)iLinkType).ToString()), theConnection);
+                                                                    (iLinkType == LinkTypes.All ? "" : "AND link_typ = "+((short)iLinkType).ToString()), theConnection);
             theCommand.CommandType = System.Data.CommandType.Text;
             System.Data.SqlClient.SqlDataReader myReader = null;
             try
@@ -595,9 +595,9 @@ namespace BLUE.DB.Generic
                             switch (insPL.Id1Type)
                             {
                                 case PeopleTypes.Provider: insPL.Id1Value = UserDAO.GetUsersNameById(insPL.Id1, out iErr); break;
-                                case PeopleTypes.CLIENT: insPL.Id1Value = ClientDAO.GetClientNameById(insPL.Id1, out iErr); break;
+                                case PeopleTypes.Client: insPL.Id1Value = ClientDAO.GetClientNameById(insPL.Id1, out iErr); break;
                                 case PeopleTypes.Organization: insPL.Id1Value = OrganizationDAO.OrganizationGetById(insPL.Id1, false, out iErr, true).Name; break;
-                                case PeopleTypes.OFFICE: insPL.Id1Value = OfficeDAO.GetOfficeNameById(insPL.Id1, out iErr); break;
+                                case PeopleTypes.Office: insPL.Id1Value = OfficeDAO.GetOfficeNameById(insPL.Id1, out iErr); break;
                             }
                         }
                         if (insPL.Id2 > 0)
@@ -605,10 +605,10 @@ namespace BLUE.DB.Generic
                             switch (insPL.Id2Type)
                             {
                                 case PeopleTypes.Provider: insPL.Id2Value = UserDAO.GetUsersNameById(insPL.Id2, out iErr); break;
-                                case PeopleTypes.CLIENT: insPL.Id2Value = ClientDAO.GetClientNameById(insPL.Id2, out iErr); break;
+                                case PeopleTypes.Client: insPL.Id2Value = ClientDAO.GetClientNameById(insPL.Id2, out iErr); break;
                                 case PeopleTypes.Organization: insPL.Id2Value = OrganizationDAO.OrganizationGetById(insPL.Id2, false, out iErr, true).Name; break;
-                                case PeopleTypes.OFFICE: insPL.Id2Value = OfficeDAO.GetOfficeNameById(insPL.Id2, out iErr); break;
-                                case PeopleTypes.STUDENT: insPL.Id2Value = UserDAO.StudentGetById(insPL.Id2, out iErr)?.FullName; break;
+                                case PeopleTypes.Office: insPL.Id2Value = OfficeDAO.GetOfficeNameById(insPL.Id2, out iErr); break;
+                                case PeopleTypes.Student: insPL.Id2Value = UserDAO.StudentGetById(insPL.Id2, out iErr)?.FullName; break;
                                 default:
                                     if ((int)insPL.Id2Type > 100)
                                     {
@@ -618,7 +618,7 @@ namespace BLUE.DB.Generic
                             }
                         }
 
-                        if (insPL.Id3 > 0 && insPL.Id3Type == PeopleTypes.CLIENT)
+                        if (insPL.Id3 > 0 && insPL.Id3Type == PeopleTypes.Client)
                         {
                             insPL.Id3Value = ClientDAO.GetClientNameById(insPL.Id3, out iErr);
                         }
@@ -703,8 +703,8 @@ namespace BLUE.DB.Generic
             {
                 // ALL matches the client in any slot, with no link type filter, by reusing
                 // GetLinksFrom.
-                case LinkTypes.ALL:
-                    return GetLinksFrom(iClientId, PeopleTypes.CLIENT, out iErr); 
+                case LinkTypes.All:
+                    return GetLinksFrom(iClientId, PeopleTypes.Client, out iErr); 
                 // For these link types the client is stored in slot 2.
                 case LinkTypes.CHARGETOCASE:
                 case LinkTypes.COVEREDBYPOLICY:
@@ -712,14 +712,14 @@ namespace BLUE.DB.Generic
                 case LinkTypes.EXTERNALLYREFENCED:
                 case LinkTypes.INSURED:
                     theSql = "SELECT * FROM PeopleLinks WHERE id2 = " + iClientId.ToString() +
-                                            " AND id2_typ = " + ((short)PeopleTypes.CLIENT).ToString() +
+                                            " AND id2_typ = " + ((short)PeopleTypes.Client).ToString() +
                                             " AND link_typ = " + ((short)iLinkType).ToString() + " AND status = 1 ORDER BY id";
                     break;
                 // For these link types the client is stored in slot 3.
                 case LinkTypes.FAMILY:
                 case LinkTypes.MANAGEDBY:
                     theSql = "SELECT * FROM PeopleLinks WHERE id3 = " + iClientId.ToString() +
-                                            " AND id3_typ = " + ((short)PeopleTypes.CLIENT).ToString() +
+                                            " AND id3_typ = " + ((short)PeopleTypes.Client).ToString() +
                                             " AND link_typ = " + ((short)iLinkType).ToString() + " AND status = 1 ORDER BY id";
                     break;
                 // Any other link type returns an empty list without querying the database.
@@ -744,9 +744,9 @@ namespace BLUE.DB.Generic
                             switch (insPL.Id1Type)
                             {
                                 case PeopleTypes.Provider: insPL.Id1Value = UserDAO.GetUsersNameById(insPL.Id1, out iErr); break;
-                                case PeopleTypes.CLIENT: insPL.Id1Value = ClientDAO.GetClientNameById(insPL.Id1, out iErr); break;
+                                case PeopleTypes.Client: insPL.Id1Value = ClientDAO.GetClientNameById(insPL.Id1, out iErr); break;
                                 case PeopleTypes.Organization: insPL.Id1Value = OrganizationDAO.OrganizationGetById(insPL.Id1, false, out iErr, true).Name; break;
-                                case PeopleTypes.OFFICE: insPL.Id1Value = OfficeDAO.GetOfficeNameById(insPL.Id1, out iErr); break;
+                                case PeopleTypes.Office: insPL.Id1Value = OfficeDAO.GetOfficeNameById(insPL.Id1, out iErr); break;
                             }
                         }
                         if (insPL.Id2 > 0)
@@ -754,10 +754,10 @@ namespace BLUE.DB.Generic
                             switch (insPL.Id2Type)
                             {
                                 case PeopleTypes.Provider: insPL.Id2Value = UserDAO.GetUsersNameById(insPL.Id2, out iErr); break;
-                                case PeopleTypes.CLIENT: insPL.Id2Value = ClientDAO.GetClientNameById(insPL.Id2, out iErr); break;
+                                case PeopleTypes.Client: insPL.Id2Value = ClientDAO.GetClientNameById(insPL.Id2, out iErr); break;
                                 case PeopleTypes.Organization: insPL.Id2Value = OrganizationDAO.OrganizationGetById(insPL.Id2, false, out iErr, true).Name; break;
-                                case PeopleTypes.OFFICE: insPL.Id2Value = OfficeDAO.GetOfficeNameById(insPL.Id2, out iErr); break;
-                                case PeopleTypes.STUDENT: insPL.Id2Value = UserDAO.StudentGetById(insPL.Id2, out iErr)?.FullName; break;
+                                case PeopleTypes.Office: insPL.Id2Value = OfficeDAO.GetOfficeNameById(insPL.Id2, out iErr); break;
+                                case PeopleTypes.Student: insPL.Id2Value = UserDAO.StudentGetById(insPL.Id2, out iErr)?.FullName; break;
                                 default:
                                     if ((int)insPL.Id2Type > 100)
                                     {
@@ -767,7 +767,7 @@ namespace BLUE.DB.Generic
                             }
                         }
 
-                        if (insPL.Id3 > 0 && insPL.Id3Type == PeopleTypes.CLIENT)
+                        if (insPL.Id3 > 0 && insPL.Id3Type == PeopleTypes.Client)
                         {
                             insPL.Id3Value = ClientDAO.GetClientNameById(insPL.Id3, out iErr);
                         }
@@ -901,7 +901,7 @@ namespace BLUE.DB.Generic
             thePeopleLink.Id1 = iUserId;
             thePeopleLink.Id1Type = PeopleTypes.Provider;
             thePeopleLink.Id2 = iClientId;
-            thePeopleLink.Id2Type = PeopleTypes.CLIENT;
+            thePeopleLink.Id2Type = PeopleTypes.Client;
             thePeopleLink.LinkType = iLinkType;
             thePeopleLink = PeopleLinkSave(thePeopleLink, false, -1, out ioErr);
             // A failed save returns the incoming link with Id still 0, so this check also catches
@@ -918,7 +918,7 @@ namespace BLUE.DB.Generic
         /// </summary>
         public static List<PeopleLink> GetEPortfolioClient(int iUserId, out Exception ioErr)
         {
-            return GetLinkedClient(iUserId, LinkTypes.E_PORTFOLIO, out ioErr);
+            return GetLinkedClient(iUserId, LinkTypes.EPortfolio, out ioErr);
         }
 
         /// <summary>
@@ -926,7 +926,7 @@ namespace BLUE.DB.Generic
         /// </summary>
         public static bool SaveEPortfolioClient(int iUserId, int iClientId, out Exception ioErr) 
         {
-            return SaveLinkedClient(iUserId, iClientId, LinkTypes.E_PORTFOLIO, out ioErr); 
+            return SaveLinkedClient(iUserId, iClientId, LinkTypes.EPortfolio, out ioErr); 
         }
     }
 }

@@ -1161,7 +1161,7 @@ namespace BLUE.DB.Generic
                 if (xHasParking)
                 {
                     xSql = "SELECT * FROM Users b " +
-                            " INNER JOIN cLUT AS c ON b.id = c.user_id AND c.status = 1 AND c.typ = " + ((int)ConnectItemTypes.Parking).ToString() +
+                            " INNER JOIN cLUT AS c ON b.id = c.user_id AND c.status = 1 AND c.typ = " + ((int)ConnectItemTypes.ParkingLot).ToString() +
                             " WHERE b.org_id = " + xOrgId +
                             (xHasStudent ? "" : " AND  b.userLevel != " + ((int)UserLevels.Provider).ToString() + " ") +
                             ((xUserTypeFilter == "-1") ? "" : " AND   b.userType IN (" + ToIntList(xUserTypeFilter) + ") ") +
@@ -1210,7 +1210,7 @@ namespace BLUE.DB.Generic
 
                             if (xGetParking)
                             {
-                                List<ConnectItem> xCns = ConnectDAO.ConnectItemGet(xOrgId, -1, xUser.Id, -1, ((short)ConnectItemTypes.Parking).ToString(), ((short)ScheduleColumnTypes.Provider).ToString(), 1, false, out iErr, false);
+                                List<ConnectItem> xCns = ConnectDAO.ConnectItemGet(xOrgId, -1, xUser.Id, -1, ((short)ConnectItemTypes.ParkingLot).ToString(), ((short)ScheduleColumnTypes.Provider).ToString(), 1, false, out iErr, false);
                                 if (iErr == null && xCns.Count > 0)
                                 {
                                     xUser.Parking = xCns[0];

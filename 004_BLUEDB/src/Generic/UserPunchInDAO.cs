@@ -738,7 +738,7 @@ namespace BLUE.DB.Generic
                         pPeriod.End = pPeriod.Start.AddDays(7);
                         firstPeriod = pPeriod.End.AddDays(pPeriod.PayDayAfterEndDay + 7);
                         break;
-                    case PeriodTypes.SemiMonthly:
+                    case PeriodTypes.Semi_Monthly:
                         // Semi-monthly periods alternate. A start on day 1 moves on 14 days; any
                         // other start day moves back 14 days and on one month.
                         if (pPeriod.Start.Day == 1)
@@ -815,7 +815,7 @@ namespace BLUE.DB.Generic
                         pPeriod.End = pPeriod.Start.AddDays(7);
                         firstPeriod = pPeriod.End.AddDays(pPeriod.PayDayAfterEndDay + 7);
                         break;
-                    case PeriodTypes.SemiMonthly:
+                    case PeriodTypes.Semi_Monthly:
                         if (pPeriod.Start.Day == 1)
                         {
                             pPeriod.Start = pPeriod.Start.AddDays(14);
@@ -910,7 +910,7 @@ namespace BLUE.DB.Generic
                         tmpStart = tmpStart.AddDays(7);
                         tmpEnd = tmpStart.AddDays(7);
                         break;
-                    case PeriodTypes.SemiMonthly:
+                    case PeriodTypes.Semi_Monthly:
                         // This branch checks the configured start day, not tmpStart. Which
                         // half-month branch runs is therefore fixed for the whole loop.
                         if (pResult.Start.Day == 1)
@@ -969,7 +969,7 @@ namespace BLUE.DB.Generic
                     case PeriodTypes.Weekly:
                         iPayDay = iPayDay.AddDays(-7);
                         break;
-                    case PeriodTypes.SemiMonthly:
+                    case PeriodTypes.Semi_Monthly:
                         iPayDay = iPayDay.AddMonths(-1);
                         break;
                 }
@@ -980,7 +980,7 @@ namespace BLUE.DB.Generic
             switch (iPeriod)
             {
                 case PeriodTypes.Monthly:
-                case PeriodTypes.SemiMonthly:
+                case PeriodTypes.Semi_Monthly:
                     // Day - 1 days are taken off, which gives the first of the month.
                     zzz = iPayDay.AddDays(-iPayDay.Day + 1);
                     break;

@@ -522,7 +522,7 @@ namespace BLUE.DB.Schedule
 				newUserSchedule.Id = -1;
 				newUserSchedule.From = newUserSchedule.From.AddDays(iByDays);
 				newUserSchedule.To = newUserSchedule.To.AddDays(iByDays);
-				newUserSchedule.Status = StatusType.Confirmed;
+				newUserSchedule.Status = StatusType.Active;
 
 				newUserSchedule = UserScheduleSave(newUserSchedule, out iErr);
 				}
@@ -1858,7 +1858,7 @@ namespace BLUE.DB.Schedule
 						calendar.CurrentDate = dateFrom;
 
 						if (iGetSchedules)
-							calendar.Schedules = UserSchedulesGetByCalendar(iCalendarId, StatusType.Confirmed, iDate, out iErr);
+							calendar.Schedules = UserSchedulesGetByCalendar(iCalendarId, StatusType.Active, iDate, out iErr);
 						if (iGetAppointments)
 							calendar.Appointments = AppointmentsGetByCalendar(iCalendarId, iAppStatus, dateFrom, dateTo, out iErr);
 						}
@@ -1964,7 +1964,7 @@ namespace BLUE.DB.Schedule
 							Calendar cal = new Calendar(dr);
 							cal.CurrentDate = dateFrom;
 							if (iGetSchedules)
-								cal.Schedules = UserSchedulesGetByCalendar(cal.Id, StatusType.Confirmed, iDate, out iErr);
+								cal.Schedules = UserSchedulesGetByCalendar(cal.Id, StatusType.Active, iDate, out iErr);
 							if (iGetApps)
 								cal.Appointments = AppointmentsGetByCalendar(cal.Id, AppStatusType.No, dateFrom, dateTo, out iErr);
 							calendars.Add(cal);
@@ -2619,7 +2619,7 @@ namespace BLUE.DB.Schedule
 				// entries are left out by matching -1 instead. Otherwise, entries with org_id 0
 				// are returned together with the organisation's own. If this lookup reports an
 				// error, org_id 0 entries stay included.
-				ExclusionOrg exOrg = OrganizationDAO.ExclusionOrgGet (iOrgId, -1, "iLists", (int)iType, StatusType.Confirmed, out iErr);
+				ExclusionOrg exOrg = OrganizationDAO.ExclusionOrgGet (iOrgId, -1, "iLists", (int)iType, StatusType.Active, out iErr);
 				if (iErr == null && exOrg.Id > -1)
 					iOrgIdNew = -1;
 
@@ -2794,7 +2794,7 @@ namespace BLUE.DB.Schedule
 			Exception iErr;
 			// Both Confirmed and Locked entries are included. If the lookup fails, the error is
 			// discarded and an empty list is returned.
-			List<ListBase> reasons = ListBaseGet(iOrgId, iUserId, ListBaseTypes.ColorCodings, ((short)StatusType.Confirmed).ToString() + "," + ((short)StatusType.Locked).ToString(), out iErr);
+			List<ListBase> reasons = ListBaseGet(iOrgId, iUserId, ListBaseTypes.ColorCodings, ((short)StatusType.Active).ToString() + "," + ((short)StatusType.Locked).ToString(), out iErr);
 			if (iErr == null)
 				{
 				foreach (ListBase lb in reasons)
