@@ -291,6 +291,19 @@ namespace Enterprise.Tests
             var mail = TestData.Arrived("BODY \"invoice me " + _orgId + "\"");
             Assert.Equal("TelnoNor Purchase", mail.Subject);
             Assert.Contains("Forms", mail.Body);
+
+            foreach (var bought in new[] { PurchaseSelection.Suite, PurchaseSelection.Chairside, PurchaseSelection.MessagePRO })
+            {
+                submitted = InAppPurchaseDAO.SubmitPurchase(new List<ProductSelection> { new ProductSelection(bought, PurchaseType.Purchase, "", bought.ToString(), 0) }, bought + " " + _orgId, user, _orgId, 2, terminal, out err);
+                Assert.Null(err);
+                Assert.True(submitted);
+            }
+            status = InAppPurchaseDAO.GetOrgStatus(_orgId, terminal, out err);
+            Assert.Null(err);
+            Assert.Equal("1111", new string(new[] { InAppDecisionPoints.Has_Suite, InAppDecisionPoints.Has_DocumentPro, InAppDecisionPoints.Has_Chairside, InAppDecisionPoints.Has_MessagePro }.Select(d => status[(int)d]).ToArray()));
+            var rights = TerminalDAO.GetTerminalById(terminal, out err).ModRights;
+            Assert.Null(err);
+            Assert.Equal(new object[] { ModuleEdition.Basic, ModuleEdition.Basic, MessagingModuleEdition.Patient | MessagingModuleEdition.Staff, true, true, true }, new object[] { rights.DocumentPRO, rights.Chairside, rights.MessagePRO, rights.FormPRO, rights.ImagePRO, rights.NotePRO });
         }
 
         [Fact]

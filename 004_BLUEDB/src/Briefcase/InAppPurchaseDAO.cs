@@ -282,9 +282,12 @@ namespace BLUE.DB.Briefcase
 
         private static StringBuilder EnableTerminals(List<Terminal> iTerminals, StringBuilder iSb, string iModName)
         {
-            var xTers = iTerminals.Where(x => !(bool)x.ModRights.GetType().GetField(iModName).GetValue(x.ModRights)).ToList();
+            var xField = typeof(TerminalModRight).GetField(iModName);
+            //an edition right is on when it holds what GetOrgStatus counts: Basic, or for MessagePRO (whose order names no edition) either edition
+            int xEdition = iModName == "MessagePRO" ? (int)(MessagingModuleEdition.Patient | MessagingModuleEdition.Staff) : (int)ModuleEdition.Basic;
+            var xTers = iTerminals.Where(x => xField.FieldType == typeof(bool) ? !(bool)xField.GetValue(x.ModRights) : ((int)xField.GetValue(x.ModRights) & xEdition) == 0).ToList();
 
-            xTers.ForEach(x => x.ModRights.GetType().GetField(iModName).SetValue(x.ModRights, true));
+            xTers.ForEach(x => xField.SetValue(x.ModRights, xField.FieldType == typeof(bool) ? true : Enum.ToObject(xField.FieldType, (int)xField.GetValue(x.ModRights) | xEdition)));
 
             iSb.Append("Enabled " + iModName + " for " + xTers.Count.ToString() + " of " + iTerminals.Count.ToString() + " terminals. \n");
 
