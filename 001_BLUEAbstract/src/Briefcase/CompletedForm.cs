@@ -287,9 +287,9 @@ namespace BLUE.Abstract.Briefcase
         {
             try
             {
-                // Only mismatched non-empty arrays are adjusted; equal lengths go straight to the
-                // join.
-                if (this.PreviewFileNames != null && this.PreviewFileNames.Length > 0 && this.DrawingFileNames != null && this.DrawingFileNames.Length > 0 && this.PreviewFileNames.Length != this.DrawingFileNames.Length)
+                // Drawing names that are missing or of another length are adjusted; equal lengths
+                // go straight to the join.
+                if (this.PreviewFileNames != null && this.PreviewFileNames.Length > 0 && (this.DrawingFileNames == null || this.PreviewFileNames.Length != this.DrawingFileNames.Length))
                 {
                     var files = DrawingFileNames;
 
@@ -298,7 +298,7 @@ namespace BLUE.Abstract.Briefcase
                     for (int idx = 0; idx < DrawingFileNames.Length; idx++)
                     {
                         DrawingFileNames[idx] = string.Empty;
-                        if (idx < files.Length)
+                        if (files != null && idx < files.Length)
                         {
                             DrawingFileNames[idx] = files[idx];
                         }
