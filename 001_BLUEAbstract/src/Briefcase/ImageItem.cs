@@ -5,6 +5,7 @@ using System;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.Security.Claims;
 using System.Text;
 using System.Web;
@@ -188,13 +189,13 @@ namespace BLUE.Abstract.Briefcase
                         {
                             // The fixed order is
                             // X,Y,P1x,P1y,P2x,P2y,P3x,P3y,P3Value,LineThickness,LineColor,LineAlpha,FillColor,FillAlpha,W,H,Rotation.
-                            // Floats use the current culture, so a comma decimal separator would
-                            // shift every later field.
+                            // Floats use the invariant culture, so the decimal separator never
+                            // collides with the field separator.
                             iString = this.X.ToString() + "," + this.Y.ToString() + "," + this.P1x.ToString() + "," + this.P1y.ToString()
                             + "," + this.P2x.ToString() + "," + this.P2y.ToString() + "," + this.P3x.ToString() + "," + this.P3y.ToString()
-                            + "," + this.P3Value.ToString() + "," + this.LineThickness.ToString() + "," + this.LineColor.ToArgb().ToString()
-                            + "," + this.LineAlpha.ToString() + "," + this.FillColor.ToArgb().ToString() + "," + this.FillAlpha.ToString()
-                            + "," + this.W.ToString() + "," + this.H.ToString() + "," + this.Rotation.ToString();
+                            + "," + this.P3Value.ToString(CultureInfo.InvariantCulture) + "," + this.LineThickness.ToString() + "," + this.LineColor.ToArgb().ToString()
+                            + "," + this.LineAlpha.ToString(CultureInfo.InvariantCulture) + "," + this.FillColor.ToArgb().ToString() + "," + this.FillAlpha.ToString(CultureInfo.InvariantCulture)
+                            + "," + this.W.ToString() + "," + this.H.ToString() + "," + this.Rotation.ToString(CultureInfo.InvariantCulture);
                             break;
                         }
                 }
@@ -257,21 +258,21 @@ namespace BLUE.Abstract.Briefcase
                                 this.P3x = iP3x;
                                 int.TryParse(iComps[7], out int iP3y);
                                 this.P3y = iP3y;
-                                float.TryParse(iComps[8], out float iFloat);
+                                float.TryParse(iComps[8], NumberStyles.Float, CultureInfo.InvariantCulture, out float iFloat);
                                 this.P3Value = iFloat;
                                 short.TryParse(iComps[9], out short iShort);
                                 this.LineThickness = iShort;
                                 this.LineColor = Color.FromArgb(Convert.ToInt32(iComps[10]));
-                                float.TryParse(iComps[11], out iFloat);
+                                float.TryParse(iComps[11], NumberStyles.Float, CultureInfo.InvariantCulture, out iFloat);
                                 this.LineAlpha = iFloat;
                                 this.FillColor = Color.FromArgb(Convert.ToInt32(iComps[12]));
-                                float.TryParse(iComps[13], out iFloat);
+                                float.TryParse(iComps[13], NumberStyles.Float, CultureInfo.InvariantCulture, out iFloat);
                                 this.FillAlpha = iFloat;
                                 int.TryParse(iComps[14], out int iW);
                                 this.W = iW;
                                 int.TryParse(iComps[15], out int iH);
                                 this.H = iH;
-                                float.TryParse(iComps[16], out iFloat);
+                                float.TryParse(iComps[16], NumberStyles.Float, CultureInfo.InvariantCulture, out iFloat);
                                 this.Rotation = iFloat;
                                 break;
                             }
