@@ -155,14 +155,12 @@ namespace BLUE.Abstract.Briefcase
                             short.TryParse(node.InnerText, out ImageNumber);
                             break;
                         case "ShowTitle":
-                            // The viewer writes booleans as an element such as <true />, but
-                            // InnerText holds text only. An element child never yields this
-                            // string, so the flag is true only if the text literally reads "<true
-                            // />".
-                            ShowTitle = node.InnerText == "<true />" ? true : false;
+                            // The viewer writes booleans as an element such as <true />, so the
+                            // flag is read from the name of the first child element.
+                            ShowTitle = node.FirstChild != null && node.FirstChild.Name == "true";
                             break;
                         case "ShowDetails":
-                            ShowDetails = node.InnerText == "<true />" ? true : false;
+                            ShowDetails = node.FirstChild != null && node.FirstChild.Name == "true";
                             break;
                         case "ClientImages":
                             // Expected shape is property > array > property(index) > image object.
@@ -427,10 +425,10 @@ namespace BLUE.Abstract.Briefcase
                     {
                         case "Id": int.TryParse(node.InnerText, out Id); break;
                         case "ClientId": int.TryParse(node.InnerText, out ClientId); break;
-                        case "IsTemplate": IsTemplate = node.InnerText == "<true />" ? true : false; break;
+                        case "IsTemplate": IsTemplate = node.FirstChild != null && node.FirstChild.Name == "true"; break;
                         case "UserId": int.TryParse(node.InnerText, out UserId); break;
                         case "GridSize": short.TryParse(node.InnerText, out GridSize); break;
-                        case "VisibleToAll": VisibleToAll = node.InnerText == "<true />" ? true : false; break;
+                        case "VisibleToAll": VisibleToAll = node.FirstChild != null && node.FirstChild.Name == "true"; break;
                         case "Name": Name = HttpUtility.HtmlDecode(node.InnerText); break;
                         case "Items":
                             foreach (XmlNode subNode in node.FirstChild.ChildNodes)
