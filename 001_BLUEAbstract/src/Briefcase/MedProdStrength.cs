@@ -188,7 +188,7 @@ namespace BLUE.Abstract.Briefcase {
             _fob.Append("<property id='Type'><string>MedProdStrength</string></property>");
             _fob.Append("<property id='Id'><number>"+ Id.ToString() +"</number></property>");
             _fob.Append("<property id='MedProductId'><number>"+ MedProductId.ToString() +"</number></property>");
-            _fob.Append("<property id='Name'><string>"+ Name +"</string></property>");
+            _fob.Append("<property id='Name'><string>"+ HttpUtility.HtmlEncode(Name) +"</string></property>");
             _fob.Append("<property id='Status'><number>"+ ((short) Status).ToString() +"</number></property>");
             _fob.Append("</object>");
             return _fob.ToString();
