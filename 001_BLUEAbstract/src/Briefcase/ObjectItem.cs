@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Data.SqlClient;
 using System.Xml;
+using System.Security;
 using System.Diagnostics;
 using Newtonsoft.Json;
 
@@ -58,11 +59,11 @@ namespace BLUE.Abstract.Briefcase
             {
                 lStringBuilder.Append("<p id='id'>" + Id.ToString() + "</p>");
                 lStringBuilder.Append("<p id='cid'>" + CategoryId.ToString() + "</p>");
-                // Text is inserted without escaping.
-                lStringBuilder.Append("<p id='tit'>" + Title + "</p>");
-                lStringBuilder.Append("<p id='sub'>" + SubTitle + "</p>");
-                lStringBuilder.Append("<p id='fil'>" + Filename + "</p>");
-                lStringBuilder.Append("<p id='vis'>" + VisData + "</p>");
+                // Text is escaped before insertion.
+                lStringBuilder.Append("<p id='tit'>" + EscapeText(Title) + "</p>");
+                lStringBuilder.Append("<p id='sub'>" + EscapeText(SubTitle) + "</p>");
+                lStringBuilder.Append("<p id='fil'>" + EscapeText(Filename) + "</p>");
+                lStringBuilder.Append("<p id='vis'>" + EscapeText(VisData) + "</p>");
             }
             catch (Exception lException)
             {
@@ -70,9 +71,14 @@ namespace BLUE.Abstract.Briefcase
             }
             lStringBuilder.Append("</oi>");
 
-            // Every "&" in the whole output, including inside values, becomes "and", so values
+            // Every "&" inside values becomes "and", so values
             // containing "&" do not round-trip.
-            return lStringBuilder.ToString().Replace("&", "and");
+            return lStringBuilder.ToString();
+        }
+
+        private static string EscapeText(string iText)
+        {
+            return SecurityElement.Escape((iText ?? "").Replace("&", "and"));
         }
 
         /// <summary>
