@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Security.Claims;
 using System.Text;
@@ -515,8 +516,8 @@ namespace BLUE.Abstract.Briefcase
 
                         case "IsMandatory":
                             {
-                                // Mandatory only when the text equals that exact literal.
-                                this.IsMandatory = iNd.InnerText == "<true />" ? true : false;
+                                // Mandatory only when the inner XML equals that exact literal.
+                                this.IsMandatory = iNd.InnerXml == "<true />" ? true : false;
                                 break;
                             }
 
@@ -605,7 +606,7 @@ namespace BLUE.Abstract.Briefcase
         {
             get
             {
-                return this.X.ToString() + "," + this.Y.ToString() + "," + this.W.ToString() + "," + this.H.ToString() + "," + Convert.ToInt32(this.AutoSize).ToString()
+                return this.X.ToString(CultureInfo.InvariantCulture) + "," + this.Y.ToString(CultureInfo.InvariantCulture) + "," + this.W.ToString(CultureInfo.InvariantCulture) + "," + this.H.ToString(CultureInfo.InvariantCulture) + "," + Convert.ToInt32(this.AutoSize).ToString()
                     + "," + this.TabIndex.ToString() + "," + this.BackColor.ToArgb().ToString() + "," + this.ForeColor.ToArgb().ToString()
                     + "," + Convert.ToInt32(this.ShowBorder).ToString() + "," + this.BorderColor.ToArgb().ToString() + "," + this.BorderWidth.ToString()
                     + "," + this.PageNumber.ToString();
@@ -616,13 +617,13 @@ namespace BLUE.Abstract.Briefcase
                 // At least 11 parts are required, or indexing throws. A null value throws.
                 // Unparsable parts become 0, and a color of 0 is fully transparent black.
                 string[] iComps = value.Split(',');
-                float.TryParse(iComps[0], out float iX);
+                float.TryParse(iComps[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float iX);
                 this.X = iX;
-                float.TryParse(iComps[1], out float iY);
+                float.TryParse(iComps[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float iY);
                 this.Y = iY;
-                float.TryParse(iComps[2], out float iWidth);
+                float.TryParse(iComps[2], NumberStyles.Float, CultureInfo.InvariantCulture, out float iWidth);
                 this.W = iWidth;
-                float.TryParse(iComps[3], out float iHeight);
+                float.TryParse(iComps[3], NumberStyles.Float, CultureInfo.InvariantCulture, out float iHeight);
                 this.H = iHeight;
                 int.TryParse(iComps[4], out int iAutoSize);
                 this.AutoSize = Convert.ToBoolean(iAutoSize);
