@@ -93,7 +93,7 @@ namespace BLUE.Abstract.Briefcase
                 int.TryParse(lValueSplit[2], out this.OrgId);
                 int.TryParse(lValueSplit[3], out this.UpperJawSize);
                 int.TryParse(lValueSplit[4], out this.LowerJawSize);
-                ObjData = System.Web.HttpUtility.HtmlDecode(iNode["d"].InnerText);
+                ObjData = iNode["d"].InnerText;
                 // Each child of <z> is a compact <sp> element, which parses its own teeth.
                 foreach (XmlNode lNode in iNode["z"].ChildNodes)
                 {

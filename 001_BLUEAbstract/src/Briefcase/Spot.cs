@@ -96,7 +96,7 @@ namespace BLUE.Abstract.Briefcase
                 // back to 0.
                 this.Quadrant = (MouthQuadrant)Convert.ToInt32(lValueSplit[3]);
                 int.TryParse(lValueSplit[4], out this.SpotNum);
-                ObjData = System.Web.HttpUtility.HtmlDecode(iNode["d"].InnerText);
+                ObjData = iNode["d"].InnerText;
                 // Each child of <z> is one compact <to> element. A missing <z> throws
                 // NullReferenceException.
                 foreach (XmlNode lNode in iNode["z"].ChildNodes)
