@@ -143,8 +143,8 @@ namespace BLUE.Abstract.Briefcase
                 int tCond = 0;
                 int.TryParse(lValueSplit[11], out tCond);
                 this.Condition = (ToothConditionType)tCond;
-                // Reverses the HtmlEncode applied when writing, so ObjData round-trips.
-                ObjData = System.Web.HttpUtility.HtmlDecode(iNode["d"].InnerText);
+                // InnerText already reverses the HtmlEncode applied when writing, so ObjData round-trips.
+                ObjData = iNode["d"].InnerText;
             }
             else
             {
