@@ -173,9 +173,9 @@ namespace BLUE.Abstract.ChairSide
         public string ToSimpleXmlString()
         {
             var strBldr = new StringBuilder();
-            // Title and FileName go in unencoded. The final Replace turns every "&" in the whole
-            // tree, including child output, into "and", so such text does not round-trip.
-            strBldr.Append("<m id='" + Id.ToString() + "' t='c' v='" + Title + "' fn='"+FileName+"'>");
+            // Title and FileName have every "&" turned into "and" and are then escaped; children do
+            // the same for their own text, so such text does not round-trip.
+            string header = "<m id='" + Id.ToString() + "' t='c' v='" + System.Security.SecurityElement.Escape((Title ?? "").Replace("&", "and")) + "' fn='" + System.Security.SecurityElement.Escape((FileName ?? "").Replace("&", "and")) + "'>";
             try
             {
                 foreach (PCategory cat in subCats)
@@ -194,7 +194,7 @@ namespace BLUE.Abstract.ChairSide
             }
             strBldr.Append("</m>");
 
-            return strBldr.ToString().Replace("&", "and");
+            return header + strBldr.ToString();
         }
 
 
@@ -203,7 +203,7 @@ namespace BLUE.Abstract.ChairSide
             StringBuilder framesFromCategories = new StringBuilder();
 
             // last='0' marks a category (branch). Presentations emit last='1' (leaf).
-            framesFromCategories.Append("<item id='" + this.Id.ToString() + "' label='" + this.Title + "' last='0' filename='" + FileName + "'>");
+            framesFromCategories.Append("<item id='" + this.Id.ToString() + "' label='" + System.Security.SecurityElement.Escape(this.Title) + "' last='0' filename='" + System.Security.SecurityElement.Escape(FileName) + "'>");
 
             if (this.subCats != null)
             {
@@ -229,13 +229,13 @@ namespace BLUE.Abstract.ChairSide
 
         /// <summary>
         /// Returns the builder rather than a string so that recursive calls append without copying.
-        /// Output is not encoded.
+        /// Attribute values of this node are escaped.
         /// </summary>
         public StringBuilder toXMLString()
         {
             var node = new StringBuilder();
 
-            node.Append("<item id='" + this.Id.ToString() + "' title='" + this.Title + "' filename='" + FileName + "'>");
+            node.Append("<item id='" + this.Id.ToString() + "' title='" + System.Security.SecurityElement.Escape(this.Title) + "' filename='" + System.Security.SecurityElement.Escape(FileName) + "'>");
 
             node.Append("<subCats>");
 
