@@ -168,15 +168,15 @@ namespace BLUE.Abstract.ChairSide
             {
                 strBldr.Append("<property id='Type'><string>PPresentation</string></property>");
                 strBldr.Append("<property id='Id'><number>" + this.Id + "</number></property>");
-                // Title and FileName are written raw into the Flash XML. Markup characters in them
-                // will break the object.
-                strBldr.Append("<property id='Title'><string>" + this.title + "</string></property>");
+                // Title and FileName are HTML-encoded into the Flash XML so that markup characters
+                // in them keep the object well formed.
+                strBldr.Append("<property id='Title'><string>" + System.Web.HttpUtility.HtmlEncode(this.title) + "</string></property>");
                 strBldr.Append("<property id='CategoryId'><number>" + this.categoryId + "</number></property>");
                 strBldr.Append("<property id='Index'><string>" + this.index + "</string></property>");
                 strBldr.Append("<property id='Status'><number>" + ((short)this.Status).ToString() + "</number></property>");
                 strBldr.Append("<property id='PresentationType'><number>" + ((short)this.type).ToString() + "</number></property>");
-                strBldr.Append("<property id='Value'><string>" + this.title + "</string></property>");
-                strBldr.Append("<property id='FileName'><string>" + this.FileName + "</string></property>");
+                strBldr.Append("<property id='Value'><string>" + System.Web.HttpUtility.HtmlEncode(this.title) + "</string></property>");
+                strBldr.Append("<property id='FileName'><string>" + System.Web.HttpUtility.HtmlEncode(this.FileName) + "</string></property>");
                 strBldr.Append("<property id='OfficeId'><number>" + this.officeId + "</number></property>");
                 
             }
@@ -228,9 +228,8 @@ namespace BLUE.Abstract.ChairSide
         public override string ToJsonString()
         {
             StringBuilder jsonObj = new StringBuilder();
-            // Id is cast to short, so ids above 32767 wrap. Example: 40000 becomes -25536. Only
-            // the id is emitted.
-            jsonObj.Append("{ \"id\":" + HttpUtility.HtmlEncode((short)this.Id) + ",");
+            // Id is written as the full int. Only the id is emitted.
+            jsonObj.Append("{ \"id\":" + HttpUtility.HtmlEncode(this.Id) + ",");
 
             //-- remove last ',' 
             int lastChar = jsonObj.ToString().LastIndexOf(',');
@@ -265,7 +264,7 @@ namespace BLUE.Abstract.ChairSide
         public string ToFlashString()
         {
             var strBldr = new StringBuilder();
-            strBldr.Append("<item id='" + this.Id.ToString() + "' label='" + this.title + "' last='1' />");
+            strBldr.Append("<item id='" + this.Id.ToString() + "' label='" + System.Security.SecurityElement.Escape(this.title) + "' last='1' />");
             return strBldr.ToString();
         }
 
@@ -274,7 +273,7 @@ namespace BLUE.Abstract.ChairSide
         {
             var node = new StringBuilder();
 
-            node.Append("<presentation id='" + this.Id.ToString() + "' title='" + this.title + "'>");
+            node.Append("<presentation id='" + this.Id.ToString() + "' title='" + System.Security.SecurityElement.Escape(this.title) + "'>");
 
             node.Append("</presentation>");
 
@@ -318,8 +317,8 @@ namespace BLUE.Abstract.ChairSide
         public string ToSimpleXmlString()
         {
             StringBuilder strBldr = new StringBuilder();
-            strBldr.Append("<prz id='" + Id.ToString() + "' t='p' v='" + title + "' />");
-            return strBldr.ToString().Replace("&", "and");
+            strBldr.Append("<prz id='" + Id.ToString() + "' t='p' v='" + System.Security.SecurityElement.Escape((title ?? "").Replace("&", "and")) + "' />");
+            return strBldr.ToString();
         }
     }
 }

@@ -173,7 +173,7 @@ namespace BLUE.Abstract.ChairSide
                 strBldr.Append("<property id='Type'><string>PScene</string></property>");
                 strBldr.Append("<property id='Id'><number>" + this.Id.ToString() + "</number></property>");
                 strBldr.Append("<property id='PresentationId'><number>" + this.presentationId + "</number></property>");
-                strBldr.Append("<property id='Title'><string>" + this.title + "</string></property>");
+                strBldr.Append("<property id='Title'><string>" + System.Web.HttpUtility.HtmlEncode(this.title) + "</string></property>");
                 strBldr.Append("<property id='SceneNum'><number>" + this.sceneNum + "</number></property>");
                 // Scenes are numbered from zero internally and shown to users from one. Example:
                 // sceneNum 0 displays as "#1".
