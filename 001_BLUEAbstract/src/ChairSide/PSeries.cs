@@ -98,9 +98,9 @@ namespace BLUE.Abstract.ChairSide
 					// Order: Id, categoryId, Status, UserId, visibleToAll as 1 or 0; parseXMLNode
 					// reads the same indexes.
 					lStringBuilder.Append("<se o='" + Id.ToString() + "," + this.categoryId.ToString() + "," + ((short)Status) + "," + UserId + "," + (this.visibleToAll ? 1 : 0) + "'>");
-					// Title is written unescaped, so characters such as < or & make the XML
-					// unreadable.
-					lStringBuilder.Append("<t>" + this.title + "</t>");
+					// Title is escaped so that characters such as < or & keep the XML
+					// readable.
+					lStringBuilder.Append("<t>" + System.Security.SecurityElement.Escape(this.title) + "</t>");
 					lStringBuilder.Append("<z>");
 					foreach (PPresentation lPresentation in presentations)
 						lStringBuilder.Append(lPresentation.ToXmlString());
