@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using System.Linq;
 using System.Text;
 using System.Xml;
+using System.Security;
 using BLUE.Global.Abstract;
 using BLUE.Global.Tools;
 using BLUE.Global.DAO;
@@ -171,11 +172,11 @@ namespace BLUE.Abstract.Devices
                     ((short)this.Status).ToString() + "," +
                     this.DateCreated.Ticks.ToString() + "," +
                     this.DateLastModified.Ticks.ToString() + "'>");
-                c1.Append("<n>" + this.Name + "</n>");
-                c1.Append("<v1>" + this.Value1 + "</v1>");
-                c1.Append("<v2>" + this.Value2 + "</v2>");
-                c1.Append("<t>" + this.TokenNumber + "</t>");
-                c1.Append("<d>" + this.DeviceID + "</d>");
+                c1.Append("<n>" + SecurityElement.Escape(this.Name) + "</n>");
+                c1.Append("<v1>" + SecurityElement.Escape(this.Value1) + "</v1>");
+                c1.Append("<v2>" + SecurityElement.Escape(this.Value2) + "</v2>");
+                c1.Append("<t>" + SecurityElement.Escape(this.TokenNumber) + "</t>");
+                c1.Append("<d>" + SecurityElement.Escape(this.DeviceID) + "</d>");
                 c1.Append("</dv>");
             }
             catch (Exception e1)
