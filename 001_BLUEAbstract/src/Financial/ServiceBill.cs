@@ -11,6 +11,7 @@ using Newtonsoft.Json;
 using System.Web;
 using System.Security.Claims;
 using System.Data;
+using System.Globalization;
 
 
 namespace BLUE.Abstract.Financial
@@ -266,12 +267,13 @@ namespace BLUE.Abstract.Financial
                         LengthofTreatment = Convert.ToInt32(parts[1]);
                         OrthodonticDate = new DateTime(Convert.ToInt64(parts[2]));
                         DiagnosisCodeListQualifier = (DiagnosisCodeListQualifier)(Convert.ToInt16(parts[3]));
-                        Remarks = parts[4];
+                        int last = parts.Length - 1;
+                        Remarks = string.Join("|", parts, 4, parts.Length - 7);
                         // This goes through the DiagnosisCode setter, so a blank sixth field keeps
                         // the current dictionary instead of clearing it.
-                        DiagnosisCode = parts[5];
-                        Enclosures = parts[6] == "1" ? true : false;
-                        StateCode = parts[7];
+                        DiagnosisCode = parts[last - 2];
+                        Enclosures = parts[last - 1] == "1" ? true : false;
+                        StateCode = parts[last];
                     }
                 }
             }
@@ -397,14 +399,14 @@ namespace BLUE.Abstract.Financial
                 int.TryParse(sb[cx++], out ByUserId);
                 int.TryParse(sb[cx++], out InvoiceNo);
                 int.TryParse(sb[cx++], out ServiceCodePGroupId);
-                double.TryParse(sb[cx++], out Amount);
-                double.TryParse(sb[cx++], out InsBalance);
-                double.TryParse(sb[cx++], out ClientBalance);
+                double.TryParse(sb[cx++], NumberStyles.Float, CultureInfo.InvariantCulture, out Amount);
+                double.TryParse(sb[cx++], NumberStyles.Float, CultureInfo.InvariantCulture, out InsBalance);
+                double.TryParse(sb[cx++], NumberStyles.Float, CultureInfo.InvariantCulture, out ClientBalance);
                 int.TryParse(sb[cx++], out itmp); Currency = (CurrencyTypes)itmp;
                 long.TryParse(sb[cx++], out ltmp); Timestamp = new DateTime(ltmp);
                 long.TryParse(sb[cx++], out ltmp); Time_Invoice = new DateTime(ltmp);
                 int.TryParse(sb[cx++], out itmp); Status = (StatusType)itmp;
-                double.TryParse(sb[cx++], out Discount);
+                double.TryParse(sb[cx++], NumberStyles.Float, CultureInfo.InvariantCulture, out Discount);
                 IsCarryForward = (sb[cx++] == "1");
                 IsEstimate = (sb[cx++] == "1");
                 int.TryParse(sb[cx++], out itmp); ClientSalutation = (Salutation)itmp;
@@ -465,11 +467,11 @@ namespace BLUE.Abstract.Financial
                     OffId.ToString() + ',' + UserId.ToString() + ',' +
                     ClientId.ToString() + ',' + ClientGroupId.ToString() + ',' +
                     ByUserId.ToString() + ',' + InvoiceNo.ToString() + ',' +
-                    ServiceCodePGroupId.ToString() + ',' + Amount.ToString() + ',' +
-                    InsBalance.ToString() + ',' + ClientBalance.ToString() + ',' +
+                    ServiceCodePGroupId.ToString() + ',' + Amount.ToString(CultureInfo.InvariantCulture) + ',' +
+                    InsBalance.ToString(CultureInfo.InvariantCulture) + ',' + ClientBalance.ToString(CultureInfo.InvariantCulture) + ',' +
                     ((short)Currency).ToString() + ',' + Timestamp.Ticks.ToString() + ',' +
                     Time_Invoice.Ticks.ToString() + ',' + ((short)Status).ToString() + ',' +
-                    Discount.ToString() + ',' +
+                    Discount.ToString(CultureInfo.InvariantCulture) + ',' +
                     (IsCarryForward ? 1 : 0).ToString() + ',' + (IsEstimate ? 1 : 0).ToString() + ',' +
                    ((short)ClientSalutation).ToString() + ',' + TreatmentId.ToString() + "'>");
 
