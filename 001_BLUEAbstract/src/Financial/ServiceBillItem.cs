@@ -484,11 +484,11 @@ namespace BLUE.Abstract.Financial
                 InsuranceAmount ==iServiceBillItem.InsuranceAmount &&
                 Discount == iServiceBillItem.Discount &&
                 ResponsibleUserId == iServiceBillItem.ResponsibleUserId &&
-                ProcedureTypeCodes== iServiceBillItem.ProcedureTypeCodes &&
+                ArraysEqual(ProcedureTypeCodes, iServiceBillItem.ProcedureTypeCodes) &&
                 ToothId == iServiceBillItem.ToothId &&
                 IsCarryForward == iServiceBillItem.IsCarryForward &&
                 IsEstimate == iServiceBillItem.IsEstimate &&
-                ToothSurfaces == iServiceBillItem.ToothSurfaces &&
+                ArraysEqual(ToothSurfaces, iServiceBillItem.ToothSurfaces) &&
                 LabFee == iServiceBillItem.LabFee &&
                 LabCode == iServiceBillItem.LabCode &&
                 LabProcedure == iServiceBillItem.LabProcedure &&
@@ -497,10 +497,17 @@ namespace BLUE.Abstract.Financial
                 LabProcedure2 == iServiceBillItem.LabProcedure2 &&
                 IsLabService == iServiceBillItem.IsLabService &&
                 Note == iServiceBillItem.Note &&
-                ToothSurfacesADA == iServiceBillItem.ToothSurfacesADA &&
+                ArraysEqual(ToothSurfacesADA, iServiceBillItem.ToothSurfacesADA) &&
                 Service.Id == iServiceBillItem.Service.Id &&
                 ServicePayments.Count == iServiceBillItem.ServicePayments.Count &&
                 PaymentsIsEqual(ServicePayments, iServiceBillItem.ServicePayments);
+        }
+
+        private static bool ArraysEqual<T>(T[] iFirst, T[] iSecond)
+        {
+            if (iFirst == null || iSecond == null)
+                return iFirst == iSecond;
+            return System.Linq.Enumerable.SequenceEqual(iFirst, iSecond);
         }
 
         private bool PaymentsIsEqual(List<ServicePayment> iServicePayments, List<ServicePayment> iServiceBillPayments)
