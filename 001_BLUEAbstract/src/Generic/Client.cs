@@ -871,11 +871,8 @@ namespace BLUE.Abstract.Generic
 
 		~Client()
 		{
-			Locations.Clear();
 			Locations = null;
-			Contacts.Clear();
 			Contacts = null;
-			Alerts.Clear();
 			Alerts = null;
 			DefOffice = null;
 			FirstName = null;
