@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Security;
 using System.Text;
 using System.Xml;
@@ -86,9 +87,8 @@ namespace BLUE.Abstract.Generic
                 Int64 tmpInt64a = 0;
                 Int64.TryParse(tmpStr[2], out tmpInt64a);
                 Int16.TryParse(tmpStr[3], out tmpRecType);
-                // The value is parsed with the current culture, the same way ToXmlString formats
-                // it. A reader under a different culture may misread the decimal mark or get 0.
-                Double.TryParse(tmpStr[4], out Value);
+                // The value is parsed with the invariant culture, the same way ToXmlString formats it.
+                Double.TryParse(tmpStr[4], NumberStyles.Float, CultureInfo.InvariantCulture, out Value);
 
                 Timestamp = new DateTime(tmpInt64a);
                 RecordType = (BodyRecordType)tmpRecType;
@@ -135,13 +135,12 @@ namespace BLUE.Abstract.Generic
 
             try
             {
-                // Value.ToString() uses the current culture. A decimal comma would add an extra
-                // item to the comma-separated list.
+                // Value is formatted with the invariant culture so its decimal mark is never a comma.
                 xmlStr.Append("<cbr o='" + Id.ToString() + "," +
                                            ClientId.ToString() + "," +
                                            Timestamp.Ticks.ToString() + "," +
                                            ((Int16)RecordType).ToString() + "," +
-                                           Value.ToString() + "'>"
+                                           Value.ToString(CultureInfo.InvariantCulture) + "'>"
                              );
 
                 xmlStr.Append("<n>" + SecurityElement.Escape(Note) + "</n>");
