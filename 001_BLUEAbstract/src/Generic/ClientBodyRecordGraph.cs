@@ -37,8 +37,8 @@ namespace BLUE.Abstract.Generic
                 g.FillRectangle(Brushes.White, 0, 0, width + 10, height);
                 g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 
-                // If every value is 0 or less, maxVal stays 0 and this scale becomes infinite.
-                float scaleY = height / maxVal;
+                // If every value is 0 or less, maxVal stays 0 and the scale is 0, so points lie flat on the base.
+                float scaleY = maxVal > 0F ? height / maxVal : 0F;
                 // With a single record the divisor is 0, so the scale is infinite and the loop
                 // below draws nothing.
                 float scaleX = width / (iRecords.Count - 1);
