@@ -6,6 +6,7 @@ using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Windows.Forms;
 using System.Xml;
+using System.Security;
 using Newtonsoft.Json;
 using BLUE.Global.Abstract;
 using BLUE.Global.DAO;
@@ -125,7 +126,7 @@ namespace BLUE.Abstract.Generic
             }
         }
         /// <summary>
-        /// Writes the layout read by parseXMLNode with ShortFull. Names are written without
+        /// Writes the layout read by parseXMLNode with ShortFull. Names are written with XML
         /// escaping. On an exception the partial text is returned after logging.
         /// </summary>
         public string ToXmlString()
@@ -134,9 +135,9 @@ namespace BLUE.Abstract.Generic
             try
             {
                 vSB.Append("<cg o='" + Id.ToString() + "," + OrgId.ToString() + "," + DefClientId.ToString() + "," + DefUserId.ToString() + "," + Timestamp.Ticks.ToString() + "'>");
-                vSB.Append("<n>" + Name + "</n>");
-                vSB.Append("<c>" + DefClientName + "</c>");
-                vSB.Append("<u>" + DefUserName + "</u>");
+                vSB.Append("<n>" + SecurityElement.Escape(Name) + "</n>");
+                vSB.Append("<c>" + SecurityElement.Escape(DefClientName) + "</c>");
+                vSB.Append("<u>" + SecurityElement.Escape(DefUserName) + "</u>");
                 vSB.Append("<cz>");
                 foreach (Client vClient in Clients)
                     vSB.Append(vClient.ToXmlString(CompactType.Short, null));
