@@ -89,9 +89,8 @@ namespace BLUE.Abstract.Generic
                 short sTyp;             
                 short.TryParse(ovrall[3], out sTyp);
                 LinkType = (ClientObjectLinkTypes)sTyp;               
-                // InnerXml is taken as-is, matching ToXmlString, which writes LinkObject without
-                // encoding; the value must therefore already be valid XML content.
-                LinkObject = iNode["l"].InnerXml;              
+                // InnerText is taken, matching ToXmlString, which writes LinkObject XML-escaped.
+                LinkObject = iNode["l"].InnerText;              
             }
         }
 
@@ -101,9 +100,8 @@ namespace BLUE.Abstract.Generic
             try
             {
                 sb.Append("<co o='" + Id.ToString() + "," + OrgId.ToString() + "," + ClientId.ToString() + "," + ((short)LinkType).ToString() + "'>");
-                // LinkObject goes in raw, so characters such as "<" or "&" would make the XML
-                // unreadable.
-                sb.Append("<l>" + LinkObject + "</l>");
+                // LinkObject is escaped, so characters such as "<" or "&" keep the XML readable.
+                sb.Append("<l>" + System.Security.SecurityElement.Escape(LinkObject) + "</l>");
                 sb.Append("</co>");
             }
             catch (Exception e)
