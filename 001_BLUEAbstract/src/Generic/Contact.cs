@@ -122,6 +122,7 @@ namespace BLUE.Abstract.Generic
 				if(_o.Length > 5){
 					this.IsPreferred = (_o[5] == "1");
 				}
+				System.Xml.XmlNode _root = iNode;
 				// With a key, the encrypted "e" block is decrypted in place and the children are
 				// then read from inside it. This changes the caller's node.
 				if(iCrypt != null)
@@ -132,8 +133,8 @@ namespace BLUE.Abstract.Generic
 				// The text is HTML-decoded first, then decrypted by the _value setter.
 				this._value = System.Web.HttpUtility.HtmlDecode(iNode["v"].InnerText);
 				// "c" is optional, so Code stays empty when it is absent.
-				if(iNode["c"] != null){
-                    this.Code = System.Web.HttpUtility.HtmlDecode(iNode["c"].InnerText);
+				if(_root["c"] != null){
+                    this.Code = System.Web.HttpUtility.HtmlDecode(_root["c"].InnerText);
                 }
        		}
 		}
