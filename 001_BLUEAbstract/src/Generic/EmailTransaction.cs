@@ -263,21 +263,21 @@ namespace BLUE.Abstract.Generic
                 ReplyBackTo = ((EmailReplyBackTypes)replyBackType);
             }
 
-            PersonName = System.Web.HttpUtility.HtmlDecode(iNode["a"].InnerText);
-            EmailAddress = System.Web.HttpUtility.HtmlDecode(iNode["b"].InnerText);
-            ObjData = System.Web.HttpUtility.HtmlDecode(iNode["c"].InnerText);
-            UserName = System.Web.HttpUtility.HtmlDecode(iNode["d"].InnerText);
-            MailBody = System.Web.HttpUtility.HtmlDecode(iNode["e"].InnerText);
-            MailFiles = System.Web.HttpUtility.HtmlDecode(iNode["f"].InnerText);
+            PersonName = iNode["a"].InnerText;
+            EmailAddress = iNode["b"].InnerText;
+            ObjData = iNode["c"].InnerText;
+            UserName = iNode["d"].InnerText;
+            MailBody = iNode["e"].InnerText;
+            MailFiles = iNode["f"].InnerText;
 
             // The "r", "u" and "n" elements are optional, while "a" through "f" are required and
             // throw if missing.
             if (iNode["r"] != null)
-                RefName = System.Web.HttpUtility.HtmlDecode(iNode["r"].InnerText);
+                RefName = iNode["r"].InnerText;
             if (iNode["u"] != null)
-                UserEmail = System.Web.HttpUtility.HtmlDecode(iNode["u"].InnerText);
+                UserEmail = iNode["u"].InnerText;
             if (iNode["n"] != null)
-                Notes = System.Web.HttpUtility.HtmlDecode(iNode["n"].InnerText);
+                Notes = iNode["n"].InnerText;
         }
 
         public override string ToXmlString(CompactType iCompactType)

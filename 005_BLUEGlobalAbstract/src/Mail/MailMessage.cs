@@ -141,15 +141,15 @@ namespace BLUE.Global.Abstract.Mail
             Recent = v[12] == "1";
             Incoming = v[13] == "1";
             HasAttachments = v[14] == "1";
-            ToClientIdString = HttpUtility.HtmlDecode(node["tc"].InnerText);
-            ToUserIdString = HttpUtility.HtmlDecode(node["tu"].InnerText);
-            EmailAddress = HttpUtility.HtmlDecode(node["ea"].InnerText);
-            Folder = HttpUtility.HtmlDecode(node["f"].InnerText);
-            MessageID = HttpUtility.HtmlDecode(node["mid"].InnerText);
-            AddressDB = HttpUtility.HtmlDecode(node["ad"].InnerText);
-            ValueDB = HttpUtility.HtmlDecode(node["vd"].InnerText);
-            AttachmentsDb = HttpUtility.HtmlDecode(node["at"].InnerText);
-            AlternateViewDb = HttpUtility.HtmlDecode(node["av"].InnerText);
+            ToClientIdString = node["tc"].InnerText;
+            ToUserIdString = node["tu"].InnerText;
+            EmailAddress = node["ea"].InnerText;
+            Folder = node["f"].InnerText;
+            MessageID = node["mid"].InnerText;
+            AddressDB = node["ad"].InnerText;
+            ValueDB = node["vd"].InnerText;
+            AttachmentsDb = node["at"].InnerText;
+            AlternateViewDb = node["av"].InnerText;
         }
 
         public override string ToXmlString()
