@@ -132,7 +132,11 @@ namespace BLUE.Abstract.Generic
                 // ClassType is read before Value because the Value setter picks the class to build
                 // from it.
                 ClassType = (ClassTypes)Convert.ToInt16(iReader["typ"]);
-                Value = iReader["value"].ToString();
+                string wValue = iReader["value"].ToString();
+                if (wValue != "")
+                {
+                    Value = wValue;
+                }
                 GroupType = (InMemSessGrpTypes)Convert.ToInt16(iReader["groupTyp"]);
                 Index = Convert.ToInt32(iReader["idx"]);
                 Status = (StatusType)Convert.ToInt16(iReader["status"]);
