@@ -321,9 +321,9 @@ namespace BLUE.Abstract.Generic
 
                 _sb.Append("<v>" + this.VisualData + "</v>");
                 _sb.Append("<a>" + HttpUtility.HtmlEncode(this.value) + "</a>");
-                // value2 is written without encoding, so markup characters in it become XML
-                // structure.
-                _sb.Append("<b>" + this.value2 + "</b>");
+                // value2 is encoded so markup characters in it stay text; reading takes its
+                // InnerText as is.
+                _sb.Append("<b>" + HttpUtility.HtmlEncode(this.value2) + "</b>");
                 _sb.Append("</m>");
             }
             catch (Exception ex)
