@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Drawing;
+using System.Globalization;
 using BLUE.Global.DAO;
 using Newtonsoft.Json;
 
@@ -30,33 +31,32 @@ namespace BLUE.Abstract.Generic
             // The field order is x, y, width, height, zoom, colour as signed ARGB int, font size,
             // bold 0/1, italic 0/1, alignment as short, centerPos. For example,
             // "10,20,100,40,1,-16777216,9,1,0,1,0".
-            get { return this.x.ToString() + "," + this.y.ToString() + "," + this.width.ToString() + "," + this.height.ToString() + "," + this.zoom.ToString() + "," + this.foreColor.ToArgb().ToString() + "," + this.fontSize.ToString() + "," + Convert.ToSByte(this.isBold).ToString() + "," + Convert.ToSByte(this.isItalic).ToString() + "," + ((short)this.textAlign).ToString() +","+ this.centerPos.ToString(); }
+            get { return this.x.ToString() + "," + this.y.ToString() + "," + this.width.ToString() + "," + this.height.ToString() + "," + this.zoom.ToString(CultureInfo.InvariantCulture) + "," + this.foreColor.ToArgb().ToString() + "," + this.fontSize.ToString(CultureInfo.InvariantCulture) + "," + Convert.ToSByte(this.isBold).ToString() + "," + Convert.ToSByte(this.isItalic).ToString() + "," + ((short)this.textAlign).ToString() +","+ this.centerPos.ToString(); }
             set
             {
                 try
                 {
                     // Only the first four fields are required. Each later field is read only when
-                    // present, so shorter strings keep the current values for the rest. Numbers
-                    // parse with the current culture, so a decimal comma in zoom or fontSize would
-                    // shift the fields.
+                    // present, so shorter strings keep the current values for the rest. Zoom and
+                    // fontSize use the invariant culture, so they always carry a decimal point.
                     String[] vArray = value.Split(',');
                     this.x = Convert.ToInt32(vArray[0]);
                     this.y = Convert.ToInt32(vArray[1]);
                     this.width = Convert.ToInt32(vArray[2]);
                     this.height = Convert.ToInt32(vArray[3]);
                     if (vArray.Length > 4)
-                        this.zoom = (float)Convert.ToDouble(vArray[4]);
+                        this.zoom = (float)Convert.ToDouble(vArray[4], CultureInfo.InvariantCulture);
                     if (vArray.Length > 5)
                         this.foreColor = Color.FromArgb(Convert.ToInt32(vArray[5]));
                     // TryParse sets fontSize to 0 on failure rather than keeping 9.
                     if (vArray.Length > 6)
-                        float.TryParse(vArray[6], out this.fontSize);
+                        float.TryParse(vArray[6], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out this.fontSize);
                     if (vArray.Length > 7)
                         this.isBold = Convert.ToBoolean(Convert.ToInt16(vArray[7]));
                     if (vArray.Length > 8)
                         this.isItalic = Convert.ToBoolean(Convert.ToInt16(vArray[8]));
                     if (vArray.Length > 9)
-                        this.textAlign = ContentAlignment.TopLeft;
+                        this.textAlign = (ContentAlignment)Enum.Parse(typeof(ContentAlignment), vArray[9]);
                     if (vArray.Length > 10)
                         this.centerPos = Convert.ToInt16(vArray[10]);                    
                 }
