@@ -111,9 +111,9 @@ namespace BLUE.Abstract.Generic
             {
                 //<pti></pti>
                 sb.Append("<pti o='" + Id.ToString() + "," + ProcedureTemplateId.ToString() + "," + Index.ToString() + "," + RefId.ToString() + "," + ((short)RefType).ToString() + "," + (ToBeDeleted ? 1 : 0).ToString() + "," + (IsChecked ? 1 : 0).ToString() + "'>");
-                // The cast requires RefObject to be a NoteTemplate whenever RefType says so; any
-                // other object throws and the partial string built so far is returned.
-                if (RefType == ReferenceTypes.NoteTemplate)
+                // The nested object is written only when RefType says so and RefObject is a
+                // NoteTemplate; otherwise an empty <r> element is written.
+                if (RefType == ReferenceTypes.NoteTemplate && RefObject is NoteTemplate)
                     sb.Append("<r>" + ((NoteTemplate)RefObject).ToXmlString(iCompactType) + "</r>");
                 else
                     sb.Append("<r></r>");
