@@ -163,10 +163,11 @@ namespace BLUE.Abstract.Generic
                 string[] arr = iNode.Attributes["o"].Value.Split(new char[] { ',' });
                 Int32.TryParse(arr[0], out Id);
                 Int16 doctorType;
-                // The secondary type is always reset to zero on XML load, even though ToXmlString
-                // writes it as the third value of "o".
+                // The secondary type is read from the third value of "o", as written by
+                // ToXmlString.
                 Int16 typ_2 = 0;
                 Int16.TryParse(arr[1], out doctorType);
+                if (arr.Length > 2) Int16.TryParse(arr[2], out typ_2);
                 PrimaryType = ((DoctorTypes)doctorType);
                 SecondaryType = ((DoctorTypes)typ_2);
 
