@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Xml;
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 
 using Newtonsoft.Json;
 
@@ -130,9 +131,9 @@ namespace BLUE.Abstract.Generic
                 short.TryParse(ovrall[2], out iTmp);
                 PIType = (PunchInTypes)iTmp;
 
-                // Total minutes is written and read in the current culture, so a decimal comma and
-                // the comma splitting would clash.
-                double.TryParse(ovrall[3], out TotalMins);
+                // Total minutes is written and read in the invariant culture, so a decimal comma
+                // cannot clash with the comma splitting.
+                double.TryParse(ovrall[3], NumberStyles.Float, CultureInfo.InvariantCulture, out TotalMins);
 
                 // The base user data is read from the child element "u" written by the base
                 // ToXmlString.
@@ -150,7 +151,7 @@ namespace BLUE.Abstract.Generic
             try
             {
                 sb.Append("<u4p x='" + ((int)iCompactType).ToString()
-                    + "' o='" + DateFrom.Ticks.ToString() + "," + DateTo.Ticks.ToString() + "," + ((short)PIType).ToString() + "," + TotalMins.ToString() + "," + NeedsAttention.ToString() + "," + BeenEdited.ToString() + "'>");
+                    + "' o='" + DateFrom.Ticks.ToString() + "," + DateTo.Ticks.ToString() + "," + ((short)PIType).ToString() + "," + TotalMins.ToString(CultureInfo.InvariantCulture) + "," + NeedsAttention.ToString() + "," + BeenEdited.ToString() + "'>");
 
                 sb.Append(base.ToXmlString(iCompactType));
                 sb.Append("</u4p>");
