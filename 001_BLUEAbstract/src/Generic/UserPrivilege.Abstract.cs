@@ -234,6 +234,12 @@ namespace BLUE.Abstract.Generic
                     this.ImportEditImages = false;
                     this.ExportImages = false;
                     this.GeneralAdmin = false;
+                    this.CreateNoteTemplates = false;
+                    this.EditNoteTemplates = false;
+                    this.DeleteNoteTemplates = false;
+                    this.RestrictChart = false;
+                    this.CreateEditServiceCodes = false;
+                    this.OverridePrices = false;
                     this.Financial = false;
                     this.UnallocationOfpayments = false;
                     this.FinancialAdmin = false;
