@@ -133,9 +133,9 @@ namespace BLUE.Abstract.Generic
                 Int32.TryParse(_o[13], out ClsTerId);
 
                 Int16.TryParse(_o[14], out _i16); Status = (StatusType)_i16;
-                // Parsed with the current culture, as ToXmlString writes it; both sides must share
-                // a culture for a value like 90.5.
-                Double.TryParse(_o[15], out DurationInMin);
+                // Parsed with the invariant culture, as ToXmlString writes it, so a value like 90.5
+                // reads back the same everywhere.
+                Double.TryParse(_o[15], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out DurationInMin);
 
                 Note = HttpUtility.HtmlDecode(iNode["n"].InnerText);
                 Room = new OfficeObject(iNode["or"].OuterXml, XmlStringTypes.XmlNode);
@@ -144,10 +144,11 @@ namespace BLUE.Abstract.Generic
                 // Source objects appear only when the XML was not written as Completely_Compact.
                 if (_iCompactType != CompactType.Completely_Compact)
                 {
+                    XmlNode _piNode = iNode;
                     if (iNode["oo"] != null)
                     {
-                        // iNode is reassigned here, so the "co" lookup below runs against the
-                        // child of "oo" rather than the "pi" element whenever "oo" was present.
+                        // iNode is reassigned here; the "co" lookup below uses the saved "pi"
+                        // element.
                         iNode = iNode["oo"].FirstChild;
                         if (OpnSrcTyp == PunchInSourceTypes.Finger_Print)
                         {
@@ -163,9 +164,9 @@ namespace BLUE.Abstract.Generic
                         }
                     }
 
-                    if (iNode["co"] != null)
+                    if (_piNode["co"] != null)
                     {
-                        iNode = iNode["co"].FirstChild;
+                        iNode = _piNode["co"].FirstChild;
                         if (ClsSrcTyp == PunchInSourceTypes.Finger_Print)
                         {
                             if (iNode["fp"] != null) ClsSrcObj = new UserFingerPrint(iNode["fp"].OuterXml, XmlStringTypes.XmlNode);
@@ -176,7 +177,7 @@ namespace BLUE.Abstract.Generic
                         }
                         else
                         {
-                            OpnSrcObj = null;
+                            ClsSrcObj = null;
                         }
                     }
                 }
@@ -233,7 +234,7 @@ namespace BLUE.Abstract.Generic
                     ClsSrcId.ToString() + "," +
                     ClsTerId.ToString() + "," +
                     ((Int16)Status).ToString() + "," +
-                    DurationInMin.ToString() + "'>");
+                    DurationInMin.ToString(System.Globalization.CultureInfo.InvariantCulture) + "'>");
                 _sb.Append("<n>" + HttpUtility.HtmlEncode(Note) + "</n>");
                 // The room is written through its own XML form and read back from the "or"
                 // element.
