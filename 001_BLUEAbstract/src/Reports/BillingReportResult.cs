@@ -346,6 +346,14 @@ namespace BLUE.Abstract.Reports
                 Discount = Convert.ToDouble(atts[_iv++], CultureInfo.InvariantCulture);
                 ClientPayment = Convert.ToDouble(atts[_iv++], CultureInfo.InvariantCulture);
                 InsPayment = Convert.ToDouble(atts[_iv++], CultureInfo.InvariantCulture);
+                if (atts.Length >= _iv + 5)
+                {
+                    Payment = Convert.ToDouble(atts[_iv++], CultureInfo.InvariantCulture);
+                    Refund = Convert.ToDouble(atts[_iv++], CultureInfo.InvariantCulture);
+                    Adjustment = Convert.ToDouble(atts[_iv++], CultureInfo.InvariantCulture);
+                    NSF = Convert.ToDouble(atts[_iv++], CultureInfo.InvariantCulture);
+                    Credit = Convert.ToDouble(atts[_iv++], CultureInfo.InvariantCulture);
+                }
                 // Each child element must exist, otherwise the indexer returns null and InnerText
                 // throws. The text is HTML-decoded to undo the HtmlEncode applied on write.
                 UserFullName = HttpUtility.HtmlDecode(iNode["u"].InnerText);
@@ -391,7 +399,12 @@ namespace BLUE.Abstract.Reports
                 Xml.Append(Lab.ToString(CultureInfo.InvariantCulture) + ",");
                 Xml.Append(Discount.ToString(CultureInfo.InvariantCulture) + ",");
                 Xml.Append(ClientPayment.ToString(CultureInfo.InvariantCulture) + ",");
-                Xml.Append(InsPayment.ToString (CultureInfo.InvariantCulture)+ "'>");
+                Xml.Append(InsPayment.ToString (CultureInfo.InvariantCulture)+ ",");
+                Xml.Append(Payment.ToString(CultureInfo.InvariantCulture) + ",");
+                Xml.Append(Refund.ToString(CultureInfo.InvariantCulture) + ",");
+                Xml.Append(Adjustment.ToString(CultureInfo.InvariantCulture) + ",");
+                Xml.Append(NSF.ToString(CultureInfo.InvariantCulture) + ",");
+                Xml.Append(Credit.ToString(CultureInfo.InvariantCulture) + "'>");
                 // The text fields are HTML-encoded so that characters like < and & cannot break
                 // the element structure.
                 Xml.Append("<u>" + HttpUtility.HtmlEncode(UserFullName) + "</u>");
