@@ -919,7 +919,7 @@ namespace BLUE.Abstract.Financial
                 {
                     // COMPACTED USER INFO
                     string tStr = "<i o='" + ModifiedById.ToString() + "," + ModifiedTime.Ticks.ToString() + "'><n>" +
-                    ModifiedByName + "</n>";
+                    HttpUtility.HtmlEncode(ModifiedByName) + "</n>";
 
                     // PLAIN TEXT NOTE
                     string sNote = String.Empty;

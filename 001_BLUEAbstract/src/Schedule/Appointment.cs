@@ -117,7 +117,6 @@ namespace BLUE.Abstract.Schedule
 			{
 				if (!_history.Equals(value) && _appHistoryItems != null)
 				{
-					_appHistoryItems.Clear();
 					_appHistoryItems = null;
 				}
 				_history = value;
@@ -664,7 +663,6 @@ namespace BLUE.Abstract.Schedule
 		{
 			if (_appHistoryItems != null)
 			{
-				_appHistoryItems.Clear();
 				_appHistoryItems = null;
 			}
 			return this.MemberwiseClone();
@@ -873,7 +871,10 @@ namespace BLUE.Abstract.Schedule
 							{
 								short xType;
 								short.TryParse(chs[0], out xType);
-								AddHistoryRecord((AppChangeType)xType, chs[1], chs[2]);
+								string xValue = chs[2];
+								if ((AppChangeType)xType == AppChangeType.Reason || (AppChangeType)xType == AppChangeType.Detail || (AppChangeType)xType == AppChangeType.TreatmentType)
+									xValue = xValue.Replace("[lt]", "<").Replace("[and]", "&").Replace("[comma]", ",");
+								AddHistoryRecord((AppChangeType)xType, chs[1], xValue);
 							}
 						}
 					}
@@ -902,7 +903,7 @@ namespace BLUE.Abstract.Schedule
 			{
 				if (_historyRecords != null)
 				{
-					string xml = "<i o='" + ModifiedById.ToString() + "," + ModifiedTime.Ticks.ToString() + "'><n>" + ModifiedByName + "</n>";
+					string xml = "<i o='" + ModifiedById.ToString() + "," + ModifiedTime.Ticks.ToString() + "'><n>" + HttpUtility.HtmlEncode(ModifiedByName) + "</n>";
 					string note = string.Empty;
 					StringBuilder sb = new StringBuilder();
 					foreach (AppHistoryRecord record in _historyRecords)
