@@ -223,10 +223,10 @@ namespace BLUE.Abstract.Schedule
 				((short)this.CalendarType).ToString() +","+
 				((short)this.Status).ToString() +","+  (this.DoShow?1:0).ToString() +","+ 
 				this.CurrentDate.Ticks.ToString() + "'>");
-			// Name and ProviderFullName are written without escaping, so a name holding '<' or '&'
-			// makes XML that LoadXml rejects on read.
-			strb.Append("<f>" + ProviderFullName + "</f>");
-			strb.Append("<n>" + Name + "</n>");
+			// Name and ProviderFullName are written with XML escaping, so a name holding '<' or '&'
+			// is read back as the same text.
+			strb.Append("<f>" + System.Security.SecurityElement.Escape(ProviderFullName) + "</f>");
+			strb.Append("<n>" + System.Security.SecurityElement.Escape(Name) + "</n>");
 			// Schedules and appointments are written only for FullCompact and FullPopup, and the
 			// reader skips them under the same condition.
 			if (iCompactType == CompactType.FullCompact || iCompactType == CompactType.FullPopup)
