@@ -159,11 +159,11 @@ namespace BLUE.Abstract.Schedule
 					ShowingMinTo = 1110;
 					AppointmentToolTipDelay = 1000;
 					ShowAppointmentPopup = true;
-					// These two fields hold minutes elsewhere, so 1800000 and 180000 read back as
-					// 1800000 and 180000 minutes through the properties.
-					_refreshUncompletedInteval = 1800000;
+					// These two fields hold minutes, so 30 and 3 read back as
+					// 1800000 and 180000 ms through the properties.
+					_refreshUncompletedInteval = 30;
 					UncompletedBuffer = 60;
-					_refreshClientInformationInteval = 180000;
+					_refreshClientInformationInteval = 3;
 					AllowOverlapping = true;
 					ShowAll = false;
 					FitAllCalendarsToScreen = true;
