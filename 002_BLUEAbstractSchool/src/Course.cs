@@ -136,7 +136,7 @@ namespace BLUE.Abstract.School
 				// Grade breakdowns are read from z, and grades from y. Both elements must be
 				// present, because a missing one makes the indexer return null and throw; with the
 				// XmlNode constructor, that exception reaches the caller.
-				if (iNode["z"].InnerText.Length > 0)
+				if (iNode["z"].HasChildNodes)
 				{
 					foreach (XmlNode vNode in iNode["z"].ChildNodes)
 					{
@@ -145,7 +145,7 @@ namespace BLUE.Abstract.School
 					}
 				}
 
-				if (iNode["y"].InnerText.Length > 0)
+				if (iNode["y"].HasChildNodes)
 				{
 					foreach (XmlNode vNode in iNode["y"].ChildNodes)
 					{
