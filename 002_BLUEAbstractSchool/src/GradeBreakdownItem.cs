@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Web;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 
 namespace BLUE.Abstract.School
@@ -95,11 +96,10 @@ namespace BLUE.Abstract.School
 				short.TryParse(vAttributes[2], out vShortValue);
 				Criteria = (GradingCriteria)vShortValue;
 
-				// Weight and Total are written and parsed with the current culture. Where the
-				// decimal separator is a comma, 0.5 is written as "0,5", which splits into two
-				// fields and shifts everything after it.
-				double.TryParse(vAttributes[3], out Weight);
-				double.TryParse(vAttributes[4], out Total);
+				// Weight and Total are written and parsed with the invariant culture, so the
+				// decimal separator is always a dot and 0.5 stays a single field.
+				double.TryParse(vAttributes[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Weight);
+				double.TryParse(vAttributes[4], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Total);
 
 				short.TryParse(vAttributes[5], out vShortValue);
 				Status = (Global.Abstract.StatusType)vShortValue;
@@ -113,7 +113,7 @@ namespace BLUE.Abstract.School
 			System.Text.StringBuilder vXmlString = new System.Text.StringBuilder();
 			try
 			{
-				vXmlString.Append("<gb o='" + Id.ToString() + "," + CourseId.ToString() + "," + ((int)Criteria).ToString() + "," + Weight.ToString() + "," + Total.ToString() + "," + ((int)Status).ToString() + "'>");
+				vXmlString.Append("<gb o='" + Id.ToString() + "," + CourseId.ToString() + "," + ((int)Criteria).ToString() + "," + Weight.ToString(CultureInfo.InvariantCulture) + "," + Total.ToString(CultureInfo.InvariantCulture) + "," + ((int)Status).ToString() + "'>");
 
 				vXmlString.Append("<n>" + HttpUtility.HtmlEncode(Name) + "</n>");
 
