@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Diagnostics;
+using System.Globalization;
 using System.Security.Claims;
 using System.Text;
 using System.Xml;
@@ -133,10 +134,10 @@ namespace BLUE.Abstract.School
 				int.TryParse(attributes[1], out StudentId);
 				int.TryParse(attributes[2], out CourseId);
 				int.TryParse(attributes[3], out InstructorId);
-				double.TryParse(attributes[4], out GradeValue);
+				double.TryParse(attributes[4], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out GradeValue);
 				// If parsing fails, TryParse sets the out value to 0, so Weight becomes 0 rather
 				// than keeping its 1.0 default.
-				double.TryParse(attributes[5], out Weight);
+				double.TryParse(attributes[5], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Weight);
 				long tempTime = 0;
 				long.TryParse(attributes[6], out tempTime);
 				DateCreated = new DateTime(tempTime);
@@ -157,8 +158,8 @@ namespace BLUE.Abstract.School
 				outString.Append("<gi o='" + Id.ToString() + "," + StudentId.ToString()
 					+ "," + CourseId.ToString()
 					+ "," + InstructorId.ToString()
-					+ "," + GradeValue.ToString()
-					+ "," + Weight.ToString()
+					+ "," + GradeValue.ToString(CultureInfo.InvariantCulture)
+					+ "," + Weight.ToString(CultureInfo.InvariantCulture)
 					+ "," + DateCreated.Ticks.ToString()
 					+ "," + ((short)Typ).ToString()
 					+ "'>");
