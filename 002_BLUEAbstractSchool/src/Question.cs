@@ -43,13 +43,13 @@ namespace BLUE.Abstract.School
         {
             get
             {
-                // Text is inserted without escaping. A title containing '<' or '&' produces XML
-                // that the setter cannot load.
+                // Text is escaped so that a title containing '<' or '&' still produces XML
+                // that the setter can load.
                 if (GradingType == GradingTypes.MultipleChoice)
                 {
                     StringBuilder _sb = new StringBuilder();
                     _sb.Append("<qc>");
-                    _sb.Append("<t>" + Text + "</t>");
+                    _sb.Append("<t>" + HttpUtility.HtmlEncode(Text) + "</t>");
                     _sb.Append("<i>");
                     
                     foreach (QuestionItem _item in Items)
@@ -207,13 +207,12 @@ namespace BLUE.Abstract.School
 				long.TryParse(_attrs[6], out _l);
 				Timestamp = new DateTime(_l);
 
-                // Weight is written with the current culture's ToString, so a decimal comma (for
-                // example "0,5") splits o into an extra part and shifts the field positions.
-                double.TryParse(_attrs[7], out Weight);
+                // Weight is written with the invariant culture, so a decimal comma never splits o.
+                double.TryParse(_attrs[7], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Weight);
                  
-                // Content is HTML-decoded and then re-parsed by its setter. For multiple-choice
+                // Content is read back as text and re-parsed by its setter. For multiple-choice
                 // questions this gives the inner XML again.
-                Content = HttpUtility.HtmlDecode(iNode["c"].InnerText);
+                Content = iNode["c"].InnerText;
 				Filename = HttpUtility.HtmlDecode(iNode["f"].InnerText);
 				Answers = HttpUtility.HtmlDecode(iNode["a"].InnerText);
                 StudentsAnswer = HttpUtility.HtmlDecode(iNode["s"].InnerText);
@@ -239,7 +238,7 @@ namespace BLUE.Abstract.School
                     MaxValue.ToString() + "," +
 					((short)Status).ToString() + "," +
 					Timestamp.Ticks.ToString() + "," +
-                    Weight.ToString() + 
+                    Weight.ToString(System.Globalization.CultureInfo.InvariantCulture) + 
                     "'>");
                 
                 // Content is HTML-encoded so the nested multiple-choice XML is stored as text
