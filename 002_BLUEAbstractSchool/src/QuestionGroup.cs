@@ -144,7 +144,7 @@ namespace BLUE.Abstract.School
                 // The value is a tick count. For example, 0 gives DateTime.MinValue.
                 Int64.TryParse(values[5], out l);
                 Timestamp = new DateTime(l);
-                Double.TryParse(values[6], out Weight);
+                Double.TryParse(values[6], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out Weight);
                 Int32.TryParse(values[7], out CourseId);
                 Int64.TryParse(values[8], out l);
                 DateAvailable = new DateTime(l);
@@ -182,7 +182,7 @@ namespace BLUE.Abstract.School
                                      ((short)QuestionGroupType).ToString() + "," +
                                      ((short)Status).ToString() + "," +
                                      Timestamp.Ticks.ToString() + "," +
-                                     Weight.ToString() + "," +
+                                     Weight.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," +
                                      CourseId.ToString() + "," +
                                      DateAvailable.Ticks.ToString() + "," +
                                      DateExpires.Ticks.ToString() + "'>");
