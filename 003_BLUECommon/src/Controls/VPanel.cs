@@ -16,7 +16,7 @@ namespace BLUE.Common.Controls
         {
             base.OnPaint(e);
             // The border is drawn after the base paint so it lies on top of the background.
-            e.Graphics.DrawRectangle(new Pen(new SolidBrush(this.colorBorder), 2), e.ClipRectangle);
+            e.Graphics.DrawRectangle(new Pen(new SolidBrush(this.colorBorder), 2), this.ClientRectangle);
         }
         public Color BorderColor
         {
