@@ -64,7 +64,11 @@ namespace BLUE.Common.Tools
                 _connecting = false;
 
             }
-            catch { }
+            catch
+            {
+                _connected = false;
+                _connecting = false;
+            }
 
         }//end of method Connect
         #endregion
