@@ -1110,6 +1110,10 @@ namespace BLUE.DB.Briefcase
             // An id of -1 goes into the save's @id input, so the entry is written as a new row
             // instead of updating the source.
             output.Id = -1;
+            foreach (ImageItem imageItem in output.ImageItems)
+            {
+                imageItem.Id = -1;
+            }
             output.OrgId = iOrgId;
             output.OffId = AppProperties.CurrentOffice.Id;
             output.ClientId = iDestClientId;
