@@ -103,7 +103,7 @@ namespace BLUE.DB.Briefcase
                         }
 
                         //update the web compatible flag in the html db if there's any web field in it
-                        if (ret.Items.Count > 0 && ret.Items.Any(itm => !string.IsNullOrEmpty(itm.WebData) && itm.WebData.IndexOf('|') > 0))
+                        if (iErr == null && ret.Items.Count > 0 && ret.Items.Any(itm => !string.IsNullOrEmpty(itm.WebData) && itm.WebData.IndexOf('|') > 0))
                             UpdateSmartFormWebCompatible(ret.Id, true, conn, trx, out iErr);
                     }
 
