@@ -90,8 +90,9 @@ namespace BLUE.DB.Briefcase
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    iErr = ex;
                 }
                 finally
                 {
@@ -330,8 +331,9 @@ namespace BLUE.DB.Briefcase
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    iErr = ex;
                 }
                 finally
                 {
@@ -565,8 +567,9 @@ namespace BLUE.DB.Briefcase
 
                     iTooth.Id = (int)cmd.Parameters["@id"].Value;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    iErr = ex;
                 }
                 finally
                 {
