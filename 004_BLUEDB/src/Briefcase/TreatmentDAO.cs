@@ -164,6 +164,7 @@ namespace BLUE.DB.Briefcase
                             // gets its database Id here, and action items and child lookups below
                             // depend on it.
                             lTI = TreatmentItemSave(lTI, conn, trx, out iErr);
+                            if (iErr != null) { break; }
 
                             if (lSaveTreatmentActionItems)
                             {
@@ -216,11 +217,12 @@ namespace BLUE.DB.Briefcase
                             else
                             {
                                 // Root items are also saved a second time, only to reset their
-                                // internal ids to -1 in the database. The error from this call is
-                                // still checked at the commit step below.
+                                // internal ids to -1 in the database. The error from this call
+                                // ends the loop and is checked at the commit step below.
                                 lTI.InternalId = -1;
                                 lTI.InternalParentId = -1;
                                 lTI = TreatmentItemSave(lTI, conn, trx, out iErr);
+                                if (iErr != null) { break; }
                             }
                         }
                     }
@@ -601,13 +603,13 @@ namespace BLUE.DB.Briefcase
                 iTreatmentItem.Id = Convert.ToInt32(comm.Parameters["@id"].Value);
 
                 // The item's property links are replaced as a whole: all links are removed first
-                // (-1 here), then the current list is added again. A remove error is overwritten
-                // by the first add error or by null.
+                // (-1 here), then the current list is added again. A remove or add error stops the
+                // loop.
                 MedProductDAO.MedProductPropertiesRemoveFromTreatmentItem(iTreatmentItem.Id, -1, conn, iTrx, out ioErr);
                 foreach (MedProductProperty lMPP in iTreatmentItem.MedProductProperties)
                 {
-                    MedProductDAO.MedProductPropertiesAddToTreatmentItem(iTreatmentItem.Id, lMPP.Id, conn, iTrx, out ioErr);
                     if (ioErr != null) break;
+                    MedProductDAO.MedProductPropertiesAddToTreatmentItem(iTreatmentItem.Id, lMPP.Id, conn, iTrx, out ioErr);
                 }
             }
             catch (Exception ex)
