@@ -317,7 +317,7 @@ namespace BLUE.DB.ChairSide
             {
                 scene = PSceneDAO.Update(scene, saveContent, languageId, out err);
             }
-            return scene.Id;
+            return (scene != null) ? scene.Id : -1;
         }
 
         /// <summary>
