@@ -64,7 +64,7 @@ namespace BLUE.DB.ChairSide
             // returned by one call is passed to the next, so the Id set by the first insert is
             // sent back through @oItemId. The later rows then attach to the same series instead of
             // creating new ones.
-            for (short j = 0; j < s.presentations.Count; j++)
+            for (short j = 0; s != null && j < s.presentations.Count; j++)
             {
                 s = InsertSingle(s, s.presentations[j].Id, userId, iOrgId, languageId, j, out err);
             }
