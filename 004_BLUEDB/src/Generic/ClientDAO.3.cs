@@ -426,6 +426,11 @@ namespace BLUE.DB.Generic
                 {
                     if (getAll)
                         collection = OfficeDAO.OfficeGetByOrgId(iOrgid, out iErr);
+                    if (sqlConn != null)
+                    {
+                        sqlConn.Close();
+                        sqlConn.Dispose();
+                    }
                     return collection;
                 }
                 // Both queries differ only in the join to cClientLUT. The LEFT OUTER form returns
