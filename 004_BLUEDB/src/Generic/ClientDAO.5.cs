@@ -172,12 +172,12 @@ namespace BLUE.DB.Generic
                 {
                     // The loop starts with the empty code, which ContactIsCodeUnique always
                     // reports as not unique, so at least one code is generated. A failed lookup
-                    // also returns false, so a persistent database error keeps this loop running.
-                    while (!ContactIsCodeUnique(strGenCode, out iErr))
+                    // ends the loop with the error in iErr, and then no code is stored.
+                    while (!ContactIsCodeUnique(strGenCode, out iErr) && iErr == null)
                         strGenCode = GenerateCode(6);
                 }
 
-                if (ContactSetCode(intClientID, intContactID, strGenCode, out iErr) && iErr == null)
+                if (iErr == null && ContactSetCode(intClientID, intContactID, strGenCode, out iErr) && iErr == null)
                 {
                     strCode = strGenCode;
 
@@ -351,13 +351,13 @@ namespace BLUE.DB.Generic
 
                     if (strGenCode.Length < 1)
                     {
-                        while (!ContactIsCodeUnique(strGenCode, out iErr))
+                        while (!ContactIsCodeUnique(strGenCode, out iErr) && iErr == null)
                             strGenCode = GenerateCode(6);
                     }
 
                     // A code is only returned and announced once the database confirms that a row
                     // was updated.
-                    if (ContactSetCode(intClientID, intContactID, strGenCode, out iErr) && iErr == null)
+                    if (iErr == null && ContactSetCode(intClientID, intContactID, strGenCode, out iErr) && iErr == null)
                     {
                         strCode = strGenCode;
 
