@@ -213,9 +213,11 @@ namespace BLUE.DB.Generic
             else
             {
                 var clientId = Convert.ToInt32(iArgs[0]);
-                // Unlike ClientHistoryGetQuick, these bounds are not clamped, so a zero-tick bound
-                // reaches the SQL DateTime parameter as year 1.
+                // As in ClientHistoryGetQuick, the lower bound is raised to 1900-01-01, since the
+                // SQL DateTime parameter cannot hold year 1.
                 var timeFrom = new DateTime(Convert.ToInt64(iArgs[1]));
+                if (timeFrom < new DateTime(1900, 1, 1))
+                    timeFrom = new DateTime(1900, 1, 1);
                 var timeTo = new DateTime(Convert.ToInt64(iArgs[2]));
                 var offId = iArgs.Length > 3 ? Convert.ToInt32(iArgs[3]) : -1;
 

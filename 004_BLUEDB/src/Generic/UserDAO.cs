@@ -3409,6 +3409,8 @@ namespace BLUE.DB.Generic
                 var xUserId = Convert.ToInt32(iArgs[0]);
                 var xFrom = new DateTime(Convert.ToInt64(iArgs[1]));
                 var xTo = new DateTime(Convert.ToInt64(iArgs[2]));
+                if (xFrom < new DateTime(1900, 1, 1))
+                    xFrom = new DateTime(1900, 1, 1);
 
                 //acquire a database connection
                 var xConn = ConnectionManager.SqlConnect();
