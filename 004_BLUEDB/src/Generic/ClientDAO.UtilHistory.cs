@@ -233,14 +233,17 @@ namespace BLUE.DB.Generic
             }
             else
             {
-                // Locally the raw page is loaded first and then enriched; any error from the page
-                // query is overwritten by the error from ClientHistoryGetAux.
+                // Locally the raw page is loaded first and then enriched; an error from the page
+                // query takes precedence over the error from ClientHistoryGetAux.
                 var res = ClientHistoryGetQuickPage(iArgs, out iErr);
+                Exception pageErr = iErr;
 
                 int iOrgId = Convert.ToInt32(iArgs[1]);
                 int iLanguageId = Convert.ToInt32(iArgs[2]);
 
                 retVal = ClientHistoryGetAux(res, iOrgId, iLanguageId, out iErr);
+                if (pageErr != null)
+                    iErr = pageErr;
             }
 
             return retVal;
@@ -359,8 +362,11 @@ namespace BLUE.DB.Generic
                 int iLanguageId = Convert.ToInt32(iArgs[2]);
 
                 var res = ClientHistoryGetQuick(iArgs, out iErr);
+                Exception quickErr = iErr;
 
                 retVal = ClientHistoryGetAux(res, iOrgId, iLanguageId, out iErr);
+                if (quickErr != null)
+                    iErr = quickErr;
             }
 
             return retVal;
