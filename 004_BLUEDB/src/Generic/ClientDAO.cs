@@ -62,7 +62,11 @@ namespace BLUE.DB.Generic
 
                 #region Actual Code
                 if (SaveClient)
+                {
                     loClient = Save(loClient, UserId, out iErr);
+                    if (iErr != null)
+                        return loClient;
+                }
 
                 if (SaveContacts && loClient.Contacts != null && loClient.Contacts.Count > 0)
                 {
