@@ -260,9 +260,9 @@ namespace BLUE.DB.Generic
                     }
                 }
 
-                // The broadcast also runs when the save above reported an error, and it writes its
-                // own result into iErr.
-                if (lBroadcastItem != null)
+                // The broadcast runs only when the save above succeeded, and it writes its own
+                // result into iErr.
+                if (lBroadcastItem != null && iErr == null)
                 {
                     // Recipients are worked out from the item's UserId. The final true is passed
                     // on to BroadcastItemSave.
