@@ -66,7 +66,7 @@ namespace BLUE.DB.Generic {
             cmd.Parameters["@id"].Value = iUserFingerPrint.Id;
 
             // For a Read object the command is never run and the finally block never runs either.
-            // The connection opened above is left unclosed on that path.
+            // The else branch below closes the connection opened above on that path.
             if (!(iUserFingerPrint.ObjState == ObjectStatusType.Read)) {
                 try {
                     cmd.ExecuteNonQuery();
@@ -84,6 +84,11 @@ namespace BLUE.DB.Generic {
                         conn.Dispose();
                     }
                 }
+            }
+            else {
+                cmd.Dispose();
+                conn.Close();
+                conn.Dispose();
             }
 
             return iUserFingerPrint;
