@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Net.Sockets;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 
 using BLUE.Global.Abstract;
 using BLUE.Abstract.Generic;
@@ -70,7 +71,7 @@ namespace BLUE.DB.Generic {
                                 + " AND (a.org_id = " + iOrgId.ToString() + ") "
                                 + " AND (-1 = " + iOffId.ToString() + " OR a.off_id = " + iOffId.ToString() + ") "
                                 + " AND (-1 = " + iUserId.ToString() + " OR a.user_id = " + iUserId.ToString() + ") "
-                                + " AND (a.timeStamp >= CONVERT(DATETIME, '" + iFrom.ToString("MM-dd-yy hh:mm:ss tt") + "') AND a.timeStamp < CONVERT(DATETIME, '" + iTo.ToString("MM-dd-yy hh:mm:ss tt") + "')) "
+                                + " AND (a.timeStamp >= CONVERT(DATETIME, '" + iFrom.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture) + "') AND a.timeStamp < CONVERT(DATETIME, '" + iTo.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture) + "')) "
                                 + " GROUP BY a._table1_id, b.value1 "
                                 + " ORDER BY cnt DESC";
                     else
@@ -80,7 +81,7 @@ namespace BLUE.DB.Generic {
                                 + " WHERE (a.tAction_id = " + ((int)iAction).ToString() + ") "
                                 + " AND (a.org_id = " + iOrgId.ToString() + ") "
                                 + " AND (-1 = " + iOffId.ToString() + " OR a.off_id = " + iOffId.ToString() + ") "
-                                + " AND (a.timeStamp >= CONVERT(DATETIME, '" + iFrom.ToString("MM-dd-yy hh:mm:ss tt") + "') AND a.timeStamp < CONVERT(DATETIME, '" + iTo.ToString("MM-dd-yy hh:mm:ss tt") + "')) "
+                                + " AND (a.timeStamp >= CONVERT(DATETIME, '" + iFrom.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture) + "') AND a.timeStamp < CONVERT(DATETIME, '" + iTo.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture) + "')) "
                                 + " GROUP BY a.user_id, CONVERT(VARCHAR, b.tTitle_id) + '|' + b.firstName + '|' + b.lastName "
                                 + " ORDER BY cnt DESC";
                     break;
@@ -94,7 +95,7 @@ namespace BLUE.DB.Generic {
                                 + " AND (a.org_id = " + iOrgId.ToString() + ") "
                                 + " AND (-1 = " + iOffId.ToString() + " OR a.off_id = " + iOffId.ToString() + ") "
                                 + " AND (-1 = " + iUserId.ToString() + " OR a.user_id = " + iUserId.ToString() + ") "
-                                + " AND (a.timeStamp >= CONVERT(DATETIME, '" + iFrom.ToString("MM-dd-yy hh:mm:ss tt") + "') AND a.timeStamp < CONVERT(DATETIME, '" + iTo.ToString("MM-dd-yy hh:mm:ss tt") + "')) "
+                                + " AND (a.timeStamp >= CONVERT(DATETIME, '" + iFrom.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture) + "') AND a.timeStamp < CONVERT(DATETIME, '" + iTo.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture) + "')) "
                                 + " GROUP BY c.ref_id, b.value1 "
                                 + " ORDER BY cnt DESC";
                     else
@@ -104,7 +105,7 @@ namespace BLUE.DB.Generic {
                                 + " WHERE (a.tAction_id = " + ((int)iAction).ToString() + ") "
                                 + " AND (a.org_id = " + iOrgId.ToString() + ") "
                                 + " AND (-1 = " + iOffId.ToString() + " OR a.off_id = " + iOffId.ToString() + ") "
-                                + " AND (a.timeStamp >= CONVERT(DATETIME, '" + iFrom.ToString("MM-dd-yy hh:mm:ss tt") + "') AND a.timeStamp < CONVERT(DATETIME, '" + iTo.ToString("MM-dd-yy hh:mm:ss tt") + "')) "
+                                + " AND (a.timeStamp >= CONVERT(DATETIME, '" + iFrom.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture) + "') AND a.timeStamp < CONVERT(DATETIME, '" + iTo.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture) + "')) "
                                 + " GROUP BY a.user_id, CONVERT(VARCHAR, b.tTitle_id) + '|' + b.firstName + '|' + b.lastName "
                                 + " ORDER BY cnt DESC";
                     break;
