@@ -149,6 +149,10 @@ namespace BLUE.DB.Generic
                                     }
                                 }
                                 //now create the Appointment                                
+                                if (ioErr != null)
+                                {
+                                    break;
+                                }
                                 List<int> loCals = ScheduleDAO.CalenderGetIds(loNextApp.UserId, ProviderTypes.Doctor, out ioErr);
                                 if (loCals.Count > 0)
                                 {
