@@ -94,9 +94,11 @@ namespace BLUE.DB.Generic
                         for (int i = 0; i < iOrg.Offices.Count; i++)
                         {
                             iOrg.Offices[i].OrgId = iOrg.Id;
-                            // ioErr takes the result of each office save in turn. It ends up
-                            // holding whatever the last office save reported.
-                            iOrg.Offices[i] = OfficeDAO.OfficeSave(iOrg.Offices[i], out ioErr);
+                            // ioErr keeps the first error reported by any office save.
+                            Exception tOffErr;
+                            iOrg.Offices[i] = OfficeDAO.OfficeSave(iOrg.Offices[i], out tOffErr);
+                            if (ioErr == null)
+                                ioErr = tOffErr;
                         }
                     }
                 }
