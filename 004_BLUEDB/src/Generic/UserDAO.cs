@@ -2284,6 +2284,8 @@ namespace BLUE.DB.Generic
             {
                 if (iGetAll)
                     xRes = OfficeDAO.OfficeGetByOrgId(iOrgId, out iErr);
+                xConn.Close();
+                xConn.Dispose();
                 return xRes;
             }
 
@@ -2531,7 +2533,7 @@ namespace BLUE.DB.Generic
             else
             {
                 var xUserId = Convert.ToInt32(iArgs[0]);
-                var xPrivilege = (UserPrivilege)iArgs[1];
+                var xPrivilege = iArgs[1] is JObject ? JsonConvert.DeserializeObject<UserPrivilege>(iArgs[1].ToString()) : (UserPrivilege)iArgs[1];
 
                 //acquire a database connection
                 var xConn = ConnectionManager.SqlConnect();
@@ -2836,7 +2838,7 @@ namespace BLUE.DB.Generic
             else
             {
                 string xZip = (string)iArgs[0];
-                LatLng xLatLng = (LatLng)iArgs[1];
+                LatLng xLatLng = iArgs[1] is JObject ? JsonConvert.DeserializeObject<LatLng>(iArgs[1].ToString()) : (LatLng)iArgs[1];
                 int xZoom = Convert.ToInt32(iArgs[2]);
 
                 //acquire a database connection
