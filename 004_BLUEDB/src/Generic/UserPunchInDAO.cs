@@ -677,6 +677,8 @@ namespace BLUE.DB.Generic
                 // Open runs first because the note and close steps both need the row id it
                 // returns.
                 iUserPunchIn = UserPunchInDAO.Open(iUserPunchIn, out iErr);
+                if (iErr != null)
+                    return iUserPunchIn;
 
                 // A null note is not equal to string.Empty, so it passes this check and is sent to
                 // UpdateNote.
@@ -793,6 +795,9 @@ namespace BLUE.DB.Generic
 
 
             DateTime firstPeriod = DateTime.MinValue;
+
+            if (pPeriod.CurrentPeriod)
+                return pPeriod;
 
             while (firstPeriod < periodsEnd)
             {
