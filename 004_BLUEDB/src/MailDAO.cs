@@ -37,7 +37,9 @@ namespace BLUE.DB { public class MailDAO {
 		// to the server as JSON, and this call only returns the server's bool. The order of the
 		// array must match the order in which the code below reads it.
 		if (Convert.ToBoolean(iArgs[4])) {
-			var xArgs = JsonConvert.SerializeObject(iArgs);
+			object[] xFwdArgs = (object[])iArgs.Clone();
+			xFwdArgs[4] = false;
+			var xArgs = JsonConvert.SerializeObject(xFwdArgs);
 			string xJsonSqlToToReturn = GenericWebApi.SendWebApiRequest("DAO", GenericWebApi.GetCaller("NewMailToPatientnNotUrl"), xArgs, MethodType.POST, out err);
 			return (err == null && !string.IsNullOrWhiteSpace(xJsonSqlToToReturn)) ? (bool)JsonConvert.DeserializeObject<bool>(xJsonSqlToToReturn) : false;
 		}
@@ -136,11 +138,12 @@ namespace BLUE.DB { public class MailDAO {
 		bool iSendEmail = Convert.ToBoolean(iArgs[6]);
 		int iLangId = Convert.ToInt32(iArgs[7]);
 
-		// The return value is set to false only by the history step. An error from the save is
-		// left in err.
+		// A failed save returns false with the error left in err. Otherwise the return value is
+		// set to false only by the history step.
 		xToReturn = true;
 		if (iSendEmail == true) {
 			iEmailTrx = EmailTransactionSave(iEmailTrx, out err);
+			if (err != null) return false;
 
 			// Only Presentation gets a subject and a generated body. Other types are sent with an
 			// empty subject and the stored MailBody.
@@ -164,6 +167,7 @@ namespace BLUE.DB { public class MailDAO {
 			xSendEmail.Start();
 		} else {
 			iEmailTrx = EmailTransactionSave(iEmailTrx, out err);
+			if (err != null) return false;
 		}
 		if (iSaveHistory && !EmailTransactionAddHist(iEmailTrx.PersonId, iUserId, (int)iEmailTrx.Id, ActionTypes.MagLinkSent, out err)) {
 			xToReturn = false;
@@ -204,6 +208,7 @@ namespace BLUE.DB { public class MailDAO {
 
 				switch (iEmailTrx.Type) {
 					case EmailContentTypes.Presentation:
+						msg.IsBodyHtml = true;
 						msg.Subject = LanguageText.GetLangText(617);
 						msg.Body = EmailBodyForSentPresentation(iEmailTrx, "");
 						break;
