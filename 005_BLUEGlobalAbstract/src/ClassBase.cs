@@ -42,14 +42,14 @@ namespace BLUE.Global.Abstract
         public ClassBase(XmlNode iXmlNode)
         {
             // Expects an "o" attribute holding "id,status" and a child element "e". A missing
-            // status value throws, while unparsable numbers become 0. Note that the base
-            // ToXmlString writes only the id into "o", so its own output cannot be parsed back
-            // here.
+            // status value and unparsable numbers become 0. Note that the base
+            // ToXmlString writes only the id into "o", so its output is read back with status 0.
             short myStatus = 0;
             string[] id = iXmlNode.Attributes["o"].Value.Split(new char[] { ',' });
 
             Int32.TryParse(id[0], out this.Id);
-            Int16.TryParse(id[1], out myStatus);
+            if (id.Length > 1)
+                Int16.TryParse(id[1], out myStatus);
             Status = (StatusType)myStatus;
 
             this.ErrorMessage = iXmlNode["e"].InnerText;
