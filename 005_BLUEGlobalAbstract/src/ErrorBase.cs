@@ -1,6 +1,7 @@
 using DPFP;
 using Newtonsoft.Json;
 using System;
+using System.Security;
 using System.Text;
 using System.Web;
 
@@ -25,18 +26,17 @@ namespace BLUE.Global.Abstract
             StringBuilder lStr = new StringBuilder();
             // The timestamp is written as ticks.
             lStr.Append("<err o='" + this.TimestampUTC.Ticks.ToString() + "'>");
-            // Name, details and exception text go in unencoded, so "<" or "&" in them yields XML
-            // that will not load.
-            lStr.Append("<n>" + this.Name + "</n>");
-            lStr.Append("<d>" + this.Details + "</d>");
+            // Name, details and exception text are escaped so the XML stays well formed.
+            lStr.Append("<n>" + SecurityElement.Escape(this.Name) + "</n>");
+            lStr.Append("<d>" + SecurityElement.Escape(this.Details) + "</d>");
             // Exception details are written for every compact type except the zero value.
             if (iCompactType != 0 && this.TheException != null)
             {
                 lStr.Append("<ex>");
-                lStr.Append("<src>" + this.TheException.Source + "</src>");
-                lStr.Append("<stk>" + this.TheException.StackTrace + "</stk>");
-                lStr.Append("<msg>" + this.TheException.Message + "</msg>");
-                lStr.Append("<trg>" + this.TheException.TargetSite?.ToString() + "</trg>");
+                lStr.Append("<src>" + SecurityElement.Escape(this.TheException.Source) + "</src>");
+                lStr.Append("<stk>" + SecurityElement.Escape(this.TheException.StackTrace) + "</stk>");
+                lStr.Append("<msg>" + SecurityElement.Escape(this.TheException.Message) + "</msg>");
+                lStr.Append("<trg>" + SecurityElement.Escape(this.TheException.TargetSite?.ToString()) + "</trg>");
                 lStr.Append("</ex>");
             }
             lStr.Append("</err>");
