@@ -39,10 +39,10 @@ namespace BLUE.Global.Abstract
 
                 return null;
             }
-            // A null value throws here; an empty array clears the template.
+            // A null value or an empty array clears the template.
             set
             {
-                if (value.Length != 0)
+                if (value != null && value.Length != 0)
                 {
                     Template = new Template();
                     Template.DeSerialize(value);
