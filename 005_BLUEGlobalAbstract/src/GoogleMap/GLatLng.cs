@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Xml;
 using System.Web;
+using System.Globalization;
 
 using Newtonsoft.Json;
 
@@ -30,15 +31,15 @@ namespace BLUE.Global.Abstract.GoogleMap {
               if (Node != null) {
                 resultString = Node.InnerText;
               }
-              GLatLng iRes = new GLatLng();
-              if (resultString != "&sensor=false&address=") {
+              GLatLng iRes = resultString == "OK" ? new GLatLng() : null;
+              if (iRes != null) {
                 Node = XDoc.SelectSingleNode("/GeocodeResponse/result/geometry/location/lat");
                 if (Node != null) {
-                  double.TryParse(Node.InnerText, out iRes.Lat);
+                  double.TryParse(Node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out iRes.Lat);
                 }
                 Node = XDoc.SelectSingleNode("/GeocodeResponse/result/geometry/location/lng");
                 if (Node != null) {
-                  double.TryParse(Node.InnerText, out iRes.Lng);
+                  double.TryParse(Node.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out iRes.Lng);
                 }
               }
               return iRes;
