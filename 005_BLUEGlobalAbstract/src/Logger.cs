@@ -64,26 +64,27 @@ namespace BLUE.Global.Abstract
             {
 
                 StringBuilder sXmlString = new StringBuilder();
-                // Neither the log name nor the exception text is XML-escaped, so a quote or '<' in
-                // either can make the file malformed.
+                // The log name is not XML-escaped, so a quote or '<' in it can make the file
+                // malformed.
                 sXmlString.Append("<log o='" + (AppSettings.IsServer == true ? "1" : "0") + "," + (AppSettings.HasRelayServer == true ? "1" : "0") + "," + AppSettings.AppVer.Version + "," + AppSettings.Terminal.Id.ToString() + "," + ((int)AppSettings.NetworkType).ToString() + "," + AppSettings.ServerId.ToString() + "' n='" + iLogName + "' t='" + DateTime.Now.ToString("MMM dd,yy hh:mm tt") + "' >");
                 // With a null exception, the file still records the settings header but no body.
                 if (e != null)
                 {
-                    sXmlString.Append("<src>" + e.Source + "</src>");
-                    sXmlString.Append("<str>" + e.ToString() + "</str>");
-                    sXmlString.Append("<ext>" + iExtra + "</ext>");
+                    sXmlString.Append("<src>" + System.Security.SecurityElement.Escape(e.Source) + "</src>");
+                    sXmlString.Append("<str>" + System.Security.SecurityElement.Escape(e.ToString()) + "</str>");
+                    sXmlString.Append("<ext>" + System.Security.SecurityElement.Escape(iExtra) + "</ext>");
                 }
                 sXmlString.Append("</log>");
                 // The random 100–4999 prefix plus the current ticks keeps two errors written in
                 // the same tick from sharing a file name.
-                Random Num = new Random();
+                Random Num = new Random(Guid.NewGuid().GetHashCode());
                 File.WriteAllText(FilePaths.LogDir + "log_" + Num.Next(100, 5000).ToString() + "_" + DateTime.Now.Ticks.ToString() + ".xml", sXmlString.ToString());
 
             }
             catch (Exception ex)
             {
                 WriteToEventLog("BLUE", "Logger", ex, EventLogEntryType.Error);
+                WriteToEventLog("BLUE", "Logger", e, EntryType);
             }
         }
 

@@ -430,7 +430,7 @@ namespace BLUE.Global.DAO
 
             StringBuilder lSb = new StringBuilder();
 
-            Random lRandom = new Random();
+            Random lRandom = new Random(Guid.NewGuid().GetHashCode());
 
             Exception lErr = null;
             try
