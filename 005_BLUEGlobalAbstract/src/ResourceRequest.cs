@@ -110,9 +110,8 @@ namespace BLUE.Global.Abstract
             sb.Append(String.Format("<rr o='{0},{1},{2},{3},{4},{5},{6}'>", ((int)ResType),
                     OrgId, OffId, ProfileId, Convert.ToInt32(Thumbnail), Convert.ToInt32(ForceName), Convert.ToInt32(SaveReturn)));
             sb.Append("<fn>");
-            // The filename is written without escaping, so names containing '<' or '&' will not
-            // load back.
-            sb.Append(Filename);
+            // The filename is escaped so that names containing '<' or '&' load back.
+            sb.Append(System.Security.SecurityElement.Escape(Filename));
             sb.Append("</fn>");
             sb.Append("</rr>");
             return sb.ToString();
