@@ -274,15 +274,18 @@ namespace BLUE.Global.Abstract
                 try
                 {
                     iSocketPacket.ResetOSocket();
+                    iSocketPacket.Connecting = true;
                     iSocketPacket.OSocket.BeginConnect(iAddress, iPort, iRequestCallback, iSocketPacket);
                 }
                 catch (SocketException lSockEx)
                 {
+                    iSocketPacket.Connecting = false;
                     iSocketPacket.SocException = lSockEx;
                     return false;
                 }
                 catch (Exception lEx)
                 {
+                    iSocketPacket.Connecting = false;
                     iSocketPacket.OtherException = lEx;
                     return false;
                 }
@@ -312,7 +315,7 @@ namespace BLUE.Global.Abstract
                 
                 if (iSocketPacket.SendBuffer.Length > 10000)
                 {
-                    iSocketPacket.OSocket.SendTimeout = iSocketPacket.SendBuffer.Length / 60;
+                    iSocketPacket.OSocket.SendTimeout = Math.Max(10000, iSocketPacket.SendBuffer.Length / 60);
                 }
                 else
                     iSocketPacket.OSocket.SendTimeout = 10000;
@@ -359,7 +362,7 @@ namespace BLUE.Global.Abstract
                 do
                 {
                     if (iSocketPacket.RecvRemaining > 10000)
-                        iSocketPacket.OSocket.ReceiveTimeout = iSocketPacket.RecvRemaining / 60;
+                        iSocketPacket.OSocket.ReceiveTimeout = Math.Max(120000, iSocketPacket.RecvRemaining / 60);
                     else
                         iSocketPacket.OSocket.ReceiveTimeout = 120000;
 
