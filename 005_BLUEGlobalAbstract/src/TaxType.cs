@@ -9,6 +9,7 @@ using System.Xml;
 using System.Data.SqlClient;
 using System.Text;
 using System.Diagnostics;
+using System.Globalization;
 using Newtonsoft.Json;
 
 namespace BLUE.Global.Abstract
@@ -81,8 +82,8 @@ namespace BLUE.Global.Abstract
             int.TryParse(lS[0], out Id);
             Int16.TryParse(lS[1], out lIn16);
             Currency = (CurrencyTypes)lIn16;
-            Double.TryParse(lS[2], out Tax);
-            Double.TryParse(lS[3], out Tax2);
+            Double.TryParse(lS[2], NumberStyles.Float, CultureInfo.InvariantCulture, out Tax);
+            Double.TryParse(lS[3], NumberStyles.Float, CultureInfo.InvariantCulture, out Tax2);
             Int16.TryParse(lS[4], out lIn16);
             Status = (StatusType)lIn16;
             Int16.TryParse(lS[5], out lIn16);
@@ -101,7 +102,7 @@ namespace BLUE.Global.Abstract
 
             try
             {
-                lSB.Append("<tt o='" + Id.ToString() + "," + ((Int16)Currency).ToString() + "," + Tax.ToString() + "," + Tax2.ToString() + "," + ((Int16)Status).ToString()
+                lSB.Append("<tt o='" + Id.ToString() + "," + ((Int16)Currency).ToString() + "," + Tax.ToString(CultureInfo.InvariantCulture) + "," + Tax2.ToString(CultureInfo.InvariantCulture) + "," + ((Int16)Status).ToString()
                     + "," + ((Int16)Typ).ToString() + "' x='" + ((int)iCompactType).ToString() + "'>");
                 lSB.Append("<c>" + HttpUtility.HtmlEncode(this.Country).Trim() + "</c>");
                 lSB.Append("<r>" + HttpUtility.HtmlEncode(Region).Trim() + "</r>");
