@@ -26,7 +26,7 @@ namespace BLUE.Global.Controls
             RemoveMessageBox();
 
             #region Initialize Label
-            if (xLabel == null)
+            if (xLabel == null || xLabel.IsDisposed)
             {
                 xLabel = new Label();
                 xLabel.BackColor = Color.Black;
