@@ -100,16 +100,22 @@ namespace BLUE.Global.Controls
         /// </summary>
         public bool IsEnabled
         {
-            // Setting this again adds the mouse handlers again.
+            // The mouse handlers are attached once while enabled and removed when disabled.
             get { return _isEnabled; }
             set
             {
                 _isEnabled = value;
                 // The handlers are attached to this control, not to pictureBox1, so e.X and e.Y
                 // are in this control's coordinates.
-                MouseDown += pictureBox1_MouseDown;
-                MouseUp += pictureBox1_MouseUp;
-                MouseMove += pictureBox1_MouseMove;
+                MouseDown -= pictureBox1_MouseDown;
+                MouseUp -= pictureBox1_MouseUp;
+                MouseMove -= pictureBox1_MouseMove;
+                if (value)
+                {
+                    MouseDown += pictureBox1_MouseDown;
+                    MouseUp += pictureBox1_MouseUp;
+                    MouseMove += pictureBox1_MouseMove;
+                }
             }
         }
 
@@ -153,7 +159,9 @@ namespace BLUE.Global.Controls
                     var fs = new System.IO.FileStream(
                         value, System.IO.FileMode.Open,
                         System.IO.FileAccess.Read);
-                    var img = Image.FromStream(fs);
+                    Image img;
+                    using (var tmp = Image.FromStream(fs))
+                        img = new Bitmap(tmp);
                     fs.Close();
                     pictureBox1.Image = img;
                     // The picture box is sized to the image's pixel size and placed at the top
@@ -237,18 +245,21 @@ namespace BLUE.Global.Controls
                                 SmoothingMode.
                                 AntiAlias;
                         bm.MakeTransparent();
-                        // The picture box's negative offset becomes the crop origin: with Left =
-                        // -30 and Top = -20, the copy starts at image pixel (30, 20).
+                        // The picture box's negative offset, scaled to image pixels, becomes the
+                        // crop origin: at actual size with Left = -30 and Top = -20, the copy
+                        // starts at image pixel (30, 20).
+                        float sx = (float) pictureBox1.Image.Width/pictureBox1.Width;
+                        float sy = (float) pictureBox1.Image.Height/pictureBox1.Height;
                         int ox = -pictureBox1.Left;
                         int oy = -pictureBox1.Top;
 
                         gr.DrawImage(pictureBox1.Image,
-                            new Rectangle(0, 0,
+                            new RectangleF(0, 0,
                                 bm.Width,
                                 bm.Height),
-                            new Rectangle(ox, oy,
-                                bm.Width,
-                                bm.Height),
+                            new RectangleF(ox*sx, oy*sy,
+                                bm.Width*sx,
+                                bm.Height*sy),
                             GraphicsUnit.Pixel);
                         bm.Save(m, iImageFormat);
                     }
