@@ -438,7 +438,7 @@ namespace Enterprise.Tests
             Assert.Contains(terminal.Id, TerminalDAO.GetByHWDId(5, out err).Select(t => t.Id));
             Assert.Equal("Front desk", OfficeDAO.OfficeGetByTerminalId(terminal.Id, out err).Name);
             Assert.True(TerminalDAO.UpdateLastLogin(terminal.Id, "10.0.0.8", out err));
-            Assert.Equal("", TerminalDAO.GetTerminalById(terminal.Id, out err).Value2);
+            Assert.Equal("en-CA", TerminalDAO.GetTerminalById(terminal.Id, out err).Value2);
             Assert.Null(err);
         }
     }

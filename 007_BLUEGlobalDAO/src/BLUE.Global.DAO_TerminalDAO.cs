@@ -243,10 +243,33 @@ namespace BLUE.Global.DAO
             }
             else
             {
-               // The direct path goes to the six-argument overload, which also overwrites val2 to
-               // val5 with empty strings. A plain last-login update therefore clears those
-               // columns.
-               hasUpdate = UpdateLastLogin(iTerminalId, iLastIP, string.Empty, string.Empty, string.Empty, string.Empty, out ioErr);
+               // The direct path writes only lastIP and lastLogged, leaving val2 to val5 as they
+               // are.
+               SqlConnection iSqlConn = ConnectionManager.SqlConnect();
+               SqlCommand cmd = new SqlCommand("UPDATE Terminals SET lastIP = @lastIP, lastLogged = GETDATE() " +
+                   "WHERE id = " + iTerminalId.ToString(), iSqlConn);
+               cmd.CommandType = CommandType.Text;
+               cmd.Parameters.Add("@lastIP", SqlDbType.NVarChar).Value = iLastIP ?? string.Empty;
+
+               try
+               {
+                   cmd.ExecuteNonQuery();
+                   hasUpdate = true;
+               }
+               catch (Exception err)
+               {
+                   ioErr = err;
+               }
+               finally
+               {
+                   if (cmd != null)
+                       cmd.Dispose();
+                   if (iSqlConn != null)
+                   {
+                       iSqlConn.Close();
+                       iSqlConn.Dispose();
+                   }
+               }
             }
 			return hasUpdate;
 		}
