@@ -48,9 +48,11 @@ namespace BLUE.Global.DAO
                     for (int i = 0; i < iCountry.Provinces.Count; i++)
                     {
                         iCountry.Provinces[i].CountryId = iCountry.Id;
-                        // err is overwritten on every pass, so only the last province's result is
-                        // reported; an earlier failure is lost if a later save succeeds.
-                        iCountry.Provinces[i] = ProvinceSave(iCountry.Provinces[i],out err);
+                        // The first province error is kept in err; later provinces are still
+                        // saved.
+                        Exception provinceErr;
+                        iCountry.Provinces[i] = ProvinceSave(iCountry.Provinces[i],out provinceErr);
+                        if (err == null) err = provinceErr;
                     }
 				}
 				catch (Exception ex)
