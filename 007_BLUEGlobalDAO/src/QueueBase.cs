@@ -25,6 +25,7 @@ namespace BLUE.Global.DAO
         private int _terminalId;
         private bool _processing;
         private delegate void ProcessNextQueueDelegate();
+        private Dictionary<long, int> _uploadTries = new Dictionary<long, int>();
 
         /// <summary>
         /// Starts at construction time, so the keep-alive packet in UpdateQueues cannot fire until
@@ -226,7 +227,10 @@ namespace BLUE.Global.DAO
                     // only on the first and second tries. On the third try, or when the file bytes
                     // cannot be read, the item is marked Deleted.
                     _curQueue.Attempts++;
-                    if (_queueBytes != null && _curQueue.Attempts < 3)
+                    int tries;
+                    _uploadTries.TryGetValue(_curQueue.Id, out tries);
+                    _uploadTries[_curQueue.Id] = ++tries;
+                    if (_queueBytes != null && _curQueue.Attempts < 3 && tries < 3)
                     {
                         UploadByte(_curQueue, _queueBytes);
                         // Returns with _processing still true. OnComplete or OnError clears it
@@ -237,6 +241,7 @@ namespace BLUE.Global.DAO
                     {
                         // This is Bad Because Source File Disappeared.
                         // No Use in Keeping Queue Anymore.
+                        _uploadTries.Remove(_curQueue.Id);
                         System.Exception err = null;
                         if (QueueDAO.QueueUpdateStatus(_curQueue.Id, StatusType.Deleted, out err))
                         {
@@ -278,9 +283,9 @@ namespace BLUE.Global.DAO
             }
             catch (Exception ex)
             {
-                // A failure is only logged and _processing stays true, so later ticks do nothing
-                // for this queue until a callback clears it.
+                // A failure is logged and _processing is cleared, since no callback will follow.
                 LogDAO.Write("QueueBase", "BLUE", ex, EventLogEntryType.Error, true);
+                _processing = false;
             }
         }
         private void _timer1_Tick(object iState)
@@ -359,6 +364,7 @@ namespace BLUE.Global.DAO
                 }
 
                 QueueDAO.QueueUpdateStatus(_curQueue.Id, status, out err);
+                _uploadTries.Remove(_curQueue.Id);
 
                 // Update terminal id for Enterprise Queue if Relay Server;
                 if (err == null && AppSettings.ByPassRelayServer == false && AppSettings.HasRelayServer && AppSettings.IsEnterpriseRelayServer == false)
