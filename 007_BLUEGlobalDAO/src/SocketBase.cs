@@ -189,25 +189,30 @@ namespace BLUE.Global.DAO
         //Queue Object
         protected List<SocketRequestBase> Queue;
         private SocketRequestBase _curSocketRequest = null;
+        private readonly object _queueLock = new object();
 
         public bool SendAsync(SocketRequestBase iSocketReq)
         {
             // The request starts at once only when the packet is idle. Otherwise it is queued and
             // this returns false, so false does not mean failure here. The queue is drained one
             // item at a time when a receive completes.
-            if (!_socketPacket.IsProcessing)
+            lock (_queueLock)
             {
-                _curSocketRequest = iSocketReq;
-
-                return SendAsync(iSocketReq.SendByte, true);
-            }
-            else
-            {
-                if (Queue == null) { Queue = new List<SocketRequestBase>(); }
-
-                lock (Queue)
+                if (!_socketPacket.IsProcessing)
                 {
-                    Queue.Add(iSocketReq);
+                    _curSocketRequest = iSocketReq;
+                    _socketPacket.SendTries = 0;
+
+                    return SendAsync(iSocketReq.SendByte, true);
+                }
+                else
+                {
+                    if (Queue == null) { Queue = new List<SocketRequestBase>(); }
+
+                    lock (Queue)
+                    {
+                        Queue.Add(iSocketReq);
+                    }
                 }
             }
 
@@ -326,7 +331,9 @@ namespace BLUE.Global.DAO
                     // packet is made and the stored request is sent again.
                     if (iSentBytes == 0)
                     {
+                        var sendTries = socPak.SendTries;
                         NewSocketPacket();
+                        _socketPacket.SendTries = sendTries;
                         SendLastBytes();
                         return;
                     }
@@ -349,7 +356,7 @@ namespace BLUE.Global.DAO
                     }
 
                     // The next send chunk is capped at what is left to send.
-                    if (socPak.SendRemaining < _recRx) { _recRx = socPak.SendRemaining; }
+                    if (socPak.SendRemaining < _sendTx) { _sendTx = socPak.SendRemaining; }
 
                     sendMoreData(socPak);
                 }
@@ -362,9 +369,9 @@ namespace BLUE.Global.DAO
 
         protected void SendLastBytes()
         {
-            // SendTries lives on the packet, so the count starts over whenever NewSocketPacket
-            // replaces it. After 9 resends on the same packet, the caller gets a connection-reset
-            // error.
+            // SendTries lives on the packet; it starts over with each new request and is copied
+            // across when NewSocketPacket replaces the packet. After 9 resends, the caller gets a
+            // connection-reset error.
             _socketPacket.SendTries++;
             if (_socketPacket.SendTries < 10)
             {
@@ -448,7 +455,9 @@ namespace BLUE.Global.DAO
                     // the current request is retried on a fresh packet.
                     if (iRecSize == 0)
                     {
+                        var recvTries = socPak.SendTries;
                         NewSocketPacket();
+                        _socketPacket.SendTries = recvTries;
                         SendLastBytes();
                         return;
                     }
@@ -532,14 +541,17 @@ namespace BLUE.Global.DAO
                                     socPak.IsProcessing = false;
                                     OnTransferComplete(socPak.RecieveBuffer);
 
-                                    if (Queue != null && Queue.Count > 0)
+                                    lock (_queueLock)
                                     {
-                                        lock (Queue)
+                                        if (Queue != null && Queue.Count > 0)
                                         {
-                                            // The first queued item is taken, so requests are
-                                            // served in the order they were queued.
-                                            SocketRequestBase thisReq = Queue[0]; Queue.RemoveAt(0);
-                                            SendAsync(thisReq);
+                                            lock (Queue)
+                                            {
+                                                // The first queued item is taken, so requests are
+                                                // served in the order they were queued.
+                                                SocketRequestBase thisReq = Queue[0]; Queue.RemoveAt(0);
+                                                SendAsync(thisReq);
+                                            }
                                         }
                                     }
 
