@@ -480,6 +480,7 @@ namespace BLUE.Global.DAO
 		{
 
 			oSocEx = null;
+			this.DialogResult = System.Windows.Forms.DialogResult.None;
 
 			// Keep-alive is paused for the whole send and restarted at the end.
 			this.StopAlive();
