@@ -23,6 +23,7 @@ public class VSocketDelegate : Form
         VSocketDelegate ds = new VSocketDelegate
         {
             ShowInTaskbar = false,
+            BackColor = iColor,
             Opacity = iOpacity / 100.00,
             Location = iParent.PointToScreen(iParent.ClientRectangle.Location),
             Size = iParent.ClientRectangle.Size,
