@@ -159,6 +159,7 @@ namespace BLUE.Global.Tools
         }
         public DisplayAudio(System.Drawing.Point iPoint)
         {
+            InitializeComponent();
             this.Topmost = true;
         }
         public void Settextcolor(Brush iB)
@@ -571,7 +572,7 @@ namespace BLUE.Global.Tools
         }
         public void setprevToothValues(string s)
         {
-            this.ToothnumVal3.Text = s;
+            if (goingRight) this.ToothnumVal1.Text = s; else this.ToothnumVal3.Text = s;
         }
         public void setnextToothValues(string s)
         {
