@@ -31,7 +31,7 @@ namespace BLUE.Global.Tools
         /// fails.
         /// </summary>
         public static TimeZoneInfo TimeZoneInfo = string.IsNullOrWhiteSpace(AppProperties.CurrentOffice.TimeZoneInfoId)
-                                                ? TimeZoneInfo.FindSystemTimeZoneById(TimeZone.CurrentTimeZone.StandardName)
+                                                ? TimeZoneInfo.Local
                                                 : TimeZoneInfo.FindSystemTimeZoneById(AppProperties.CurrentOffice.TimeZoneInfoId);
 
         public static void Initial()
@@ -212,8 +212,11 @@ namespace BLUE.Global.Tools
                 // milliseconds dropped, so 14:07:42 becomes 14:10:00.
                 if (startTime < DateTime.Now)
                 {
+                    var duration = endTime - startTime;
                     startTime = DateTime.Now.AddMinutes(3);
                     startTime = new DateTime(startTime.Year, startTime.Month, startTime.Day, startTime.Hour, startTime.Minute, 0);
+                    if (endTime <= startTime)
+                        endTime = startTime + duration;
                 }
           
                 GoToMeeting.Autenticate();
