@@ -79,8 +79,10 @@ namespace BLUE.Web.Abstract.CPWebModels
                                 // A missing local file gets a black outline instead of the image.
                                 if (File.Exists(iWebPath + item.value))
                                 {
-                                    Image filetoDisplay = Image.FromFile(iWebPath + item.value);
-                                    gfx.DrawImage(filetoDisplay, item.Bounds);
+                                    using (Image filetoDisplay = Image.FromFile(iWebPath + item.value))
+                                    {
+                                        gfx.DrawImage(filetoDisplay, item.Bounds);
+                                    }
                                 }
                                 else
                                 {
@@ -127,10 +129,17 @@ namespace BLUE.Web.Abstract.CPWebModels
                             string _Value = item.value.Replace(".mov", "");
                             WebRequest _Request = WebRequest.Create("https://sharedservices.example/Images/posters/" + _Value + ".jpg");
 
-                            // The Bitmap constructor either returns an image or throws, so the
-                            // gray outline in the else branch is never drawn. A missing poster
-                            // throws out of the method.
-                            Image _Image = new Bitmap(_Request.GetResponse().GetResponseStream());
+                            // A poster that is missing or cannot be decoded leaves _Image null,
+                            // and a light-gray outline marks the spot.
+                            Image _Image = null;
+                            try
+                            {
+                                _Image = new Bitmap(_Request.GetResponse().GetResponseStream());
+                            }
+                            catch (System.Exception)
+                            {
+                                // Leave the poster blank.
+                            }
                             if (_Image != null)
                             {
                                 gfx.DrawImage(_Image, _VBounds);
