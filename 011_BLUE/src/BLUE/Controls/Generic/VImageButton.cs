@@ -823,6 +823,14 @@ namespace BLUE.Controls.Generic
             }
         }
 
+        protected override void OnClick(EventArgs e)
+        {
+            if (_enabled)
+            {
+                base.OnClick(e);
+            }
+        }
+
         /// <summary>
         /// Never draws the focus rectangle. Focus is shown only through the Over look set in
         /// OnGotFocus.
