@@ -17,7 +17,8 @@ namespace WindowsRegistryUpdater
 
         private static void Main(string[] args)
         {
-            args = new[] { "/g", "/f", "/o" };
+            if (args == null || args.Length == 0)
+                args = new[] { "/g", "/f", "/o" };
             filePath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase.Remove(0, 8));
 
             foreach (var arg in args)
@@ -138,7 +139,11 @@ namespace WindowsRegistryUpdater
             {
                 using (var client = new WebClient())
                    client.DownloadFile(new Uri("https://downloads.example/rf/" + fileName), destinationPath);
-            }catch { }            
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Unable to download " + fileName + "! " + ex.Message);
+            }
         }
 
 
