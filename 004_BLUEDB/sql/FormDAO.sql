@@ -186,7 +186,7 @@ BEGIN
     END IF;
 END $$;
 
--- Messaging and dental school jobs (J60–J68):
+-- Messaging and the dental school:
 -- The forms a student has filled out (graded) from a smart form, oldest first.
 CREATE OR REPLACE FUNCTION completedformgetbystudent(smartform_id integer, student_id integer)
 RETURNS SETOF completedforms LANGUAGE plpgsql STABLE AS $$

@@ -429,7 +429,7 @@ BEGIN
     END IF;
 END $$;
 
--- Patient jobs (J18–J30):
+-- Patients:
 -- Seats the patient for its appointment app_id (Seated, 2) and for none of its others; app_id -1
 -- unseats it (back to Waiting, 1). Gives back the ids of the appointments and the patient changed; an
 -- appointment that is not the patient's changes nothing.

@@ -205,7 +205,7 @@ BEGIN
     ORDER BY u.lastname, u.firstname, u.id, 36;
 END $$;
 
--- Patient jobs (J18–J30):
+-- Patients:
 -- A user's history entries (cclienthistory, ClientDAO.sql) from "from" to "to" of the actions in the
 -- comma-separated filter (empty or -1: any), oldest first, and the days they fall on.
 CREATE OR REPLACE FUNCTION userhistoryget(user_id integer, "from" timestamp, "to" timestamp, filter text)
@@ -216,7 +216,7 @@ CREATE OR REPLACE FUNCTION userhistorygetdates(user_id integer, tfrom timestamp,
 RETURNS TABLE (hist_date timestamp) LANGUAGE sql STABLE AS $$
 SELECT DISTINCT date_trunc('day', h.timestamp) FROM cclienthistory h WHERE h.user_id = $1 AND h.timestamp >= $2 AND h.timestamp <= $3 ORDER BY 1 $$;
 
--- Messaging and dental school jobs (J60–J68):
+-- Messaging and the dental school:
 -- The dental school's students: a user (user_id) with a student number, class (group_id), program
 -- (typ), progress and status (sstatus). No DAO saves them.
 CREATE TABLE IF NOT EXISTS sstudents (
