@@ -41,7 +41,7 @@ namespace BLUE.DB { public class MailDAO {
 			xFwdArgs[4] = false;
 			var xArgs = JsonConvert.SerializeObject(xFwdArgs);
 			string xJsonSqlToToReturn = GenericWebApi.SendWebApiRequest("DAO", GenericWebApi.GetCaller("NewMailToPatientnNotUrl"), xArgs, MethodType.POST, out err);
-			return (err == null && !string.IsNullOrWhiteSpace(xJsonSqlToToReturn)) ? (bool)JsonConvert.DeserializeObject<bool>(xJsonSqlToToReturn) : false;
+			return (err == null && !string.IsNullOrWhiteSpace(xJsonSqlToToReturn)) ? JsonConvert.DeserializeObject<bool>(xJsonSqlToToReturn) : false;
 		}
 
 		// Arguments that arrive through the web API were serialized as JSON, so the transaction

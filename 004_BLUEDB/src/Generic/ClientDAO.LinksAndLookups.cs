@@ -35,7 +35,7 @@ namespace BLUE.DB.Generic
                 argsJson = GenericWebApi.SendWebApiRequest("DAO", GenericWebApi.GetCaller(System.Reflection.MethodInfo.GetCurrentMethod().Name), argsJson, MethodType.POST, out iErr);
                 if (iErr == null && !string.IsNullOrWhiteSpace(argsJson))
                 {
-                    ok = (bool)JsonConvert.DeserializeObject<bool>(argsJson);
+                    ok = JsonConvert.DeserializeObject<bool>(argsJson);
                 }
             }
             else
@@ -101,7 +101,7 @@ namespace BLUE.DB.Generic
                 argsJson = GenericWebApi.SendWebApiRequest("DAO", GenericWebApi.GetCaller(System.Reflection.MethodInfo.GetCurrentMethod().Name), argsJson, MethodType.POST, out iErr);
                 if (iErr == null && !string.IsNullOrWhiteSpace(argsJson))
                 {
-                    ok = (bool)JsonConvert.DeserializeObject<bool>(argsJson);
+                    ok = JsonConvert.DeserializeObject<bool>(argsJson);
                 }
             }
             else
@@ -506,7 +506,7 @@ namespace BLUE.DB.Generic
                 argsJson = GenericWebApi.SendWebApiRequest("DAO", GenericWebApi.GetCaller(System.Reflection.MethodInfo.GetCurrentMethod().Name), argsJson, MethodType.GET, out iErr);
                 if (iErr == null && !string.IsNullOrWhiteSpace(argsJson))
                 {
-                    ok = (bool)JsonConvert.DeserializeObject<bool>(argsJson);
+                    ok = JsonConvert.DeserializeObject<bool>(argsJson);
                 }
             }
             else
