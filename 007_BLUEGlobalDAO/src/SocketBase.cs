@@ -379,7 +379,7 @@ namespace BLUE.Global.DAO
             }
             else
             {
-                OnTransferError(new SocketException(10054));
+                OnTransferError(new SocketException((int)SocketError.ConnectionReset));
             }
         }
 
@@ -485,12 +485,12 @@ namespace BLUE.Global.DAO
                                 }
                                 else
                                 {
-                                    TransferError(new SocketException(10061)); //Access Denied
+                                    TransferError(new SocketException((int)SocketError.ConnectionRefused));
                                 }
                             }
                             else
                             {
-                                TransferError(new SocketException(10040));
+                                TransferError(new SocketException((int)SocketError.MessageSize));
                             }
 
                             // The auth reply never reaches the completion callback or the queue.
@@ -641,12 +641,12 @@ namespace BLUE.Global.DAO
                         }
                         else
                         {
-                            throw new SocketException(10054); //ConnRes
+                            throw new SocketException((int)SocketError.ConnectionReset);
                         }
                     }
                     else
                     {
-                        throw new SocketException(10014); //ConnectFault
+                        throw new SocketException((int)SocketError.Fault);
                     }
                 }
             }

@@ -586,9 +586,9 @@ namespace BLUE.Global.DAO
 								else
 								{
 									MessageBox.Show(lErr.Message);
-									// 10013 is SocketError.AccessDenied. Processing it marks the
-									// packet disconnected and unauthenticated.
-									oSocEx = new System.Net.Sockets.SocketException(10013);
+									// Processing AccessDenied marks the packet disconnected and
+									// unauthenticated.
+									oSocEx = new System.Net.Sockets.SocketException((int)System.Net.Sockets.SocketError.AccessDenied);
 									this.ProcessSocketException(oSocEx);
 									return null;
 								}
