@@ -38,11 +38,13 @@ namespace Enterprise.Tests
         }
 
         // An invoice for the patient with an item of 100 and one of 60, saved with BillSaveAll.
-        private ServiceBill Invoice(int iGroupId = -1, params ServiceBillItem[] iItems)
+        private ServiceBill Invoice(int iGroupId = -1, Action<ServiceBill> iSet = null, params ServiceBillItem[] iItems)
         {
             var items = iItems.Length > 0 ? iItems.ToList() : new List<ServiceBillItem> { Item(100), Item(60) };
-            var bill = ServiceBillDAO.BillSaveAll(new ServiceBill { OrgId = _orgId, OffId = _offId, UserId = _userId, ByUserId = _userId, ClientId = _clientId,
-                ClientGroupId = iGroupId, Amount = items.Sum(i => i.Amount), Status = StatusType.Active, BillItems = items }, out Exception err);
+            var toSave = new ServiceBill { OrgId = _orgId, OffId = _offId, UserId = _userId, ByUserId = _userId, ClientId = _clientId,
+                ClientGroupId = iGroupId, Amount = items.Sum(i => i.Amount), Status = StatusType.Active, BillItems = items };
+            iSet?.Invoke(toSave);
+            var bill = ServiceBillDAO.BillSaveAll(toSave, out Exception err);
             Assert.Null(err);
             return bill;
         }
@@ -95,7 +97,7 @@ namespace Enterprise.Tests
         [Fact]
         public void AnInvoiceGetsTheOfficesNextNumberAndComesBackWithItsItemsAndPatient()
         {
-            var first = Invoice();
+            var first = Invoice(iSet: b => { b.Remarks = "Crown | bridge"; b.DiagnosisCodes["1"] = "K02.1"; b.StateCode = "NY"; });
             var second = Invoice();
 
             var loaded = ServiceBillDAO.GetBillById(first.Id, _orgId, true, out Exception err);
@@ -105,6 +107,7 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { 500, 501 }, new[] { first.InvoiceNo, second.InvoiceNo });
             Assert.Equal(new[] { "Ann", "Lee" }, new[] { loaded.ClientFirstName, loaded.ClientLastName });
             Assert.Equal(new[] { 100.0, 60.0 }, loaded.BillItems.Select(i => i.Amount));
+            Assert.Equal(("Crown | bridge", "{\"1\":\"K02.1\"}", "NY"), (loaded.Remarks, loaded.DiagnosisCode, loaded.StateCode));
             Assert.Equal(new[] { 500, 500, 501, 501 }, ofTheDay.Select(i => i.InvoiceNo));
         }
 

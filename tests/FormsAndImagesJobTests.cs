@@ -64,9 +64,10 @@ namespace Enterprise.Tests
             return done;
         }
 
-        private ClientImage SaveImage(int iCategoryId, string iFile = "img.jpg", int iOffObjId = -1, bool iRetake = false)
+        private ClientImage SaveImage(int iCategoryId, string iFile = "img.jpg", int iOffObjId = -1, bool iRetake = false, params ImageItem[] iItems)
         {
             var image = new ClientImage { ClientId = _clientId, OrgId = _orgId, UserId = 7, Name = "Bitewing", Status = StatusType.Active, Category = new CategoryBase(iCategoryId, ""), FilenamesDB = iFile, DateTaken = DateTime.Now.AddHours(-1), OffObjId = iOffObjId, WasRetake = iRetake };
+            image.ImageItems.AddRange(iItems);
             ClientImageDAO.ClientImageSave(image, out Exception err);
             Assert.Null(err);
             return image;
@@ -212,9 +213,17 @@ namespace Enterprise.Tests
         {
             FilePaths.Res = Path.Combine(Path.GetTempPath(), "TelnoNorTests") + "\\Res\\";
             string file = FileDAO.SaveBytesLocal(ResourceType.ePortfolio, _orgId, -1, _clientId, "pano.jpg", new byte[] { 1, 2, 3 });
-            var source = SaveImage(2, file);
+            var source = SaveImage(2, file, iItems: new ImageItem { MediaType = MediaItemType.Arrow, Title = "caries", Depth = 2, UserId = 7 });
 
             var copy = ClientImageDAO.ClientImageCopyToPortfolio(source.Id, _orgId, 7, _clientId, 5, out Exception err);
+            Assert.Null(err);
+            // The source keeps its own item and the copy gets one of its own.
+            var kept = ClientImageDAO.ClientImageGetById(source.Id, _orgId, true, out err);
+            Assert.Null(err);
+            Assert.Equal(new[] { "caries" }, kept.ImageItems.Select(i => i.Title));
+            var copied = ClientImageDAO.ClientImageGetById(copy.Id, _orgId, true, out err);
+            Assert.Null(err);
+            Assert.NotEqual(kept.ImageItems[0].Id, copied.ImageItems.Single().Id);
 
             int dest = ClientDAO.GetLinkedClientId(_userId, LinkTypes.EPortfolio, _orgId, 7, false, out err);
             Assert.Equal(dest, copy.ClientId);
@@ -323,6 +332,11 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "UR", "UL" }, ofPatient[0].Items.Select(i => i.Title));
             var placeholder = LayoutDAO.LayoutItemGetById(ofPatient[0].Items[0].Id, out err);
             Assert.Equal((image.Id, "fit", "Bitewing"), (placeholder.Images.Single().Id, placeholder.Images[0].VisualData, placeholder.Images[0].Name));
+            // The viewer's object XML writes the flags as <true />, and they read back as set.
+            var shown = ofPatient[0].Items[1];
+            shown.ShowTitle = shown.ShowDetails = true;
+            var inViewer = new LayoutItem(shown.ToFlashObject(), XmlStringTypes.Flash);
+            Assert.Equal(("UL", true, true), (inViewer.Title, inViewer.ShowTitle, inViewer.ShowDetails));
             Assert.Equal(1, LayoutDAO.LayoutNumForClient(_clientId, _orgId, 7, StatusType.All, out err));
             Assert.Empty(LayoutDAO.LayoutsGetTemplates(_orgId, 8, false, out err));
             Assert.Null(err);
