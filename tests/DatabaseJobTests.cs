@@ -78,6 +78,14 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "North" }, saved.Provinces.Select(p => p.Name));
             Assert.Equal(country.Id, saved.Provinces[0].CountryId);
             Assert.Equal(new[] { name }, byName.Select(c => c.Name));
+
+            var partly = new Country { Name = name + " b", Code = "D" + _orgId };
+            partly.Provinces.Add(new Province { Name = null, Code = "X" });
+            partly.Provinces.Add(new Province { Name = "South", Code = "S" });
+            CountryDAO.CountrySave(partly, out err);
+            Assert.NotNull(err);
+            Assert.Equal(new[] { "South" }, CountryDAO.CountryGetById(partly.Id, out err).Provinces.Select(p => p.Name));
+            Assert.Null(err);
         }
 
         [Fact]

@@ -172,17 +172,20 @@ namespace Enterprise.Tests
             Assert.Contains("Sent", mail.GetFolders().Item1.Keys);
             int uidNext = mail.SelectFolder("INBOX").Item1;
 
-            var message = new MailMessage { Sender = new System.Net.Mail.MailAddress(TestData.Mailbox, "Front desk"), Subject = "Scan " + _marker, Body = "The scan of today." };
+            string subject = "Scan & notes " + _marker;
+            var message = new MailMessage { Sender = new System.Net.Mail.MailAddress(TestData.Mailbox, "Front desk"), Subject = subject, Body = "The scan of today." };
             message.To.Add(TestData.Mailbox);
+            var copy = new MailMessage(message.ToXmlString());
+            Assert.Equal(new[] { subject, "Front desk" }, new[] { copy.Subject, copy.Sender.DisplayName });
             var scan = new Attachment { RawHeaders = "Content-Type: application/octet-stream; name=\"scan.bin\"\r\nContent-Disposition: attachment; filename=\"scan.bin\"\r\n" };
             scan.SetBody("xray");
             message.Attachments.Add(scan);
             Assert.Null(mail.SendMessage(new System.Net.Mail.SmtpClient(account.OutServer, account.OutPort), message).Item2);
-            Assert.Equal("Scan " + _marker, mail.GetMessages("Sent", 1, 1, false, null).Item1.EmailMessages.Single().Subject);
+            Assert.Equal(subject, mail.GetMessages("Sent", 1, 1, false, null).Item1.EmailMessages.Single().Subject);
             TestData.Arrived("SUBJECT \"" + _marker + "\"", mail);
 
             List<int> uids = mail.GetUidsForUidNext(uidNext);
-            MailMessage read = mail.GetMessagesByUids("INBOX", uids).Item1.Single(m => m.Subject == "Scan " + _marker);
+            MailMessage read = mail.GetMessagesByUids("INBOX", uids).Item1.Single(m => m.Subject == subject);
             Assert.Contains(read.Uid, mail.CheckAttachments(uids));
             Assert.Equal(TestData.Mailbox, read.Sender.Address);
             read.OrgId = _orgId;
@@ -199,7 +202,7 @@ namespace Enterprise.Tests
             Assert.Equal(read.Id, MailMessageDAO.GetMessageIDForMailMessageID(TestData.Mailbox, read.MessageID, out err));
             MailMessage stored = MailMessageDAO.GetMailMessageById(read.Id, out err);
             Assert.Null(err);
-            Assert.Equal("Scan " + _marker, stored.Subject);
+            Assert.Equal(subject, stored.Subject);
             Assert.Equal(TestData.Mailbox, stored.Sender.Address);
             Assert.Equal("xray", Encoding.ASCII.GetString(Assert.Single(stored.Attachments).GetData()));
 

@@ -321,6 +321,14 @@ namespace Enterprise.Tests
             Assert.Equal(2, UserDAO.UserHistoryGetDates(staff, DateTime.Today.AddDays(-7), DateTime.Now, out err).Count);
             var report = HistoryReportDAO.HistoryReportGet(_orgId, -1, -2, DateTime.Today, DateTime.Now.AddMinutes(1), ActionTypes.Viewed, out err);
             Assert.Equal((staff, 1, 1), (report.Single().ObjId, report[0].Count, report[0].Count2));
+            var old = new HistoryItem(client.Id, staff, ActionTypes.Viewed);
+            Assert.True(ClientDAO.HistoryItemAdd(old, out err));
+            Assert.Null(err);
+            Assert.True(ClientDAO.ClientHistoryUpdateTime(old.Id, staff, new DateTime(1999, 6, 1, 15, 0, 0), out err));
+            Assert.Null(err);
+            var sinceEver = HistoryReportDAO.HistoryReportGet(_orgId, -1, -2, DateTime.MinValue, DateTime.Now.AddMinutes(1), ActionTypes.Viewed, out err);
+            Assert.Null(err);
+            Assert.Equal((staff, 2, 1), (sinceEver.Single().ObjId, sinceEver[0].Count, sinceEver[0].Count2));
 
             var shown = PPresentationDAO.PresentationSave(new PPresentation { categoryId = 1, title = "Whitening", type = PresentationType.Slides }, _orgId, false, false, 1, out err);
             var mail = MailDAO.EmailTransactionSave(new EmailTransaction { OrgId = _orgId, PersonId = client.Id, EmailAddress = "tom@example.com", RefId = shown.Id }, out err);

@@ -100,6 +100,7 @@ namespace Enterprise.Tests
             var appointment = Book(SaveCalendar(), Day.AddHours(9), "Check-up");
             var note = new Appointment.AppHistoryItem(_providerId, Day);
             note.AddHistoryRecord(AppChangeType.Note, "", "Bring the x-rays");
+            note.AddHistoryRecord(AppChangeType.Reason, "", "Check-up, x-rays");
 
             Assert.True(ScheduleDAO.AppointmentSetPreConfirm(appointment.Id, true, out Exception err));
             Assert.True(ScheduleDAO.AppointmentSeteConsult(appointment.Id, true, out err));
@@ -117,6 +118,7 @@ namespace Enterprise.Tests
             Assert.Equal(AppStatusType.DoctorNotesComplete, saved.Status);
             Assert.Equal(1, (int)saved.DrNotesCompleted);
             Assert.Equal("Bring the x-rays", saved.AppHistoryItems.Single().Note.Value_2);
+            Assert.Equal("Check-up, x-rays", saved.AppHistoryItems[0].HistoryRecords.Single(r => r.ChangeType == AppChangeType.Reason).Value_2);
             Assert.Equal("Dr. Ada Lovelace", saved.AppHistoryItems[0].ModifiedByName);
             Assert.False(ScheduleDAO.AppointmentSetAutoReminderTimes(-5, Day, Day, out err));
             Assert.False(ScheduleDAO.AppointmentSetQuestionnaireTimes(-5, Day, out err));
