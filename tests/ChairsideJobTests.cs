@@ -12,7 +12,7 @@ using Xunit;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// Chairside education (jobs J50–J52) on a standalone terminal against the SQL Server stand-in;
+    /// Chairside education on a standalone terminal against the SQL Server stand-in;
     /// each test works under an organisation, a user and a category tree of its own.
     /// </summary>
     public class ChairsideJobTests

@@ -177,7 +177,7 @@ namespace Enterprise.Tests
             Assert.Empty(TreatmentDAO.TreatmentGet(_orgId, -1, -1, _clientId, "", StatusType.All, false, out err));
         }
 
-#pragma warning disable CS0618 // TreatmentPlanDAO is marked obsolete, yet J38 is its job.
+#pragma warning disable CS0618 // TreatmentPlanDAO is marked obsolete, yet treatment plans are its job.
         [Fact]
         public void TheMostRecentActivePlanIsTheLastSavedAndOnlyItsAuthorHidesIt()
         {

@@ -108,7 +108,7 @@ namespace Enterprise.Tests
             return claim;
         }
 
-        // J57
+        // Insurance carriers, policies, coverage and patient insurance
         [Fact]
         public void CarriersOfTheOrganisationAndTheSharedOnesAreListedByNameUntilDeleted()
         {
@@ -204,7 +204,7 @@ namespace Enterprise.Tests
             Assert.Equal(new object[] { second.Id, policyId, "P-8" }, new object[] { relinked.Id, relinked.ClientInsurancePolicy.Id, relinked.ClientInsurancePolicy.PolicyPlanN });
         }
 
-        // J58
+        // Insurance claims
         [Fact]
         public void AClaimForABillIsListedAsUnsentThenAsSentAndItsStatusChanges()
         {
@@ -262,7 +262,7 @@ namespace Enterprise.Tests
             Assert.Equal(second.Id, InsuranceDAO.ClaimTransactionGetByOffSeqNo(_offId, _orgId, 2, out err).Id);
         }
 
-        // J59
+        // Practice reports
         [Fact]
         public void TheReportsOfARangeAddUpToTheBillsPaymentsAndAppointmentsSavedInIt()
         {

@@ -328,7 +328,7 @@ namespace Enterprise.Tests
             return bytes;
         }
 
-        // J16 in network-client mode
+        // Server time and log upload in network-client mode
         [Fact]
         public void TheServerGivesItsTimeAndKeepsTheLogFileSentToIt()
         {

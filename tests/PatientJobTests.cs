@@ -16,7 +16,7 @@ using Xunit;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// The patient jobs (J18–J30) of a standalone terminal against the SQL Server stand-in; needs the
+    /// The patient jobs of a standalone terminal against the SQL Server stand-in; needs the
     /// database that stubs/SqlServer/setup creates. Each test works in an organisation of its own.
     /// </summary>
     public class PatientJobTests

@@ -12,7 +12,7 @@ using Xunit;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// Staff, organisations, offices and terminals (jobs J01–J09) of a standalone terminal against
+    /// Staff, organisations, offices and terminals of a standalone terminal against
     /// the SQL Server stand-in; needs the database that stubs/SqlServer/setup creates. Each test works
     /// under an organisation id of its own, so runs can repeat.
     /// </summary>
