@@ -12,7 +12,7 @@ using Xunit;
 namespace Enterprise.Tests
 {
     /// <summary>
-    /// Staff, organisations, offices and terminals (jobs J01–J09) of a standalone terminal against
+    /// Staff, organisations, offices and terminals of a standalone terminal against
     /// the SQL Server stand-in; needs the database that stubs/SqlServer/setup creates. Each test works
     /// under an organisation id of its own, so runs can repeat.
     /// </summary>
@@ -438,7 +438,7 @@ namespace Enterprise.Tests
             Assert.Contains(terminal.Id, TerminalDAO.GetByHWDId(5, out err).Select(t => t.Id));
             Assert.Equal("Front desk", OfficeDAO.OfficeGetByTerminalId(terminal.Id, out err).Name);
             Assert.True(TerminalDAO.UpdateLastLogin(terminal.Id, "10.0.0.8", out err));
-            Assert.Equal("", TerminalDAO.GetTerminalById(terminal.Id, out err).Value2);
+            Assert.Equal("en-CA", TerminalDAO.GetTerminalById(terminal.Id, out err).Value2);
             Assert.Null(err);
         }
     }
