@@ -175,7 +175,7 @@ namespace BLUE.Abstract.ChairSide
             var strBldr = new StringBuilder();
             // Title and FileName have every "&" turned into "and" and are then escaped; children do
             // the same for their own text, so such text does not round-trip.
-            string header = "<m id='" + Id.ToString() + "' t='c' v='" + System.Security.SecurityElement.Escape((Title ?? "").Replace("&", "and")) + "' fn='" + System.Security.SecurityElement.Escape((FileName ?? "").Replace("&", "and")) + "'>";
+            strBldr.Append("<m id='" + Id.ToString() + "' t='c' v='" + System.Security.SecurityElement.Escape((Title ?? "").Replace("&", "and")) + "' fn='" + System.Security.SecurityElement.Escape((FileName ?? "").Replace("&", "and")) + "'>");
             try
             {
                 foreach (PCategory cat in subCats)
@@ -194,7 +194,7 @@ namespace BLUE.Abstract.ChairSide
             }
             strBldr.Append("</m>");
 
-            return header + strBldr.ToString();
+            return strBldr.ToString();
         }
 
 
