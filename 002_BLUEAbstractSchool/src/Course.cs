@@ -81,7 +81,7 @@ namespace BLUE.Abstract.School
 			}
 			catch (Exception ex)
 			{
-				Global.DAO.LogDAO.Write("Course.Parse", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, (IEnumerable<System.Security.Claims.Claim>)null);
+				Global.DAO.LogDAO.Write("Course.Parse", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, null);
 			}
 		}
 
@@ -98,7 +98,7 @@ namespace BLUE.Abstract.School
 			}
 			catch (Exception ex)
 			{
-				Global.DAO.LogDAO.Write("Course", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, (IEnumerable<System.Security.Claims.Claim>)null);
+				Global.DAO.LogDAO.Write("Course", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, null);
 			}
 		}
 
@@ -201,7 +201,7 @@ namespace BLUE.Abstract.School
 			}
 			catch (Exception ex)
 			{
-				Global.DAO.LogDAO.Write("Course.ToXmlString", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, (IEnumerable<System.Security.Claims.Claim>)null);
+				Global.DAO.LogDAO.Write("Course.ToXmlString", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, null);
 			}
 
 			return vXmlString.ToString();

@@ -54,7 +54,7 @@ namespace BLUE.Abstract.School
 			}
 			catch (Exception ex)
 			{
-				Global.DAO.LogDAO.Write("GradeBreakdownItem.Parse", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, (IEnumerable<System.Security.Claims.Claim>)null);
+				Global.DAO.LogDAO.Write("GradeBreakdownItem.Parse", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, null);
 			}
 		}
 
@@ -71,7 +71,7 @@ namespace BLUE.Abstract.School
 			}
 			catch (Exception ex)
 			{
-				Global.DAO.LogDAO.Write("GradeBreakdownItem", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, (IEnumerable<System.Security.Claims.Claim>)null);
+				Global.DAO.LogDAO.Write("GradeBreakdownItem", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, null);
 			}
 		}
 
@@ -122,7 +122,7 @@ namespace BLUE.Abstract.School
 			}
 			catch (Exception ex)
 			{
-				Global.DAO.LogDAO.Write("GradeBreakdownItem.ToXmlString", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, (IEnumerable<System.Security.Claims.Claim>)null);
+				Global.DAO.LogDAO.Write("GradeBreakdownItem.ToXmlString", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, null);
 			}
 
 			return vXmlString.ToString();

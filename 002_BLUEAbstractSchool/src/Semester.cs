@@ -87,7 +87,7 @@ namespace BLUE.Abstract.School
 			}
 			catch (Exception ex)
 			{
-				Global.DAO.LogDAO.Write("Semester.Parse", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, (IEnumerable<System.Security.Claims.Claim>)null);
+				Global.DAO.LogDAO.Write("Semester.Parse", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, null);
 			}
 		}
 
@@ -104,7 +104,7 @@ namespace BLUE.Abstract.School
 			}
 			catch (Exception ex)
 			{
-				Global.DAO.LogDAO.Write("Semester", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, (IEnumerable<System.Security.Claims.Claim>)null);
+				Global.DAO.LogDAO.Write("Semester", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, null);
 			}
 		}
 
@@ -191,7 +191,7 @@ namespace BLUE.Abstract.School
 			}
 			catch (Exception ex)
 			{
-				Global.DAO.LogDAO.Write("Semester.ToXmlString", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, (IEnumerable<System.Security.Claims.Claim>)null);
+				Global.DAO.LogDAO.Write("Semester.ToXmlString", "BLUE", ex, System.Diagnostics.EventLogEntryType.Error, true, null);
 			}
 
 			return vXmlString.ToString();

@@ -386,7 +386,7 @@ namespace BLUE.DB { public class MailDAO {
             var xArgs = JsonConvert.SerializeObject(iArgs);
             string xJsonSqlToToReturn = GenericWebApi.SendWebApiRequest("DAO", GenericWebApi.GetCaller("EmailTransactionSave"), xArgs, MethodType.POST, out err);
             if (err == null && !string.IsNullOrWhiteSpace(xJsonSqlToToReturn)) {
-                iEmailTransaction = (EmailTransaction)JsonConvert.DeserializeObject<EmailTransaction>(xJsonSqlToToReturn);
+                iEmailTransaction = JsonConvert.DeserializeObject<EmailTransaction>(xJsonSqlToToReturn);
 			}
         } else { 
 		

@@ -358,7 +358,7 @@ namespace BLUE.Global.Abstract
                 this.Logo = HttpUtility.HtmlDecode(iNode["l"].InnerText);
                 // The ll, t and da elements are optional. Without them, the current coordinates,
                 // the Eastern Standard Time default and the empty DAO id stay as they are.
-                if (iNode["ll"] != null) this.OfficeLatLng = new LatLng((XmlNode)iNode["ll"]);
+                if (iNode["ll"] != null) this.OfficeLatLng = new LatLng(iNode["ll"]);
                 if (iNode["t"] != null) this.TimeZoneInfoId = HttpUtility.HtmlDecode(iNode["t"].InnerText);
                 if (iNode["da"] != null) this.DAO_Id = HttpUtility.HtmlDecode(iNode["da"].InnerText);
             }

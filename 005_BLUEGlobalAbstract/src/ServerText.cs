@@ -49,7 +49,7 @@ namespace BLUE.Global.Abstract
                 XmlNodeList childNodes = xmlDocument.DocumentElement.ChildNodes;
                 for (int i = 0; i < childNodes.Count; i++)
                 {
-                    ServerTextNode servertextnode = new ServerTextNode((XmlNode)childNodes[i]);
+                    ServerTextNode servertextnode = new ServerTextNode(childNodes[i]);
                     ServerTextNodes.Add(servertextnode);
                 }
                 ServerTextXml = xmlDocument;

@@ -167,7 +167,7 @@ namespace BLUE.Global.Controls
                 // Capture is switched off around the clear and back on afterwards, even if it was
                 // off before.
                 this.CaptureEnabled = false;
-                this.ClearSigWindow((short)1);
+                this.ClearSigWindow(1);
                 this.ClearTablet();
                 this.CaptureEnabled = true;
             }

@@ -139,7 +139,7 @@ namespace BLUE.Global.DAO
         public static UpdateInfo RequiresUpdate(UpdateInfo iUpdateInfo, out Exception iErr, 
                     DownloadDataCompletedEventHandler iOnComplete = null)
         {
-            return RequiresUpdate(new object[] { (object)iUpdateInfo }, out iErr, iOnComplete);
+            return RequiresUpdate(new object[] { iUpdateInfo }, out iErr, iOnComplete);
         }
 
 
@@ -259,7 +259,7 @@ namespace BLUE.Global.DAO
         public static bool SendLogFile(int iOrgId, int iOffId, int iTerId, int iCustomerId, string iLogString,
             out Exception iErr)
         {
-            return SendLogFile(new object[] { (object)iOrgId, (object)iOffId, (object)iTerId, (object)iCustomerId, iLogString }, out iErr);
+            return SendLogFile(new object[] { iOrgId, iOffId, iTerId, iCustomerId, iLogString }, out iErr);
         }
 
         /// <summary>

@@ -301,13 +301,13 @@ namespace BLUE.Global.DAO
 									error = "Error #" + lOutput + ". Authorization Failed.";
 									break;
 							}
-							error += " " + LanguageText.GetLangText((short)221) + " " + LanguageText.GetLangText((short)1233);
+							error += " " + LanguageText.GetLangText(221) + " " + LanguageText.GetLangText(1233);
 							ioErr = new System.Exception(error);
 						}
 					}
 					catch
 					{
-						ioErr = new System.Exception("Authorization Failed. " + LanguageText.GetLangText((short)221) + " " + LanguageText.GetLangText((short)1233));
+						ioErr = new System.Exception("Authorization Failed. " + LanguageText.GetLangText(221) + " " + LanguageText.GetLangText(1233));
 					}
 				}
 			}
@@ -319,7 +319,7 @@ namespace BLUE.Global.DAO
 			// return never comes with a null ioErr.
 			if (ioErr == null)
 			{
-				ioErr = new System.Exception("Authorization Failed. " + LanguageText.GetLangText((short)221) + " " + LanguageText.GetLangText((short)1233));
+				ioErr = new System.Exception("Authorization Failed. " + LanguageText.GetLangText(221) + " " + LanguageText.GetLangText(1233));
 			}
 			return false;
 		}

@@ -236,7 +236,7 @@ namespace BLUE.Abstract.Briefcase {
                     _xmlString.Append("<z>");
                     foreach(MedProdStrength _s in Strengths){
                         // The cast selects the ClassBase overload that takes no compact type.
-                        _xmlString.Append(((ClassBase)_s).ToXmlString());
+                        _xmlString.Append(_s.ToXmlString());
                     }
                     _xmlString.Append("</z>");
                 }

@@ -90,7 +90,7 @@ namespace BLUE.Abstract.Briefcase
                 {
                     XmlDocument xmlDoc = new XmlDocument();
                     xmlDoc.LoadXml(iXmlString);
-                    parseXMLNode((XmlNode)xmlDoc.DocumentElement, iType);
+                    parseXMLNode(xmlDoc.DocumentElement, iType);
                 }
             }
             catch (Exception ex)
@@ -139,7 +139,7 @@ namespace BLUE.Abstract.Briefcase
                 this.Name = HttpUtility.HtmlDecode(iNode["n"].InnerText);
                 this.FileNamesDB = HttpUtility.HtmlDecode(iNode["f"].InnerText);
                 // The "ic" element is required. A missing one passes null to CategoryBase.
-                this.Category = new CategoryBase((XmlNode)iNode["ic"], iType);
+                this.Category = new CategoryBase(iNode["ic"], iType);
                 // The "z" item list is optional, because ToXmlString writes it only when the
                 // compact level is above 1 and there are items.
                 if (iNode["z"] != null)
@@ -155,7 +155,7 @@ namespace BLUE.Abstract.Briefcase
             {
                 foreach (System.Xml.XmlNode iNd in iNode.ChildNodes)
                 {
-                    string iValue = (string)iNd.Attributes["id"].Value;
+                    string iValue = iNd.Attributes["id"].Value;
                     switch (iValue)
                     {
                         case "Id":
@@ -196,7 +196,7 @@ namespace BLUE.Abstract.Briefcase
                                 // then entries, each with the item node as its first child.
                                 foreach (System.Xml.XmlNode iCh in iNd.FirstChild.ChildNodes)
                                 {
-                                    SmartFormItem oItem = new SmartFormItem((XmlNode)iCh.FirstChild, iType);
+                                    SmartFormItem oItem = new SmartFormItem(iCh.FirstChild, iType);
                                     this.Items.Add(oItem);
                                 }
                                 break;
@@ -380,7 +380,7 @@ namespace BLUE.Abstract.Briefcase
             {
                 iClone.Items.Add((SmartFormItem)i.Clone());
             }
-            return (object)iClone;
+            return iClone;
         }
 
         public bool Equals(SmartForm other)
@@ -458,7 +458,7 @@ namespace BLUE.Abstract.Briefcase
 
                     XmlDocument xmlDoc = new XmlDocument();
                     xmlDoc.LoadXml(iXmlString);
-                    parseXMLNode((XmlNode)xmlDoc.DocumentElement, iType);
+                    parseXMLNode(xmlDoc.DocumentElement, iType);
                 }
             }
             catch (Exception ex)

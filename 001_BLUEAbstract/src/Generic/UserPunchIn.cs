@@ -66,7 +66,7 @@ namespace BLUE.Abstract.Generic
                 ClsTerId = iReader["clsTer_id"] == DBNull.Value ? -1 : Convert.ToInt32(iReader["clsTer_id"]);
                 Status = (StatusType)Convert.ToInt32(iReader["status"]);
                 DurationInMin = Convert.ToDouble(iReader["durTime"]);
-                ((ClassBase)Room).Id = iReader["room_id"] == DBNull.Value ? -1 : Convert.ToInt32(iReader["room_id"]);
+                Room.Id = iReader["room_id"] == DBNull.Value ? -1 : Convert.ToInt32(iReader["room_id"]);
                 Note = iReader["note"].ToString();
             }
             catch (Exception e)
@@ -238,7 +238,7 @@ namespace BLUE.Abstract.Generic
                 _sb.Append("<n>" + HttpUtility.HtmlEncode(Note) + "</n>");
                 // The room is written through its own XML form and read back from the "or"
                 // element.
-                _sb.Append(((ClassBase)Room).ToXmlString(iCompactType));
+                _sb.Append(Room.ToXmlString(iCompactType));
                 _sb.Append("<o>" + HttpUtility.HtmlEncode(OfficeName) + "</o>");
 
                 if (iCompactType != CompactType.Completely_Compact)

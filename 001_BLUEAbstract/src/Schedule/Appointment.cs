@@ -510,7 +510,7 @@ namespace BLUE.Abstract.Schedule
 			if (iApp.Equals(iOldVer))
 				return null;
 
-			AppHistoryItem result = new AppHistoryItem(((ClassBase)AppSession.CurrentUser).Id, DateTime.Now);
+			AppHistoryItem result = new AppHistoryItem(AppSession.CurrentUser.Id, DateTime.Now);
 			if (iApp.OfficeId != iOldVer.OfficeId)
 				result.AddHistoryRecord(AppChangeType.Office, iOldVer.OfficeId.ToString(), iApp.OfficeId.ToString());
 			if (iApp.ProviderId != iOldVer.ProviderId)
@@ -908,7 +908,7 @@ namespace BLUE.Abstract.Schedule
 					StringBuilder sb = new StringBuilder();
 					foreach (AppHistoryRecord record in _historyRecords)
 					{
-						switch ((AppChangeType)record.ChangeType)
+						switch (record.ChangeType)
 						{
 							case AppChangeType.Note:
 								note += "<t o='" + ((short)record.ChangeType).ToString() + "'>" + record.Value_2.Replace("&", "[and]").Replace("<", "[lt]") + "</t>";

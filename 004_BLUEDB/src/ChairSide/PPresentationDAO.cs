@@ -1219,7 +1219,7 @@ namespace BLUE.DB.ChairSide
                     " INNER JOIN " +
                     " LanguageLUT AS c ON c._id = b.id AND c.tLanguageLUT_id = 4 AND c.tLanguage_id = 1 " +
                     " WHERE (a.pPresentation_id = " + iPresentationId.ToString() + ") AND " +
-                    "(b.tMedia_id = " + ((short)((short)iMediaItemType)).ToString() + ") " +
+                    "(b.tMedia_id = " + ((short)iMediaItemType).ToString() + ") " +
                     " ORDER BY b.scene_id ASC", sqlConnection);
 
 

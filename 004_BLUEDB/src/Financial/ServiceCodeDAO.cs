@@ -1394,7 +1394,7 @@ namespace BLUE.DB.Financial
                 sqlComm.Parameters["@status"].Value = (short)iServiceCostOverride.Status;
                 // RuleByUserId names the user who set the rule. It is stored apart from UserId,
                 // which is the user the override targets.
-                sqlComm.Parameters["@rule_by"].Value = (int)iServiceCostOverride.RuleByUserId;
+                sqlComm.Parameters["@rule_by"].Value = iServiceCostOverride.RuleByUserId;
 
                 sqlComm.Parameters.Add("@id", System.Data.SqlDbType.Int);
                 sqlComm.Parameters["@id"].Direction = System.Data.ParameterDirection.InputOutput;

@@ -156,7 +156,7 @@ namespace BLUE.DB.Generic
                 {
                     // On the network path, an empty or failed reply leaves the empty Client in
                     // place.
-                    c = (Client)JsonConvert.DeserializeObject<Client>(argsJson);
+                    c = JsonConvert.DeserializeObject<Client>(argsJson);
                 }
             }
             else
@@ -221,7 +221,7 @@ namespace BLUE.DB.Generic
                 argsJson = GenericWebApi.SendWebApiRequest("DAO", GenericWebApi.GetCaller(System.Reflection.MethodInfo.GetCurrentMethod().Name), argsJson, MethodType.GET, out iErr);
                 if (iErr == null && !string.IsNullOrWhiteSpace(argsJson))
                 {
-                    return (List<Client>)Client.ParseClientList(argsJson, true);
+                    return Client.ParseClientList(argsJson, true);
                 }
                 else
                     return null;
@@ -394,7 +394,7 @@ namespace BLUE.DB.Generic
                 argsJson = GenericWebApi.SendWebApiRequest("DAO", GenericWebApi.GetCaller(System.Reflection.MethodInfo.GetCurrentMethod().Name), argsJson, MethodType.GET, out iErr);
                 if (iErr == null && !string.IsNullOrWhiteSpace(argsJson))
                 {
-                    collection = (List<Office>)JsonConvert.DeserializeObject<List<Office>>(argsJson);
+                    collection = JsonConvert.DeserializeObject<List<Office>>(argsJson);
                     // For organisations in the exception list, the client keeps only the office it
                     // is running under and drops every other office the server returned. ToList
                     // iterates over a copy, so removing from the collection inside the loop does
@@ -562,7 +562,7 @@ namespace BLUE.DB.Generic
                 {
                     // On an error or an empty reply the network path falls through and returns the
                     // empty list, not null, unlike the e-mail and contact searches.
-                    return (List<Client>)Client.ParseClientList(argsJson, true);
+                    return Client.ParseClientList(argsJson, true);
                 }
             }
             else
@@ -691,7 +691,7 @@ namespace BLUE.DB.Generic
                 argsJson = GenericWebApi.SendWebApiRequest("DAO", GenericWebApi.GetCaller(System.Reflection.MethodInfo.GetCurrentMethod().Name), argsJson, MethodType.POST, out iErr);
                 if (iErr == null && !string.IsNullOrWhiteSpace(argsJson))
                 {
-                    loc = (Location)JsonConvert.DeserializeObject<Location>(argsJson);
+                    loc = JsonConvert.DeserializeObject<Location>(argsJson);
                 }
             }
             else

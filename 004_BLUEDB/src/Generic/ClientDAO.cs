@@ -138,8 +138,8 @@ namespace BLUE.DB.Generic
             loCommand.Parameters["@placeBirth"].Value = iClient.BirthPlace;
             loCommand.Parameters["@marital"].Value = (int)iClient.MaritalStatus;
             loCommand.Parameters["@ramz"].Value = Ramz.spRamz;
-            loCommand.Parameters["@defUser_id"].Value = (int)iClient.DefaultUserId;
-            loCommand.Parameters["@change_user_id"].Value = (int)iClient.ChangedById;
+            loCommand.Parameters["@defUser_id"].Value = iClient.DefaultUserId;
+            loCommand.Parameters["@change_user_id"].Value = iClient.ChangedById;
             //Out Put Values
             loCommand.Parameters.Add("@id", SqlDbType.Int);
             loCommand.Parameters["@id"].Direction = ParameterDirection.InputOutput;
@@ -332,7 +332,7 @@ namespace BLUE.DB.Generic
                 #region Actual Code
                 SqlConnection loConn = ConnectionManager.SqlConnect();
                 string loSqlQuery = String.Empty;
-                switch ((PatientReportType)iReportType)
+                switch (iReportType)
                 {
                     case PatientReportType.PATIENT_INFO:
                         loSqlQuery = "ClientGet";

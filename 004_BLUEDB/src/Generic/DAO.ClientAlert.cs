@@ -308,16 +308,16 @@ namespace BLUE.DB.Generic
                 SqlCommand cmd = new SqlCommand("ClientNoteSave_160929", con);
                 cmd.CommandType = CommandType.StoredProcedure;
 
-                cmd.Parameters.Add("@value", SqlDbType.NText).Value = (object)"";
-                cmd.Parameters.Add("@tNote_id", SqlDbType.TinyInt).Value = (object)((short)serial.Type);
-                cmd.Parameters.Add("@user_id", SqlDbType.Int).Value = (object)serial.UserId;
-                cmd.Parameters.Add("@client_id", SqlDbType.Int).Value = (object)serial.ClientId;
+                cmd.Parameters.Add("@value", SqlDbType.NText).Value = "";
+                cmd.Parameters.Add("@tNote_id", SqlDbType.TinyInt).Value = (short)serial.Type;
+                cmd.Parameters.Add("@user_id", SqlDbType.Int).Value = serial.UserId;
+                cmd.Parameters.Add("@client_id", SqlDbType.Int).Value = serial.ClientId;
                 cmd.Parameters.Add("@ttimestamp", SqlDbType.DateTime);
-                cmd.Parameters.Add("@visibleToAll", SqlDbType.Bit).Value = (object)serial.VisibleToAll;
-                cmd.Parameters.Add("@org_id", SqlDbType.Int).Value = (object)iOrgId;
-                cmd.Parameters.Add("@service_id", SqlDbType.Int).Value = (object)((serial.Service == null) ? -1 : serial.Service.ServiceCodeId);
-                cmd.Parameters.Add("@ev", SqlDbType.NText).Value = (object)serial._value;
-                cmd.Parameters.Add("@priority", SqlDbType.Int).Value = (object)((short)serial.Priority);
+                cmd.Parameters.Add("@visibleToAll", SqlDbType.Bit).Value = serial.VisibleToAll;
+                cmd.Parameters.Add("@org_id", SqlDbType.Int).Value = iOrgId;
+                cmd.Parameters.Add("@service_id", SqlDbType.Int).Value = (serial.Service == null) ? -1 : serial.Service.ServiceCodeId;
+                cmd.Parameters.Add("@ev", SqlDbType.NText).Value = serial._value;
+                cmd.Parameters.Add("@priority", SqlDbType.Int).Value = (short)serial.Priority;
 
                 if (serial.TimeStamp == DateTime.MinValue)
                     cmd.Parameters["@ttimestamp"].Value = DBNull.Value;
@@ -326,7 +326,7 @@ namespace BLUE.DB.Generic
 
                 cmd.Parameters.Add("@id", SqlDbType.Int);
                 cmd.Parameters["@id"].Direction = ParameterDirection.InputOutput;
-                cmd.Parameters["@id"].Value = (object)serial.Id;
+                cmd.Parameters["@id"].Value = serial.Id;
 
                 try
                 {
@@ -713,7 +713,7 @@ namespace BLUE.DB.Generic
 
                 cmd.Parameters.Add("@id", SqlDbType.Int);
                 cmd.Parameters["@id"].Direction = ParameterDirection.InputOutput;
-                cmd.Parameters["@id"].Value = (object)serial.Id;
+                cmd.Parameters["@id"].Value = serial.Id;
 
                 try
                 {

@@ -59,7 +59,7 @@ namespace BLUE.DB.Generic
             {
                 // Pending items are read under the original user and client before the ids are
                 // swapped below, because they are still stored under the old ids.
-                List<InMemSession> items = InMemSessGet(iUserId, (int)iClientId, ClassTypes.All, InMemSessGrpTypes.Clients, StatusType.Active, out ioErr);
+                List<InMemSession> items = InMemSessGet(iUserId, iClientId, ClassTypes.All, InMemSessGrpTypes.Clients, StatusType.Active, out ioErr);
                 if (items.Count > 0)
                 {
                     // A new id replaces the old one only when it is positive and differs. Zero or
@@ -295,7 +295,7 @@ namespace BLUE.DB.Generic
                 // A filter value of -1 switches that filter off, so -1 for client, type, group or
                 // status matches every row. Rows come back in idx order, with id breaking ties.
                 SqlCommand loQry = new SqlCommand("SELECT a.* FROM uInMemSessions a " +
-                    " WHERE a.user_id = " + user_id + " AND (-1 = " + (int)client_id + " OR a.client_id = " + client_id + ") " +
+                    " WHERE a.user_id = " + user_id + " AND (-1 = " + client_id + " OR a.client_id = " + client_id + ") " +
                     "AND (-1 = " + (short)typ + " OR a.typ = " + (short)typ + ") " +
                     "AND (-1 = " + (short)groupTyp + " OR a.groupTyp = " + (short)groupTyp + ") " +
                     "AND (-1 = " + (short)status + " OR a.status = " + (short)status + ") " +

@@ -65,7 +65,7 @@ private static Dictionary<int, OfficesDictValue> OfficesDict = new Dictionary<in
 
             // When the call arrives through the web API, the argument is a JObject and must be
             // deserialized. A direct in-process caller passes an Office, which is cast as is.
-            ioOffice            = iArgs[0] is Newtonsoft.Json.Linq.JObject ? JsonConvert.DeserializeObject<Office>(iArgs[0].ToString()) as Office : (Office)iArgs[0];
+            ioOffice            = iArgs[0] is Newtonsoft.Json.Linq.JObject ? JsonConvert.DeserializeObject<Office>(iArgs[0].ToString()) : (Office)iArgs[0];
             SqlConnection con   = ConnectionManager.SqlConnect();
             SqlCommand cmd      = new SqlCommand("OfficeSave_210416", con);
 			cmd.CommandType     = CommandType.StoredProcedure;
@@ -1199,7 +1199,7 @@ private static Dictionary<int, OfficesDictValue> OfficesDict = new Dictionary<in
 
             // As in OfficeSave, a JObject comes from the web API and is deserialized, while an
             // OfficeObject from a local caller is cast directly.
-            ioFAObject              = iArgs[0] is Newtonsoft.Json.Linq.JObject ? JsonConvert.DeserializeObject<OfficeObject>(iArgs[0].ToString()) as OfficeObject : (OfficeObject)iArgs[0];
+            ioFAObject              = iArgs[0] is Newtonsoft.Json.Linq.JObject ? JsonConvert.DeserializeObject<OfficeObject>(iArgs[0].ToString()) : (OfficeObject)iArgs[0];
             SqlConnection con       = ConnectionManager.SqlConnect();
             SqlCommand cmd          = new SqlCommand("OfficeRoomSave", con);
 			cmd.CommandType         = CommandType.StoredProcedure;

@@ -3197,7 +3197,7 @@ namespace BLUE.DB.Generic
                         case ActionTypes.UserNotificationSent:
                         case ActionTypes.PatientNotificationSent:
                         case ActionTypes.PatientReported:
-                            xHIt.RefPrimaryObject = ClientDAO.ClientSessionGetById((long)xHIt.RefPrimaryObject.Id, iOrgId, false, "", out iErr);
+                            xHIt.RefPrimaryObject = ClientDAO.ClientSessionGetById(xHIt.RefPrimaryObject.Id, iOrgId, false, "", out iErr);
                             break;
                         case ActionTypes.TreatmentPlanningMailResendEmail:
                         case ActionTypes.TreatmentPlanningMailResendSms:
@@ -3217,7 +3217,7 @@ namespace BLUE.DB.Generic
                             break;
                         case ActionTypes.ClientCallEmailSent:
                         case ActionTypes.ClientCallEmailResent:
-                            xHIt.RefPrimaryObject = ClientDAO.ClientCallTransactionGetById((long)xHIt.RefPrimaryObject.Id, out iErr);
+                            xHIt.RefPrimaryObject = ClientDAO.ClientCallTransactionGetById(xHIt.RefPrimaryObject.Id, out iErr);
                             break;
                         case ActionTypes.ClientSignitureRequestCreated:
                         case ActionTypes.ClientSignitureRequestResent:
