@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using BLUE.Global.Abstract;
 using Xunit;
 
@@ -56,6 +58,40 @@ namespace Enterprise.Tests
             Assert.NotEqual("Patient chart 42", encrypted);
             Assert.Equal("Patient chart 42", Transform.Decrypt(encrypted, key, iv));
             Assert.NotEqual("Patient chart 42", Transform.Decrypt(encrypted, Transform.RdGenKey(), iv));
+        }
+
+        [Fact]
+        public void AVersionsIntegersOrderAsTheVersionsDo()
+        {
+            var newer = new AppVersion("2022.2019.13.276");
+            var older = new AppVersion("2022.2019.12.999");
+
+            Assert.True(AppVersion.IsAGreaterThanB(newer, older));
+            Assert.True(newer.ToInt() > older.ToInt());
+            Assert.True(new AppVersion("2.1.0.0").MajorInt() > new AppVersion("1.3.0.0").MajorInt());
+        }
+
+        [Fact]
+        public void AReplyWhoseSizeCannotBeHeldEndsTheReceiveWithItsError()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                SocketPacket packet = null;
+                Assert.True(SocketPacket.ConnectToServer(ref packet, "127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+                using (Socket peer = listener.AcceptSocket())
+                {
+                    peer.Send(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(-1)));
+                }
+
+                Assert.Null(SocketPacket.RecieveData(ref packet));
+                Assert.NotNull(packet.OtherException);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 }

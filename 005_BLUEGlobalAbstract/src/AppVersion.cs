@@ -98,14 +98,18 @@ namespace BLUE.Global.Abstract
             Version = iNode.Attributes["o"].Value;
         }
 
+        /// <summary>
+        /// Each part takes the four decimal places below the part before it, so the integers
+        /// order as the versions do while B, C and D stay under 10000.
+        /// </summary>
         public Int64 ToInt()
         {
-            return PartA + PartB + PartC + PartD;
+            return ((PartA * 10000L + PartB) * 10000L + PartC) * 10000L + PartD;
         }
 
         public Int64 MajorInt()
         {
-            return PartA + PartB;
+            return PartA * 10000L + PartB;
         }
 
         [JsonProperty("_av5")]

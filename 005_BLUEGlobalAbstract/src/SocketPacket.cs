@@ -203,7 +203,9 @@ namespace BLUE.Global.Abstract
             }
             catch (Exception lEx)
             {
-
+                // A size that can't be held (negative, or past memory) ends the receive as an
+                // error in the caller.
+                throw;
             }
         }
 
