@@ -70,6 +70,13 @@ namespace Enterprise.Tests
             var office = (FontPreferences)PreferenceDAO.GetPreferencesByOrgOffId(5, _orgId, AppType.PrefsFontPreferences, out err);
             Assert.Null(err);
             Assert.Equal(FontSize.Medium, office.HistoryNote);
+
+            // A list of keywords keeps its commas, and the fields after it stay in place.
+            Assert.True(PreferenceDAO.Save(_userId, new CPTVPreferences { Keywords = "news,sport", Channels = "1,4", Audio = 2 }, out err));
+            Assert.Null(err);
+            var tv = (CPTVPreferences)PreferenceDAO.GetPreferencesByUserId(_userId, AppType.TVPlayer, out err);
+            Assert.Null(err);
+            Assert.Equal(new object[] { "news,sport", "1,4", (short)2 }, new object[] { tv.Keywords, tv.Channels, tv.Audio });
         }
 
         [Fact]

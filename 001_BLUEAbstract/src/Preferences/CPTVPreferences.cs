@@ -39,9 +39,9 @@ namespace BLUE.Abstract.Preferences
         {
             get
             {
-                // Keywords, Channels and MediaQueuePattern are written raw. A comma inside any of
-                // them shifts every later field on read.
-                return string.Format("{0},{1},{2},{3},{4},{5},{6}", (int)Unit, ImageScreenTimeInSeconds, (int)Language, Keywords, Channels, Audio, MediaQueuePattern);
+                // Keywords, Channels and MediaQueuePattern have their commas escaped, so a list of
+                // keywords doesn't shift the later fields on read.
+                return string.Format("{0},{1},{2},{3},{4},{5},{6}", (int)Unit, ImageScreenTimeInSeconds, (int)Language, Escape(Keywords), Escape(Channels), Audio, Escape(MediaQueuePattern));
             }
             set
             {
@@ -62,11 +62,11 @@ namespace BLUE.Abstract.Preferences
                     }
                     if (values.Length > 3)
                     {
-                        Keywords = values[3];
+                        Keywords = Uri.UnescapeDataString(values[3]);
                     }
                     if (values.Length > 4)
                     {
-                        Channels = values[4];
+                        Channels = Uri.UnescapeDataString(values[4]);
                     }
                     if (values.Length > 5)
                     {
@@ -76,7 +76,7 @@ namespace BLUE.Abstract.Preferences
                     }
                     if (values.Length > 6)
                     {
-                        MediaQueuePattern = values[6];
+                        MediaQueuePattern = Uri.UnescapeDataString(values[6]);
                     }
                 }
             }
@@ -84,5 +84,13 @@ namespace BLUE.Abstract.Preferences
 
         [JsonProperty("_cptvp9")]
         public string MediaQueuePattern = string.Empty;
+
+        /// <summary>
+        /// A field's text with "%" and "," written as %25 and %2C; text without them stays as it is.
+        /// </summary>
+        private static string Escape(string iText)
+        {
+            return (iText ?? string.Empty).Replace("%", "%25").Replace(",", "%2C");
+        }
     }
 }
