@@ -42,6 +42,11 @@ namespace BLUE.Global.Abstract
             }
         }
         public static string DBFile;
+        /// <summary>
+        /// The database file of the drug and provider lists that the drug and provider searches
+        /// open; set it where that file is installed.
+        /// </summary>
+        public static string XtraDBFile = "C:\\Source Control\\Dental\\Projects\\Dental\\BLUE.DB\\DBs\\XtraDB.mdf";
         public static string ConnString;
         public static string SwfPath;
         public static string _res;

@@ -838,7 +838,7 @@ namespace BLUE.DB.Briefcase
             }
 
             string iFilter = Convert.ToString(iArgs[0]);
-            SqlConnection mConn = BLUE.Global.DAO.ConnectionManager.SqlConnect("C:\\Source Control\\Dental\\Projects\\Dental\\BLUE.DB\\DBs\\XtraDB.mdf");
+            SqlConnection mConn = BLUE.Global.DAO.ConnectionManager.SqlConnect(BLUE.Global.Abstract.FilePaths.XtraDBFile);
 
             SqlCommand mCmd = new SqlCommand("SELECT id, -1 as cat, '' as cat_name, 0 as typ, name, " +
                 " aka + ' ' + note as prodData, '' as imageFile, link as details, 1 as status FROM Drugs " +

@@ -3500,7 +3500,7 @@ namespace BLUE.DB.Generic
             #region Db
 
             //acquire a database connection
-            var xConn = ConnectionManager.SqlConnect("C:\\Source Control\\Dental\\Projects\\Dental\\BLUE.DB\\DBs\\XtraDB.mdf");
+            var xConn = ConnectionManager.SqlConnect(FilePaths.XtraDBFile);
 
             //create a command object
             var xComm = new SqlCommand("SELECT * FROM Doctors WHERE (fullname LIKE '%' + @filter + '%') " +
