@@ -411,11 +411,11 @@ namespace BLUE.DB.Generic
                 iProcedureTemplate.Id = (int)cmdpts.Parameters["@id"].Value;
                 if (iSaveItems)
                 {
-                    // Removed items are handled before saving the rest. The first error stops the
-                    // loop and leads to rollback below.
+                    // Removed items are handled before saving the rest, in the same transaction. The
+                    // first error stops the loop and leads to rollback below.
                     for (int i = 0; i < iProcedureTemplate.ItemsToBeDeleted.Count; i++)
                     {
-                        ProcedureDAO.DeleteItem(iProcedureTemplate.Id, iProcedureTemplate.ItemsToBeDeleted[i].Id, out err);
+                        ProcedureDAO.DeleteItem(iProcedureTemplate.Id, iProcedureTemplate.ItemsToBeDeleted[i].Id, out err, conn, trx);
                         if (err != null)
                             break;
                     }
@@ -425,7 +425,7 @@ namespace BLUE.DB.Generic
                         // Items flagged ToBeDeleted in the main list are deleted instead of saved.
                         if (iProcedureTemplate.Items[i].ToBeDeleted)
                         {
-                            ProcedureDAO.DeleteItem(iProcedureTemplate.Id, iProcedureTemplate.Items[i].Id, out err);  
+                            ProcedureDAO.DeleteItem(iProcedureTemplate.Id, iProcedureTemplate.Items[i].Id, out err, conn, trx);
                         }
                         else
                         {
@@ -580,7 +580,7 @@ namespace BLUE.DB.Generic
             }
             return procedureTemplateItems;
         }
-        public static bool DeleteItem(int iProcedureTemplateId, int iProcedureTemplateItemId, out Exception err)
+        public static bool DeleteItem(int iProcedureTemplateId, int iProcedureTemplateItemId, out Exception err, SqlConnection iConn = null, SqlTransaction iTrx = null)
         {
             err = null;
             bool oRet = false;
@@ -596,10 +596,11 @@ namespace BLUE.DB.Generic
                     oRet = strRet == "1";
                 return oRet;
             }
-            SqlConnection conn = ConnectionManager.SqlConnect();
+            // Save passes its own connection and transaction, which stay open here.
+            SqlConnection conn = iConn ?? ConnectionManager.SqlConnect();
             // Matching on pTemplate_id as well means an item id from another template deletes
             // nothing.
-            SqlCommand cmd = new SqlCommand("DELETE FROM ProcedureTemplateItems WHERE id = " + iProcedureTemplateItemId.ToString() + " AND pTemplate_id = " + iProcedureTemplateId.ToString(), conn);
+            SqlCommand cmd = new SqlCommand("DELETE FROM ProcedureTemplateItems WHERE id = " + iProcedureTemplateItemId.ToString() + " AND pTemplate_id = " + iProcedureTemplateId.ToString(), conn, iTrx);
             cmd.CommandType = System.Data.CommandType.Text;
             try
             {
@@ -615,7 +616,7 @@ namespace BLUE.DB.Generic
             {
                 if (cmd != null)
                     cmd.Dispose();
-                if (conn != null)
+                if (conn != null && iConn == null)
                 {
                     conn.Close();
                     conn.Dispose();
