@@ -99,8 +99,8 @@ namespace BLUE.DB
                   }
                 }
 
-                // Only an error from the last file read reaches here, because each read overwrites
-                // er.
+                // GetBytes sets er only when a read fails, so the first failed read skips the
+                // files after it and leaves the email unsent.
                 if (er == null)
                 {
                   MailDAO.NewMailToPatientnNotUrl(emailTransaction, emailTransaction.OrgId, emailTransaction.UserId, false, true, out er);
