@@ -209,6 +209,9 @@ namespace Enterprise.Tests
             var uid = new List<string> { read.Uid.ToString() };
             Assert.Null(mail.MarkAsRead(uid, "INBOX"));
             Assert.True(mail.GetMessagesByUids("INBOX", new List<int> { read.Uid }, true).Item1.Single().Seen);
+            // A deleted-items folder that the server can't copy to keeps the message where it is.
+            Assert.NotNull(mail.DeleteMessages(uid, "INBOX", "Trash " + _marker));
+            Assert.NotNull(mail.GetMessagesByUids("INBOX", new List<int> { read.Uid }).Item1);
             Assert.Null(mail.DeleteAndExpunge(uid, "INBOX"));
             Assert.Null(mail.GetMessagesByUids("INBOX", new List<int> { read.Uid }).Item1);
         }

@@ -901,7 +901,7 @@ namespace BLUE.Global.Abstract.Mail
         /// <summary>
         /// Copies the messages to iDeletedFolderName (unless it is the same folder or empty), then
         /// marks them \Deleted and runs EXPUNGE. EXPUNGE removes every \Deleted message in the
-        /// folder, not only these.
+        /// folder, not only these. A copy that the server refuses leaves the messages in place.
         /// </summary>
         public Exception DeleteMessages(List<string> iUIDs, string iFolderName, string iDeletedFolderName)
         {
@@ -920,15 +920,15 @@ namespace BLUE.Global.Abstract.Mail
                     ReadToEnd(tag);
 
                     // The copy runs before the delete flags so the messages reach the deleted
-                    // folder before they are expunged. Copy failures reported by the server are
-                    // not checked.
+                    // folder before they are expunged.
                     if (iFolderName != iDeletedFolderName && !string.IsNullOrEmpty(iDeletedFolderName))
                     {
                         //copy to deleted items folder
                         tag = _tag.GetNext();
                         command = tag + "UID COPY " + sequenceSet + " \"" + iDeletedFolderName + "\"";
                         SendCommand(command);
-                        ReadToEnd(tag);
+                        if (!ReadToEnd(tag).Contains(tag + "OK"))
+                            throw new Exception("Error copying messages to " + iDeletedFolderName);
                     }
 
                     //set flags to deleted
@@ -1215,30 +1215,33 @@ namespace BLUE.Global.Abstract.Mail
             var mailSize = emailMessage.Length.ToString();
             string flagString = GetFlagString(iMessage);
 
-            // Append takes no _commandLock itself. SendMessage calls it outside any lock.
-            Exception ex = CheckConnection();
-
-            try
+            Exception ex;
+            lock (_commandLock)
             {
-                string tag = _tag.GetNext();
-                string command = tag + "SELECT \"" + iFolderName + "\"";
-                SendCommand(command);
-                ReadToEnd(tag);
+                ex = CheckConnection();
 
-                tag = _tag.GetNext();
-                command = tag + "APPEND \"" + iFolderName + "\" " + flagString + " {" + mailSize + "}";
-                string response = SendCommandGetResponse(command);
-                // Without a "+" continuation the server refused the literal and the message is not
-                // sent. No error is raised for that case.
-                if (response.StartsWith("+"))
+                try
                 {
-                    SendCommand(emailMessage.ToString());
+                    string tag = _tag.GetNext();
+                    string command = tag + "SELECT \"" + iFolderName + "\"";
+                    SendCommand(command);
                     ReadToEnd(tag);
+
+                    tag = _tag.GetNext();
+                    command = tag + "APPEND \"" + iFolderName + "\" " + flagString + " {" + mailSize + "}";
+                    string response = SendCommandGetResponse(command);
+                    // Without a "+" continuation the server refused the literal and the message is
+                    // not sent. No error is raised for that case.
+                    if (response.StartsWith("+"))
+                    {
+                        SendCommand(emailMessage.ToString());
+                        ReadToEnd(tag);
+                    }
                 }
-            }
-            catch (Exception ex1)
-            {
-                ex = ex1;
+                catch (Exception ex1)
+                {
+                    ex = ex1;
+                }
             }
 
             return ex;
