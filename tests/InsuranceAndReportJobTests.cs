@@ -198,8 +198,13 @@ namespace Enterprise.Tests
             trx.Rollback();
             conn.Close();
             var relinked = InsuranceDAO.ClientInsuranceSave(second, out err);
-
             Assert.Null(err);
+            // A new policy of a plan that is stored already is not linked.
+            var again = InsuranceDAO.ClientInsuranceSave(new ClientInsurance { OrgId = _orgId, OffId = _offId, ClientId = _clientId,
+                ClientInsurancePolicy = Policy(carrier, "P-7") }, out Exception againErr);
+
+            Assert.NotNull(againErr);
+            Assert.Equal(-1, again.Id);
             Assert.Equal(new object[] { policyId, "P-8", "" }, new object[] { saved.Id, saved.PolicyPlanN, saved.Notes });
             Assert.Equal(new object[] { second.Id, policyId, "P-8" }, new object[] { relinked.Id, relinked.ClientInsurancePolicy.Id, relinked.ClientInsurancePolicy.PolicyPlanN });
         }

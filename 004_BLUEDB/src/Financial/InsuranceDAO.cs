@@ -896,10 +896,11 @@ namespace BLUE.DB.Financial
                 catch (SqlException sex)
                 {
                     err = sex;
-                    // SQL Server error 2627 is a unique-key violation. In that case the policy is
-                    // reloaded by the id it was sent with, and the reload's result replaces err. A
-                    // successful reload therefore returns the stored policy with err null.
-                    if (sex.Number == 2627)
+                    // SQL Server error 2627 is a unique-key violation. In that case a policy that
+                    // has an id is reloaded by it, and the reload's result replaces err. A
+                    // successful reload therefore returns the stored policy with err null. A new
+                    // policy has no id to reload by, so it keeps the error.
+                    if (sex.Number == 2627 && iInsurancePolicy.Id > 0)
                     {
                         // The reload opens its own connection, outside the caller's transaction,
                         // so it sees only committed data.
