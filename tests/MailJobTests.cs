@@ -186,6 +186,8 @@ namespace Enterprise.Tests
 
             List<int> uids = mail.GetUidsForUidNext(uidNext);
             MailMessage read = mail.GetMessagesByUids("INBOX", uids).Item1.Single(m => m.Subject == subject);
+            // Two encoded words on one header line are decoded each, and the space between them is dropped.
+            Assert.Equal("Subject: Scan notes", mail.ToHeaderLines("Subject: =?utf-8?q?Sc?= =?utf-8?b?YW4gbm90ZXM=?=\r\n")[1]);
             Assert.Contains(read.Uid, mail.CheckAttachments(uids));
             Assert.Equal(TestData.Mailbox, read.Sender.Address);
             read.OrgId = _orgId;
@@ -249,6 +251,7 @@ namespace Enterprise.Tests
             Assert.Null(mail.RenameFolder(_marker, _marker + "x"));
             var folders = mail.GetFolders().Item1;
             var empty = mail.GetMessages(_marker + "x", 1, 20, false, null);
+            var refused = mail.GetMessagesByUids(_marker + "x", new List<int>());
             var status = mail.CheckMailboxStatus(_marker + "x");
             Assert.Null(mail.DeleteFolder(_marker + "x"));
 
@@ -257,6 +260,7 @@ namespace Enterprise.Tests
             Assert.Null(empty.Item2);
             Assert.Equal(0, empty.Item1.NumTotalMessages);
             Assert.Empty(empty.Item1.EmailMessages);
+            Assert.Contains("BAD", refused.Item2.Message);
             Assert.Equal(0, status.Item1);
             Assert.Empty(MailMessageDAO.GetMessageIdsForFolder(TestData.Mailbox, _marker + "x", out Exception err));
             Assert.Null(err);

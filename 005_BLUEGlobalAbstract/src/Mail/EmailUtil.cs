@@ -1253,8 +1253,8 @@ namespace BLUE.Global.Abstract.Mail
         /// Reads FETCH responses line by line until the tagged OK for iTag, building one
         /// MailMessage per untagged line containing "FETCH (". The {n} literal count on that line
         /// is the byte budget for the message; header and body reads subtract from it through the
-        /// ref parameter, so the stream stays aligned for the next FETCH item. If the server ends
-        /// with a tagged NO or BAD instead of OK, this loop does not stop on it.
+        /// ref parameter, so the stream stays aligned for the next FETCH item. A tagged NO or BAD
+        /// ends the fetch with an exception that holds the server's line.
         /// </summary>
         public List<MailMessage> ProcessFetch(string iTag, bool iHeadersOnly)
         {
@@ -1268,6 +1268,10 @@ namespace BLUE.Global.Abstract.Mail
                 if (response.Contains(iTag + "OK"))
                 {
                     break;
+                }
+                if (response.StartsWith(iTag))
+                {
+                    throw new Exception(response);
                 }
 
                 // Does this line start a new message?
@@ -1696,9 +1700,9 @@ namespace BLUE.Global.Abstract.Mail
 
 
         /// <summary>
-        /// Decodes only the first RFC 2047 encoded word for the first charset in the list that
-        /// appears in the text. The content ends at the last "?=" in the input, so text with
-        /// several encoded words is not split per word. Unknown charsets come back unchanged.
+        /// Decodes the first RFC 2047 encoded word for the first charset in the list that appears
+        /// in the text, up to its own "?=", then the rest of the text in the same way. Unknown
+        /// charsets come back unchanged.
         /// </summary>
         public string Decode(string iInput)
         {
@@ -1750,7 +1754,7 @@ namespace BLUE.Global.Abstract.Mail
                 return iInput;
             }
             int firstpos = iInput.IndexOf(myStrop, System.StringComparison.OrdinalIgnoreCase) + myStrop.Length;
-            int lastpos = iInput.LastIndexOf("?=");
+            int lastpos = iInput.IndexOf("?=", firstpos);
             if (lastpos == -1)
             {
                 return iInput;
@@ -1780,8 +1784,10 @@ namespace BLUE.Global.Abstract.Mail
 
 
             // Rebuilds the input as the text before the encoded word, then the decoded text, then
-            // the text after its "?=".
-            return iInput.Substring(0, firstpos - myStrop.Length) + converted + end;
+            // the text after its "?=", decoded in turn. White space between two encoded words is
+            // dropped, as RFC 2047 asks.
+            string rest = end.TrimStart();
+            return iInput.Substring(0, firstpos - myStrop.Length) + converted + Decode(rest.StartsWith("=?") ? rest : end);
 
         }
 
