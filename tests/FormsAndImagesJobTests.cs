@@ -332,11 +332,10 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { "UR", "UL" }, ofPatient[0].Items.Select(i => i.Title));
             var placeholder = LayoutDAO.LayoutItemGetById(ofPatient[0].Items[0].Id, out err);
             Assert.Equal((image.Id, "fit", "Bitewing"), (placeholder.Images.Single().Id, placeholder.Images[0].VisualData, placeholder.Images[0].Name));
-            // The viewer's object XML writes the flags as <true />, and they read back as set.
-            var shown = ofPatient[0].Items[1];
-            shown.ShowTitle = shown.ShowDetails = true;
-            var inViewer = new LayoutItem(shown.ToFlashObject(), XmlStringTypes.Flash);
-            Assert.Equal(("UL", true, true), (inViewer.Title, inViewer.ShowTitle, inViewer.ShowDetails));
+            // The viewer's object XML writes the flags as <true />, and they read back as set, with the images.
+            placeholder.ShowTitle = placeholder.ShowDetails = true;
+            var inViewer = new LayoutItem(placeholder.ToFlashObject(), XmlStringTypes.Flash);
+            Assert.Equal(("UR", true, true, image.Id), (inViewer.Title, inViewer.ShowTitle, inViewer.ShowDetails, inViewer.Images.Single().Id));
             Assert.Equal(1, LayoutDAO.LayoutNumForClient(_clientId, _orgId, 7, StatusType.All, out err));
             Assert.Empty(LayoutDAO.LayoutsGetTemplates(_orgId, 8, false, out err));
             Assert.Null(err);

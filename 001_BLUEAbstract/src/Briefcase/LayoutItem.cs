@@ -226,9 +226,9 @@ namespace BLUE.Abstract.Briefcase
             var index = 0;
             foreach (ClientImage image in Images)
             {
-                // Each index wrapper is written empty. Image content is not emitted, so the array
-                // only carries the image count.
+                // Each index wrapper holds the image in the form that ClientImage reads.
                 result.Append("<property id='" + index + "'>");
+                result.Append(image.ToXmlString());
                 result.Append("</property>");
                 index++;
             }
