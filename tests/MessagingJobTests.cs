@@ -149,7 +149,18 @@ namespace Enterprise.Tests
                 MessageDistributionTypes.Public, out err).Select(b => b.Id);
             Assert.Empty(shownTo(ann));
 
-            Assert.True(BroadcastDAO.ExtendTime(note.Id, 120, out err));
+            // A culture that writes a decimal comma still extends the broadcast.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+            try
+            {
+                Assert.True(BroadcastDAO.ExtendTime(note.Id, 120, out err));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.Null(err);
             Assert.Equal(new[] { note.Id }, shownTo(ann));
             Assert.Empty(shownTo(bob));
             Assert.Equal(new[] { note.Id }, BroadcastDAO.GetByUser(sender, -1, StatusType.Active, MessageDistributionTypes.Public, out err).Select(b => b.Id));
@@ -199,6 +210,7 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { fromJane.Id }, BroadcastDAO.GetItemsNew(_orgId, _officeId, sam, false, out err).Select(i => i.Id));
             Assert.Equal(1, BroadcastDAO.GetNumMessages(_orgId, _officeId, sam, -1, jane, 0, MessageStatus.All, MessageStatusUpdater.Patient, out err));
             Assert.Equal(2, BroadcastDAO.GetNumMessages(_orgId, _officeId, sam, -1, jane, fromJane.Id - 1, MessageStatus.All, MessageStatusUpdater.None, out err));
+            Assert.Equal(2, BroadcastDAO.GetNumMessages(_orgId, _officeId, sam, -1, jane, 1, MessageStatus.All, MessageStatusUpdater.None, out err));
             Assert.Equal(toJoe.Id, BroadcastDAO.BroadcastItemGetLastByListOfClientsId(_orgId, jane + ", x," + joe, out err).Id);
             Assert.Equal(new[] { toJane.Id, toJoe.Id }, BroadcastDAO.BroadcastItemGetLastByType(_orgId, _officeId, BroadcastItemTypes.Message, DateTime.Now, out err)
                 .Select(i => i.Id).OrderBy(i => i));

@@ -403,7 +403,7 @@ namespace BLUE.DB.Generic
             if (AppSettings.IsNetwork && !AppSettings.IsServer)
             {
                 SocketException soErr = null;
-                string socketResult = "<r C='b.et' o='" + iBroadcastId.ToString() + "," + iByMinutes + "'/>";
+                string socketResult = "<r C='b.et' o='" + iBroadcastId.ToString() + "," + iByMinutes.ToString(System.Globalization.CultureInfo.InvariantCulture) + "'/>";
                 socketResult = VSocket.VSocketRef.SocketSend(socketResult, ref err, ref soErr);
                 if (soErr == null && err == null)
                 {
@@ -415,8 +415,9 @@ namespace BLUE.DB.Generic
                 SqlConnection con = ConnectionManager.SqlConnect();
                 // In T-SQL, adding a number to a datetime adds that many days, so minutes are
                 // divided by 1440 first. For example, 90 minutes gives 0.0625, which moves toDate
-                // later by an hour and a half.
-                SqlCommand cmd = new SqlCommand("UPDATE Broadcasts SET toDate = toDate + " + (iByMinutes / 1440).ToString() 
+                // later by an hour and a half. The number is written with a decimal point in any
+                // culture.
+                SqlCommand cmd = new SqlCommand("UPDATE Broadcasts SET toDate = toDate + " + (iByMinutes / 1440).ToString(System.Globalization.CultureInfo.InvariantCulture) 
                                                 + " WHERE id = " + iBroadcastId.ToString(), con);
                 cmd.CommandType = CommandType.Text;
 
@@ -1256,7 +1257,7 @@ namespace BLUE.DB.Generic
                 // The filter is HTML-encoded because it is sent as the element text of the XML
                 // request.
                 string socketResult = "<r C='bi.gil' o='" + iOrgId.ToString() + "," + iOffId.ToString() + "," + iUserId.ToString() + "," +
-                                      iDeltaToReturn.ToString() + "'><f>" + HttpUtility.HtmlEncode(iFilter) + "</f>";
+                                      iDeltaToReturn.ToString() + "'><f>" + HttpUtility.HtmlEncode(iFilter) + "</f></r>";
                 socketResult = VSocket.VSocketRef.SocketSend(socketResult, ref ioErr, ref soErr);
                 if (soErr == null && ioErr == null)
                 {
@@ -1942,7 +1943,8 @@ namespace BLUE.DB.Generic
                 cmd.Parameters["@user2_id"].Value = iUserId2;
                 cmd.Parameters["@patient_id"].Value = iPatientId;
                 cmd.Parameters["@from_id"].Value = iFromId;
-                cmd.Parameters["@results_delta"].Value = iFromId;
+                // 0 sets no limit, so every message is counted.
+                cmd.Parameters["@results_delta"].Value = 0;
                 cmd.Parameters["@message_status"].Value = ((int)iMStatus);
                 cmd.Parameters["@updater_typ"].Value = ((int)iUpdater);
 
