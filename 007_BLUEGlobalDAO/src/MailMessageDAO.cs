@@ -174,7 +174,7 @@ namespace BLUE.Global.DAO
             {
                 if (!lAtt.ShouldSaveBodyInXml())
                 {
-                    AttachmentSave(lAtt, out ioErr);
+                    lAtt.Id = AttachmentSave(lAtt, out ioErr).Id;
                     // The file is queued only once the attachment has a positive Id and the
                     // install is networked. ioErr is reassigned on every attachment, so only the
                     // last attachment's outcome reaches the caller.
@@ -270,8 +270,8 @@ namespace BLUE.Global.DAO
                     XmlDocument lXmlDoc = new XmlDocument();
                     lXmlDoc.LoadXml(lReply);
                     // The reply text is a comma-separated id list. For example, "12,15,40" becomes
-                    // [12, 15, 40].
-                    lMsgIds = lXmlDoc.InnerText.Split(',').Select(x => Convert.ToInt32(x)).ToList();
+                    // [12, 15, 40], and an empty text an empty list.
+                    lMsgIds = lXmlDoc.InnerText.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => Convert.ToInt32(x)).ToList();
                 }
             }
             else
@@ -341,7 +341,7 @@ namespace BLUE.Global.DAO
                     lXmlDoc.LoadXml(lReply);
                     // This uses the root element's text, which is split on commas the same way as
                     // the folder lookup.
-                    lMsgIds = lXmlDoc.DocumentElement.InnerText.Split(',').Select(x => int.Parse(x)).ToList();
+                    lMsgIds = lXmlDoc.DocumentElement.InnerText.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x)).ToList();
                 }
             }
             else
